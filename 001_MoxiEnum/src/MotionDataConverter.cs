@@ -1,0 +1,27 @@
+using SyvevoSdk.Model;
+
+internal class MotionDataConverter
+{
+    /// <summary>
+    /// Returns a new value and leaves the input unchanged. For example, (w=1, x=2, y=3, z=4)
+    /// becomes (1, -3, 4, -2).
+    /// </summary>
+    public static MxMotionData MappingToUnity(MxMotionData value)
+    {
+        return new MxMotionData(value.w, -value.y, value.z, -value.x);
+    }
+
+    public static System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData> MappingToUnity(System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData> motionData)
+    {
+        System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData> dictionary = new System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData>();
+        // Copies the keys to an array so they can be indexed. Each output entry gets the same
+        // mapping as the single-value overload.
+        SyvevoEnum.SyvevoPosition[] array = System.Linq.Enumerable.ToArray<SyvevoEnum.SyvevoPosition>(motionData.Keys);
+        for (int i = 0; i < motionData.Count; i++)
+        {
+            MxMotionData mxMotionData = motionData[array[i]];
+            dictionary[array[i]] = new MxMotionData(mxMotionData.w, -mxMotionData.y, mxMotionData.z, -mxMotionData.x);
+        }
+        return dictionary;
+    }
+}

@@ -1,0 +1,15 @@
+namespace MoxiEnum {
+    /// <summary>
+    /// device connection mode
+    /// </summary>
+    public enum DeviceConnectionMode {
+        /// <summary>
+        /// usb connection
+        /// </summary>
+        Usb = 0,
+        /// <summary>
+        /// wifi connection
+        /// </summary>
+        Wifi = 1
+    }
+}

@@ -1,0 +1,4 @@
+namespace MoxiSdkW {
+    // 連接狀態更新
+    internal delegate void ConnectionUpdateEventHandler(object sender, ConnectionUpdateEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace MoxiSdkW {
+    // 數據到來
+    internal delegate void DataReceivedEventHandler(object sender, DataReceivedEventArgs e);
+}

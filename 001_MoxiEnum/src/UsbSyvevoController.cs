@@ -1,0 +1,539 @@
+using SyvevoSdk;
+using SyvevoSdk.Connector;
+using SyvevoSdk.Model;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Drives the USB-connected garments. The device list is static, so every controller instance
+/// shares the same set of opened ports and devices.
+/// </summary>
+internal class UsbSyvevoController : BaseSyvevoController
+{
+    private const string NotSupportVersion = "B06";
+    private const string VID = "0483";
+    private const string PID = "5740";
+
+    /// <summary>
+    /// Holds ports that failed to open or reported an unknown device. Connect clears it, and
+    /// OnUsbAttach counts it toward the attach total.
+    /// </summary>
+    private List<string> ignoreComPortList = new List<string>();
+    private static List<UsbKinMASDevice> deviceList = new List<UsbKinMASDevice>();
+    private Queue<SyvevoEnum.DeviceSettingCommand> deviceSettingCommandQueue = new Queue<SyvevoEnum.DeviceSettingCommand>();
+
+    private int checkCount;
+
+    public override SyvevoEnum.DeviceLinkStatus DeviceLinkStatus => GetLinkStatus();
+
+    public UsbSyvevoController()
+    {
+        this.mode = SyvevoEnum.DeviceConnectionMode.Usb;
+    }
+
+    /// <summary>
+    /// Returns true when a port should be skipped: either it was already rejected, or an open
+    /// device in the list already uses it.
+    /// </summary>
+    private bool CheckComPort(string comPort)
+    {
+        if (this.ignoreComPortList.Contains(comPort))
+        {
+            return true;
+        }
+        foreach (UsbKinMASDevice current in UsbSyvevoController.deviceList)
+        {
+            if (current.IsOpen() && current.ComPort == comPort)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    internal UsbKinMASDevice[] GetAllConnectedDevice()
+    {
+        return GetDeviceByStatus(new SyvevoEnum.DeviceStatus[] { SyvevoEnum.DeviceStatus.Connected });
+    }
+
+    /// <summary>
+    /// Keeps a device when its status matches any of the given statuses. An empty status array
+    /// always yields an empty result.
+    /// </summary>
+    internal UsbKinMASDevice[] GetDeviceByStatus(params SyvevoEnum.DeviceStatus[] status)
+    {
+        return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(UsbSyvevoController.deviceList, (UsbKinMASDevice d) =>
+        {
+            bool flag = false;
+            foreach (SyvevoEnum.DeviceStatus b in status)
+            {
+                flag |= (d.status == b);
+            }
+            return flag;
+        }));
+    }
+
+    private SyvevoEnum.DeviceLinkStatus GetLinkStatus()
+    {
+        SyvevoEnum.DeviceLinkStatus result = SyvevoEnum.DeviceLinkStatus.NoLink;
+        // Exactly two active devices (connecting, connected or updating) count as a full link, one
+        // upper and one lower.
+        if (GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        {
+                SyvevoEnum.DeviceStatus.Connecting,
+                SyvevoEnum.DeviceStatus.Connected,
+                SyvevoEnum.DeviceStatus.Updating
+        }).Length == 2)
+        {
+            result = SyvevoEnum.DeviceLinkStatus.All;
+        }
+        else
+        {
+            UsbKinMASDevice[] deviceByStatus = GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+            {
+                    SyvevoEnum.DeviceStatus.Connecting,
+                    SyvevoEnum.DeviceStatus.Connected,
+                    SyvevoEnum.DeviceStatus.Updating
+            });
+            // With a single active device, its clothing type decides the result. Types other than
+            // Upper and Lower leave NoLink.
+            for (int i = 0; i < deviceByStatus.Length; i++)
+            {
+                switch (deviceByStatus[i].clothingType)
+                {
+                    case SyvevoEnum.SyvevoDeviceType.Upper:
+                        result = SyvevoEnum.DeviceLinkStatus.Upper;
+                        break;
+                    case SyvevoEnum.SyvevoDeviceType.Lower:
+                        result = SyvevoEnum.DeviceLinkStatus.Lower;
+                        break;
+                }
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// True when at least one device in the shared list is running. It is false for an empty list.
+    /// </summary>
+    public bool IsDeviceRunning()
+    {
+        bool flag = false;
+        foreach (UsbKinMASDevice current in UsbSyvevoController.deviceList)
+        {
+            flag |= current.isRunning;
+        }
+        return flag;
+    }
+
+    /// <summary>
+    /// One device's failure to close is swallowed so the remaining devices still get closed before
+    /// the list is emptied.
+    /// </summary>
+    public void Close()
+    {
+        foreach (UsbKinMASDevice current in UsbSyvevoController.deviceList)
+        {
+            try
+            {
+                current.Close();
+            }
+            catch (Exception)
+            {
+            }
+        }
+        UsbSyvevoController.deviceList.Clear();
+    }
+
+    /// <summary>
+    /// Only connected or connecting devices with an open port receive the command. The Stop methods
+    /// below all go through here.
+    /// </summary>
+    public void SendCommand(SyvevoEnum.Command command)
+    {
+        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbSyvevoController.deviceList, (UsbKinMASDevice d) => (d.status == SyvevoEnum.DeviceStatus.Connected || d.status == SyvevoEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
+        {
+            if (device.IsOpen())
+            {
+                device.SendCommand(command);
+            }
+        });
+    }
+
+    public override void StartMotionCapture()
+    {
+        // Only devices already in Connected status start streaming. Connecting devices are left
+        // out of every Start method.
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+    {
+        d.StartMotionCapture(this.onCalibrationStatusUpdate, this.onReceivedMotionData);
+    });
+    }
+
+    public override void StopMotionCapture()
+    {
+        this.SendCommand(SyvevoEnum.Command.StopMotionCapture);
+    }
+
+    public override void StartRawData()
+    {
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        {
+            d.StartRawData(this.onReceivedRawData);
+        });
+    }
+
+    public override void StopRawData()
+    {
+        this.SendCommand(SyvevoEnum.Command.StopRawData);
+    }
+
+    public override void StartSensorData()
+    {
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+    {
+        d.StartSensorData(this.onReceivedSensorData);
+    });
+    }
+
+    public override void StopSensorData()
+    {
+        this.SendCommand(SyvevoEnum.Command.StopCalibrationRawData);
+    }
+
+    public override void StartCalibration()
+    {
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+    {
+        d.StartMagCheck(this.onCalibrationStatusUpdate);
+    });
+    }
+
+    public override void StartEnginnerData()
+    {
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        {
+            d.StartEnginnerData(this.onReceivedEnginnerData);
+        });
+    }
+
+    public override void StopEnginnerData()
+    {
+        this.SendCommand(SyvevoEnum.Command.StopMotionCapture);
+    }
+
+    public override void StartRawMotion()
+    {
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+    {
+        d.StartRawMotion(this.onCalibrationStatusUpdate, this.onReceivedRawMotionData);
+    });
+    }
+
+    /// <summary>
+    /// Forwards the completion only to devices in Connected status.
+    /// </summary>
+    public void CalibrationComplete()
+    {
+        UsbKinMASDevice[] allConnectedDevice = this.GetAllConnectedDevice();
+        for (int i = 0; i < allConnectedDevice.Length; i++)
+        {
+            allConnectedDevice[i].CalibrationComplete();
+        }
+    }
+
+    public void FactoryReset()
+    {
+        this.SendCommand(SyvevoEnum.Command.RecoverSensorDefaultValue);
+    }
+
+    public void Reinitialize()
+    {
+        this.SendCommand(SyvevoEnum.Command.Reinitialize);
+    }
+
+    public int GetDeviceCountByStatus(SyvevoEnum.DeviceStatus status)
+    {
+        return GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        { status }).Length;
+    }
+
+    /// <summary>
+    /// With data, each device gets the byte keyed by its own clothing type, so data needs an entry
+    /// for every connected type. Without data, 0 is sent.
+    /// </summary>
+    public override void ChangeDeviceSetting(SyvevoEnum.DeviceSettingCommand command, System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoDeviceType, byte> data = null)
+    {
+        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice device)
+    {
+        if (device.IsOpen())
+        {
+            // Each device reports back through OnChangeDeviceSettingFinish, which waits until all
+            // connected devices have answered.
+            device.onChangeDeviceSettingFinish = new SyvevoCallback.OnChangeDeviceSettingFinish(this.OnChangeDeviceSettingFinish);
+            if (data == null)
+                device.SendCommand(command, 0);
+            else
+                device.SendCommand(command, data[device.clothingType]);
+        }
+    });
+    }
+
+    /// <summary>
+    /// Counts completions and acts only once every connected device has reported. For example, with
+    /// two garments, the first call just returns.
+    /// </summary>
+    private void OnChangeDeviceSettingFinish(DeviceSetting setting)
+    {
+        this.checkCount++;
+        if (this.checkCount < this.GetAllConnectedDevice().Length)
+        {
+            return;
+        }
+        // The counter is reset before the next queued command is sent, so that command's
+        // completions are counted from zero.
+        this.checkCount = 0;
+        if (this.deviceSettingCommandQueue.Count > 0)
+        {
+            SyvevoEnum.DeviceSettingCommand command = this.deviceSettingCommandQueue.Dequeue();
+            this.ChangeDeviceSetting(command, null);
+        }
+        else
+        {
+            // Only the setting from the last device to finish reaches the log and the caller's
+            // callback.
+            SyvevoManager.SendLog(string.Format("Device Setting : \nReverse Flag : {0}", setting.reverseFlag), true);
+            if (this.onChangeDeviceSettingFinish != null)
+            {
+                this.onChangeDeviceSettingFinish(setting);
+            }
+        }
+    }
+
+    public override void Connect()
+    {
+        // The counter and ignore list are reset because OnUsbAttach uses both to decide when every
+        // found port has answered.
+        this.checkCount = 0;
+        this.ignoreComPortList.Clear();
+        System.Collections.Generic.List<string> kinmasComPort = UsbHelper.GetKinmasComPort();
+        if (kinmasComPort.Count > 0)
+        {
+            foreach (string current in kinmasComPort)
+            {
+                if (!this.CheckComPort(current))
+                {
+                    // Opening a port only adds the device. Connection success is reported later
+                    // through OnUsbAttach.
+                    UsbKinMASDevice usbKinMASDevice = new UsbKinMASDevice();
+                    if (usbKinMASDevice.Open(current))
+                    {
+                        usbKinMASDevice.onUsbAttach = new UsbKinMASDevice.OnUsbAttach(this.OnUsbAttach);
+                        usbKinMASDevice.onDeviceBroken = new UsbKinMASDevice.OnDeviceBroken(this.OnDeviceBroken);
+                        usbKinMASDevice.onDeviceError = new SyvevoCallback.OnDeviceError(this.OnDeviceError);
+                        UsbSyvevoController.deviceList.Add(usbKinMASDevice);
+                    }
+                    else
+                    {
+                        this.ignoreComPortList.Add(current);
+                    }
+                }
+            }
+            // No device could be opened on any found port. Ports already held by open devices
+            // count as neither ignored nor new.
+            if (this.ignoreComPortList.Count == kinmasComPort.Count && this.onConnected != null)
+            {
+                this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_NoDevice, null);
+            }
+        }
+        else if (this.onConnected != null)
+        {
+            this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_NoDevice, null);
+        }
+    }
+
+    public override void Disconnect()
+    {
+        this.Close();
+    }
+
+    /// <summary>
+    /// Called once per opened port. Sensor-check and crash codes are reported right away. The final
+    /// result is decided only after all ports have answered.
+    /// </summary>
+    private void OnUsbAttach(UsbKinMASDevice device, bool isUnknownDevice, SyvevoEnum.SyvevoConnectionCode code = SyvevoEnum.SyvevoConnectionCode.Success, SyvevoEnum.SyvevoPosition[] positions = null)
+    {
+        if (isUnknownDevice)
+        {
+            SyvevoManager.SendLog("UnknownDevice : " + device.ComPort, false);
+            this.ignoreComPortList.Add(device.ComPort);
+            UsbSyvevoController.deviceList.Remove(device);
+            device.Close();
+        }
+        SyvevoManager.SendLog("OnDeviceAttach : " + device.clothingType.ToString(), false);
+        if (code == SyvevoEnum.SyvevoConnectionCode.Error_DeviceSensorCheckFail)
+        {
+            if (this.onConnected != null)
+            {
+                this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceSensorCheckFail, positions);
+            }
+        }
+        if (code == SyvevoEnum.SyvevoConnectionCode.Error_DeviceCrash)
+        {
+            if (this.onConnected != null)
+            {
+                this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceCrash, positions);
+            }
+        }
+        // The pre-increment counts this attach. For example, with two ports found and one ignored,
+        // the first attach makes 1 + 1 = 2, which reaches the total. The port list is queried
+        // again here rather than reused from Connect.
+        if (this.ignoreComPortList.Count + ++this.checkCount >= UsbHelper.GetKinmasComPort().Count)
+        {
+            if (UsbSyvevoController.deviceList.Count == 0)
+            {
+                if (this.onConnected != null)
+                {
+                    this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_NoDevice, null);
+                }
+                return;
+            }
+            // When any connecting or connected device runs old firmware, the device whose attach
+            // completed the count is closed and removed.
+            if (this.CheckDeviceVersionNotSupport())
+            {
+                device.Close();
+                UsbSyvevoController.deviceList.Remove(device);
+                if (this.onConnected != null)
+                {
+                    this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceVersionNotSupport, null);
+                }
+            }
+            else if (code == SyvevoEnum.SyvevoConnectionCode.Success)
+            {
+                if (this.onConnected != null)
+                {
+                    this.onConnected(code, positions);
+                }
+            }
+        }
+    }
+
+    internal void OnDeviceBroken(UsbKinMASDevice device)
+    {
+        SyvevoManager.SendLog("OnDeviceBroken " + device.ComPort, true);
+        if (this.onConnected != null)
+        {
+            this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceBroken, null);
+        }
+    }
+
+    public void OnDeviceError(SyvevoEnum.SyvevoDeviceType type, SyvevoEnum.SyvevoErrorCode errorType, byte data)
+    {
+        if (this.onDeviceError != null)
+        {
+            this.onDeviceError(type, errorType, data);
+        }
+    }
+
+    /// <summary>
+    /// Checks only devices in Connecting or Connected status. An empty set returns false.
+    /// </summary>
+    private bool CheckDeviceVersionNotSupport()
+    {
+        string text = "";
+        bool result = false;
+        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        {
+                SyvevoEnum.DeviceStatus.Connecting,
+                SyvevoEnum.DeviceStatus.Connected
+        });
+        for (int i = 0; i < deviceByStatus.Length; i++)
+        {
+            UsbKinMASDevice usbKinMASDevice = deviceByStatus[i];
+            // Uses culture-sensitive string ordering, so "B06" itself and anything sorting before
+            // it count as unsupported.
+            if (string.Compare(usbKinMASDevice.fwVersion, "B06") <= 0)
+            {
+                result = true;
+                text = text + usbKinMASDevice.fwVersion + " ";
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Resets the shared counter, then gives the callback only to connecting devices. The command
+    /// itself also reaches connected devices.
+    /// </summary>
+    internal void CheckSensor(UsbKinMASDevice.OnCheckSensorFinish onCheckSensorFinish)
+    {
+        this.checkCount = 0;
+        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbSyvevoController.deviceList, (UsbKinMASDevice d) => (d.status == SyvevoEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
+    {
+        device.onCheckSensorFinish = onCheckSensorFinish;
+    });
+        this.SendCommand(SyvevoEnum.Command.CheckSensor);
+    }
+
+    /// <summary>
+    /// Tries one update per active or broken device, looked up again by clothing type. Returns true
+    /// if any update started.
+    /// </summary>
+    public bool StartUpdateDevice(string updateFIlePath, System.Action<SyvevoEnum.SyvevoDeviceType> onDeviceUpdateComplete, System.Action<SyvevoEnum.SyvevoDeviceType, string> onDeviceUpdateError, System.Action<SyvevoEnum.SyvevoDeviceType, float> onDeviceUpdate)
+    {
+        bool result = false;
+        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        {
+                SyvevoEnum.DeviceStatus.Connecting,
+                SyvevoEnum.DeviceStatus.Connected,
+                SyvevoEnum.DeviceStatus.Broken
+        });
+        for (int i = 0; i < deviceByStatus.Length; i++)
+        {
+            UsbKinMASDevice usbKinMASDevice = deviceByStatus[i];
+            result |= this.StartUpdateDevice(updateFIlePath, usbKinMASDevice.clothingType, onDeviceUpdateComplete, onDeviceUpdateError, onDeviceUpdate);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Two devices of the same clothing type would resolve to the first one found.
+    /// </summary>
+    public bool StartUpdateDevice(string updateFIlePath, SyvevoEnum.SyvevoDeviceType type, System.Action<SyvevoEnum.SyvevoDeviceType> onDeviceUpdateComplete, System.Action<SyvevoEnum.SyvevoDeviceType, string> onDeviceUpdateError, System.Action<SyvevoEnum.SyvevoDeviceType, float> onDeviceUpdate)
+    {
+        UsbKinMASDevice usbKinMASDevice = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        {
+                SyvevoEnum.DeviceStatus.Connecting,
+                SyvevoEnum.DeviceStatus.Connected,
+                SyvevoEnum.DeviceStatus.Broken
+        }), (UsbKinMASDevice d) => (d.clothingType == type)));
+        if (usbKinMASDevice != null)
+        {
+            usbKinMASDevice.StartUpdateDevice(updateFIlePath, onDeviceUpdateComplete, onDeviceUpdateError, onDeviceUpdate);
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Repair targets only devices in Broken status, using the same update routine. Returns false
+    /// when none are broken.
+    /// </summary>
+    public bool StartRepairDevice(string updateFIlePath, System.Action<SyvevoEnum.SyvevoDeviceType> onDeviceUpdateComplete, System.Action<SyvevoEnum.SyvevoDeviceType, string> onDeviceUpdateError, System.Action<SyvevoEnum.SyvevoDeviceType, float> onDeviceUpdate)
+    {
+        bool result = false;
+        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        {
+                SyvevoEnum.DeviceStatus.Broken
+        });
+        for (int i = 0; i < deviceByStatus.Length; i++)
+        {
+            UsbKinMASDevice usbKinMASDevice = deviceByStatus[i];
+            usbKinMASDevice.StartUpdateDevice(updateFIlePath, onDeviceUpdateComplete, onDeviceUpdateError, onDeviceUpdate);
+            result = true;
+        }
+        return result;
+    }
+}

@@ -1,0 +1,5 @@
+[System.Serializable]
+public class AddGroupMemberDO
+{
+    public string email;
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ChangePasswordDO
+{
+    public string old_password;
+    public string new_password;
+}

@@ -1,0 +1,654 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using KinmasMaster.Models;
+using MoxiSdk;
+using MoxiSdk.Model;
+using Newtonsoft.Json.Linq;
+using UniRx;
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Lazily created singleton that wraps MoxiManager.Instance and owns the progress dialog plus the
+/// callback count for multi-device commands. It is not thread-safe, so first access must come from
+/// the main thread.
+/// </summary>
+public class KinMASDeviceConnectionController
+{
+    private static KinMASDeviceConnectionController instance;
+    public static KinMASDeviceConnectionController Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = new KinMASDeviceConnectionController();
+                // The flag is computed once, on first access, from whatever account is stored at
+                // that moment. A later account change does not update it.
+                instance.isMelnoTix = KinmasPrefs.GetAccountInfo().site_id == "c2b32963-7eed-421f-91fc-d12f91cab8dc";
+            }
+            return instance;
+        }
+    }
+
+    private MoxiManager kinmasController = MoxiManager.Instance;
+    private bool isMelnoTix;
+    private System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, StreamWriter> deviceRecordFile;
+    public System.Action onCommandSuccess = null;
+    public System.Action<string> onDeviceError = null;
+    private string errorMsg = "";
+    private int callBackCount = 0;
+    private ProgressDialog pd;
+    private System.Action onWaitingCommandFinish;
+    /// <summary>
+    /// Every read converts a fresh SDK snapshot into Unity rotations. Cache the result within a
+    /// frame instead of reading it repeatedly.
+    /// </summary>
+    public Dictionary<MoxiEnum.MoxiPosition, Quaternion> MotionData
+    {
+        get
+        {
+           return MotionDataConverter.MappingToUnity(kinmasController.GetMotionData());
+        }
+    }
+
+    public MoxiEnum.DeviceConnectionMode DeviceConnectionMode
+    {
+        get
+        {
+            return kinmasController.DeviceConnectionMode;
+        }
+    }
+
+    public MoxiEnum.DeviceLinkStatus DeviceLinkStatus
+    {
+        get
+        {
+            if (kinmasController == null)
+                return MoxiEnum.DeviceLinkStatus.Unlink;
+
+            return kinmasController.DeviceLinkStatus;
+        }
+    }
+
+    /// <summary>
+    /// Counts only linked Upper and Lower units, which is 0, 1 or 2. The wearable device is never
+    /// counted here, so command completion waits on at most two callbacks.
+    /// </summary>
+    public int DeviceCount
+    {
+        get
+        {
+            if (kinmasController == null)
+                return 0;
+
+            switch (kinmasController.DeviceLinkStatus)
+            {
+                case MoxiEnum.DeviceLinkStatus.Upper:
+                case MoxiEnum.DeviceLinkStatus.Lower:
+                    return 1;
+                case MoxiEnum.DeviceLinkStatus.Both:
+                    return 2;
+            }
+
+            return 0;
+        }
+    }
+
+    public MoxiEnum.RecordFileDataType CurrentDataType
+    {
+        get
+        {
+            return kinmasController.CurrentDataType;
+        }
+    }
+
+    public bool IsDeviceConnected
+    {
+        get
+        {
+            return kinmasController.IsDeviceConnected;
+        }
+    }
+
+    public bool IsDeviceRunning
+    {
+        get
+        {
+            return kinmasController.IsDeviceRunning;
+        }
+    }
+
+    public bool IsRecording
+    {
+        get
+        {
+            return kinmasController.IsRecording;
+        }
+    }
+
+    public bool HasWearableDevice
+    {
+        get
+        {
+            return kinmasController.HasWearableDevice;
+        }
+    }
+
+    public MoxiCallback.OnChangeDeviceSettingFinish onChangeDeviceSettingFinish
+    {
+        get
+        {
+            return kinmasController.onChangeDeviceSettingFinish;
+        }
+        set
+        {
+            kinmasController.onChangeDeviceSettingFinish = value;
+        }
+    }
+
+    public MoxiCallback.OnDeviceConnected onConnected
+    {
+        get
+        {
+            return kinmasController.onConnected;
+        }
+        set
+        {
+            kinmasController.onConnected = value;
+        }
+    }
+
+    public MoxiCallback.OnDeviceDisconnected onDisconnected
+    {
+        get
+        {
+            return kinmasController.onDisconnected;
+        }
+        set
+        {
+            kinmasController.onDisconnected = value;
+        }
+    }
+    public MoxiManager.OnInitializationFinish onInitializationFinish
+    {
+        get
+        {
+            return kinmasController.onInitializationFinish;
+        }
+        set
+        {
+            kinmasController.onInitializationFinish = value;
+        }
+    }
+    public MoxiManager.OnCalibrationStatusChange onCalibrationStatusChange
+    {
+        get
+        {
+            return kinmasController.onCalibrationStatusChange;
+        }
+        set
+        {
+            kinmasController.onCalibrationStatusChange = value;
+        }
+    }
+
+    /// <summary>
+    /// The SDK's error and success callbacks are routed through this instance, so replacing
+    /// kinmasController.onMoxiError or onCommandSuccess elsewhere breaks command tracking and the
+    /// progress dialog.
+    /// </summary>
+    private KinMASDeviceConnectionController()
+    {
+        kinmasController.onMoxiError = OnDeviceError;
+        kinmasController.onCommandSuccess = OnCommandSuccess;
+        kinmasController.onReceiveLog = (msg) =>
+        {
+            Debug.Log("KinMAS SDK Log : " + msg);
+        };
+    }
+    /// <summary>
+    /// Resets the per-command tally and error text and shows a blocking dialog. It must run before
+    /// the SDK command is issued, because a fast callback would otherwise be counted against the
+    /// previous command.
+    /// </summary>
+    private void StartWaitingCommand(System.Action onWaitingCommandFinish = null)
+    {
+        callBackCount = 0;
+        errorMsg = "";
+        pd = new ProgressDialog.Builder().
+            Show();
+        this.onWaitingCommandFinish = onWaitingCommandFinish;
+
+    }
+    public void ConnectUsbDevice()
+    {
+        kinmasController.ConnectUsbDevice();
+    }
+
+    public string ConnectWifiDevice()
+    {
+        return kinmasController.ConnectWifiDevice();
+    }
+
+    /// <summary>
+    /// Returns 0 in any connection mode other than AV, rather than asking the SDK.
+    /// </summary>
+    public int GetDeviceCountByStatus(MoxiEnum.DeviceStatus status)
+    {
+        if (kinmasController.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.AV)
+        {
+            return kinmasController.GetDeviceCountByStatus(status);
+        }
+        return 0;
+    }
+
+    public MoxiInfo[] GetKinMASInfo()
+    {
+        return kinmasController.GetMoxiInfo();
+
+    }
+
+    public void StartCalibration()
+    {
+        kinmasController.StartCalibration();
+    }
+
+    public void StartMotionCapture()
+    {
+        kinmasController.StartMotionCapture();
+    }
+
+    /// <summary>
+    /// When nothing is linked, no dialog is shown and no stop command is sent. A caller waiting on
+    /// onCommandSuccess will then never be called.
+    /// </summary>
+    public void StopMotionCapture()
+    {
+        if (DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.Unlink)
+        {
+            StartWaitingCommand();
+            kinmasController.StopMotionCapture();
+        }
+    }
+
+    /// <summary>
+    /// Opens one file per device type from GetDeviceTypeList and hands each StreamWriter to the
+    /// SDK, which then owns it. The returned names are the path's last segment after '\\'. On a
+    /// path that uses '/', the whole path is returned.
+    /// </summary>
+    public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordExerciseData(string fileName)
+    {
+        Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
+        foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
+        {
+            FileStream fileStream = FileUtil.Factory.CreateExerciseFile(type, fileName);
+            fileNameList.Add(type, fileStream.Name.Split('\\').Last());
+            StartRecordData(type, new StreamWriter(fileStream));
+        }
+        return fileNameList;
+    }
+    public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordEvaluationData(string fileName, string selectUserId)
+    {
+        Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
+        foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
+        {
+            FileStream fileStream = FileUtil.Factory.CreateEvaluationFile(type, fileName, selectUserId);
+            fileNameList.Add(type, fileStream.Name.Split('\\').Last());
+            StartRecordData(type, new StreamWriter(fileStream));
+        }
+        return fileNameList;
+    }
+
+    public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordData(string fileName)
+    {
+        Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
+        foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
+        {
+            FileStream fileStream = FileUtil.Factory.CreateFile(type, fileName);
+            fileNameList.Add(type, fileStream.Name.Split('\\').Last());
+            StartRecordData(type, new StreamWriter(fileStream));
+        }
+        return fileNameList;
+    }
+
+    private void StartRecordData(MoxiEnum.MoxiDeviceType type, StreamWriter sw)
+    {
+        kinmasController.StartRecordData(type, sw);
+    }
+
+    public void StopRecordData()
+    {
+        kinmasController.StopRecordData();
+    }
+
+    /// <summary>
+    /// Ordering is Upper, then Lower, then Wearable. If no device is linked and there is no
+    /// wearable, the list is empty and no files are created.
+    /// </summary>
+    private List<MoxiEnum.MoxiDeviceType> GetDeviceTypeList()
+    {
+        List<MoxiEnum.MoxiDeviceType> typeList = new List<MoxiEnum.MoxiDeviceType>();
+        switch (DeviceLinkStatus)
+        {
+            case MoxiEnum.DeviceLinkStatus.Both:
+                typeList.Add(MoxiEnum.MoxiDeviceType.Upper);
+                typeList.Add(MoxiEnum.MoxiDeviceType.Lower);
+                break;
+            case MoxiEnum.DeviceLinkStatus.Upper:
+                typeList.Add(MoxiEnum.MoxiDeviceType.Upper);
+                break;
+            case MoxiEnum.DeviceLinkStatus.Lower:
+                typeList.Add(MoxiEnum.MoxiDeviceType.Lower);
+                break;
+        }
+        if (HasWearableDevice)
+        {
+            typeList.Add(MoxiEnum.MoxiDeviceType.Wearable);
+        }
+        return typeList;
+    }
+
+    public void SetDeviceInitialPose(MoxiEnum.InitialPose pose)
+    {
+        kinmasController.SetDeviceInitialPose(pose);
+    }
+    public void SetDeviceSensorDisable(List<MoxiEnum.MoxiPosition> position)
+    {
+        kinmasController.SetDeviceSensorDisable(position);
+    }
+    /// <summary>
+    /// The stored settings hold a 4-bit mask per device. Bits 1, 2, 4 and 8 map to left arm, left
+    /// forearm, right arm and right forearm on Upper, and to left thigh, left calf, right thigh and
+    /// right calf on Lower. For example, upper = 0x5 disables LeftArm and RightArm. Both dictionary
+    /// keys must be present, or the indexer throws.
+    /// </summary>
+    public List<MoxiEnum.MoxiPosition> GetDefaultSensorDisable()
+    {
+        var defaultDisable = KinmasPrefs.GetDeviceSetting().sensorDisable;
+        Debug.Log("GetDefaultSensorDisable Upper : " + defaultDisable[MoxiEnum.MoxiDeviceType.Upper].ToString("X") + " ,Lower : " + defaultDisable[MoxiEnum.MoxiDeviceType.Lower].ToString("X"));
+        List<MoxiEnum.MoxiPosition> sensorDisableList = new List<MoxiEnum.MoxiPosition>();
+
+        var upper = defaultDisable[MoxiEnum.MoxiDeviceType.Upper];
+        var lower = defaultDisable[MoxiEnum.MoxiDeviceType.Lower];
+
+        var values = Enum.GetValues(typeof(MoxiEnum.MoxiPosition));
+        for (int i = 0; i < values.Length; i++)
+        {
+            MoxiEnum.MoxiPosition position = (MoxiEnum.MoxiPosition)values.GetValue(i);
+
+            switch (position)
+            {
+                case MoxiEnum.MoxiPosition.LeftArm:
+                    if ((upper & 1) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.LeftForearm:
+                    if ((upper & 2) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.RightArm:
+                    if ((upper & 4) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.RightForearm:
+                    if ((upper & 8) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.LeftThigh:
+                    if ((lower & 1) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.LeftCalf:
+                    if ((lower & 2) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.RightThigh:
+                    if ((lower & 4) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+                case MoxiEnum.MoxiPosition.RightCalf:
+                    if ((lower & 8) != 0)
+                        sensorDisableList.Add(position);
+                    break;
+            }
+        }
+        return sensorDisableList;
+    }
+    /// <summary>
+    /// While capture is running, the SDK is first asked to stop, and the disconnect is retried via
+    /// SafeDisconnect once the stop succeeds. Disconnecting mid-capture is never done directly.
+    /// </summary>
+    public void Disconnect()
+    {
+        if (IsDeviceRunning)
+        {
+            onCommandSuccess += SafeDisconnect;
+
+            StopMotionCapture();
+
+            return;
+        }
+        if (kinmasController.IsDeviceConnected)
+        {
+            kinmasController.Disconnect();
+        }
+    }
+
+    /// <summary>
+    /// The handler unsubscribes itself before retrying so it fires once only. It waits one frame so
+    /// that Disconnect re-reads IsDeviceRunning after the stop has been applied.
+    /// </summary>
+    private void SafeDisconnect()
+    {
+        onCommandSuccess -= SafeDisconnect;
+
+        Observable.NextFrame().Subscribe(_ =>
+        {
+            Disconnect();
+        });
+    }
+
+    /// <summary>
+    /// Falls back to the literal "B14" when no firmware row exists for the current app version.
+    /// </summary>
+    public void CheckDeviceVersion(System.Action<bool> callback)
+    {
+        KinmasMaster.Models.device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
+        string version;
+        if (deviceVersion == null)
+            version = "B14";
+        else
+            version = deviceVersion.device_fw_version;
+        kinmasController.CheckDeviceVersion(version, callback);
+    }
+
+    /// <summary>
+    /// Returns false without contacting the device when the current app version has no firmware
+    /// record.
+    /// </summary>
+    public bool StartUpdateDevice(System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    {
+        device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
+        if (deviceVersion != null)
+        {
+            Debug.Log("StartUpdateDevice");
+            return kinmasController.StartUpdateDevice(deviceVersion.file_local_path, onDeviceUpdateComplete, onDeviceUpdateError, onDeviceUpdate);
+        }
+        return false;
+    }
+    public bool StartRepairDevice(System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    {
+        device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
+        if (deviceVersion != null)
+        {
+            Debug.Log("StartRepairDevice");
+            return kinmasController.StartRepairDevice(deviceVersion.file_local_path, onDeviceUpdateComplete, onDeviceUpdateError, onDeviceUpdate);
+        }
+        return false;
+    }
+
+    public bool FactoryReset()
+    {
+        StartWaitingCommand();
+        return kinmasController.FactoryReset();
+    }
+
+    public bool Reinitialize()
+    {
+        StartWaitingCommand();
+        return kinmasController.Reinitialize();
+    }
+
+    /// <summary>
+    /// Completion is declared when every linked unit has answered, when capture is running (a
+    /// single answer suffices), or when no unit is linked. The dialog and callbacks run on the next
+    /// frame, on the main thread. Any accumulated error replaces the success callbacks.
+    /// </summary>
+    private void OnCommandSuccess()
+    {
+        callBackCount++;
+        if (callBackCount == DeviceCount
+            || IsDeviceRunning
+            || DeviceCount == 0)
+        {
+            Observable.NextFrame().Subscribe(_ =>
+            {
+                pd?.Dismiss();
+                pd = null;
+                callBackCount = 0;
+                if (errorMsg == "")
+                {
+                    onWaitingCommandFinish?.Invoke();
+                    onWaitingCommandFinish = null;
+                    onCommandSuccess?.Invoke();
+                }
+                else
+                {
+                    onDeviceError?.Invoke(errorMsg);
+                }
+            });
+        }
+    }
+    private void OnDeviceError(MoxiEnum.MoxiDeviceType type, MoxiEnum.MoxiErrorCode errorType, MoxiEnum.MoxiPosition[] errorPosition)
+    {
+        // BleLost is ignored entirely and does not count toward the command's callbacks.
+        if(errorType == MoxiEnum.MoxiErrorCode.BleLost)
+        {
+            return;
+        }
+        // Errors count as a device's reply, so one failing and one succeeding unit still complete
+        // the wait, using the error path.
+        callBackCount++;
+        Debug.Log("OnDeviceError " + type.ToString() + " : " + errorType.ToString());
+        switch (errorType)
+        {
+            case MoxiEnum.MoxiErrorCode.Command:
+                errorMsg += R.r_string.error_command_fail + "\n";
+                break;
+            // A flash write failure aborts immediately. It disconnects, closes the dialog and
+            // reports on its own, without waiting for the other unit.
+            case MoxiEnum.MoxiErrorCode.FlashWrite:
+                onDeviceError?.Invoke(R.r_string.error_flash_write_fail);
+                kinmasController.Disconnect();
+                pd?.Dismiss();
+                pd = null;
+                callBackCount = 0;
+                return;
+            case MoxiEnum.MoxiErrorCode.Initial:
+                foreach (MoxiEnum.MoxiPosition position in errorPosition)
+                {
+                    errorMsg += string.Format(R.r_string.error_device_no_default_value, GetMoxiPositionName(position));
+                }
+                break;
+            case MoxiEnum.MoxiErrorCode.OpenLoad:
+                string openload = "";
+                foreach (MoxiEnum.MoxiPosition position in errorPosition)
+                {
+                    openload += GetMoxiPositionName(position) + " ";
+                }
+                errorMsg += string.Format(R.r_string.error_sensor_disconnect, openload);
+                break;
+        }
+        if (callBackCount == DeviceCount
+            || IsDeviceRunning
+            || DeviceCount == 0)
+        {
+            Observable.NextFrame().Subscribe(_ =>
+            {
+                pd?.Dismiss();
+                pd = null;
+                callBackCount = 0;
+                if (errorMsg == "")
+                {
+                    onWaitingCommandFinish?.Invoke();
+                    onWaitingCommandFinish = null;
+                    onCommandSuccess?.Invoke();
+                }
+                else
+                {
+                    onDeviceError?.Invoke(errorMsg);
+                }
+            });
+        }
+    }
+
+    private void RecordData(MoxiEnum.MoxiDeviceType type, string text)
+    {
+        try
+        {
+            if (deviceRecordFile[type] != null)
+            {
+                deviceRecordFile[type].WriteLine(text);
+            }
+        }
+        catch (Exception e)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Unknown positions yield an empty string, so the error text simply omits them.
+    /// </summary>
+    public string GetMoxiPositionName(MoxiEnum.MoxiPosition position)
+    {
+        switch (position)
+        {
+            case MoxiEnum.MoxiPosition.Chest:
+                return R.r_string.position_chest;
+            case MoxiEnum.MoxiPosition.LeftArm:
+                return R.r_string.position_left_arm;
+            case MoxiEnum.MoxiPosition.LeftForearm:
+                return R.r_string.position_left_forearm;
+            case MoxiEnum.MoxiPosition.RightArm:
+                return R.r_string.position_right_arm;
+            case MoxiEnum.MoxiPosition.RightForearm:
+                return R.r_string.position_right_forearm;
+            case MoxiEnum.MoxiPosition.Hip:
+                return R.r_string.position_hip;
+            case MoxiEnum.MoxiPosition.LeftThigh:
+                return R.r_string.position_left_thigh;
+            case MoxiEnum.MoxiPosition.LeftCalf:
+                return R.r_string.position_left_calf;
+            case MoxiEnum.MoxiPosition.RightThigh:
+                return R.r_string.position_right_thigh;
+            case MoxiEnum.MoxiPosition.RightCalf:
+                return R.r_string.position_right_calf;
+        }
+        return "";
+    }
+}
+
+public class KinMASInfo
+{
+    public MoxiEnum.MoxiDeviceType DeviceType { get; set; }
+    public string SerialNumber { get; set; }
+    public string Version { get; set; }
+
+    public KinMASInfo()
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class PatchMemberVersionDO
+{
+    public string member_id;
+    public string app_version;
+}

@@ -1,0 +1,125 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Spinner dialog whose cancel button shows up only after 10 seconds.
+/// </summary>
+public class ProgressDialog : MonoBehaviour
+{
+    public Image progressImg;
+    public Text messsageText;
+    public Button cancelButton;
+
+    private System.Action onClickCancelListener;
+
+    Coroutine timer;
+
+    void Update()
+    {
+        // Turns the image 3 degrees clockwise per frame, so speed follows frame rate.
+        progressImg.rectTransform.Rotate(0, 0, -3);
+    }
+
+    private void SetMessage(string msg)
+    {
+        messsageText.text = msg;
+    }
+
+    private void SetProgressImg(Sprite sprite)
+    {
+        progressImg.sprite = sprite;
+    }
+
+    private void SetOnClickCancelListener(System.Action action)
+    {
+        this.onClickCancelListener = action;
+    }
+
+    public void Show()
+    {
+        gameObject.SetActive(true);
+        cancelButton.GetComponentInChildren<TMPro.TMP_Text>().text = R.r_string.cancel;
+        // Cancel starts hidden; Timer shows it later.
+        cancelButton.gameObject.SetActive(false);
+        timer = StartCoroutine(Timer());
+    }
+
+    public void Dismiss()
+    {
+        try
+        {
+            // StopCoroutine throws when Show was never called, because timer is null; the empty
+            // catch swallows that and also skips destroying the dialog.
+            StopCoroutine(timer);
+            gameObject.SetActive(false);
+            Destroy(gameObject);
+        }
+        catch
+        {
+
+        }
+    }
+
+    public void OnClickCancelButton()
+    {
+        // The listener runs before the dialog is destroyed.
+        onClickCancelListener?.Invoke();
+        Dismiss();
+    }
+
+    IEnumerator Timer()
+    {
+        yield return new WaitForSeconds(10);
+        cancelButton.gameObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// Each Builder instantiates a new dialog from the prefab at construction.
+    /// </summary>
+    public class Builder
+    {
+        ProgressDialog pd;
+
+        public Builder()
+        {
+            GameObject obj = CreateObj();
+            pd = obj.GetComponent<ProgressDialog>();
+        }
+
+        GameObject CreateObj()
+        {
+            return (GameObject)Instantiate(Resources.Load("Prefab/ProgressDialogCanvas"));
+        }
+
+        public Builder SetMessage(string msg)
+        {
+            pd.SetMessage(msg);
+            return this;
+        }
+
+        public Builder SetProgressImg(Sprite sprite)
+        {
+            pd.SetProgressImg(sprite);
+            return this;
+        }
+
+        public Builder SetOnClickCancelListener(System.Action action)
+        {
+            pd.SetOnClickCancelListener(action);
+            return this;
+        }
+
+        public ProgressDialog Create()
+        {
+            return pd;
+        }
+
+        public ProgressDialog Show()
+        {
+            pd.Show();
+            return pd;
+        }
+    }
+}

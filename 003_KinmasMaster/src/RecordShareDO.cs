@@ -1,0 +1,5 @@
+[System.Serializable]
+public class RecordShareDO
+{
+    public string email;
+}

@@ -1,0 +1,114 @@
+using Moxi.Setting.Unit;
+using UnityEngine;
+
+/// <summary>
+/// Labels one joint on the report body figure and draws a line from the label to that joint.
+/// </summary>
+public class ReportDalnetroAnglePositionView : MonoBehaviour {
+
+    public MoxiEnum.AnglePosition anglePosition;
+    public TMPro.TMP_Text anglePositionText;
+
+    public TMPro.TMP_Text angleText;
+
+    public TMPro.TMP_Text angle;
+
+    public TMPro.TMP_Text scoresText;
+
+    public TMPro.TMP_Text scores;
+
+    private Transform point;
+
+    private LineRenderer line;
+
+    private void Start() {
+        // Needs a scene object named ReportAvatar with a child named exactly like the enum value.
+        point = GameObject.Find("ReportAvatar").transform.Find(anglePosition.ToString()).transform;
+        line = GetComponentInChildren<LineRenderer>();
+        InitText();
+    }
+
+    /// <summary>
+    /// Runs every frame so the line keeps following the joint as it moves.
+    /// </summary>
+    private void Update() {
+        line.SetPositions(new Vector3[] {
+            transform.position, point.position
+        });
+    }
+
+    private void InitText() {
+        switch (anglePosition) {
+            case MoxiEnum.AnglePosition.Neck:
+                anglePositionText.text = "頸";
+                break;
+            case MoxiEnum.AnglePosition.UpperTrunk:
+                anglePositionText.text = "上核";
+                break;
+            case MoxiEnum.AnglePosition.LeftShoulder:
+                anglePositionText.text = "左肩";
+                break;
+            case MoxiEnum.AnglePosition.LeftElbow:
+                anglePositionText.text = "左肘";
+                break;
+            case MoxiEnum.AnglePosition.RightShoulder:
+                anglePositionText.text = "右肩";
+                break;
+            case MoxiEnum.AnglePosition.RightElbow:
+                anglePositionText.text = "右肘";
+                break;
+            case MoxiEnum.AnglePosition.Lateralbending:
+                anglePositionText.text = "側核";
+                break;
+            case MoxiEnum.AnglePosition.LowerTrunk:
+                anglePositionText.text = "下核";
+                break;
+            case MoxiEnum.AnglePosition.LeftHip:
+                anglePositionText.text = "左髖";
+                break;
+            case MoxiEnum.AnglePosition.LeftKnee:
+                anglePositionText.text = "左膝";
+                break;
+            case MoxiEnum.AnglePosition.RightHip:
+                anglePositionText.text = "右髖";
+                break;
+            case MoxiEnum.AnglePosition.RightKnee:
+                anglePositionText.text = "右膝";
+                break;
+            case MoxiEnum.AnglePosition.LeftAnkle:
+                anglePositionText.text = "左踝";
+                break;
+            case MoxiEnum.AnglePosition.RightAnkle:
+                anglePositionText.text = "右踝";
+                break;
+        }
+    }
+
+    public void SetAngle(float angle) {
+        // One decimal place plus a degree sign.
+        this.angle.text = string.Format("{0:0.#}°", angle);
+    }
+
+    public void SetNoAngle() {
+        this.angle.text = "-";
+    }
+
+    public void SetScores(float scores, int level) {
+        Color c = Color.black;
+        // Levels 1 to 3 get their own colours. Any other level stays black.
+        switch (level) {
+            case 1:
+                c = new Color(0f, .78431372549019607843137254901961f,
+                    .32549019607843137254901960784314f);
+                break;
+            case 2:
+                c = new Color(.11764705882352941176470588235294f, .56470588235294117647058823529412f, 1);
+                break;
+            case 3:
+                c = new Color(1, .09019607843137254901960784313725f, .26666666666666666666666666666667f);
+                break;
+        }
+        this.scores.color = c;
+        this.scores.text = $"{scores}" ?? "";
+    }
+}

@@ -1,0 +1,18 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class StringListView : ListView<string>
+{
+    public override void OnRefreshItemView(GameObject itemView, string str)
+    {
+        itemView.transform.Find("NameText").GetComponent<Text>().text = str;
+    }
+    /// <summary>
+    /// Wraps arguments as a list, so SetValue("a", "b") shows two entries.
+    /// </summary>
+    public void SetValue(params string[] str)
+    {
+        base.SetValue(str.ToList());
+    }
+}
