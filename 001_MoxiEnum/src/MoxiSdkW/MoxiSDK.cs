@@ -714,9 +714,9 @@ namespace MoxiSdkW
                         broadcastSocket.EnableBroadcast = true;
                         broadcastSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
 
-                        // The name is sent to the limited broadcast address on port 6000 every 500
-                        // ms until broadcastFlag is cleared.
-                        IPEndPoint sender = new IPEndPoint(IPAddress.Broadcast, 6000);
+                        // The name is sent to the limited broadcast address, or KINMAS_BROADCAST_ADDRESS,
+                        // on port 6000 every 500 ms until broadcastFlag is cleared.
+                        IPEndPoint sender = new IPEndPoint(Environment.GetEnvironmentVariable("KINMAS_BROADCAST_ADDRESS") is string address ? IPAddress.Parse(address) : IPAddress.Broadcast, 6000);
 
                         while (broadcastFlag)
                         {
