@@ -66,7 +66,7 @@ namespace MoxiSdk.Avatar {
         /// previous and new rotations.
         /// </summary>
         public Dictionary<MoxiPosition, MxMotionData> RetargetMotion(Dictionary<MoxiPosition, MxMotionData> motionData, float smooth = 0.0f) {
-            motionData = MotionDataConverter.MappingToUnity(motionData);
+            motionData = MoxiMotionDataConverter.MappingToUnity(motionData);
 
             // Only after a first frame exists is there a previous frame to keep. preMotionData is
             // non-null here, because every earlier call leaves it set.

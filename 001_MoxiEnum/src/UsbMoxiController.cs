@@ -1,6 +1,6 @@
-using SyvevoSdk;
-using SyvevoSdk.Connector;
-using SyvevoSdk.Model;
+using MoxiSdk;
+using MoxiSdk.Connector;
+using MoxiSdk.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using System.Linq;
 /// Drives the USB-connected garments. The device list is static, so every controller instance
 /// shares the same set of opened ports and devices.
 /// </summary>
-internal class UsbSyvevoController : BaseSyvevoController
+internal class UsbMoxiController : BaseMoxiController
 {
     private const string NotSupportVersion = "B06";
     private const string VID = "0483";
@@ -21,15 +21,15 @@ internal class UsbSyvevoController : BaseSyvevoController
     /// </summary>
     private List<string> ignoreComPortList = new List<string>();
     private static List<UsbKinMASDevice> deviceList = new List<UsbKinMASDevice>();
-    private Queue<SyvevoEnum.DeviceSettingCommand> deviceSettingCommandQueue = new Queue<SyvevoEnum.DeviceSettingCommand>();
+    private Queue<MoxiEnum.DeviceSettingCommand> deviceSettingCommandQueue = new Queue<MoxiEnum.DeviceSettingCommand>();
 
     private int checkCount;
 
-    public override SyvevoEnum.DeviceLinkStatus DeviceLinkStatus => GetLinkStatus();
+    public override MoxiEnum.DeviceLinkStatus DeviceLinkStatus => GetLinkStatus();
 
-    public UsbSyvevoController()
+    public UsbMoxiController()
     {
-        this.mode = SyvevoEnum.DeviceConnectionMode.Usb;
+        this.mode = MoxiEnum.DeviceConnectionMode.Usb;
     }
 
     /// <summary>
@@ -42,7 +42,7 @@ internal class UsbSyvevoController : BaseSyvevoController
         {
             return true;
         }
-        foreach (UsbKinMASDevice current in UsbSyvevoController.deviceList)
+        foreach (UsbKinMASDevice current in UsbMoxiController.deviceList)
         {
             if (current.IsOpen() && current.ComPort == comPort)
             {
@@ -54,19 +54,19 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     internal UsbKinMASDevice[] GetAllConnectedDevice()
     {
-        return GetDeviceByStatus(new SyvevoEnum.DeviceStatus[] { SyvevoEnum.DeviceStatus.Connected });
+        return GetDeviceByStatus(new MoxiEnum.DeviceStatus[] { MoxiEnum.DeviceStatus.Connected });
     }
 
     /// <summary>
     /// Keeps a device when its status matches any of the given statuses. An empty status array
     /// always yields an empty result.
     /// </summary>
-    internal UsbKinMASDevice[] GetDeviceByStatus(params SyvevoEnum.DeviceStatus[] status)
+    internal UsbKinMASDevice[] GetDeviceByStatus(params MoxiEnum.DeviceStatus[] status)
     {
-        return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(UsbSyvevoController.deviceList, (UsbKinMASDevice d) =>
+        return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(UsbMoxiController.deviceList, (UsbKinMASDevice d) =>
         {
             bool flag = false;
-            foreach (SyvevoEnum.DeviceStatus b in status)
+            foreach (MoxiEnum.DeviceStatus b in status)
             {
                 flag |= (d.status == b);
             }
@@ -74,27 +74,27 @@ internal class UsbSyvevoController : BaseSyvevoController
         }));
     }
 
-    private SyvevoEnum.DeviceLinkStatus GetLinkStatus()
+    private MoxiEnum.DeviceLinkStatus GetLinkStatus()
     {
-        SyvevoEnum.DeviceLinkStatus result = SyvevoEnum.DeviceLinkStatus.NoLink;
+        MoxiEnum.DeviceLinkStatus result = MoxiEnum.DeviceLinkStatus.NoLink;
         // Exactly two active devices (connecting, connected or updating) count as a full link, one
         // upper and one lower.
-        if (GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        if (GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
-                SyvevoEnum.DeviceStatus.Connecting,
-                SyvevoEnum.DeviceStatus.Connected,
-                SyvevoEnum.DeviceStatus.Updating
+                MoxiEnum.DeviceStatus.Connecting,
+                MoxiEnum.DeviceStatus.Connected,
+                MoxiEnum.DeviceStatus.Updating
         }).Length == 2)
         {
-            result = SyvevoEnum.DeviceLinkStatus.All;
+            result = MoxiEnum.DeviceLinkStatus.All;
         }
         else
         {
-            UsbKinMASDevice[] deviceByStatus = GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+            UsbKinMASDevice[] deviceByStatus = GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
             {
-                    SyvevoEnum.DeviceStatus.Connecting,
-                    SyvevoEnum.DeviceStatus.Connected,
-                    SyvevoEnum.DeviceStatus.Updating
+                    MoxiEnum.DeviceStatus.Connecting,
+                    MoxiEnum.DeviceStatus.Connected,
+                    MoxiEnum.DeviceStatus.Updating
             });
             // With a single active device, its clothing type decides the result. Types other than
             // Upper and Lower leave NoLink.
@@ -102,11 +102,11 @@ internal class UsbSyvevoController : BaseSyvevoController
             {
                 switch (deviceByStatus[i].clothingType)
                 {
-                    case SyvevoEnum.SyvevoDeviceType.Upper:
-                        result = SyvevoEnum.DeviceLinkStatus.Upper;
+                    case MoxiEnum.MoxiDeviceType.Upper:
+                        result = MoxiEnum.DeviceLinkStatus.Upper;
                         break;
-                    case SyvevoEnum.SyvevoDeviceType.Lower:
-                        result = SyvevoEnum.DeviceLinkStatus.Lower;
+                    case MoxiEnum.MoxiDeviceType.Lower:
+                        result = MoxiEnum.DeviceLinkStatus.Lower;
                         break;
                 }
             }
@@ -120,7 +120,7 @@ internal class UsbSyvevoController : BaseSyvevoController
     public bool IsDeviceRunning()
     {
         bool flag = false;
-        foreach (UsbKinMASDevice current in UsbSyvevoController.deviceList)
+        foreach (UsbKinMASDevice current in UsbMoxiController.deviceList)
         {
             flag |= current.isRunning;
         }
@@ -133,7 +133,7 @@ internal class UsbSyvevoController : BaseSyvevoController
     /// </summary>
     public void Close()
     {
-        foreach (UsbKinMASDevice current in UsbSyvevoController.deviceList)
+        foreach (UsbKinMASDevice current in UsbMoxiController.deviceList)
         {
             try
             {
@@ -143,16 +143,16 @@ internal class UsbSyvevoController : BaseSyvevoController
             {
             }
         }
-        UsbSyvevoController.deviceList.Clear();
+        UsbMoxiController.deviceList.Clear();
     }
 
     /// <summary>
     /// Only connected or connecting devices with an open port receive the command. The Stop methods
     /// below all go through here.
     /// </summary>
-    public void SendCommand(SyvevoEnum.Command command)
+    public void SendCommand(MoxiEnum.Command command)
     {
-        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbSyvevoController.deviceList, (UsbKinMASDevice d) => (d.status == SyvevoEnum.DeviceStatus.Connected || d.status == SyvevoEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
+        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbMoxiController.deviceList, (UsbKinMASDevice d) => (d.status == MoxiEnum.DeviceStatus.Connected || d.status == MoxiEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
         {
             if (device.IsOpen())
             {
@@ -173,7 +173,7 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     public override void StopMotionCapture()
     {
-        this.SendCommand(SyvevoEnum.Command.StopMotionCapture);
+        this.SendCommand(MoxiEnum.Command.StopMotionCapture);
     }
 
     public override void StartRawData()
@@ -186,7 +186,7 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     public override void StopRawData()
     {
-        this.SendCommand(SyvevoEnum.Command.StopRawData);
+        this.SendCommand(MoxiEnum.Command.StopRawData);
     }
 
     public override void StartSensorData()
@@ -199,7 +199,7 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     public override void StopSensorData()
     {
-        this.SendCommand(SyvevoEnum.Command.StopCalibrationRawData);
+        this.SendCommand(MoxiEnum.Command.StopCalibrationRawData);
     }
 
     public override void StartCalibration()
@@ -220,7 +220,7 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     public override void StopEnginnerData()
     {
-        this.SendCommand(SyvevoEnum.Command.StopMotionCapture);
+        this.SendCommand(MoxiEnum.Command.StopMotionCapture);
     }
 
     public override void StartRawMotion()
@@ -245,17 +245,17 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     public void FactoryReset()
     {
-        this.SendCommand(SyvevoEnum.Command.RecoverSensorDefaultValue);
+        this.SendCommand(MoxiEnum.Command.RecoverSensorDefaultValue);
     }
 
     public void Reinitialize()
     {
-        this.SendCommand(SyvevoEnum.Command.Reinitialize);
+        this.SendCommand(MoxiEnum.Command.Reinitialize);
     }
 
-    public int GetDeviceCountByStatus(SyvevoEnum.DeviceStatus status)
+    public int GetDeviceCountByStatus(MoxiEnum.DeviceStatus status)
     {
-        return GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        return GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         { status }).Length;
     }
 
@@ -263,7 +263,7 @@ internal class UsbSyvevoController : BaseSyvevoController
     /// With data, each device gets the byte keyed by its own clothing type, so data needs an entry
     /// for every connected type. Without data, 0 is sent.
     /// </summary>
-    public override void ChangeDeviceSetting(SyvevoEnum.DeviceSettingCommand command, System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoDeviceType, byte> data = null)
+    public override void ChangeDeviceSetting(MoxiEnum.DeviceSettingCommand command, System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, byte> data = null)
     {
         System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice device)
     {
@@ -271,7 +271,7 @@ internal class UsbSyvevoController : BaseSyvevoController
         {
             // Each device reports back through OnChangeDeviceSettingFinish, which waits until all
             // connected devices have answered.
-            device.onChangeDeviceSettingFinish = new SyvevoCallback.OnChangeDeviceSettingFinish(this.OnChangeDeviceSettingFinish);
+            device.onChangeDeviceSettingFinish = new MoxiCallback.OnChangeDeviceSettingFinish(this.OnChangeDeviceSettingFinish);
             if (data == null)
                 device.SendCommand(command, 0);
             else
@@ -296,14 +296,14 @@ internal class UsbSyvevoController : BaseSyvevoController
         this.checkCount = 0;
         if (this.deviceSettingCommandQueue.Count > 0)
         {
-            SyvevoEnum.DeviceSettingCommand command = this.deviceSettingCommandQueue.Dequeue();
+            MoxiEnum.DeviceSettingCommand command = this.deviceSettingCommandQueue.Dequeue();
             this.ChangeDeviceSetting(command, null);
         }
         else
         {
             // Only the setting from the last device to finish reaches the log and the caller's
             // callback.
-            SyvevoManager.SendLog(string.Format("Device Setting : \nReverse Flag : {0}", setting.reverseFlag), true);
+            MoxiManager.SendLog(string.Format("Device Setting : \nReverse Flag : {0}", setting.reverseFlag), true);
             if (this.onChangeDeviceSettingFinish != null)
             {
                 this.onChangeDeviceSettingFinish(setting);
@@ -317,7 +317,7 @@ internal class UsbSyvevoController : BaseSyvevoController
         // found port has answered.
         this.checkCount = 0;
         this.ignoreComPortList.Clear();
-        System.Collections.Generic.List<string> kinmasComPort = UsbHelper.GetKinmasComPort();
+        System.Collections.Generic.List<string> kinmasComPort = UsbHelper.GetIxrobexComPort();
         if (kinmasComPort.Count > 0)
         {
             foreach (string current in kinmasComPort)
@@ -331,8 +331,8 @@ internal class UsbSyvevoController : BaseSyvevoController
                     {
                         usbKinMASDevice.onUsbAttach = new UsbKinMASDevice.OnUsbAttach(this.OnUsbAttach);
                         usbKinMASDevice.onDeviceBroken = new UsbKinMASDevice.OnDeviceBroken(this.OnDeviceBroken);
-                        usbKinMASDevice.onDeviceError = new SyvevoCallback.OnDeviceError(this.OnDeviceError);
-                        UsbSyvevoController.deviceList.Add(usbKinMASDevice);
+                        usbKinMASDevice.onDeviceError = new MoxiCallback.OnDeviceError(this.OnDeviceError);
+                        UsbMoxiController.deviceList.Add(usbKinMASDevice);
                     }
                     else
                     {
@@ -344,12 +344,12 @@ internal class UsbSyvevoController : BaseSyvevoController
             // count as neither ignored nor new.
             if (this.ignoreComPortList.Count == kinmasComPort.Count && this.onConnected != null)
             {
-                this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_NoDevice, null);
+                this.onConnected(MoxiEnum.MoxiConnectionCode.Error_NoDevice, null);
             }
         }
         else if (this.onConnected != null)
         {
-            this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_NoDevice, null);
+            this.onConnected(MoxiEnum.MoxiConnectionCode.Error_NoDevice, null);
         }
     }
 
@@ -362,40 +362,40 @@ internal class UsbSyvevoController : BaseSyvevoController
     /// Called once per opened port. Sensor-check and crash codes are reported right away. The final
     /// result is decided only after all ports have answered.
     /// </summary>
-    private void OnUsbAttach(UsbKinMASDevice device, bool isUnknownDevice, SyvevoEnum.SyvevoConnectionCode code = SyvevoEnum.SyvevoConnectionCode.Success, SyvevoEnum.SyvevoPosition[] positions = null)
+    private void OnUsbAttach(UsbKinMASDevice device, bool isUnknownDevice, MoxiEnum.MoxiConnectionCode code = MoxiEnum.MoxiConnectionCode.Success, MoxiEnum.MoxiPosition[] positions = null)
     {
         if (isUnknownDevice)
         {
-            SyvevoManager.SendLog("UnknownDevice : " + device.ComPort, false);
+            MoxiManager.SendLog("UnknownDevice : " + device.ComPort, false);
             this.ignoreComPortList.Add(device.ComPort);
-            UsbSyvevoController.deviceList.Remove(device);
+            UsbMoxiController.deviceList.Remove(device);
             device.Close();
         }
-        SyvevoManager.SendLog("OnDeviceAttach : " + device.clothingType.ToString(), false);
-        if (code == SyvevoEnum.SyvevoConnectionCode.Error_DeviceSensorCheckFail)
+        MoxiManager.SendLog("OnDeviceAttach : " + device.clothingType.ToString(), false);
+        if (code == MoxiEnum.MoxiConnectionCode.Error_DeviceSensorCheckFail)
         {
             if (this.onConnected != null)
             {
-                this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceSensorCheckFail, positions);
+                this.onConnected(MoxiEnum.MoxiConnectionCode.Error_DeviceSensorCheckFail, positions);
             }
         }
-        if (code == SyvevoEnum.SyvevoConnectionCode.Error_DeviceCrash)
+        if (code == MoxiEnum.MoxiConnectionCode.Error_DeviceCrash)
         {
             if (this.onConnected != null)
             {
-                this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceCrash, positions);
+                this.onConnected(MoxiEnum.MoxiConnectionCode.Error_DeviceCrash, positions);
             }
         }
         // The pre-increment counts this attach. For example, with two ports found and one ignored,
         // the first attach makes 1 + 1 = 2, which reaches the total. The port list is queried
         // again here rather than reused from Connect.
-        if (this.ignoreComPortList.Count + ++this.checkCount >= UsbHelper.GetKinmasComPort().Count)
+        if (this.ignoreComPortList.Count + ++this.checkCount >= UsbHelper.GetIxrobexComPort().Count)
         {
-            if (UsbSyvevoController.deviceList.Count == 0)
+            if (UsbMoxiController.deviceList.Count == 0)
             {
                 if (this.onConnected != null)
                 {
-                    this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_NoDevice, null);
+                    this.onConnected(MoxiEnum.MoxiConnectionCode.Error_NoDevice, null);
                 }
                 return;
             }
@@ -404,13 +404,13 @@ internal class UsbSyvevoController : BaseSyvevoController
             if (this.CheckDeviceVersionNotSupport())
             {
                 device.Close();
-                UsbSyvevoController.deviceList.Remove(device);
+                UsbMoxiController.deviceList.Remove(device);
                 if (this.onConnected != null)
                 {
-                    this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceVersionNotSupport, null);
+                    this.onConnected(MoxiEnum.MoxiConnectionCode.Error_DeviceVersionNotSupport, null);
                 }
             }
-            else if (code == SyvevoEnum.SyvevoConnectionCode.Success)
+            else if (code == MoxiEnum.MoxiConnectionCode.Success)
             {
                 if (this.onConnected != null)
                 {
@@ -422,14 +422,14 @@ internal class UsbSyvevoController : BaseSyvevoController
 
     internal void OnDeviceBroken(UsbKinMASDevice device)
     {
-        SyvevoManager.SendLog("OnDeviceBroken " + device.ComPort, true);
+        MoxiManager.SendLog("OnDeviceBroken " + device.ComPort, true);
         if (this.onConnected != null)
         {
-            this.onConnected(SyvevoEnum.SyvevoConnectionCode.Error_DeviceBroken, null);
+            this.onConnected(MoxiEnum.MoxiConnectionCode.Error_DeviceBroken, null);
         }
     }
 
-    public void OnDeviceError(SyvevoEnum.SyvevoDeviceType type, SyvevoEnum.SyvevoErrorCode errorType, byte data)
+    public void OnDeviceError(MoxiEnum.MoxiDeviceType type, MoxiEnum.MoxiErrorCode errorType, byte data)
     {
         if (this.onDeviceError != null)
         {
@@ -444,10 +444,10 @@ internal class UsbSyvevoController : BaseSyvevoController
     {
         string text = "";
         bool result = false;
-        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
-                SyvevoEnum.DeviceStatus.Connecting,
-                SyvevoEnum.DeviceStatus.Connected
+                MoxiEnum.DeviceStatus.Connecting,
+                MoxiEnum.DeviceStatus.Connected
         });
         for (int i = 0; i < deviceByStatus.Length; i++)
         {
@@ -470,25 +470,25 @@ internal class UsbSyvevoController : BaseSyvevoController
     internal void CheckSensor(UsbKinMASDevice.OnCheckSensorFinish onCheckSensorFinish)
     {
         this.checkCount = 0;
-        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbSyvevoController.deviceList, (UsbKinMASDevice d) => (d.status == SyvevoEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
+        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbMoxiController.deviceList, (UsbKinMASDevice d) => (d.status == MoxiEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
     {
         device.onCheckSensorFinish = onCheckSensorFinish;
     });
-        this.SendCommand(SyvevoEnum.Command.CheckSensor);
+        this.SendCommand(MoxiEnum.Command.CheckSensor);
     }
 
     /// <summary>
     /// Tries one update per active or broken device, looked up again by clothing type. Returns true
     /// if any update started.
     /// </summary>
-    public bool StartUpdateDevice(string updateFIlePath, System.Action<SyvevoEnum.SyvevoDeviceType> onDeviceUpdateComplete, System.Action<SyvevoEnum.SyvevoDeviceType, string> onDeviceUpdateError, System.Action<SyvevoEnum.SyvevoDeviceType, float> onDeviceUpdate)
+    public bool StartUpdateDevice(string updateFIlePath, System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
         bool result = false;
-        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
-                SyvevoEnum.DeviceStatus.Connecting,
-                SyvevoEnum.DeviceStatus.Connected,
-                SyvevoEnum.DeviceStatus.Broken
+                MoxiEnum.DeviceStatus.Connecting,
+                MoxiEnum.DeviceStatus.Connected,
+                MoxiEnum.DeviceStatus.Broken
         });
         for (int i = 0; i < deviceByStatus.Length; i++)
         {
@@ -501,13 +501,13 @@ internal class UsbSyvevoController : BaseSyvevoController
     /// <summary>
     /// Two devices of the same clothing type would resolve to the first one found.
     /// </summary>
-    public bool StartUpdateDevice(string updateFIlePath, SyvevoEnum.SyvevoDeviceType type, System.Action<SyvevoEnum.SyvevoDeviceType> onDeviceUpdateComplete, System.Action<SyvevoEnum.SyvevoDeviceType, string> onDeviceUpdateError, System.Action<SyvevoEnum.SyvevoDeviceType, float> onDeviceUpdate)
+    public bool StartUpdateDevice(string updateFIlePath, MoxiEnum.MoxiDeviceType type, System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
-        UsbKinMASDevice usbKinMASDevice = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        UsbKinMASDevice usbKinMASDevice = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
-                SyvevoEnum.DeviceStatus.Connecting,
-                SyvevoEnum.DeviceStatus.Connected,
-                SyvevoEnum.DeviceStatus.Broken
+                MoxiEnum.DeviceStatus.Connecting,
+                MoxiEnum.DeviceStatus.Connected,
+                MoxiEnum.DeviceStatus.Broken
         }), (UsbKinMASDevice d) => (d.clothingType == type)));
         if (usbKinMASDevice != null)
         {
@@ -521,12 +521,12 @@ internal class UsbSyvevoController : BaseSyvevoController
     /// Repair targets only devices in Broken status, using the same update routine. Returns false
     /// when none are broken.
     /// </summary>
-    public bool StartRepairDevice(string updateFIlePath, System.Action<SyvevoEnum.SyvevoDeviceType> onDeviceUpdateComplete, System.Action<SyvevoEnum.SyvevoDeviceType, string> onDeviceUpdateError, System.Action<SyvevoEnum.SyvevoDeviceType, float> onDeviceUpdate)
+    public bool StartRepairDevice(string updateFIlePath, System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
         bool result = false;
-        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new SyvevoEnum.DeviceStatus[]
+        UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
-                SyvevoEnum.DeviceStatus.Broken
+                MoxiEnum.DeviceStatus.Broken
         });
         for (int i = 0; i < deviceByStatus.Length; i++)
         {

@@ -1,6 +1,6 @@
-using SyvevoSdk.Model;
+using MoxiSdk.Model;
 
-internal class MotionDataConverter
+internal class MoxiMotionDataConverter
 {
     /// <summary>
     /// Returns a new value and leaves the input unchanged. For example, (w=1, x=2, y=3, z=4)
@@ -11,12 +11,12 @@ internal class MotionDataConverter
         return new MxMotionData(value.w, -value.y, value.z, -value.x);
     }
 
-    public static System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData> MappingToUnity(System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData> motionData)
+    public static System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData> MappingToUnity(System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData> motionData)
     {
-        System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData> dictionary = new System.Collections.Generic.Dictionary<SyvevoEnum.SyvevoPosition, MxMotionData>();
+        System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData> dictionary = new System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData>();
         // Copies the keys to an array so they can be indexed. Each output entry gets the same
         // mapping as the single-value overload.
-        SyvevoEnum.SyvevoPosition[] array = System.Linq.Enumerable.ToArray<SyvevoEnum.SyvevoPosition>(motionData.Keys);
+        MoxiEnum.MoxiPosition[] array = System.Linq.Enumerable.ToArray<MoxiEnum.MoxiPosition>(motionData.Keys);
         for (int i = 0; i < motionData.Count; i++)
         {
             MxMotionData mxMotionData = motionData[array[i]];
