@@ -108,7 +108,7 @@ namespace UnityEngine
         }
 
         /// <summary>World rotation of this transform (its parents' rotations times its own).</summary>
-        private Quaternion WorldRotation
+        internal Quaternion WorldRotation
         {
             get { return parentValue == null ? localRotation : parentValue.WorldRotation * localRotation; }
         }
