@@ -139,6 +139,11 @@ namespace UnityEngine
             localRotation = localRotation * Quaternion.Euler(eulers);
         }
 
+        public void Rotate(float xAngle, float yAngle, float zAngle)
+        {
+            Rotate(new Vector3(xAngle, yAngle, zAngle));
+        }
+
         public void Translate(Vector3 translation)
         {
             position = position + WorldRotation * translation;

@@ -268,3 +268,11 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>Named only by an alias (BaseDao.cs: using Random = UnityEngine.Random); no member is called.</summary>
+    public static class Random
+    {
+    }
+}
