@@ -119,7 +119,7 @@ namespace Retrofit
                         case QueryAttribute q:
                             query.Add(q.name + "=" + Uri.EscapeDataString(Convert.ToString(args[i])));
                             break;
-                        case HeaderAttribute h:
+                        case Retrofit.Parameters.HeaderAttribute h:
                             request.Headers.TryAddWithoutValidation(h.name, Convert.ToString(args[i]));
                             break;
                         case BodyAttribute _:
@@ -160,7 +160,7 @@ namespace Retrofit
                 this.args = args;
             }
 
-            public IDisposable Subscribe(UniRx.IObserver<T> observer)
+            public IDisposable Subscribe(IObserver<T> observer)
             {
                 Subscription subscription = new Subscription();
                 HttpRequestMessage request;
@@ -183,7 +183,7 @@ namespace Retrofit
                 return subscription;
             }
 
-            private void Deliver(Task<(long code, string body)> task, UniRx.IObserver<T> observer)
+            private void Deliver(Task<(long code, string body)> task, IObserver<T> observer)
             {
                 if (task.IsFaulted)
                 {
