@@ -39,9 +39,17 @@ namespace UnityEngine
         public static string dataPath =>
             Environment.GetEnvironmentVariable("KINMAS_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "KinmasMaster_Data");
 
-        public static string persistentDataPath =>
-            Environment.GetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH")
-            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", companyName, productName);
+        /// <summary>The folder is made when asked for, as Unity makes it.</summary>
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH")
+                    ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", companyName, productName);
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
 
         /// <summary>From the current culture (which .NET takes from LANG/LC_ALL).</summary>
         public static SystemLanguage systemLanguage
