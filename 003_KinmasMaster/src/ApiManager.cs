@@ -62,8 +62,8 @@ public class ApiManager
     /// </summary>
     public static void CheckTokenExpireTime(Action onCheckComplete)
     {
-        var nowSec = IxrobexUtil.GetNowTotalSeconds();
-        if (nowSec < IxrobexPrefs.GetToken().expires_in - 60)
+        var nowSec = KinmasUtil.GetNowTotalSeconds();
+        if (nowSec < KinmasPrefs.GetToken().expires_in - 60)
         {
             onCheckComplete.Invoke();
         }
@@ -81,10 +81,10 @@ public class ApiManager
     {
         Debug.Log("Token is expired!, do refresh token");
         RefreshDO body = new RefreshDO();
-        body.member_id = IxrobexPrefs.GetMemberID();
-        body.refresh_token = IxrobexPrefs.GetToken().refresh_token;
+        body.member_id = KinmasPrefs.GetMemberID();
+        body.refresh_token = KinmasPrefs.GetToken().refresh_token;
         Instance.GetApiService<IAuthApiService>().Refresh(body).Subscribe(token => {
-            IxrobexPrefs.SetToken(token);
+            KinmasPrefs.SetToken(token);
             onSuccess.Invoke();
         }, error => {
             // Only HTTP errors carry a status code, and both branches end in the same logout

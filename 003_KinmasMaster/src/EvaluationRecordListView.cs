@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using System;
 
 public class EvaluationRecordListView : ListView<member_evaluation_record>

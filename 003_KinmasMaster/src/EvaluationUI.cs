@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using KinmasMaster.Dao;
 using KinmasMaster.Models;
 using TMPro;
 using UniRx;

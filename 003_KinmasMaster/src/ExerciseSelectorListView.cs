@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 public class ExerciseSelectorListView : ListView<site_exercise_info>
 {

@@ -1,4 +1,4 @@
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,4 @@
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using Retrofit.HttpService.Builders;
 using Retrofit.Interfaces;
 using Retrofit.Methods;

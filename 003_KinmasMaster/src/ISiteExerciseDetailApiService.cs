@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using Retrofit;
 using Retrofit.HttpService.Builders;
 using Retrofit.Interfaces;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using KinmasMaster.Models;
-using KinmasMaster.Daos;
 using MoxiEnum = KinmasMaster.MoxiEnum;
 using Newtonsoft.Json;
 

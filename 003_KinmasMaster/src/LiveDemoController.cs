@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using KinmasMaster;
-using KinmasMaster.Daos;
 using KinmasMaster.Models;
 using UniRx;
 using UnityEngine;

@@ -6,7 +6,6 @@ using UniRx.Triggers;
 using UnityEngine.SceneManagement;
 using SFB;
 using KinmasMaster.Models;
-using Server;
 using Newtonsoft.Json;
 using System.Diagnostics;
 

@@ -7,7 +7,6 @@ using SFB;
 using R;
 using KinmasMaster.Models;
 using System;
-using Server;
 using TMPro;
 
 public class LoginUI : MonoBehaviour

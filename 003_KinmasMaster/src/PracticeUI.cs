@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using KinmasMaster.Models;
-using Moxi.Util;
 using TMPro;
 using UniRx;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using System;
 
 public class RadarReportContentItemView : MonoBehaviour

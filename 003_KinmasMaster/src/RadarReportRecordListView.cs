@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using System;
 
 public class RadarReportRecordListView : ListView<report_record>
@@ -32,7 +32,7 @@ public class RadarReportRecordListView : ListView<report_record>
         Text text = itemView.transform.Find("NameText").GetComponent<Text>();
         if (string.IsNullOrEmpty(record.report_name))
         {
-            text.text = IxrobexUtil.GetCurrentTimeZoneDatetime(record.report_datetime);
+            text.text = KinmasUtil.GetCurrentTimeZoneDatetime(record.report_datetime);
         }
         else
         {

@@ -1,5 +1,4 @@
 using KinmasMaster.Models;
-using Moxi.Setting.Unit;
 using System;
 using System.Collections.Generic;
 using System.Linq;

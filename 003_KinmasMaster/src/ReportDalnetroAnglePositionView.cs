@@ -1,4 +1,3 @@
-using Moxi.Setting.Unit;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using MoxiEnum;
-using IxrobexMaster.Models;
-using IxrobexMaster.DB;
+using KinmasMaster.Models;
 using System.Linq;
 
 /// <summary>

@@ -2,8 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using IxrobexMaster.Models;
-using IxrobexMaster.DB;
+using KinmasMaster.Models;
 using System.IO;
 using TMPro;
 using SFB;
@@ -66,7 +65,7 @@ public class ReportDalnetroUI : MonoBehaviour
         // Title and date come from the first record, and the same header is shown on every page.
         this.reportTitleText.text = DBHelper.Instance.siteInfoDao.Get(new string[] { recordList[0].site_id }).site_name;
         this.subjectText.text = user.name;
-        this.testDateText.text = IxrobexUtil.GetCurrentTimeZoneDatetime(recordList[0].eval_datetime);
+        this.testDateText.text = KinmasUtil.GetCurrentTimeZoneDatetime(recordList[0].eval_datetime);
         this.testerText.text = mainController.Tester.name;
 
         RefreshReport();

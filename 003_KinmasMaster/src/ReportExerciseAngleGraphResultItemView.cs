@@ -1,5 +1,4 @@
 using KinmasMaster.Models;
-using Moxi.Setting.Unit;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

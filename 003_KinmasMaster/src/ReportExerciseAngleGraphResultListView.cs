@@ -1,5 +1,4 @@
 using KinmasMaster.Models;
-using Moxi.Setting.Unit;
 using UnityEngine;
 using UnityEngine.UI;
 

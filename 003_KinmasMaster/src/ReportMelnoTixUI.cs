@@ -1,5 +1,3 @@
-using Brirovex.IxrobexSoftware.R;
-using IxrobexMaster;
 using SFB;
 using System;
 using System.Collections.Generic;
@@ -65,7 +63,7 @@ public class ReportMelnoTixUI : MonoBehaviour
         nextPageButton.gameObject.SetActive(!mainController.IsLastPage);
     }
 
-    public void PreviewReport(IxrobexMaster.Models.team_member_info user, List<IxrobexMaster.Models.member_evaluation_record> recordList)
+    public void PreviewReport(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList)
     {
         if (mainController == null)
         {
@@ -77,7 +75,7 @@ public class ReportMelnoTixUI : MonoBehaviour
         // page.
         reportTitleText.text = DBHelper.Instance.siteInfoDao.Get(new string[] { recordList[0].site_id }).site_name;
         subjectText.text = user.name;
-        testDateText.text = IxrobexUtil.GetCurrentTimeZoneDatetime(recordList[0].eval_datetime);
+        testDateText.text = KinmasUtil.GetCurrentTimeZoneDatetime(recordList[0].eval_datetime);
         testerText.text = mainController.Tester.name;
 
         RefreshReport();

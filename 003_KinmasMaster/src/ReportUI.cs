@@ -1,6 +1,4 @@
-using Brirovex.IxrobexSoftware.R;
-using IxrobexMaster;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using MoxiEnum;
 using SFB;
 using System.Collections;
@@ -48,14 +46,14 @@ public class ReportUI : MonoBehaviour
         nextPageButton.gameObject.SetActive(!mainController.IsLastPage);
     }
 
-    public void PreviewReport(IxrobexMaster.Models.team_member_info user, List<IxrobexMaster.Models.member_evaluation_record> recordList, IxrobexReportForm reportForm)
+    public void PreviewReport(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList, KinmasReportForm reportForm)
     {
         if (mainController == null)
         {
             mainController = GetComponent<ReportController>();
         }
         mainController.Init(user, recordList);
-        uploadAiButton.gameObject.SetActive(reportForm == IxrobexReportForm.MM);
+        uploadAiButton.gameObject.SetActive(reportForm == KinmasReportForm.MM);
         userNameText.text = user.name;
         dateText.text = recordList[0].eval_datetime;
         mainController.GetLogo(t => logo.texture = t);

@@ -1,4 +1,3 @@
-using MoxiRecord;
 
 public class ResourceString
 {

@@ -2,7 +2,7 @@ using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
 
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using System.Data;
 
 /// <summary>

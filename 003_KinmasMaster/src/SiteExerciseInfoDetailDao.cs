@@ -1,7 +1,7 @@
 using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Media file rows for an exercise, keyed by site, exercise, data_type and clothing_type. Deleting

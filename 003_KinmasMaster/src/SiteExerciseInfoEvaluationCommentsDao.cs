@@ -1,7 +1,7 @@
 using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Score-band comment rows for an exercise, keyed by site, exercise and max_score.

@@ -1,7 +1,7 @@
 using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Scoring standards, keyed by site, exercise, angle configuration, level and order.

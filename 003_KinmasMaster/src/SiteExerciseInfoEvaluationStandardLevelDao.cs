@@ -1,7 +1,7 @@
 using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Level names per site, keyed by site_id and evaluation_level.

@@ -1,5 +1,5 @@
 using Mono.Data.Sqlite;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using UnityEngine;
 
 /// <summary>

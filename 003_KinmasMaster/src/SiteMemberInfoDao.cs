@@ -1,6 +1,6 @@
 using Mono.Data.Sqlite;
 using System;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Members of a site, keyed by site_id plus member_id.

@@ -4,12 +4,10 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using KinmasMaster.Models;
-using MoxiSoftware.Util;
 using UnityEngine.UI;
 using TMPro;
 using UniRx;
 using System.Net;
-using KinmasShared;
 using MoxiEnum;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Links between a team and classes, keyed by site, team and class.

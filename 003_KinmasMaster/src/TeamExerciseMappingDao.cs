@@ -1,6 +1,6 @@
 using Mono.Data.Sqlite;
 using System;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Links between a team and exercises, keyed by site, team and exercise.
