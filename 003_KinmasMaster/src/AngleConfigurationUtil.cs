@@ -74,11 +74,11 @@ public class AngleConfigurationUtil
         {
             case MoxiEnum.MemberIdentity.DALNETRO:
             case MoxiEnum.MemberIdentity.SiteManager:
-                ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetBySiteId((int)account.site_id));
+                ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetBySiteId(account.site_id));
                 break;
             case MoxiEnum.MemberIdentity.User:
             case MoxiEnum.MemberIdentity.TeamManager:
-                ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetByTeamId((int)account.team_id));
+                ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetByTeamId(account.team_id));
                 break;
             default:
                 break;

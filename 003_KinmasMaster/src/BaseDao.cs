@@ -18,6 +18,10 @@ public abstract class BaseDao<T>
 
     protected string[] PRIMARY_KEY_COL;
 
+    protected const short ACTION_FLAG_INSERT = (short)Database.ActionFlag.ADD;
+    protected const short ACTION_FLAG_MODIFY = (short)Database.ActionFlag.MODIFY;
+    protected const short ACTION_FLAG_DELETE = (short)Database.ActionFlag.DELETE;
+
     #region Item
 
     protected abstract T ParseObject(SqliteDataReader reader);

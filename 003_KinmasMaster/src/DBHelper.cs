@@ -1,4 +1,5 @@
 using UnityEngine;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Process-wide access point for the local SQLite database. It owns the single connection and one
@@ -1145,6 +1146,43 @@ public class DBHelper
         // This stamps the fresh schema with DATABASE_VERSION, so the next start sees the table,
         // reads this row, and skips UpgradeDB. The value is passed as a string, for example "9".
         db.insertInto("database_version", new string[]{DATABASE_VERSION.ToString()});
+    }
+
+    /// <summary>
+    /// Adds the comparison picker's fixed demo records where they are missing: per demo exercise one
+    /// record of the first demo member and one of the second. Their files are fetched like those of
+    /// any other record.
+    /// </summary>
+    public void datasetInsert()
+    {
+        var team_id = KinmasPrefs.GetAccountInfo().team_id;
+        string[,] records =
+        {
+            { "45bd3eaf-bfe5-44c8-bc7b-c829f20185c2", "51098d68-5df6-4f8e-b34e-596e152b7f85", "팔굽혀펴기" },
+            { "1fc1b614-a98a-4686-8087-9632c1e57440", "55096890-293f-4c8c-a31e-2a52a9fb5efd", "팔굽혀펴기" },
+            { "45bd3eaf-bfe5-44c8-bc7b-c829f20185c2", "077c976e-c2e6-487c-9c4a-767a7025bf7c", "스쿼트" },
+            { "1fc1b614-a98a-4686-8087-9632c1e57440", "2cfee7a2-51b1-4f14-9df6-f62b3089dfec", "스쿼트" },
+            { "45bd3eaf-bfe5-44c8-bc7b-c829f20185c2", "2fde1e3a-4ce9-4bc6-9c1f-515daf7e568e", "덤벨들기" },
+            { "1fc1b614-a98a-4686-8087-9632c1e57440", "781d42f6-8c1d-4da7-aaad-c81dbe64b9a3", "덤벨들기" },
+        };
+        for (var i = 0; i < records.GetLength(0); i++)
+        {
+            if (memberRecordFileDao.GetByName(records[i, 1]) == null)
+            {
+                memberRecordFileDao.Insert(new member_record_file
+                {
+                    team_id = team_id,
+                    member_id = records[i, 0],
+                    record_file_id = records[i, 1],
+                    record_name = records[i, 2],
+                    initial_pose_id = (short)MoxiEnum.InitialPose.N_Pose,
+                    start_datetime = "",
+                    end_datetime = "",
+                    active_flag = 1,
+                    action_flag = (short)Database.ActionFlag.NONE,
+                });
+            }
+        }
     }
 
     private static object locker = new object();

@@ -148,10 +148,10 @@ public class FileUtil
         string dataTypeDirectory;
         switch (rfd.data_type)
         {
-            case (short)DataType.MotionSensor:
+            case (short)RecordFileDataType.MotionData:
                 dataTypeDirectory = DirectoryMotionData;
                 break;
-            case (short)DataType.HD1rgb:
+            case (short)RecordFileDataType.Video:
                 dataTypeDirectory = DirectoryVideo;
                 break;
             default:
@@ -188,10 +188,10 @@ public class FileUtil
         string dataTypeDirectory;
         switch (seid.data_type)
         {
-            case (short)DataType.MotionSensor:
+            case (short)RecordFileDataType.MotionData:
                 dataTypeDirectory = DirectoryMotionData;
                 break;
-            case (short)DataType.HD1rgb:
+            case (short)RecordFileDataType.Video:
                 dataTypeDirectory = DirectoryVideo;
                 break;
             default:

@@ -5,7 +5,6 @@ using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 /// <summary>
 /// Every call passes the access token unchanged as the Authorization header value, so any scheme

@@ -5,7 +5,6 @@ using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 /// <summary>
 /// Types and levels take only the token. Records can also be filtered by time.

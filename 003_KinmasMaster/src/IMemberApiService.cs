@@ -5,7 +5,6 @@ using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 public interface IMemberApiService {
 

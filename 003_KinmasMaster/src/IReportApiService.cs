@@ -5,7 +5,6 @@ using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 /// <summary>
 /// There is a full list, a range query on sTime and eTime, and an Add that returns one report.

@@ -6,7 +6,6 @@ using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 public interface ISiteExerciseDetailApiService {
     [Get("site/{sid}/exercise/detail")]

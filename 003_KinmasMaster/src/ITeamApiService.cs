@@ -5,7 +5,6 @@ using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 /// <summary>
 /// Every route here puts tid in the path. The result types match those of the per-member services.

@@ -15,7 +15,6 @@ public class IxrobexApiConverter : Converter
 
         string decBody = CyptoUtil.AESDecrypt(body);
         Debug.Log("DecBody length : " + (decBody == null ? 0 : decBody.Length));
-        decBody = decBody.Replace("'", "''");
 
         return JsonConvert.DeserializeObject<T>(decBody);
     }

@@ -23,14 +23,7 @@ public class JsonUtil
         {
             if(value.Type == JTokenType.String)
             {
-                if (value.ToString().Contains("\""))
-                {
-                    dbValue.Add(value.ToString().Replace("\"", "'"));
-                }
-                else
-                {
-                    dbValue.Add(string.Format("'{0}'", value.ToString().Replace("'", "''")));
-                }
+                dbValue.Add(string.Format("'{0}'", value.ToString().Replace("'", "''")));
             }
             else if(value.Type == JTokenType.Null)
             {
@@ -55,14 +48,7 @@ public class JsonUtil
                 JToken value = prop.Value;
                 if (value.Type == JTokenType.String)
                 {
-                    if (value.ToString().Contains("\""))
-                    {
-                        dbValue.Add(value.ToString().Replace("\"", "'"));
-                    }
-                    else
-                    {
-                        dbValue.Add(string.Format("'{0}'", value.ToString().Replace("'", "''")));
-                    }
+                    dbValue.Add(string.Format("'{0}'", value.ToString().Replace("'", "''")));
                 }
                 else if (value.Type == JTokenType.Null)
                 {

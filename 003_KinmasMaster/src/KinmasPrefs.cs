@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using KinmasMaster.Models;
-using MoxiEnum = KinmasMaster.MoxiEnum;
 using Newtonsoft.Json;
 
 /// <summary>

@@ -735,9 +735,9 @@ public class SyncController : MonoBehaviour
                             Sync();
                         }, error =>
                         {
-                            // The error is cast to HttpResponseException to log its status code.
-                            HttpResponseException e = (HttpResponseException)error;
-                            Debug.Log("SyncNew Error Progress: " + progress + " , Error Code : " + e.ResponseCode + " , Message : " + e);
+                            // The status code is logged when the error is an HttpResponseException.
+                            HttpResponseException e = error as HttpResponseException;
+                            Debug.Log("SyncNew Error Progress: " + progress + " , Error Code : " + e?.ResponseCode + " , Message : " + error);
                             Next();
                         });
                 }
@@ -1227,6 +1227,9 @@ public class SyncController : MonoBehaviour
                                 });
                         }
                         break;
+                    default:
+                        Next();
+                        break;
                 }
                 break;
             // This follows the same Normal and TeamManager split and full-or-incremental choice as
@@ -1311,6 +1314,9 @@ public class SyncController : MonoBehaviour
                                 });
                         }
                         break;
+                    default:
+                        Next();
+                        break;
                 }
                 break;
             // This follows the same split as RecordFile. The results go into
@@ -1394,6 +1400,9 @@ public class SyncController : MonoBehaviour
                                     Next();
                                 });
                         }
+                        break;
+                    default:
+                        Next();
                         break;
                 }
                 break;
@@ -1561,6 +1570,9 @@ public class SyncController : MonoBehaviour
                                 });
                         }
                         break;
+                    default:
+                        Next();
+                        break;
                 }
                 break;
             // Site managers skip this step through their download skip list. The role branches and
@@ -1644,6 +1656,9 @@ public class SyncController : MonoBehaviour
                                     Next();
                                 });
                         }
+                        break;
+                    default:
+                        Next();
                         break;
                 }
                 break;

@@ -24,7 +24,7 @@ public class UserDeviceSetting
     {
         angleType = 1;
         calibrationType = 4;
-        sensorDisable = new Dictionary<MoxiDeviceType, byte>() { { MoxiDeviceType.Pro, 0x0F }, { MoxiDeviceType.Basic, 0x0F } };
+        sensorDisable = new Dictionary<MoxiDeviceType, byte>() { { MoxiDeviceType.Upper, 0x0F }, { MoxiDeviceType.Lower, 0x0F } };
         reverseFlag = false;
     }
 
