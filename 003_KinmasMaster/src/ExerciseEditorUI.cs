@@ -1,6 +1,6 @@
 using ChartAndGraph;
 using KinmasMaster.Models;
-using R;
+using static R;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

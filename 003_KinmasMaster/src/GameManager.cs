@@ -46,7 +46,7 @@ public class GameManager : MonoBehaviour {
 
             loadingCanvas = Resources.Load<GameObject>("Prefab/LoadingCanvas");
 
-            R.R.Init();
+            R.Init();
 
         } else if (Instance != this) {
             // Duplicates made when a scene holding a GameManager is loaded again remove themselves

@@ -1,6 +1,6 @@
 using KinmasMaster.Models;
 using MoxiEnum;
-using R;
+using static R;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using MoxiEnum = KinmasMaster.MoxiEnum;
 /// <summary>
 /// Home menu: shows the site or team panel by the stored member identity and opens the chosen
 /// module scene.

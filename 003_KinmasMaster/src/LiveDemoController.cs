@@ -7,7 +7,6 @@ using KinmasMaster.Daos;
 using KinmasMaster.Models;
 using UniRx;
 using UnityEngine;
-using MoxiEnum = KinmasMaster.MoxiEnum;
 
 /// <summary>
 /// Records a capture session to local files and the database, then uploads the record and each

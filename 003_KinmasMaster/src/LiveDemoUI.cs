@@ -4,7 +4,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using MoxiEnum = KinmasMaster.MoxiEnum;
 
 /// <summary>
 /// Live demo screen: connect, motion capture and record buttons with live avatar and angle views.

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using MoxiEnum;
 using SFB;
-using R;
+using static R;
 using KinmasMaster.Models;
 using System;
 using Server;

@@ -1,6 +1,6 @@
 using MoxiEnum;
 using MoxiSdk.Model;
-using MoxiSdk.MoxiUtil;
+using static MoxiSdk.MoxiUtil;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using MoxiSdk;
 using MoxiSdk.Model;
-using MoxiSdk.Models;
+using MoxiSdk.Model;
 using KinmasMaster.Models;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class IxrobexButton : MonoBehaviour
+public class KinmasButton : MonoBehaviour
 {
     Button button;
     Text text;
