@@ -1,7 +1,6 @@
 using UnityEngine;
 using MoxiSdk;
 using MoxiSdk.Model;
-using MoxiSdk.Model;
 using KinmasMaster.Models;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
