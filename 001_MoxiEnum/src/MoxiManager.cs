@@ -120,7 +120,7 @@ public class MoxiManager
         get {
             if (moxiController == null)
             {
-                return MoxiEnum.DeviceConnectionMode.Usb;
+                return MoxiEnum.DeviceConnectionMode.None;
             }
             return moxiController.mode;
         }

@@ -102,10 +102,10 @@ public class Avatar : MonoBehaviour {
         hip.localRotation = motionData[MoxiEnum.MoxiPosition.Hip];
 
         leftThigh.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Hip], motionData[MoxiEnum.MoxiPosition.LeftThigh]);
-        leftCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftThigh], motionData[MoxiEnum.MoxiPosition.LeftShin]);
+        leftCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftThigh], motionData[MoxiEnum.MoxiPosition.LeftCalf]);
 
         rightThigh.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Hip], motionData[MoxiEnum.MoxiPosition.RightThigh]);
-        rightCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightThigh], motionData[MoxiEnum.MoxiPosition.RightShin]);
+        rightCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightThigh], motionData[MoxiEnum.MoxiPosition.RightCalf]);
 
         // Chest still holds its absolute rotation here. The abdomen takes the halfway point
         // between chest and hip, so the twist spreads over both joints.
@@ -166,13 +166,13 @@ public class Avatar : MonoBehaviour {
         }
 
         if (motionData[MoxiEnum.MoxiPosition.LeftFoot] != Quaternion.identity) {
-            leftFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftShin], motionData[MoxiEnum.MoxiPosition.LeftFoot]);
+            leftFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftCalf], motionData[MoxiEnum.MoxiPosition.LeftFoot]);
         } else {
             leftFoot.localRotation = Quaternion.identity;
         }
 
         if (motionData[MoxiEnum.MoxiPosition.RightFoot] != Quaternion.identity) {
-            rightFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightShin], motionData[MoxiEnum.MoxiPosition.RightFoot]);
+            rightFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightCalf], motionData[MoxiEnum.MoxiPosition.RightFoot]);
         } else {
             rightFoot.localRotation = Quaternion.identity;
         }

@@ -230,12 +230,12 @@ public class AvatarShowcaseController : MonoBehaviour
     {
         switch (pose)
         {
-            case MoxiEnum.InitialPose.Standing:
-            case MoxiEnum.InitialPose.Hen:
+            case MoxiEnum.InitialPose.N_Pose:
+            case MoxiEnum.InitialPose.Lie_down:
                 this.mCamera.transform.position = Vector3.zero;
                 this.mCamera.transform.localEulerAngles = Vector3.zero;
                 break;
-            case MoxiEnum.InitialPose.Sitting:
+            case MoxiEnum.InitialPose.Sit:
                 this.mCamera.transform.position = new Vector3(0, 0, 1);
                 this.mCamera.transform.localEulerAngles = new Vector3(-90, 0, 0);
                 break;

@@ -89,7 +89,7 @@ public class DeviceConnectionController : MonoBehaviour
             switch (code)
             {
                 case MoxiEnum.MoxiConnectionCode.Success:
-                    if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.AV)
+                    if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
                     {
                         KinMASDeviceConnectionController.Instance.GetKinMASInfo().ToList().ForEach(delegate (MoxiInfo info)
                         {
@@ -118,7 +118,7 @@ public class DeviceConnectionController : MonoBehaviour
                     }
                     OnSuccess?.Invoke();
                     break;
-                case MoxiEnum.MoxiConnectionCode.OpenLoadSensor:
+                case MoxiEnum.MoxiConnectionCode.Error_DeviceSensorCheckFail:
                     string openload = "";
                     if (positions != null)
                     {
@@ -130,7 +130,7 @@ public class DeviceConnectionController : MonoBehaviour
                     }
                     OnFail?.Invoke(code, string.Format(R.r_string.error_device_sensor_check_fail, openload));
                     break;
-                case MoxiEnum.MoxiConnectionCode.IncorrectSensor:
+                case MoxiEnum.MoxiConnectionCode.Error_DeviceCrash:
                     string crash = "";
                     if (positions != null)
                     {
@@ -144,7 +144,7 @@ public class DeviceConnectionController : MonoBehaviour
                     break;
                 // After a cancel, the failure handlers are dropped. Later failures are then silent
                 // until new handlers are added.
-                case MoxiEnum.MoxiConnectionCode.Cancel:
+                case MoxiEnum.MoxiConnectionCode.Error_UserCancel:
                     OnFail?.Invoke(code, "");
                     OnFail = null;
                     break;
@@ -159,13 +159,13 @@ public class DeviceConnectionController : MonoBehaviour
     {
     }
     /// <summary>
-    /// Every command error from the shared controller is reported as Unsupported, whatever the SDK
+    /// Every command error from the shared controller is reported as Error_DeviceError, whatever the SDK
     /// code was.
     /// </summary>
     private void OnDeviceError(string msg)
     {
         Debug.Log("OnDeviceError connection " + msg);
-        OnFail?.Invoke(MoxiEnum.MoxiConnectionCode.Unsupported, msg);
+        OnFail?.Invoke(MoxiEnum.MoxiConnectionCode.Error_DeviceError, msg);
     }
 
     public MoxiEnum.DeviceLinkStatus GetDeviceLinkStatue()
@@ -181,6 +181,6 @@ public class DeviceConnectionController : MonoBehaviour
     public void Cancel()
     {
         KinMASDeviceConnectionController.Instance.Disconnect();
-        OnFail?.Invoke(MoxiEnum.MoxiConnectionCode.UserCancel, "");
+        OnFail?.Invoke(MoxiEnum.MoxiConnectionCode.Error_UserCancel, "");
     }
 }

@@ -103,8 +103,8 @@ public class DeviceConnectionUI : MonoBehaviour {
                     .SubscribeOnMainThread()
                     .Subscribe(_ => {
                 switch(errorCode) {
-                    case MoxiEnum.MoxiConnectionCode.updateFail:
-                        // updateFail leads to repair, not a plain retry. The update screen is
+                    case MoxiEnum.MoxiConnectionCode.Error_DeviceBroken:
+                        // Error_DeviceBroken leads to repair, not a plain retry. The update screen is
                         // created before this screen is destroyed, so it outlives this object.
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -117,8 +117,8 @@ public class DeviceConnectionUI : MonoBehaviour {
                             })
                             .Show();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.error_isNull:
-                        // Each error path except deviceVersion and updateFail disconnects first.
+                    case MoxiEnum.MoxiConnectionCode.Error_NoDevice:
+                        // Each error path except the version and broken-device codes disconnects first.
                         // The link is then released before the screen closes.
                         mainController.Disconnect();
 
@@ -130,7 +130,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                             })
                             .Show();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.error_win:
+                    case MoxiEnum.MoxiConnectionCode.Error_DeviceSensorCheckFail:
                         mainController.Disconnect();
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -140,7 +140,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                             })
                             .Show();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.error_mac:
+                    case MoxiEnum.MoxiConnectionCode.Error_DeviceCrash:
                         mainController.Disconnect();
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -152,7 +152,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                         break;
                     // This case is the same prompt the success path shows when the version check
                     // fails. Both send the user to OnClickUpgradeButton.
-                    case MoxiEnum.MoxiConnectionCode.deviceVersion:
+                    case MoxiEnum.MoxiConnectionCode.Error_DeviceVersionNotSupport:
                         new AlertDialog.Builer()
                            .SetTitle(R.r_string.warnning)
                            .SetMessage(R.r_string.msg_device_update)
@@ -163,11 +163,11 @@ public class DeviceConnectionUI : MonoBehaviour {
 
                         break;
                     // A cancelled link closes quietly with no dialog.
-                    case MoxiEnum.MoxiConnectionCode.cancel:
+                    case MoxiEnum.MoxiConnectionCode.Error_UserCancel:
                         mainController.Disconnect();
                         Close();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.error:
+                    case MoxiEnum.MoxiConnectionCode.Error_DeviceError:
                         mainController.Disconnect();
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -210,7 +210,7 @@ public class DeviceConnectionUI : MonoBehaviour {
         // The sprite follows which halves are linked: none, upper only, lower only, or both. Any
         // status not listed keeps the current sprite.
         switch (status) {
-            case MoxiEnum.DeviceLinkStatus.NotLink:
+            case MoxiEnum.DeviceLinkStatus.NoLink:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-notlink");
                 break;
             case MoxiEnum.DeviceLinkStatus.Upper:
@@ -219,7 +219,7 @@ public class DeviceConnectionUI : MonoBehaviour {
             case MoxiEnum.DeviceLinkStatus.Lower:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-lower");
                 break;
-            case MoxiEnum.DeviceLinkStatus.Link:
+            case MoxiEnum.DeviceLinkStatus.All:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-link");
                 break;
         }
@@ -251,9 +251,9 @@ public class DeviceConnectionUI : MonoBehaviour {
         Debug.Log(code + " : " + errorMsg);
         pd?.Dismiss();
         pd = null;
-        // On a network timeout only the wait dialog is removed. No retry prompt appears and the
-        // screen stays open as it is.
-        if (code == MoxiEnum.MoxiConnectionCode.timeout_network) {
+        // On a user cancel only the wait dialog is removed. No retry prompt appears and the
+        // closing of the screen is left to the caller.
+        if (code == MoxiEnum.MoxiConnectionCode.Error_UserCancel) {
             return;
         }
         new AlertDialog.Builer()

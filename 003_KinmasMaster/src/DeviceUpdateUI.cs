@@ -114,16 +114,16 @@ public class DeviceUpdateUI : MonoBehaviour {
     }
     private void OnDeviceUpdate(MoxiEnum.MoxiDeviceType type, float progress) {
         switch (type) {
-            case MoxiEnum.MoxiDeviceType.upper:
+            case MoxiEnum.MoxiDeviceType.Upper:
                 upperProgress = progress;
                 break;
-            case MoxiEnum.MoxiDeviceType.lower:
+            case MoxiEnum.MoxiDeviceType.Lower:
                 lowertProgress = progress;
                 break;
             // The total progress is scaled by DeviceCount and stored in upperProgress, so the
             // shared division below turns it back into a fraction. Example with 2 devices and
             // total 0.5: upper = 1.0, and (1.0 + lower) / 2 gives 0.5 if lower is still 0.
-            case MoxiEnum.MoxiDeviceType.total:
+            case MoxiEnum.MoxiDeviceType.None:
                 upperProgress = progress * DeviceCount;
                 break;
         }

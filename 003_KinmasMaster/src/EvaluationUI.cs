@@ -167,7 +167,7 @@ public class EvaluationUI : MonoBehaviour
         // is disabled whenever a connection exists.
         connectKinmasButton.SetEnable(!mainController.CheckKinMASConnection());
 
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.Disconnected;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
         // When connected, the capture button shows "start" only if neither capture nor its
         // preparation canvas is active. Otherwise it shows "stop", and a second press tears down
         // whichever one exists.
@@ -242,12 +242,12 @@ public class EvaluationUI : MonoBehaviour
     private void CheckLinkStatus()
     {
         if (!checkStatus) return;
-        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Unknow)
+        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.None)
             return;
         if (preStatus != KinMASDeviceConnectionController.Instance.DeviceLinkStatus)
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
-            if (preStatus == MoxiEnum.DeviceLinkStatus.Disconnected)
+            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
             {
                 // On disconnect an active recording is stopped first, then capture or its
                 // preparation canvas, and only then is the user told. A running recording is
@@ -984,7 +984,7 @@ public class EvaluationUI : MonoBehaviour
 
     private void OnDeviceConnectFail(MoxiEnum.MoxiConnectionCode errorCode, string msg)
     {
-        if (errorCode == MoxiEnum.MoxiConnectionCode.USER_CANCEL)
+        if (errorCode == MoxiEnum.MoxiConnectionCode.Error_UserCancel)
             PreStep();
         else
             ConnectDevice();

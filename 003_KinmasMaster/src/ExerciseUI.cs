@@ -60,7 +60,7 @@ public class ExerciseUI : MonoBehaviour
 
         connectKinmasButton.SetEnable(!KinMASDeviceConnectionController.Instance.IsDeviceConnected);
 
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NONE;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
         
         motionCaptureButton.SetEnable(!KinMASDeviceConnectionController.Instance.IsDeviceRunning);
         
@@ -93,7 +93,7 @@ public class ExerciseUI : MonoBehaviour
             return;
         }
 
-        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.NONE)
+        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.None)
         {
             return;
         }
@@ -103,7 +103,7 @@ public class ExerciseUI : MonoBehaviour
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
 
-            if (preStatus == DeviceLinkStatus.NONE) /* Device Disconnected */
+            if (preStatus == DeviceLinkStatus.NoLink) /* Device Disconnected */
             {
                 // Recording is stopped before motion capture so the recording is saved while data
                 // is still flowing.

@@ -67,7 +67,7 @@ public class KinMASDeviceConnectionController
         get
         {
             if (kinmasController == null)
-                return MoxiEnum.DeviceLinkStatus.Unlink;
+                return MoxiEnum.DeviceLinkStatus.NoLink;
 
             return kinmasController.DeviceLinkStatus;
         }
@@ -89,7 +89,7 @@ public class KinMASDeviceConnectionController
                 case MoxiEnum.DeviceLinkStatus.Upper:
                 case MoxiEnum.DeviceLinkStatus.Lower:
                     return 1;
-                case MoxiEnum.DeviceLinkStatus.Both:
+                case MoxiEnum.DeviceLinkStatus.All:
                     return 2;
             }
 
@@ -234,11 +234,11 @@ public class KinMASDeviceConnectionController
     }
 
     /// <summary>
-    /// Returns 0 in any connection mode other than AV, rather than asking the SDK.
+    /// Returns 0 in any connection mode other than Usb, rather than asking the SDK.
     /// </summary>
     public int GetDeviceCountByStatus(MoxiEnum.DeviceStatus status)
     {
-        if (kinmasController.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.AV)
+        if (kinmasController.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
         {
             return kinmasController.GetDeviceCountByStatus(status);
         }
@@ -267,7 +267,7 @@ public class KinMASDeviceConnectionController
     /// </summary>
     public void StopMotionCapture()
     {
-        if (DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.Unlink)
+        if (DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink)
         {
             StartWaitingCommand();
             kinmasController.StopMotionCapture();
@@ -333,7 +333,7 @@ public class KinMASDeviceConnectionController
         List<MoxiEnum.MoxiDeviceType> typeList = new List<MoxiEnum.MoxiDeviceType>();
         switch (DeviceLinkStatus)
         {
-            case MoxiEnum.DeviceLinkStatus.Both:
+            case MoxiEnum.DeviceLinkStatus.All:
                 typeList.Add(MoxiEnum.MoxiDeviceType.Upper);
                 typeList.Add(MoxiEnum.MoxiDeviceType.Lower);
                 break;
@@ -534,8 +534,8 @@ public class KinMASDeviceConnectionController
     }
     private void OnDeviceError(MoxiEnum.MoxiDeviceType type, MoxiEnum.MoxiErrorCode errorType, MoxiEnum.MoxiPosition[] errorPosition)
     {
-        // BleLost is ignored entirely and does not count toward the command's callbacks.
-        if(errorType == MoxiEnum.MoxiErrorCode.BleLost)
+        // I2CError is ignored entirely and does not count toward the command's callbacks.
+        if(errorType == MoxiEnum.MoxiErrorCode.I2CError)
         {
             return;
         }
@@ -545,25 +545,25 @@ public class KinMASDeviceConnectionController
         Debug.Log("OnDeviceError " + type.ToString() + " : " + errorType.ToString());
         switch (errorType)
         {
-            case MoxiEnum.MoxiErrorCode.Command:
+            case MoxiEnum.MoxiErrorCode.CommandFail:
                 errorMsg += R.r_string.error_command_fail + "\n";
                 break;
             // A flash write failure aborts immediately. It disconnects, closes the dialog and
             // reports on its own, without waiting for the other unit.
-            case MoxiEnum.MoxiErrorCode.FlashWrite:
+            case MoxiEnum.MoxiErrorCode.FlashWriteFail:
                 onDeviceError?.Invoke(R.r_string.error_flash_write_fail);
                 kinmasController.Disconnect();
                 pd?.Dismiss();
                 pd = null;
                 callBackCount = 0;
                 return;
-            case MoxiEnum.MoxiErrorCode.Initial:
+            case MoxiEnum.MoxiErrorCode.HubNoDefaultCalibrationValue:
                 foreach (MoxiEnum.MoxiPosition position in errorPosition)
                 {
                     errorMsg += string.Format(R.r_string.error_device_no_default_value, GetMoxiPositionName(position));
                 }
                 break;
-            case MoxiEnum.MoxiErrorCode.OpenLoad:
+            case MoxiEnum.MoxiErrorCode.SensorDisconnect:
                 string openload = "";
                 foreach (MoxiEnum.MoxiPosition position in errorPosition)
                 {

@@ -76,7 +76,7 @@ public class LiveDemoUI : MonoBehaviour
         // Button states are refreshed every frame from the device state, not only on clicks.
         avatar.Rotation(KinMASDeviceConnectionController.Instance.MotionData);
         connectKinmasButton.SetEnable(!KinMASDeviceConnectionController.Instance.IsDeviceConnected);
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoConnection;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
         motionCaptureButton.SetEnable(!KinMASDeviceConnectionController.Instance.IsDeviceRunning && !(motionCapturePreoperationCanvasObj != null));
         recordButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.IsDeviceRunning;
 
@@ -96,7 +96,7 @@ public class LiveDemoUI : MonoBehaviour
             return;
         }
 
-        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.NotConnectYet)
+        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.None)
         {
             return;
         }
@@ -105,7 +105,7 @@ public class LiveDemoUI : MonoBehaviour
         if (preStatus != KinMASDeviceConnectionController.Instance.DeviceLinkStatus)
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
-            if (preStatus == MoxiEnum.DeviceLinkStatus.NoConnection)
+            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
             {
                 // On link loss a recording is stopped and uploaded first, then capture is stopped.
                 if (KinMASDeviceConnectionController.Instance.IsRecording)

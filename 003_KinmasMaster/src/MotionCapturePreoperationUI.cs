@@ -213,7 +213,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     /// </summary>
     public MoxiEnum.InitialPose GetSelectedInitialPose()
     {
-        MoxiEnum.InitialPose result = MoxiEnum.InitialPose.N_POSE;
+        MoxiEnum.InitialPose result = MoxiEnum.InitialPose.N_Pose;
         foreach (Toggle g in initialPoseSelector.ActiveToggles())
         {
             if (g.isOn)
@@ -221,13 +221,13 @@ public class MotionCapturePreoperationUI : MonoBehaviour
                 switch (g.name)
                 {
                     case "N-Pose":
-                        result = MoxiEnum.InitialPose.N_POSE;
+                        result = MoxiEnum.InitialPose.N_Pose;
                         break;
                     case "Sit":
-                        result = MoxiEnum.InitialPose.SIT;
+                        result = MoxiEnum.InitialPose.Sit;
                         break;
                     case "LieDown":
-                        result = MoxiEnum.InitialPose.LIE_DOWN;
+                        result = MoxiEnum.InitialPose.Lie_down;
                         break;
                 }
             }
@@ -296,7 +296,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
 
     /// <summary>
     /// Builds the list of position toggles to watch from the link status. Upper sensors are used
-    /// for SIROKO, lower for POTATO, and both for ALL. Any other status leaves the list empty.
+    /// for Upper, lower for Lower, and both for All. Any other status leaves the list empty.
     /// </summary>
     private void PrepareCalibration()
     {
@@ -305,7 +305,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
         positions = new List<Toggle>();
         switch (KinMASDeviceConnectionController.Instance.DeviceLinkStatus)
         {
-            case MoxiEnum.DeviceLinkStatus.ALL:
+            case MoxiEnum.DeviceLinkStatus.All:
                 upperPosition.SetActive(true);
                 lowerPosition.SetActive(true);
                 // Passing false skips inactive toggles, so the panel must be active before they
@@ -313,12 +313,12 @@ public class MotionCapturePreoperationUI : MonoBehaviour
                 positions.AddRange(upperPosition.GetComponentsInChildren<Toggle>(false));
                 positions.AddRange(lowerPosition.GetComponentsInChildren<Toggle>(false));
                 break;
-            case MoxiEnum.DeviceLinkStatus.SIROKO:
+            case MoxiEnum.DeviceLinkStatus.Upper:
                 upperPosition.SetActive(true);
                 lowerPosition.SetActive(false);
                 positions.AddRange(upperPosition.GetComponentsInChildren<Toggle>(false));
                 break;
-            case MoxiEnum.DeviceLinkStatus.POTATO:
+            case MoxiEnum.DeviceLinkStatus.Lower:
                 upperPosition.SetActive(false);
                 lowerPosition.SetActive(true);
                 positions.AddRange(lowerPosition.GetComponentsInChildren<Toggle>(false));
@@ -387,13 +387,13 @@ public class MotionCapturePreoperationUI : MonoBehaviour
             calibrationFinishText.text = result.ToString();
             switch (result)
             {
-                case MoxiEnum.InitializationResult.SUCCESS:
+                case MoxiEnum.InitializationResult.Good:
                     calibrationFinishText.color = Color.green;
                     break;
-                case MoxiEnum.InitializationResult.PENDING:
+                case MoxiEnum.InitializationResult.Poor:
                     calibrationFinishText.color = Color.yellow;
                     break;
-                case MoxiEnum.InitializationResult.ERROR:
+                case MoxiEnum.InitializationResult.Bad:
                     calibrationFinishText.color = Color.red;
                     break;
             }

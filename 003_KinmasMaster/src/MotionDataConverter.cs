@@ -70,21 +70,21 @@ public class MotionDataConverter : MonoBehaviour
         Dictionary<MoxiPosition, Quaternion> result = new Dictionary<MoxiPosition, Quaternion>(motionData);
         switch (initialPose)
         {
-            case InitialPose.SoftPose:
-                result[MoxiPosition.LeftUpLegBone] = PreRotate(motionData[MoxiPosition.LeftUpLegBone]);
-                result[MoxiPosition.RightUpLegBone] = PreRotate(motionData[MoxiPosition.RightUpLegBone]);
+            case InitialPose.Sit:
+                result[MoxiPosition.LeftThigh] = PreRotate(motionData[MoxiPosition.LeftThigh]);
+                result[MoxiPosition.RightThigh] = PreRotate(motionData[MoxiPosition.RightThigh]);
                 break;
-            case InitialPose.TPose:
-                result[MoxiPosition.SpineBone2] = PreRotate(motionData[MoxiPosition.SpineBone2]);
-                result[MoxiPosition.LeftArmBone] = PreRotate(motionData[MoxiPosition.LeftArmBone]);
-                result[MoxiPosition.LeftForearmBone] = PreRotate(motionData[MoxiPosition.LeftForearmBone]);
-                result[MoxiPosition.RightArmBone] = PreRotate(motionData[MoxiPosition.RightArmBone]);
-                result[MoxiPosition.RightForearmBone] = PreRotate(motionData[MoxiPosition.RightForearmBone]);
-                result[MoxiPosition.HipBone] = PreRotate(motionData[MoxiPosition.HipBone]);
-                result[MoxiPosition.LeftLegBone] = PreRotate(motionData[MoxiPosition.LeftLegBone]);
-                result[MoxiPosition.LeftUpLegBone] = PreRotate(motionData[MoxiPosition.LeftUpLegBone]);
-                result[MoxiPosition.RightLegBone] = PreRotate(motionData[MoxiPosition.RightLegBone]);
-                result[MoxiPosition.RightUpLegBone] = PreRotate(motionData[MoxiPosition.RightUpLegBone]);
+            case InitialPose.Lie_down:
+                result[MoxiPosition.Chest] = PreRotate(motionData[MoxiPosition.Chest]);
+                result[MoxiPosition.LeftArm] = PreRotate(motionData[MoxiPosition.LeftArm]);
+                result[MoxiPosition.LeftForearm] = PreRotate(motionData[MoxiPosition.LeftForearm]);
+                result[MoxiPosition.RightArm] = PreRotate(motionData[MoxiPosition.RightArm]);
+                result[MoxiPosition.RightForearm] = PreRotate(motionData[MoxiPosition.RightForearm]);
+                result[MoxiPosition.Hip] = PreRotate(motionData[MoxiPosition.Hip]);
+                result[MoxiPosition.LeftCalf] = PreRotate(motionData[MoxiPosition.LeftCalf]);
+                result[MoxiPosition.LeftThigh] = PreRotate(motionData[MoxiPosition.LeftThigh]);
+                result[MoxiPosition.RightCalf] = PreRotate(motionData[MoxiPosition.RightCalf]);
+                result[MoxiPosition.RightThigh] = PreRotate(motionData[MoxiPosition.RightThigh]);
                 break;
             default:
                 break;
@@ -344,10 +344,10 @@ public class MotionDataConverter : MonoBehaviour
             if (t == "LeftCalf")
             {
                 // 獲取左大腿和左小腿的歐拉角
-                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.LeftLegBone], motionData[MoxiPosition.LeftUpLegBone]).eulerAngles;
+                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.LeftCalf], motionData[MoxiPosition.LeftThigh]).eulerAngles;
                 switch (initialPose)
                 {
-                    case InitialPose.SoftPose:
+                    case InitialPose.Sit:
                         upper[0] = 180f;
                         upper[1] = 60;
                         upper[2] = 0f;
@@ -355,7 +355,7 @@ public class MotionDataConverter : MonoBehaviour
                         lower[1] = -90f;
                         lower[2] = 0f;
                         break;
-                    case InitialPose.TPose:
+                    case InitialPose.Lie_down:
                         upper[0] = 180f;
                         upper[1] = 150f;
                         upper[2] = 0f;
@@ -363,7 +363,7 @@ public class MotionDataConverter : MonoBehaviour
                         lower[1] = 0f;
                         lower[2] = 0f;
                         break;
-                    case InitialPose.Center:
+                    case InitialPose.N_Pose:
                         upper[0] = 180f;
                         upper[1] = 150f;
                         upper[2] = 0f;
@@ -399,14 +399,14 @@ public class MotionDataConverter : MonoBehaviour
                 Quaternion result_rotRela = Quaternion.Euler(rotRela);
                 // Rebuilds the child from the parent so that ToRelativeQ(child, parent) equals the
                 // clamped rotation.
-                motionData[MoxiPosition.LeftLegBone] = (motionData[MoxiPosition.LeftUpLegBone] * Quaternion.Inverse(result_rotRela));
+                motionData[MoxiPosition.LeftCalf] = (motionData[MoxiPosition.LeftThigh] * Quaternion.Inverse(result_rotRela));
             }
             else if (t == "RightCalf")
             {
-                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.RightLegBone], motionData[MoxiPosition.RightUpLegBone]).eulerAngles;
+                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.RightCalf], motionData[MoxiPosition.RightThigh]).eulerAngles;
                 switch (initialPose)
                 {
-                    case InitialPose.SoftPose:
+                    case InitialPose.Sit:
                         upper[0] = 180f;
                         upper[1] = 60;
                         upper[2] = 0f;
@@ -414,7 +414,7 @@ public class MotionDataConverter : MonoBehaviour
                         lower[1] = -90f;
                         lower[2] = 0f;
                         break;
-                    case InitialPose.TPose:
+                    case InitialPose.Lie_down:
                         upper[0] = 180f;
                         upper[1] = 150f;
                         upper[2] = 0f;
@@ -422,7 +422,7 @@ public class MotionDataConverter : MonoBehaviour
                         lower[1] = 0f;
                         lower[2] = 0f;
                         break;
-                    case InitialPose.Center:
+                    case InitialPose.N_Pose:
                         upper[0] = 180f;
                         upper[1] = 150f;
                         upper[2] = 0f;
@@ -450,17 +450,17 @@ public class MotionDataConverter : MonoBehaviour
                     }
                 }
                 Quaternion result_rotRela = Quaternion.Euler(rotRela);
-                motionData[MoxiPosition.RightLegBone] = (motionData[MoxiPosition.RightUpLegBone] * Quaternion.Inverse(result_rotRela));
+                motionData[MoxiPosition.RightCalf] = (motionData[MoxiPosition.RightThigh] * Quaternion.Inverse(result_rotRela));
             }
             else if (t == "LeftFoot")
             {
                 // Ankle limits differ per side, so left and right x and z ranges mirror each
                 // other.
-                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.LeftFootBone], motionData[MoxiPosition.LeftLegBone]).eulerAngles;
+                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.LeftFoot], motionData[MoxiPosition.LeftCalf]).eulerAngles;
                 switch (initialPose)
                 {
-                    case InitialPose.SoftPose:
-                    case InitialPose.Center:
+                    case InitialPose.Sit:
+                    case InitialPose.N_Pose:
                         upper[0] = 50f;
                         upper[1] = 50f;
                         upper[2] = 0f;
@@ -468,7 +468,7 @@ public class MotionDataConverter : MonoBehaviour
                         lower[1] = -25f;
                         lower[2] = 0;
                         break;
-                    case InitialPose.TPose:
+                    case InitialPose.Lie_down:
                         upper[0] = 0f;
                         upper[1] = 50f;
                         upper[2] = 20f;
@@ -498,15 +498,15 @@ public class MotionDataConverter : MonoBehaviour
                     }
                 }
                 Quaternion result_rotRela = Quaternion.Euler(rotRela);
-                motionData[MoxiPosition.LeftFootBone] = (motionData[MoxiPosition.LeftLegBone] * Quaternion.Inverse(result_rotRela));
+                motionData[MoxiPosition.LeftFoot] = (motionData[MoxiPosition.LeftCalf] * Quaternion.Inverse(result_rotRela));
             }
             else if (t == "RightFoot")
             {
-                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.RightFootBone], motionData[MoxiPosition.RightLegBone]).eulerAngles;
+                Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.RightFoot], motionData[MoxiPosition.RightCalf]).eulerAngles;
                 switch (initialPose)
                 {
-                    case InitialPose.SoftPose:
-                    case InitialPose.Center:
+                    case InitialPose.Sit:
+                    case InitialPose.N_Pose:
                         upper[0] = 20f;
                         upper[1] = 50f;
                         upper[2] = 0f;
@@ -514,7 +514,7 @@ public class MotionDataConverter : MonoBehaviour
                         lower[1] = -25f;
                         lower[2] = 0;
                         break;
-                    case InitialPose.TPose:
+                    case InitialPose.Lie_down:
                         upper[0] = 0f;
                         upper[1] = 50f;
                         upper[2] = 50f;
@@ -544,7 +544,7 @@ public class MotionDataConverter : MonoBehaviour
                     }
                 }
                 Quaternion result_rotRela = Quaternion.Euler(rotRela);
-                motionData[MoxiPosition.RightFootBone] = (motionData[MoxiPosition.RightLegBone] * Quaternion.Inverse(result_rotRela));
+                motionData[MoxiPosition.RightFoot] = (motionData[MoxiPosition.RightCalf] * Quaternion.Inverse(result_rotRela));
             }
             else
             {

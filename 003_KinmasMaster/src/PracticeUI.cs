@@ -177,7 +177,7 @@ public class PracticeUI : MonoBehaviour
         connectKinmasButton.SetEnable(!mainController.CheckKinMASConnection());
         // Interactable follows the raw link status, while the enable/disable label below follows
         // connected and running state. The two are set on purpose from different sources.
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.UNCONNECTED;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
         if (KinMASDeviceConnectionController.Instance.IsDeviceConnected)
         {
             // Shows the "start" label only when capture is not running and no calibration canvas
@@ -207,7 +207,7 @@ public class PracticeUI : MonoBehaviour
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
 
-            if (preStatus == MoxiEnum.DeviceLinkStatus.UNCONNECTED)
+            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
             {
                 // When the link drops mid-capture or during calibration, the capture toggle is
                 // reused to tear down the calibration canvas and stop capture and practice before
@@ -1029,7 +1029,7 @@ public class PracticeUI : MonoBehaviour
     {
         // A firmware version mismatch returns to timer setup. Any other failure opens the
         // connection dialog again, with no limit on retries.
-        if (errorCode == MoxiEnum.MoxiConnectionCode.DeviceVersionNotMatch)
+        if (errorCode == MoxiEnum.MoxiConnectionCode.Error_DeviceVersionNotSupport)
         {
             PreStep();
         }

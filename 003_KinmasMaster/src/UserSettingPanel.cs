@@ -52,8 +52,8 @@ public class UserSettingPanel : MonoBehaviour
 		deviceResetButton.interactable = !KinMASDeviceConnectionController.Instance.IsDeviceRunning;
 		// These two lines overwrite the running check above, so the reset buttons depend only on
 		// the link status.
-		factoryResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.None;
-		deviceResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.None;
+		factoryResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
+		deviceResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
 	}
 
 	void OnDisable()

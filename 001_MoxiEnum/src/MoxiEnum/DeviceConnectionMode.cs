@@ -10,6 +10,10 @@ namespace MoxiEnum {
         /// <summary>
         /// wifi connection
         /// </summary>
-        Wifi = 1
+        Wifi = 1,
+        /// <summary>
+        /// no connection chosen yet
+        /// </summary>
+        None = 2
     }
 }
