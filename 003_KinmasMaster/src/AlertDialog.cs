@@ -129,7 +129,7 @@ public class AlertDialog : MonoBehaviour
             return this;
         }
 
-        public Builer SetPositiveButton(string text, UnityAction onClickListener)
+        public Builer SetPositiveButton(string text, UnityAction onClickListener = null)
         {
             ad.SetPositiveButton(text, onClickListener);
             return this;

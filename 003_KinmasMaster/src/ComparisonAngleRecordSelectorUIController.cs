@@ -217,7 +217,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
         {
             case 0:
                 // User select
-                if (KinmasPrefs.GetAccountInfo().member_identity == (int)KinmasConstant.MemberIdentity.OWNER)
+                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager)
                 {
                     selectorUserPanel.SetActive(true);
                     selectorUserTitleText.text = $"{R.r_string.select_user} {selectorIndex}";
@@ -410,7 +410,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
         {
             // The evaluation list is fetched again for every record file while filtering.
             tmp = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
-            .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMembeId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
+            .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMemberId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
         }
         else
         {
@@ -428,7 +428,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                    .Replace("_Pants.txt", "")
                    .Replace("_Upper.txt", "")
                    .Replace("_Lower.txt", "");
-                if (detailList[0].data_type == (int)KinmasConstant.DATA_TYPE.FILE && fileName.Contains(searchText))
+                if (detailList[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
                 {
                     list.Add(rf);
                 }
@@ -462,7 +462,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                                 .Replace("_Pants.txt", "")
                                 .Replace("_Upper.txt", "")
                                 .Replace("_Lower.txt", "");
-                                if (result != null && result.Count > 0 && result[0].data_type == (int)KinmasConstant.DATA_TYPE.FILE && fileName.Contains(searchText))
+                                if (result != null && result.Count > 0 && result[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
                                 {
                                     list.Add(rf);
                                 }

@@ -217,7 +217,7 @@ public class EvaluationUI : MonoBehaviour
         }, (errorCode) =>
         {
             pd.Dismiss();
-            if (MoxiEnum.ApiErrorCode.NetworkError == errorCode)
+            if (MoxiEnum.ApiErrorCode.NoNetwork == errorCode)
             {
                 new AlertDialog.Builer()
                    .SetTitle(R.r_string.error)
