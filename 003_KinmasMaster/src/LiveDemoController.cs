@@ -6,7 +6,6 @@ using KinmasMaster;
 using KinmasMaster.Models;
 using UniRx;
 using UnityEngine;
-using MoxiEnum = KinmasMaster.MoxiEnum;
 
 /// <summary>
 /// Records a capture session to local files and the database, then uploads the record and each
