@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mono.Data.Sqlite;
 using System.Text;
-using Random = UnityEngine.Random;
 
 
 /// <summary>
