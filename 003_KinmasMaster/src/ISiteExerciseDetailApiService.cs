@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using Retrofit;
 using Retrofit.HttpService.Builders;
 using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 public interface ISiteExerciseDetailApiService {
     [Get("site/{sid}/exercise/detail")]

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using KinmasMaster;
-using KinmasMaster.Daos;
 using KinmasMaster.Models;
 using UniRx;
 using UnityEngine;
-using MoxiEnum = KinmasMaster.MoxiEnum;
 
 /// <summary>
 /// Records a capture session to local files and the database, then uploads the record and each
