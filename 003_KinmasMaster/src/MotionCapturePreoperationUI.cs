@@ -209,7 +209,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Falls back to N_POSE when no toggle is active or a toggle name matches none of the cases.
+    /// Falls back to N_Pose when no toggle is active or a toggle name matches none of the cases.
     /// </summary>
     public MoxiEnum.InitialPose GetSelectedInitialPose()
     {
