@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mono.Data.Sqlite;
 using System.Text;
-using Random = UnityEngine.Random;
 
 
 /// <summary>
@@ -17,6 +16,10 @@ public abstract class BaseDao<T>
     protected string TABLE_NAME;
 
     protected string[] PRIMARY_KEY_COL;
+
+    protected const short ACTION_FLAG_INSERT = (short)Database.ActionFlag.ADD;
+    protected const short ACTION_FLAG_MODIFY = (short)Database.ActionFlag.MODIFY;
+    protected const short ACTION_FLAG_DELETE = (short)Database.ActionFlag.DELETE;
 
     #region Item
 

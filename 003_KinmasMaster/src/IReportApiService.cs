@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using Retrofit.HttpService.Builders;
 using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 /// <summary>
 /// There is a full list, a range query on sTime and eTime, and an Add that returns one report.

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using IxrobexMaster.Models;
+using KinmasMaster.Models;
 using Retrofit.HttpService.Builders;
 using Retrofit.Interfaces;
 using Retrofit.Methods;
 using Retrofit.Parameters;
 using UniRx;
-using UnityEngine;
 
 public interface ISiteExerciseEvaluationStandardApiService {
     /// <summary>

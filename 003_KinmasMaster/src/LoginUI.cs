@@ -4,10 +4,9 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using MoxiEnum;
 using SFB;
-using R;
+using static R;
 using KinmasMaster.Models;
 using System;
-using Server;
 using TMPro;
 
 public class LoginUI : MonoBehaviour
