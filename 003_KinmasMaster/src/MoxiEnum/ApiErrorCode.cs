@@ -4,7 +4,6 @@ namespace MoxiEnum {
     /// </summary>
     public enum ApiErrorCode {
         ApiFail,
-        NoNetwork,
-        NetworkError
+        NoNetwork
     }
 }
