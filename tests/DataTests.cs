@@ -15,10 +15,12 @@ public class DataTests : IDisposable
     public DataTests()
     {
         Directory.CreateDirectory(folder);
+        string appFolder = Environment.GetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH");
         Environment.SetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH", folder);
         // DBHelper.Instance keeps the first instance of the process; its private constructor opens
         // the database exactly as Instance does, here under this test's folder.
         db = (DBHelper)Activator.CreateInstance(typeof(DBHelper), true);
+        Environment.SetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH", appFolder);
     }
 
     public void Dispose()

@@ -37,9 +37,6 @@ public class NativeAngleTests
     [InlineData(AngleType.PlaneSecondStage, 1, 1, "out", 90)]
     public void ElbowAngleReadsTheHandWorkedValue(AngleType type, short direction, byte range, string pose, float expected)
     {
-        // DBHelper.Instance keeps the folder of its first use; another test class may have set one.
-        if (Environment.GetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH") == null)
-            Environment.SetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
         CyptoUtil.Init();
         KinmasPrefs.SetAccountInfo(new AccountInfo { site_id = Site, member_identity = (short)MemberIdentity.SiteManager });
         string name = $"{type} {direction} {range}";

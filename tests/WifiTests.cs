@@ -26,7 +26,6 @@ public class WifiTests : IDisposable
 
     public WifiTests()
     {
-        Environment.SetEnvironmentVariable("KINMAS_BROADCAST_ADDRESS", "127.0.0.1");
         hub.onConnected = (code, positions) => connected = code;
         hub.onCommandSuccess = () => Interlocked.Increment(ref acks);
         Assert.Contains("127.0.0.1:6000", hub.ConnectWifiDevice());

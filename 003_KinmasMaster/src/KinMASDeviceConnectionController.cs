@@ -26,8 +26,8 @@ public class KinMASDeviceConnectionController
             {
                 instance = new KinMASDeviceConnectionController();
                 // The flag is computed once, on first access, from whatever account is stored at
-                // that moment. A later account change does not update it.
-                instance.isMelnoTix = KinmasPrefs.GetAccountInfo().site_id == "c2b32963-7eed-421f-91fc-d12f91cab8dc";
+                // that moment (none before the first login). A later account change does not update it.
+                instance.isMelnoTix = KinmasPrefs.GetAccountInfo()?.site_id == "c2b32963-7eed-421f-91fc-d12f91cab8dc";
             }
             return instance;
         }

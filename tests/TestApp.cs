@@ -1,0 +1,52 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using UnityEngine;
+
+/// <summary>
+/// A test run is one program, as the player starts it: its data folders under one new temporary
+/// folder, the Wi-Fi hub announcing on 127.0.0.1. The test's thread plays the main thread.
+/// </summary>
+public static class TestApp
+{
+    public static string Root;
+
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        Root = Directory.CreateTempSubdirectory("kinmas-test-").FullName;
+        Environment.SetEnvironmentVariable("KINMAS_DATA_PATH", Path.Combine(Root, "Data"));
+        Environment.SetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH", Path.Combine(Root, "Persistent"));
+        Environment.SetEnvironmentVariable("KINMAS_SHEETS_PATH", Path.Combine(Root, "Sheets"));
+        Environment.SetEnvironmentVariable("KINMAS_BROADCAST_ADDRESS", "127.0.0.1");
+    }
+
+    /// <summary>
+    /// A clean engine, then the start as the player does it.
+    /// </summary>
+    public static GameManager Boot()
+    {
+        PlayerLoop.Reset();
+        return Player.Start();
+    }
+
+    /// <summary>
+    /// Runs frames until the condition holds or the time is up; says whether it held.
+    /// </summary>
+    public static bool RunUntil(Func<bool> condition, double seconds = 10)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed.TotalSeconds > seconds)
+            {
+                return false;
+            }
+            PlayerLoop.RunFrame();
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+}
