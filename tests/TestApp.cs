@@ -7,11 +7,13 @@ using UnityEngine;
 
 /// <summary>
 /// A test run is one program, as the player starts it: its data folders under one new temporary
-/// folder, the Wi-Fi hub announcing on 127.0.0.1. The test's thread plays the main thread.
+/// folder, the Wi-Fi hub announcing on 127.0.0.1, the cloud API replaced by stubs/ApiServer on
+/// 127.0.0.1. The test's thread plays the main thread.
 /// </summary>
 public static class TestApp
 {
     public static string Root;
+    public static ApiServer Api;
 
     [ModuleInitializer]
     internal static void Init()
@@ -21,6 +23,9 @@ public static class TestApp
         Environment.SetEnvironmentVariable("KINMAS_PERSISTENT_DATA_PATH", Path.Combine(Root, "Persistent"));
         Environment.SetEnvironmentVariable("KINMAS_SHEETS_PATH", Path.Combine(Root, "Sheets"));
         Environment.SetEnvironmentVariable("KINMAS_BROADCAST_ADDRESS", "127.0.0.1");
+        Api = new ApiServer(Path.Combine(Root, "Api"), 0);
+        Api.Start();
+        Environment.SetEnvironmentVariable("KINMAS_API_URL", Api.BaseUrl);
     }
 
     /// <summary>

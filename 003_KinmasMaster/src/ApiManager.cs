@@ -7,7 +7,7 @@ using System;
 
 public class ApiManager
 {
-    private const string BASE_URL = "https://www.service-host.example/api/";
+    private static readonly string BASE_URL = Environment.GetEnvironmentVariable("KINMAS_API_URL") ?? "https://www.service-host.example/api/";
 
     private static ApiManager _instance;
     public static ApiManager Instance
