@@ -4,6 +4,8 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
 
 /// <summary>
 /// A test run is one program, as the player starts it: its data folders under one new temporary
@@ -53,5 +55,25 @@ public static class TestApp
             Thread.Sleep(5);
         }
         return true;
+    }
+
+    /// <summary>
+    /// Logs in as the Login scene does (LoginController.Login), then syncs through the sync canvas
+    /// (SyncUI + SyncController), as LoginUI does before it opens the Launcher.
+    /// </summary>
+    public static void SignIn(string group, string email, string password)
+    {
+        bool loggedIn = false;
+        new GameObject("LoginController").AddComponent<LoginController>().Login(group, email, password, false,
+            isLatestVersion => loggedIn = true,
+            error => Assert.Fail("login: " + error.ResponseCode + " " + error.Message));
+        Assert.True(RunUntil(() => loggedIn));
+        GameObject syncCanvas = new GameObject("SyncCanvas");
+        syncCanvas.AddComponent<SyncController>();
+        SyncUI syncUI = syncCanvas.AddComponent<SyncUI>();
+        syncUI.progressBar = syncCanvas.AddComponent<Slider>();
+        bool synced = false;
+        syncUI.StartSync(() => synced = true);
+        Assert.True(RunUntil(() => synced, 60));
     }
 }
