@@ -32,6 +32,7 @@
 //   "Panel/Title" is the child Title of the root's child Panel; for a component type the member gets
 //   that object's first component of the member's type;
 // - any other engine object (Sprite, Material, AudioClip, TextAsset) holds a Resources path, as above;
+//   a RenderTexture (a Camera's targetTexture) is written in place as its size: { "width": 794, "height": 1123 };
 // - an array or List<T> of these holds a JSON array of such strings.
 // A Transform's localPosition, localRotation ({x,y,z,w}) and localScale are set through a component
 // "UnityEngine.Transform" (or "UnityEngine.RectTransform", which makes the object a UI object).
@@ -235,6 +236,10 @@ namespace UnityEngine
                 if (!typeof(Object).IsAssignableFrom(type))
                 {
                     return value.ToObject(type);
+                }
+                if (type == typeof(RenderTexture))
+                {
+                    return new RenderTexture((int)value["width"], (int)value["height"], 24);
                 }
                 string path = (string)value;
                 if (path == null)
