@@ -31,12 +31,16 @@ public static class TestApp
     }
 
     /// <summary>
-    /// A clean engine, then the start as the player does it.
+    /// The start as the player does it, once per run: the GameManager lives as long as the program
+    /// and closes the database when it is destroyed, so no test may destroy it or reset the engine.
     /// </summary>
     public static GameManager Boot()
     {
-        PlayerLoop.Reset();
-        return Player.Start();
+        if (GameManager.Instance == null)
+        {
+            Player.Start();
+        }
+        return GameManager.Instance;
     }
 
     /// <summary>
