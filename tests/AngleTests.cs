@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using MoxiDevice;
+using MoxiEnum;
+using MoxiSdk;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// Angles as the app reads them: the synced angle configurations (stubs/ApiServer seed) through
+/// AngleConfigurationUtil, on the garment's live motion data and on a recorded motion file.
+/// Record files in tests/data: pose_* holds the right arm raised forward 90 degrees with the
+/// forearm pointing up and the right knee bent 90 degrees, the rest neutral; elbowbend_Upper bends
+/// the right elbow forward 10 degrees every 20 ms up to 90, then holds it.
+/// </summary>
+[Collection("Wi-Fi hub")]
+public class AngleTests
+{
+    [Fact]
+    public void LiveAngleReadOut()
+    {
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        AngleConfigurationUtil.Init();
+        JToken[] seeded = JObject.Parse(File.ReadAllText(Data("../../stubs/ApiServer/seed/seed.json")))["tables"]["angle_configuration"].ToArray();
+        Assert.Equal(seeded.Select(c => (string)c["angle_group_name"]).Distinct().OrderBy(n => n), AngleConfigurationUtil.GetAngleGroupNames().OrderBy(n => n));
+        Assert.Equal(seeded.Where(c => (string)c["angle_group_name"] == "Upper Body").Select(c => (string)c["angle_name"]).OrderBy(n => n),
+            AngleConfigurationUtil.GetAngleNames("Upper Body").OrderBy(n => n));
+
+        KinMASDeviceConnectionController device = KinMASDeviceConnectionController.Instance;
+        device.ConnectWifiDevice();
+        WifiGarment garment = new WifiGarment(new[] { Data("pose_Upper.txt"), Data("pose_Lower.txt") }, "B14");
+        garment.Connect();
+        Assert.True(Until(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
+        device.StartMotionCapture();
+        Assert.True(Until(() => device.MotionData[MoxiPosition.RightForearm].w < 0.5f && device.MotionData[MoxiPosition.RightCalf].w < 0.9f));
+
+        // As AngleViewer reads them, with the avatar in the N pose.
+        var motionData = MotionDataConverter.ChangeInitialPose(device.MotionData, InitialPose.N_Pose, true);
+        Dictionary<string, float> upper = Read("Upper Body", motionData);
+        Dictionary<string, float> lower = Read("Lower Body", motionData);
+        MoxiManager.Instance.StopMotionCapture();
+        garment.Close();
+        Until(() => !device.IsDeviceConnected);
+        MoxiManager.Instance.Disconnect();
+
+        Assert.Equal(90, upper["Right Shoulder"], 0.01f);
+        Assert.Equal(90, upper["Right Elbow"], 0.01f);
+        Assert.Equal(90, lower["Right Knee"], 0.01f);
+        foreach (float neutral in new[] { upper["Trunk"], upper["Left Shoulder"], upper["Left Elbow"], lower["Left Knee"], lower["Left Hip"], lower["Right Hip"] })
+        {
+            Assert.Equal(0, neutral, 0.01f);
+        }
+    }
+
+    [Fact]
+    public void AnglesOverARecording()
+    {
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        AngleConfigurationUtil.Init();
+
+        // As ReportController.GetReportData and ComparisonAngleController.GetAngle: every 10 ms.
+        List<float> angles = new List<float>();
+        MotionDataConverter.FromFile(new[] { Data("elbowbend_Upper.txt") }, 10).ForEach(md =>
+        {
+            angles.Add(AngleConfigurationUtil.GetAngle("Upper Body", "Right Elbow", MotionDataConverter.ChangeInitialPose(md, InitialPose.N_Pose, true)).angle);
+        });
+        Assert.Equal(21, angles.Count);
+        for (int i = 0; i < angles.Count; i++)
+        {
+            Assert.Equal(Math.Min(5 * i, 90), angles[i], 0.01f);
+        }
+    }
+
+    /// <summary>
+    /// A group's angles by name, from GetAngles in the order of GetAngleNames.
+    /// </summary>
+    static Dictionary<string, float> Read(string group, Dictionary<MoxiPosition, UnityEngine.Quaternion> motionData)
+    {
+        return AngleConfigurationUtil.GetAngleNames(group).Zip(AngleConfigurationUtil.GetAngles(group, motionData), (name, angle) => (name, angle.angle))
+            .ToDictionary(p => p.name, p => p.Item2);
+    }
+
+    static string Data(string name, [CallerFilePath] string source = "")
+    {
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "data", name));
+    }
+
+    static bool Until(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.ElapsedMilliseconds < 5000)
+        {
+            Thread.Sleep(10);
+        }
+        return condition();
+    }
+}
