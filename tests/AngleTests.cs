@@ -35,18 +35,28 @@ public class AngleTests
         device.ConnectWifiDevice();
         WifiGarment garment = new WifiGarment(new[] { Data("pose_Upper.txt"), Data("pose_Lower.txt") }, "B14");
         garment.Connect();
-        Assert.True(Until(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
-        device.StartMotionCapture();
-        Assert.True(Until(() => device.MotionData[MoxiPosition.RightForearm].w < 0.5f && device.MotionData[MoxiPosition.RightCalf].w < 0.9f));
+        Dictionary<string, float> upper, lower;
+        try
+        {
+            Assert.True(Until(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
+            device.StartMotionCapture();
+            Assert.True(Until(() => device.MotionData[MoxiPosition.RightForearm].w < 0.5f && device.MotionData[MoxiPosition.RightCalf].w < 0.9f));
 
-        // As AngleViewer reads them, with the avatar in the N pose.
-        var motionData = MotionDataConverter.ChangeInitialPose(device.MotionData, InitialPose.N_Pose, true);
-        Dictionary<string, float> upper = Read("Upper Body", motionData);
-        Dictionary<string, float> lower = Read("Lower Body", motionData);
-        MoxiManager.Instance.StopMotionCapture();
-        garment.Close();
-        Until(() => !device.IsDeviceConnected);
-        MoxiManager.Instance.Disconnect();
+            // As AngleViewer reads them, with the avatar in the N pose.
+            var motionData = MotionDataConverter.ChangeInitialPose(device.MotionData, InitialPose.N_Pose, true);
+            upper = Read("Upper Body", motionData);
+            lower = Read("Lower Body", motionData);
+        }
+        finally
+        {
+            if (device.IsDeviceRunning)
+            {
+                MoxiManager.Instance.StopMotionCapture();
+            }
+            garment.Close();
+            Until(() => !device.IsDeviceConnected);
+            MoxiManager.Instance.Disconnect();
+        }
 
         Assert.Equal(90, upper["Right Shoulder"], 0.01f);
         Assert.Equal(90, upper["Right Elbow"], 0.01f);
