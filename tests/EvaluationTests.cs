@@ -30,18 +30,11 @@ public class EvaluationTests : IDisposable
     const string Class = "ca0c8c20-1f2f-4496-9e21-e7b281050094";
     readonly KinMASDeviceConnectionController device;
     readonly WifiGarment garment;
-    static bool signedIn;
 
     public EvaluationTests()
     {
-        // Started and signed in once: a second start destroys the GameManager, which closes the
-        // shared database.
-        if (!signedIn)
-        {
-            TestApp.Boot();
-            TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
-            signedIn = true;
-        }
+        TestApp.Boot();
+        TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         device = KinMASDeviceConnectionController.Instance;
         device.ConnectWifiDevice();
         garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B13");

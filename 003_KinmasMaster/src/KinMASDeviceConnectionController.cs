@@ -276,7 +276,7 @@ public class KinMASDeviceConnectionController
 
     /// <summary>
     /// Opens one file per device type from GetDeviceTypeList and hands each StreamWriter to the
-    /// SDK, which then owns it. The returned names are the file names without their folder.
+    /// SDK, which then owns it. The returned names are the files' names, without their folder.
     /// </summary>
     public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordExerciseData(string fileName)
     {
