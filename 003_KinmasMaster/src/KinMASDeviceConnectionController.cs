@@ -276,8 +276,7 @@ public class KinMASDeviceConnectionController
 
     /// <summary>
     /// Opens one file per device type from GetDeviceTypeList and hands each StreamWriter to the
-    /// SDK, which then owns it. The returned names are the path's last segment after '\\'. On a
-    /// path that uses '/', the whole path is returned.
+    /// SDK, which then owns it. The returned names are the files' names, without their folder.
     /// </summary>
     public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordExerciseData(string fileName)
     {
@@ -285,7 +284,7 @@ public class KinMASDeviceConnectionController
         foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
         {
             FileStream fileStream = FileUtil.Factory.CreateExerciseFile(type, fileName);
-            fileNameList.Add(type, fileStream.Name.Split('\\').Last());
+            fileNameList.Add(type, Path.GetFileName(fileStream.Name));
             StartRecordData(type, new StreamWriter(fileStream));
         }
         return fileNameList;
@@ -296,7 +295,7 @@ public class KinMASDeviceConnectionController
         foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
         {
             FileStream fileStream = FileUtil.Factory.CreateEvaluationFile(type, fileName, selectUserId);
-            fileNameList.Add(type, fileStream.Name.Split('\\').Last());
+            fileNameList.Add(type, Path.GetFileName(fileStream.Name));
             StartRecordData(type, new StreamWriter(fileStream));
         }
         return fileNameList;
@@ -308,7 +307,7 @@ public class KinMASDeviceConnectionController
         foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
         {
             FileStream fileStream = FileUtil.Factory.CreateFile(type, fileName);
-            fileNameList.Add(type, fileStream.Name.Split('\\').Last());
+            fileNameList.Add(type, Path.GetFileName(fileStream.Name));
             StartRecordData(type, new StreamWriter(fileStream));
         }
         return fileNameList;
@@ -492,13 +491,15 @@ public class KinMASDeviceConnectionController
 
     public bool FactoryReset()
     {
-        StartWaitingCommand();
+        if (DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+            StartWaitingCommand();
         return kinmasController.FactoryReset();
     }
 
     public bool Reinitialize()
     {
-        StartWaitingCommand();
+        if (DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+            StartWaitingCommand();
         return kinmasController.Reinitialize();
     }
 
