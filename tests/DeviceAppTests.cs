@@ -33,10 +33,7 @@ public class DeviceAppTests : IDisposable
 
     public DeviceAppTests()
     {
-        if (GameManager.Instance == null)
-        {
-            TestApp.Boot();
-        }
+        TestApp.Boot();
         if (KinmasPrefs.GetAccountInfo()?.email != Email)
         {
             TestApp.SignIn("DemoTeam", Email, "manager123");
