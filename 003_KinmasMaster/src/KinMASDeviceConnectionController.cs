@@ -491,13 +491,15 @@ public class KinMASDeviceConnectionController
 
     public bool FactoryReset()
     {
-        StartWaitingCommand();
+        if (DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+            StartWaitingCommand();
         return kinmasController.FactoryReset();
     }
 
     public bool Reinitialize()
     {
-        StartWaitingCommand();
+        if (DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+            StartWaitingCommand();
         return kinmasController.Reinitialize();
     }
 
