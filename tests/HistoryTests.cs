@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using KinmasMaster.Models;
+using MoxiEnum;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// History report, radar reports and angle comparison, signed in as the seed's team manager, on
+/// evaluations of the seed's team member.
+/// </summary>
+public class HistoryTests
+{
+    private const string Team = "92ea548d-3e80-45cf-9464-4eada54c4cf7";
+    private const string Member = "6408d608-62d6-4d64-bdaf-e4ba4f6bb91b";
+    private const string Site = "97b77c74-b43b-4134-a37a-a99b3d6a42fc";
+    private const string Class = "ca0c8c20-1f2f-4496-9e21-e7b281050094";
+    private const string Squat = "12053a09-6c50-4c91-af43-9c6d6bc97a7e";
+
+    [Fact]
+    public void GeneralHistoryReportListsFromTheDatabaseAndDownloadsTheMissingFiles()
+    {
+        member_evaluation_record uploaded = UploadedEvaluation();
+        var controller = new GameObject("HistoryReport").AddComponent<HistoryReportController>();
+
+        Assert.Equal(KinmasReportForm.General, controller.KinmasReportForm);
+        controller.SelectedUser = controller.GetUserValue("Member").Single();
+        controller.SelectedClass = controller.GetEvaluationValue().Single(c => c.site_class_id == Class);
+        member_evaluation_record picked = controller.GetEvaluationRecordValue(uploaded.eval_datetime).Single();
+        bool? done = null;
+        controller.SetSelectEvaluationRecordList(picked, ok => done = ok);
+
+        Assert.True(TestApp.RunUntil(() => done != null, 30));
+        Assert.True(done);
+        Assert.Equal(uploaded.record_file_id, controller.SelectedRecordList.Single().record_file_id);
+        Assert.All(RecordFiles(uploaded), path => Assert.Equal(File.ReadAllText(Data(path.EndsWith("_Upper.txt") ? "wifi_Upper.txt" : "wifi_Lower.txt")), File.ReadAllText(path)));
+    }
+
+    [Fact]
+    public void RadarReportRecordIsSavedInOrderAndUploadedByTheNextSync()
+    {
+        member_evaluation_record evaluation = UploadedEvaluation();
+        RadarReportController controller = RadarController(evaluation);
+
+        RadarReportContentData behaviour = controller.CreateReportData((int)ReportDataType.HumanBehaviorsRecord);
+        Assert.Equal(1, DBHelper.Instance.humanBehaviorsRecordDao.Get(Team, Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
+        string name = "radar " + Guid.NewGuid().ToString("N");
+        controller.SaveReportRecord(new List<RadarReportContentData> { controller.CreateReportData((int)ReportDataType.EvaluationRecord), behaviour }, name);
+
+        List<report_record> rows = Saved(controller, name);
+        Assert.Equal(new[] { 1, 2 }, rows.Select(r => (int)r.report_order));
+        Assert.Equal(evaluation.record_file_id, rows[0].record_file_id);
+        Assert.All(rows, r => Assert.Equal(1, r.action_flag));
+
+        Sync();
+        Assert.All(Saved(controller, name), r => Assert.Equal(0, r.action_flag));
+        Assert.Equal(0, DBHelper.Instance.humanBehaviorsRecordDao.Get(Team, Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
+        Assert.Contains(rows[0].report_record_id, File.ReadAllText(Path.Combine(TestApp.Root, "Api", "data.json")));
+    }
+
+    /// <summary>
+    /// Signs in the team manager and records a squat of the team member as EvaluationController
+    /// does (its rows, and the motion files as the garment's recorder writes them), lets the next
+    /// sync upload them, then removes the local files, so that only the cloud has them.
+    /// </summary>
+    private static member_evaluation_record UploadedEvaluation()
+    {
+        // A second start would close the database that the first one opened (GameManager.OnDestroy).
+        if (GameManager.Instance == null)
+        {
+            TestApp.Boot();
+        }
+        TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
+        string datetime = KinmasUtil.GetNowDatetimeUTC();
+        var record = new member_record_file { team_id = Team, member_id = Member, record_file_id = KinmasUtil.CreateGUID(), record_name = "Team Member_Basic Mobility_Squat", initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };
+        DBHelper.Instance.memberRecordFileDao.Insert(record);
+        foreach (var (clothing, part) in new[] { (0, "Upper"), (1, "Lower") })
+        {
+            var detail = new member_record_file_detail { team_id = Team, member_id = Member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
+            DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
+            File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
+        }
+        var evaluation = new member_evaluation_record { team_id = Team, member_id = Member, record_file_id = record.record_file_id, site_id = Site, site_class_id = Class, site_exercise_id = Squat, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = KinmasPrefs.GetMemberID() };
+        DBHelper.Instance.memberEvaluationRecordDao.Insert(evaluation);
+
+        Sync();
+        Assert.Equal(0, DBHelper.Instance.memberEvaluationRecordDao.Get(Team, Member, record.record_file_id).action_flag);
+        RecordFiles(evaluation).ForEach(File.Delete);
+        return evaluation;
+    }
+
+    /// <summary>
+    /// A radar report controller as the HistoryReport scene holds it, with the team member, the
+    /// first behaviour type and level and the given evaluation chosen.
+    /// </summary>
+    private static RadarReportController RadarController(member_evaluation_record evaluation)
+    {
+        var controller = new GameObject("RadarReport").AddComponent<RadarReportController>();
+        controller.SelectedUser = controller.GetUserValue("Member").Single();
+        controller.SelectedType = controller.GetHumanBehaviorsTypeValue("Balance").Single();
+        controller.SelectedLevel = controller.GetHumanBehaviorsLevelValue("Steady").Single();
+        controller.SelectedClass = controller.GetEvaluationValue().Single(c => c.site_class_id == Class);
+        controller.SelectedExercise = controller.GetExerciseValue("Squat").Single();
+        controller.SelectedRecord = controller.GetEvaluationRecordValue(evaluation.eval_datetime).Single();
+        return controller;
+    }
+
+    private static List<report_record> Saved(RadarReportController controller, string name)
+    {
+        report_record first = controller.GetReportRecordListValue().Single(r => r.report_name == name);
+        return DBHelper.Instance.reportRecordDao.GetByReportId(Team, Member, first.report_record_id).OrderBy(r => r.report_order).ToList();
+    }
+
+    private static List<string> RecordFiles(member_evaluation_record evaluation)
+    {
+        return FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(Member, evaluation.record_file_id)).ToList();
+    }
+
+    /// <summary>
+    /// A sync from the settings panel (UserSettingPanel.OnClickSyncButton): the sync canvas.
+    /// </summary>
+    private static void Sync()
+    {
+        GameObject syncCanvas = new GameObject("SyncCanvas");
+        syncCanvas.AddComponent<SyncController>();
+        SyncUI syncUI = syncCanvas.AddComponent<SyncUI>();
+        syncUI.progressBar = syncCanvas.AddComponent<Slider>();
+        bool synced = false;
+        syncUI.StartSync(() => synced = true);
+        Assert.True(TestApp.RunUntil(() => synced, 60));
+    }
+
+    private static string Data(string name, [CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "data", name);
+    }
+}
