@@ -62,6 +62,46 @@ public class HistoryTests
         Assert.Contains(rows[0].report_record_id, File.ReadAllText(Path.Combine(TestApp.Root, "Api", "data.json")));
     }
 
+    [Fact]
+    public void RadarReportPdfHoldsTheGroupsAndValuesOfTheSelectedRecords()
+    {
+        member_evaluation_record evaluation = UploadedEvaluation();
+        site_info site = DBHelper.Instance.siteInfoDao.Get(Site);
+        site.site_report_form = (short)KinmasReportForm.DALNETRO;
+        DBHelper.Instance.siteInfoDao.Update(site);
+        string folder = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(TestApp.Root, "Radar")).FullName;
+        try
+        {
+            RadarReportController controller = RadarController(evaluation);
+            string name = "radar " + Guid.NewGuid().ToString("N");
+            controller.SaveReportRecord(new List<RadarReportContentData> { controller.CreateReportData((int)ReportDataType.EvaluationRecord), controller.CreateReportData((int)ReportDataType.HumanBehaviorsRecord) }, name);
+            bool? done = null;
+            controller.SetSelectedReportRecord(new List<report_record> { Saved(controller, name)[0] }, ok => done = ok);
+            Assert.True(TestApp.RunUntil(() => done != null, 30));
+            Assert.True(done);
+            Assert.All(RecordFiles(evaluation), path => Assert.True(File.Exists(path)));
+
+            var ui = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/RadarReportMelnoTix")).GetComponent<RadarReportMelnoTixUI>();
+            ui.PreviewReport(controller.SelectedUser, controller.SelectedReportRecord);
+            Assert.True(TestApp.RunUntil(() => ui.gameObject.activeSelf, 30));
+            var report = ui.GetComponent<RadarReportMelnoTixController>();
+            Assert.Equal(new[] { "Basic Mobility-Squat", "Balance" }, report.RadarGroups);
+            // The squat's score from the seed's standards over the recorded motion, then the level's score.
+            Assert.Equal(new[] { 6.0, 3.0 }, report.RadarCategories[name].Select(v => v.value));
+
+            ui.OnClickGenerateReportButton();
+            string pdf = Directory.GetFiles(Environment.CurrentDirectory, "TeamMember_*.pdf").Single();
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = folder;
+            site.site_report_form = (short)KinmasReportForm.General;
+            DBHelper.Instance.siteInfoDao.Update(site);
+        }
+    }
+
     /// <summary>
     /// Signs in the team manager and records a squat of the team member as EvaluationController
     /// does (its rows, and the motion files as the garment's recorder writes them), lets the next
