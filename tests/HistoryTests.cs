@@ -103,6 +103,40 @@ public class HistoryTests
     }
 
     /// <summary>
+    /// ComparisonAngleController and its picker are wired by their scene; what they rest on runs
+    /// here as they call it: the picker's record list and fixed demo records, the download of the
+    /// missing files (CheckFile), the motion data, one angle curve (GetAngle) and the screenshot.
+    /// </summary>
+    [Fact]
+    public void AngleComparisonLoadsARecordFromTheCloudAndDrawsItsAngleCurve()
+    {
+        member_evaluation_record evaluation = UploadedEvaluation();
+        DBHelper.Instance.datasetInsert();
+        Assert.Equal("스쿼트", DBHelper.Instance.memberRecordFileDao.GetByName("077c976e-c2e6-487c-9c4a-767a7025bf7c").record_name);
+        Assert.Contains(evaluation.record_file_id, DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(Team, Squat, Member).Select(r => r.record_file_id));
+
+        var record = new CombineRecord(DBHelper.Instance.memberRecordFileDao.GetById(Member, evaluation.record_file_id));
+        bool? done = null;
+        Assert.False(FileUtil.CheckFileAndDownload(record.MemberRecord, ok => done = ok));
+        Assert.True(TestApp.RunUntil(() => done != null, 30));
+        Assert.True(done);
+
+        var motion = MotionDataConverter.FromFile(FileUtil.GetFilePath(record.MemberRecord), ComparisonAngleController.READ_SAMPLE_RATE);
+        float[] curve = motion.Select(frame => AngleConfigurationUtil.GetAngle("Lower Body", "Left Knee", MotionDataConverter.ChangeInitialPose(frame, (InitialPose)record.InitialPoseId, true)).angle).ToArray();
+        Assert.Equal(29, curve.Length);
+        Assert.NotEqual(curve.First(), curve.Last());
+
+        // The screenshot on a report camera set up as the scene's: a real PNG of blank pixels.
+        var screen = new GameObject("PrintScreen").AddComponent<PrintScreenController>();
+        screen.titleText = screen.gameObject.AddComponent<Text>();
+        screen.reportCamera = new GameObject("ReportCamera").AddComponent<Camera>();
+        screen.AngleName = "Lower Body-Left Knee";
+        string png = screen.GenerateReport();
+        Assert.StartsWith(Path.Combine(FileUtil.GetReportFolder(), "Lower Body-Left Knee_"), png);
+        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(png).Take(4));
+    }
+
+    /// <summary>
     /// Signs in the team manager and records a squat of the team member as EvaluationController
     /// does (its rows, and the motion files as the garment's recorder writes them), lets the next
     /// sync upload them, then removes the local files, so that only the cloud has them.
