@@ -38,6 +38,23 @@ public class HistoryTests
         Assert.True(done);
         Assert.Equal(uploaded.record_file_id, controller.SelectedRecordList.Single().record_file_id);
         Assert.All(RecordFiles(uploaded), path => Assert.Equal(File.ReadAllText(Data(path.EndsWith("_Upper.txt") ? "wifi_Upper.txt" : "wifi_Lower.txt")), File.ReadAllText(path)));
+
+        // HistoryReportUI.ShowPreviewReport for a General site, then its PDF.
+        var report = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Report")).GetComponent<ReportUI>();
+        report.PreviewReport(controller.SelectedUser, controller.SelectedRecordList, controller.KinmasReportForm);
+        Assert.True(TestApp.RunUntil(() => report.gameObject.activeSelf, 30));
+        string folder = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(TestApp.Root, "History")).FullName;
+        try
+        {
+            report.OnClickGenerateReportButton();
+            Assert.True(TestApp.RunUntil(() => GameObject.Find("AlertDialogCanvas(Clone)") != null, 30));
+            Assert.StartsWith("%PDF", File.ReadAllText(Directory.GetFiles(Environment.CurrentDirectory, "TeamMember_*.pdf").Single()));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = folder;
+        }
     }
 
     [Fact]

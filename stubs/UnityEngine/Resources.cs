@@ -4,8 +4,6 @@
 // Rules:
 // - Load<TextAsset>(path): the file in Resources/ whose path without its extension is `path`
 //   (text: UTF-8, bytes: the raw file); null if there is none.
-// - Load<RenderTexture>(path): a render texture asset of the size in Resources/<path>.json,
-//   {"width": 1240, "height": 1754}; null if there is no file.
 // - Load<Sprite|Material|AudioClip>(path): there is no art, so any path gives a blank placeholder
 //   of that type named after the last part of the path (the same object for the same path).
 // - LoadAll<Sprite|Material|AudioClip>(folder): 32 blank placeholders named "<folder>/0" to "<folder>/31".
@@ -136,12 +134,6 @@ namespace UnityEngine
             {
                 string file = Path.Combine(Folder, path + ".json");
                 return File.Exists(file) ? Prefab.Read(JObject.Parse(File.ReadAllText(file)), Path.GetFileName(path)) : null;
-            }
-            if (type == typeof(RenderTexture))
-            {
-                string file = Path.Combine(Folder, path + ".json");
-                JObject size = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : null;
-                return size == null ? null : new RenderTexture((int)size["width"], (int)size["height"], 0) { name = Path.GetFileName(path) };
             }
             return Placeholder(type, path);
         }
