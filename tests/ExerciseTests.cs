@@ -39,6 +39,79 @@ public class ExerciseTests
         }
     }
 
+    [Fact]
+    public void EditTrimSaveAndSaveAsNew()
+    {
+        TestApp.Boot();
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        site_exercise_info info = Record("Edit" + Environment.ProcessId);
+        ExerciseEditorController editor = new GameObject("ExerciseEditor").AddComponent<ExerciseEditorController>();
+        Load(editor, info);
+        string[] paths = FileUtil.GetFilePath(info);
+        string[] original = File.ReadAllLines(paths[0]);
+
+        // Start and end points trim a quarter from each end; the upload takes the site's pending rows.
+        Save(fail => editor.SaveExercise(0.25f, 0.25f, () => fail(null), code => fail(code)));
+        string[] trimmed = File.ReadAllLines(paths[0]);
+        Assert.Equal(original[(int)(0.25f * original.Length)..(int)((1 - 0.25f) * original.Length)], trimmed);
+        Assert.DoesNotContain(DBHelper.Instance.siteExerciseInfoDao.GetAll(info.site_id), e => e.action_flag != FlagConf.ACTION_FLAG_NOTHING);
+        // Half of a take of about 2.5 s (a fresh exercise keeps its add flag until uploaded).
+        Assert.InRange(DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id).exercise_time, 1, 2);
+        Assert.DoesNotContain(DBHelper.Instance.siteExerciseInfoDetailDao.GetAll(info.site_id), d => d.action_flag != FlagConf.ACTION_FLAG_NOTHING);
+
+        // A sync serves them back; a missing file is downloaded when the exercise is opened.
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        Assert.Equal(2, DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(info.site_id, info.site_exercise_id).Count(d => d.file_path.StartsWith(TestApp.Api.BaseUrl)));
+        File.Delete(paths[0]);
+        Load(editor, info);
+        Assert.Equal(trimmed, File.ReadAllLines(paths[0]));
+
+        Save(fail => editor.SaveAsNewExercise("Copy" + Environment.ProcessId, 0.1f, 0.1f, () => fail(null), code => fail(code)));
+        site_exercise_info copy = DBHelper.Instance.siteExerciseInfoDao.GetAll(info.site_id).Single(e => e.exercise_name == "Copy" + Environment.ProcessId);
+        Assert.NotEqual(info.site_exercise_id, copy.site_exercise_id);
+        string[] copyPaths = FileUtil.GetFilePath(copy);
+        Assert.Equal(2, copyPaths.Length);
+        Assert.All(copyPaths, p => Assert.Contains(Path.Combine("Exercise", copy.exercise_name, "MotionData"), p));
+        Assert.Equal(trimmed[(int)(0.1f * trimmed.Length)..(int)((1 - 0.1f) * trimmed.Length)], File.ReadAllLines(copyPaths[0]));
+        Assert.Equal(paths[0], FileUtil.GetFilePath(info)[0]);
+        Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(copy.site_id, copy.site_exercise_id), d => Assert.StartsWith(TestApp.Api.BaseUrl, d.file_path));
+
+        // A token the server refuses: ApiFail, and the edited rows stay pending.
+        Load(editor, DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id));
+        TokenDO token = KinmasPrefs.GetToken();
+        KinmasPrefs.SetToken(new TokenDO { access_token = "refused", refresh_token = token.refresh_token, expires_in = token.expires_in });
+        ApiErrorCode? code = null;
+        editor.SaveExercise(0, 0, () => Assert.Fail("saved with a refused token"), c => code = c);
+        Assert.True(TestApp.RunUntil(() => code != null));
+        KinmasPrefs.SetToken(token);
+        Assert.Equal(ApiErrorCode.ApiFail, code);
+        Assert.Equal(FlagConf.ACTION_FLAG_EDIT, DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id).action_flag);
+        Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(info.site_id, info.site_exercise_id), d => Assert.Equal(FlagConf.ACTION_FLAG_EDIT, d.action_flag));
+    }
+
+    private static void Load(ExerciseEditorController editor, site_exercise_info info)
+    {
+        bool? loaded = null;
+        editor.onLoadFileComplete = ok => loaded = ok;
+        editor.EditExercise(info);
+        Assert.True(TestApp.RunUntil(() => loaded != null));
+        Assert.True(loaded);
+        Assert.NotEmpty(editor.motionDataList);
+    }
+
+    /// <summary>
+    /// Runs an editor save (given a callback that takes null for success or the error code) until it
+    /// ends; it must succeed.
+    /// </summary>
+    private static void Save(Action<Action<ApiErrorCode?>> save)
+    {
+        bool done = false;
+        ApiErrorCode? error = null;
+        save(code => { error = code; done = true; });
+        Assert.True(TestApp.RunUntil(() => done, 30));
+        Assert.Null(error);
+    }
+
     /// <summary>
     /// Records an exercise of about 2.5 seconds through ExerciseController with the garment stand-in
     /// connected over Wi-Fi and streaming; leaves the garment disconnected.

@@ -110,8 +110,8 @@ public class ExerciseEditorController : MonoBehaviour
             if (SelectedExerciseInfo.action_flag != FlagConf.ACTION_FLAG_ADD)
             {
                 SelectedExerciseInfo.action_flag = FlagConf.ACTION_FLAG_EDIT;
-                DBHelper.Instance.siteExerciseInfoDao.Update(SelectedExerciseInfo);
             }
+            DBHelper.Instance.siteExerciseInfoDao.Update(SelectedExerciseInfo);
             DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(SelectedExerciseInfo.site_id,SelectedExerciseInfo.site_exercise_id).ForEach(seid =>
             {
                 if (seid.action_flag != FlagConf.ACTION_FLAG_ADD)
@@ -300,15 +300,16 @@ public class ExerciseEditorController : MonoBehaviour
     }
 
     /// <summary>
-    /// The third comma field is a timestamp, read here as milliseconds; 1200 to 4500 gives 3.3 s,
-    /// rounded up to 4.
+    /// The timestamp field (the third in USB lines, FE ... EF; the first in Wi-Fi lines), read here
+    /// as milliseconds; 1200 to 4500 gives 3.3 s, rounded up to 4.
     /// </summary>
     private int GetExerciseTime(string[] data)
     {
-        Debug.Log(int.Parse(data.Last().Split(',')[2]).ToString() + "\n" +
-                  int.Parse(data[0].Split(',')[2]).ToString() + "\n" +
-                  Mathf.CeilToInt((int.Parse(data.Last().Split(',')[2]) - int.Parse(data[0].Split(',')[2])) / 1000f).ToString());
-        return Mathf.CeilToInt((int.Parse(data.Last().Split(',')[2]) - int.Parse(data[0].Split(',')[2])) / 1000f);
+        int t = data[0].Contains("FE") && data[0].Contains("EF") ? 2 : 0;
+        Debug.Log(int.Parse(data.Last().Split(',')[t]).ToString() + "\n" +
+                  int.Parse(data[0].Split(',')[t]).ToString() + "\n" +
+                  Mathf.CeilToInt((int.Parse(data.Last().Split(',')[t]) - int.Parse(data[0].Split(',')[t])) / 1000f).ToString());
+        return Mathf.CeilToInt((int.Parse(data.Last().Split(',')[t]) - int.Parse(data[0].Split(',')[t])) / 1000f);
     }
     
     #endregion Function
