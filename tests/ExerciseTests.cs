@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using KinmasMaster.Models;
@@ -87,6 +88,80 @@ public class ExerciseTests
         Assert.Equal(ApiErrorCode.ApiFail, code);
         Assert.Equal(FlagConf.ACTION_FLAG_EDIT, DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id).action_flag);
         Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(info.site_id, info.site_exercise_id), d => Assert.Equal(FlagConf.ACTION_FLAG_EDIT, d.action_flag));
+    }
+
+    /// <summary>
+    /// A member practises the exercise a site manager recorded: its motion is downloaded and read,
+    /// the seeded description media is fetched, and the timer runs two rounds of 2 s, each after a
+    /// 1 s rest, then says the practice is finished.
+    /// </summary>
+    [Fact]
+    public void PracticeAgainstTheStandard()
+    {
+        TestApp.Boot();
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        string name = "Practice" + Environment.ProcessId;
+        Record(name);
+        // The sync after a sign-in uploads it; the member's sync downloads it.
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        List<site_exercise_info> exercises = DBHelper.Instance.siteExerciseInfoDao.GetAll(KinmasPrefs.GetAccountInfo().site_id);
+
+        new GameObject("Avatar").AddComponent<Avatar>();
+        GameObject screen = new GameObject("Practice");
+        PracticeController practice = screen.AddComponent<PracticeController>();
+        PracticeUI ui = screen.AddComponent<PracticeUI>();
+        foreach (FieldInfo field in typeof(PracticeUI).GetFields())
+        {
+            if (field.FieldType == typeof(GameObject))
+            {
+                field.SetValue(ui, new GameObject(field.Name));
+            }
+            else if (typeof(Component).IsAssignableFrom(field.FieldType))
+            {
+                field.SetValue(ui, new GameObject(field.Name).AddComponent(field.FieldType));
+            }
+        }
+        TestApp.RunUntil(() => false, 0.1);
+
+        practice.model = PracticeController.PracticeModel.Standard;
+        practice.SelectedExercise = exercises.Single(e => e.exercise_name == name);
+        bool? downloaded = null;
+        Assert.False(practice.CheckPracticeMotionDataExist(ok => downloaded = ok));
+        Assert.True(TestApp.RunUntil(() => downloaded != null));
+        Assert.True(downloaded);
+        Assert.True(practice.CheckPracticeMotionDataExist(ok => Assert.Fail("downloaded again")));
+        Assert.True(practice.GetPracticeMotionData().Count > 10);
+
+        practice.SelectedExercise = exercises.Single(e => e.exercise_name == "Seated Knee Extension");
+        string media = null;
+        practice.GetDescriptionMedia((ok, path) => media = ok ? path : "");
+        Assert.True(TestApp.RunUntil(() => media != null));
+        Assert.Equal(Path.Combine(Application.dataPath, "DemoTeam", "Exercise", "Seated Knee Extension", "Video", "knee_extension.mp4"), media);
+        Assert.Equal("knee extension tip video\n", File.ReadAllText(media));
+
+        practice.SetTimer(2, 2, 1);
+        ui.OnClickPracticeButton();
+        var rounds = new List<string>();
+        int rests = 0;
+        bool resting = false;
+        DateTime start = DateTime.Now;
+        Assert.True(TestApp.RunUntil(() =>
+        {
+            bool countdown = GameObject.Find("CountdownDialog(Clone)") != null;
+            rests += countdown && !resting ? 1 : 0;
+            resting = countdown;
+            if (!rounds.Contains(ui.currentFrequencyText.text))
+            {
+                rounds.Add(ui.currentFrequencyText.text);
+            }
+            return GameObject.Find("AlertDialogCanvas(Clone)")?.activeSelf == true;
+        }, 15));
+        Assert.InRange((DateTime.Now - start).TotalSeconds, 6, 9);
+        Assert.Equal(new[] { "1/2", "2/2" }, rounds.Where(r => r.Contains('/')));
+        Assert.Equal(2, rests);
+        Assert.Equal(R.r_string.msg_practice_finish, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        UnityEngine.Object.Destroy(screen);
     }
 
     private static void Load(ExerciseEditorController editor, site_exercise_info info)
