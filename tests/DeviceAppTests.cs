@@ -33,7 +33,7 @@ public class DeviceAppTests : IDisposable
 
     public DeviceAppTests()
     {
-        TestApp.Boot();
+        TestApp.OpenScene(GameManager.Scene_LiveDemo);
         if (KinmasPrefs.GetAccountInfo()?.email != Email)
         {
             TestApp.SignIn("DemoTeam", Email, "manager123");

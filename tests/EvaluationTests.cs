@@ -33,7 +33,7 @@ public class EvaluationTests : IDisposable
 
     public EvaluationTests()
     {
-        TestApp.Boot();
+        TestApp.OpenScene(GameManager.Scene_Evaluation);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         device = KinMASDeviceConnectionController.Instance;
         device.ConnectWifiDevice();

@@ -21,7 +21,7 @@ public class ExerciseTests
     [Fact]
     public void RecordStandardExercise()
     {
-        Start();
+        TestApp.OpenScene(GameManager.Scene_Exercise);
         TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
         site_exercise_info info = Record("Record" + Environment.ProcessId);
 
@@ -43,7 +43,7 @@ public class ExerciseTests
     [Fact]
     public void EditTrimSaveAndSaveAsNew()
     {
-        Start();
+        TestApp.OpenScene(GameManager.Scene_Exercise_Editor);
         TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
         site_exercise_info info = Record("Edit" + Environment.ProcessId);
         ExerciseEditorController editor = new GameObject("ExerciseEditor").AddComponent<ExerciseEditorController>();
@@ -98,7 +98,7 @@ public class ExerciseTests
     [Fact]
     public void PracticeAgainstTheStandard()
     {
-        Start();
+        TestApp.OpenScene(GameManager.Scene_Practice);
         TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
         string name = "Practice" + Environment.ProcessId;
         Record(name);
@@ -164,17 +164,6 @@ public class ExerciseTests
         UnityEngine.Object.Destroy(screen);
     }
 
-    /// <summary>
-    /// Boots once per run: a second boot destroys the GameManager, whose OnDestroy (the app's quit)
-    /// closes the shared database.
-    /// </summary>
-    private static void Start()
-    {
-        if (GameManager.Instance == null)
-        {
-            TestApp.Boot();
-        }
-    }
 
     private static void Load(ExerciseEditorController editor, site_exercise_info info)
     {

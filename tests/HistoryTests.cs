@@ -160,11 +160,7 @@ public class HistoryTests
     /// </summary>
     private static member_evaluation_record UploadedEvaluation()
     {
-        // A second start would close the database that the first one opened (GameManager.OnDestroy).
-        if (GameManager.Instance == null)
-        {
-            TestApp.Boot();
-        }
+        TestApp.OpenScene(GameManager.Scene_HistoryReport);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         string datetime = KinmasUtil.GetNowDatetimeUTC();
         var record = new member_record_file { team_id = Team, member_id = Member, record_file_id = KinmasUtil.CreateGUID(), record_name = "Team Member_Basic Mobility_Squat", initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };

@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -41,6 +42,17 @@ public static class TestApp
             Player.Start();
         }
         return GameManager.Instance;
+    }
+
+    /// <summary>
+    /// Opens a screen's scene as a scene change does: what earlier tests left in the scene is
+    /// destroyed, the GameManager (DontDestroyOnLoad) stays.
+    /// </summary>
+    public static void OpenScene(string scene)
+    {
+        Boot();
+        AsyncOperation load = SceneManager.LoadSceneAsync(scene);
+        Assert.True(RunUntil(() => load.isDone));
     }
 
     /// <summary>
