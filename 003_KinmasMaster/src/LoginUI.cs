@@ -130,35 +130,59 @@ public class LoginUI : MonoBehaviour
             error =>
             {
                 pd.Dismiss();
-                string message = "";
-                switch (error.ResponseCode)
-                {
-                    case 403:
-                        if (error.Message.Replace("\"", "") == "1")
-                            message = r_string.error_login_403_group;
-                        else
-                            message = r_string.error_login_403_account;
-                        break;
-                    case 404:
-                        if (error.Message.Replace("\"", "") == "1")
-                            message = r_string.error_login_404_group;
-                        else
-                            message = r_string.error_login_404_account;
-                        break;
-                    default:
-                        message = r_string.error_server_error;
-                        break;
-                }
-                dialog = new AlertDialog.Builer()
-                    .SetTitle(r_string.error).SetMessage(message)
-                    .SetPositiveButton(r_string.ok, delegate { dialog = null; })
-                    .Show();
+                ShowError(error);
             });
         }
     }
     public void OnClickForgotPasswordButton()
     {
+        ProgressDialog pd = new ProgressDialog.Builder().Show();
 
+        mainController.ForgotPassword(ifGroupName.text, ifEmail.text,
+        () =>
+        {
+            pd.Dismiss();
+            dialog = new AlertDialog.Builer()
+                .SetTitle(r_string.message).SetMessage(r_string.complete)
+                .SetPositiveButton(r_string.ok, delegate { dialog = null; })
+                .Show();
+        },
+        error =>
+        {
+            pd.Dismiss();
+            ShowError(error);
+        });
+    }
+
+    /// <summary>
+    /// The sign-in and forgot-password errors: a body of 1 tells of the group, any other of the
+    /// account.
+    /// </summary>
+    void ShowError(HttpResponseException error)
+    {
+        string message = "";
+        switch (error.ResponseCode)
+        {
+            case 403:
+                if (error.Message.Replace("\"", "") == "1")
+                    message = r_string.error_login_403_group;
+                else
+                    message = r_string.error_login_403_account;
+                break;
+            case 404:
+                if (error.Message.Replace("\"", "") == "1")
+                    message = r_string.error_login_404_group;
+                else
+                    message = r_string.error_login_404_account;
+                break;
+            default:
+                message = r_string.error_server_error;
+                break;
+        }
+        dialog = new AlertDialog.Builer()
+            .SetTitle(r_string.error).SetMessage(message)
+            .SetPositiveButton(r_string.ok, delegate { dialog = null; })
+            .Show();
     }
 
     void OnSyncComplete()

@@ -253,7 +253,7 @@ public class ApiServer
         JObject row = (JObject)account;
         if ((string)row["password"] != Hash((string)call.Body["password"]))
         {
-            return new Failure(403, "2");
+            return new Failure(404, "2");
         }
         // A team group's member gets the team and its site; a site group's member the site alone.
         bool inTeam = row["team_id"] != null;
