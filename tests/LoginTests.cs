@@ -29,7 +29,7 @@ public class LoginTests
     [Fact]
     public void LogInKeepsTokenAccountAndMember()
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         bool? latest = null;
         new GameObject("LoginController").AddComponent<LoginController>().Login("DemoTeam", "member@kinmas.test", "member123", false,
             isLatestVersion => latest = isLatestVersion, error => Assert.Fail(error.ResponseCode + " " + error.Message));
@@ -47,7 +47,7 @@ public class LoginTests
     [Fact]
     public void WrongPasswordAndWrongGroupShowTheirMessages()
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         LoginUI screen = LoginScreen();
 
         screen.ifGroupName.text = "DemoTeam";
@@ -61,12 +61,13 @@ public class LoginTests
         screen.ifPassword.text = "member123";
         screen.OnClickLoginButton();
         Assert.Equal(R.r_string.error_login_404_group, AlertMessage());
+        Alert().positiveButton.onClick.Invoke();
     }
 
     [Fact]
     public void ForgotPasswordAsksTheServerForATemporaryPassword()
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         LoginUI screen = LoginScreen();
         screen.ifGroupName.text = "DemoTeam";
         screen.ifEmail.text = "member@kinmas.test";
@@ -74,12 +75,13 @@ public class LoginTests
         screen.OnClickForgotPasswordButton();
 
         Assert.Equal(R.r_string.complete, AlertMessage());
+        Alert().positiveButton.onClick.Invoke();
     }
 
     [Fact]
     public void ExpiringTokenIsRefreshedBeforeTheCall()
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
         TokenDO old = KinmasPrefs.GetToken();
         old.expires_in = KinmasUtil.GetNowTotalSeconds() + 30;
@@ -100,7 +102,7 @@ public class LoginTests
     [Fact]
     public void RefusedRefreshShowsTheAlertWhoseOkLogsOut()
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
         TokenDO token = KinmasPrefs.GetToken();
         token.expires_in = KinmasUtil.GetNowTotalSeconds();
@@ -125,7 +127,7 @@ public class LoginTests
     [Fact]
     public void NewVersionIsDownloadedWithProgressIntoTheSetupFile()
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         string served = Path.Combine(TestApp.Root, "Api", "files", "firmware", "KinMAS_B14.bin");
         var progress = new List<float>();
         new GameObject("LoginController").AddComponent<LoginController>().Download(TestApp.Api.BaseUrl + "files/firmware/KinMAS_B14.bin",
@@ -161,7 +163,7 @@ public class LoginTests
     /// </summary>
     private static void SyncAs(string group, string email, string password, string memberId)
     {
-        TestApp.Boot(); Debug.unityLogger.logEnabled = true;
+        TestApp.Boot();
         TestApp.SignIn(group, email, password);
         bool site = KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.SiteManager;
         string id = Guid.NewGuid().ToString();
@@ -205,7 +207,6 @@ public class LoginTests
         if (site)
         {
             db.siteExerciseInfoDao.Delete(exercise);
-            db.siteExerciseInfoDetailDao.Delete(exerciseDetail);
         }
         else
         {
