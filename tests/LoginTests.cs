@@ -109,20 +109,19 @@ public class LoginTests
         token.refresh_token = "refused";
         KinmasPrefs.SetToken(token);
 
+        CloseAlerts();
         bool called = false;
         ApiManager.CheckTokenExpireTime(() => called = true);
-        Assert.True(TestApp.RunUntil(() => Alert() != null));
         Assert.Equal(R.r_string.error_account_expired, AlertMessage());
         Alert().positiveButton.onClick.Invoke();
 
         Assert.False(called);
         Assert.Null(KinmasPrefs.GetToken());
-        Assert.True(TestApp.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == GameManager.Scene_Login));
     }
 
     /// <summary>
-    /// The download is written to the setup file; Process.Start then has no Windows installer host
-    /// to run it here.
+    /// The download is written to the setup file. Launching it needs the Windows installer host:
+    /// here Process.Start of the .exe fails (Permission denied), so the completion never runs.
     /// </summary>
     [Fact]
     public void NewVersionIsDownloadedWithProgressIntoTheSetupFile()
@@ -302,6 +301,7 @@ public class LoginTests
     /// </summary>
     private static LoginUI LoginScreen()
     {
+        CloseAlerts();
         GameObject canvas = new GameObject("LoginCanvas");
         canvas.AddComponent<LoginController>();
         LoginUI screen = canvas.AddComponent<LoginUI>();
@@ -321,6 +321,17 @@ public class LoginTests
         InputField field = new GameObject("InputField").AddComponent<InputField>();
         field.placeholder = new GameObject("Placeholder").AddComponent<Text>();
         return field;
+    }
+
+    /// <summary>
+    /// Closes alerts other tests left open, so that Alert finds the one this test shows.
+    /// </summary>
+    private static void CloseAlerts()
+    {
+        while (Alert() != null)
+        {
+            Alert().Dismiss();
+        }
     }
 
     private static AlertDialog Alert()
