@@ -224,8 +224,8 @@ public class LoginTests
 
     /// <summary>
     /// Every row the server holds for the signed-in member (scoped as its routes scope them) is in
-    /// the local table with the same values. The server keeps its own file paths and the client
-    /// stamps team_info.create_datetime, so those two are not compared.
+    /// the local table with the same values. The server keeps its own file paths (file_path,
+    /// description_media) and the client stamps team_info.create_datetime, so those are not compared.
     /// </summary>
     private static void AssertLocalHoldsServerRows(string memberId)
     {
@@ -266,7 +266,7 @@ public class LoginTests
             Assert.True(held.Count > 0 || ServerRows(table).Count == 0, table);
             foreach (JObject row in held)
             {
-                Assert.True(local.Any(l => row.Properties().All(p => !l.ContainsKey(p.Name) || p.Name == "file_path" || (table == "team_info" && p.Name == "create_datetime")
+                Assert.True(local.Any(l => row.Properties().All(p => !l.ContainsKey(p.Name) || p.Name == "file_path" || p.Name == "description_media" || (table == "team_info" && p.Name == "create_datetime")
                     || p.Value.Type == JTokenType.Float || l[p.Name] == p.Value.ToString())), table + " " + row.ToString(Formatting.None));
             }
         }
