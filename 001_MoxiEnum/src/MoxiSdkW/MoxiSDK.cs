@@ -160,7 +160,7 @@ namespace MoxiSdkW
                 {
                     server.StopBroadcast();
                 }
-                foreach (Socket connection in connections)
+                foreach (Socket connection in connections.ToArray())
                 {
                     connection?.Close();
                 }

@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using MoxiDevice;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The start and the navigation jobs through GameManager, as the player starts it (TestApp.Boot),
+/// and the dialogs the app builds from its prefabs.
+/// </summary>
+[Collection("Wi-Fi hub")]
+public class StartTests : IDisposable
+{
+    /// <summary>
+    /// The run shares one database and device link. Only the live GameManager closes them in its
+    /// OnDestroy (in the app: at quit), so the last one is let go before the engine is reset.
+    /// </summary>
+    public StartTests()
+    {
+        GameManager.Instance = null;
+    }
+
+    public void Dispose()
+    {
+        GameManager.Instance = null;
+        PlayerLoop.Reset();
+    }
+
+    [Fact]
+    public void StartInitialisesTheAppAndRunsTheLoop()
+    {
+        GameManager gm = TestApp.Boot();
+        Assert.Same(gm, GameManager.Instance);
+        Assert.Equal(GameManager.Scene_Login, SceneManager.GetActiveScene().name);
+        Assert.Equal(Application.version, GameManager.AppVersion);
+        Assert.Equal("start", CyptoUtil.AESDecrypt(CyptoUtil.AESEncrypt("start")));
+        Assert.False(string.IsNullOrEmpty(R.r_string.ok));
+        Assert.Equal(9, DBHelper.Instance.databaseVersionDao.Get().version);
+        Assert.True(PlayerLoop.RunFrame());
+    }
+
+    [Fact]
+    public void ChangeSceneGoHomeAndGoBack()
+    {
+        GameManager gm = TestApp.Boot();
+        gm.LoadScene(GameManager.Scene_Evaluation);
+        GameObject canvas = GameObject.Find("LoadingCanvas(Clone)");
+        Slider slider = canvas.GetComponentInChildren<Slider>();
+        slider.value = 0.5f;
+        Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Evaluation));
+        // The canvas showed the load's progress each frame until the new scene replaced it.
+        Assert.Equal(0, slider.value);
+        Assert.True(canvas == null);
+
+        gm.LoadHomeScene();
+        Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Launcher));
+        gm.LoadPreScene();
+        Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Evaluation));
+    }
+
+    [Fact]
+    public void LogOutClearsThePrefsAndLoadsLogin()
+    {
+        GameManager gm = TestApp.Boot();
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        gm.LoadHomeScene();
+        Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Launcher));
+        Assert.NotEqual("", KinmasPrefs.GetMemberID());
+
+        gm.Logout();
+        Assert.Equal("", KinmasPrefs.GetMemberID());
+        Assert.Null(KinmasPrefs.GetToken());
+        Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Login));
+    }
+
+    [Fact]
+    public void QuitDisconnectsTheDeviceAndEndsTheLoop()
+    {
+        GameManager gm = TestApp.Boot();
+        KinMASDeviceConnectionController.Instance.ConnectWifiDevice();
+        var garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B13");
+        garment.Connect();
+        try
+        {
+            Assert.True(TestApp.RunUntil(() => KinMASDeviceConnectionController.Instance.DeviceLinkStatus == MoxiEnum.DeviceLinkStatus.All));
+            gm.QuitGame();
+            Assert.True(garment.WaitClosed(TimeSpan.FromSeconds(5)));
+            Assert.False(PlayerLoop.RunFrame());
+        }
+        finally
+        {
+            garment.Close();
+        }
+    }
+
+    [Fact]
+    public void AlertDialogButtonRunsItsListenerThenCloses()
+    {
+        TestApp.Boot();
+        bool clicked = false;
+        AlertDialog dialog = new AlertDialog.Builer().SetTitle(R.r_string.message).SetMessage("text")
+            .SetPositiveButton(R.r_string.ok, () => clicked = true).Show();
+        Assert.True(dialog.gameObject.activeInHierarchy);
+        Assert.Equal(R.r_string.message, dialog.titleText.text);
+        Assert.Equal(R.r_string.ok, dialog.positiveButton.GetComponentInChildren<TMPro.TMP_Text>().text);
+        Assert.False(dialog.negativeButton.gameObject.activeSelf);
+
+        dialog.positiveButton.onClick.Invoke();
+        Assert.True(clicked);
+        PlayerLoop.RunFrame();
+        Assert.True(dialog == null);
+    }
+
+    [Fact]
+    public void ProgressDialogSpinsWithCancelHiddenUntilDismissed()
+    {
+        TestApp.Boot();
+        ProgressDialog dialog = new ProgressDialog.Builder().SetMessage(R.r_string.generating).Show();
+        Assert.Equal(R.r_string.generating, dialog.messsageText.text);
+        Assert.Equal(R.r_string.cancel, dialog.cancelButton.GetComponentInChildren<TMPro.TMP_Text>(true).text);
+        Assert.False(dialog.cancelButton.gameObject.activeSelf);
+        PlayerLoop.RunFrame();
+        Assert.Equal(357, dialog.progressImg.rectTransform.localEulerAngles.z, 1);
+
+        dialog.Dismiss();
+        PlayerLoop.RunFrame();
+        Assert.True(dialog == null);
+    }
+
+    static string Data(string name, [CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "data", name);
+    }
+}
