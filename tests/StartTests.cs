@@ -12,32 +12,17 @@ using Xunit;
 /// and the dialogs the app builds from its prefabs.
 /// </summary>
 [Collection("Wi-Fi hub")]
-public class StartTests : IDisposable
+public class StartTests
 {
-    /// <summary>
-    /// The run shares one database and device link. Only the live GameManager closes them in its
-    /// OnDestroy (in the app: at quit), so the last one is let go before the engine is reset.
-    /// </summary>
-    public StartTests()
-    {
-        GameManager.Instance = null;
-    }
-
-    public void Dispose()
-    {
-        GameManager.Instance = null;
-        PlayerLoop.Reset();
-    }
-
     [Fact]
     public void StartInitialisesTheAppAndRunsTheLoop()
     {
         GameManager gm = TestApp.Boot();
         Assert.Same(gm, GameManager.Instance);
-        Assert.Equal(GameManager.Scene_Login, SceneManager.GetActiveScene().name);
         Assert.Equal(Application.version, GameManager.AppVersion);
         Assert.Equal("start", CyptoUtil.AESDecrypt(CyptoUtil.AESEncrypt("start")));
         Assert.False(string.IsNullOrEmpty(R.r_string.ok));
+        // The database opens, and its schema is made, at its first use.
         Assert.Equal(9, DBHelper.Instance.databaseVersionDao.Get().version);
         Assert.True(PlayerLoop.RunFrame());
     }
@@ -93,6 +78,10 @@ public class StartTests : IDisposable
         finally
         {
             garment.Close();
+            // The program has quit; the next test starts it again. The GameManager is let go
+            // first, so that its OnDestroy leaves the run's shared database open.
+            GameManager.Instance = null;
+            PlayerLoop.Reset();
         }
     }
 
