@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using KinmasMaster.Models;
+using MoxiDevice;
+using MoxiEnum;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The Exercise, ExerciseEditor and Practice jobs through their controllers: a site manager records a
+/// standard exercise from the garment stand-in, trims and uploads it; a team member practises it.
+/// </summary>
+[Collection("Wi-Fi hub")]
+public class ExerciseTests
+{
+    [Fact]
+    public void RecordStandardExercise()
+    {
+        Start();
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        site_exercise_info info = Record("Record" + Environment.ProcessId);
+
+        Assert.Equal(FlagConf.ACTION_FLAG_ADD, info.action_flag);
+        Assert.Equal((short)InitialPose.N_Pose, info.initial_pose_id);
+        Assert.InRange(info.exercise_time, 2, 3);
+        List<site_exercise_info_detail> details = DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(info.site_id, info.site_exercise_id);
+        Assert.Equal(new short[] { (short)MoxiDeviceType.Upper, (short)MoxiDeviceType.Lower }, details.Select(d => d.clothing_type).OrderBy(t => t));
+        foreach (site_exercise_info_detail detail in details)
+        {
+            string path = FileUtil.GetFilePath(detail);
+            Assert.Equal(Path.Combine(Application.dataPath, "DemoSite", "Exercise", info.exercise_name, "MotionData"), Path.GetDirectoryName(path));
+            Assert.Equal(FlagConf.ACTION_FLAG_ADD, detail.action_flag);
+            Assert.Equal(new FileInfo(path).Length, detail.file_size);
+            Assert.True(File.ReadAllLines(path).Length > 20);
+        }
+    }
+
+    [Fact]
+    public void EditTrimSaveAndSaveAsNew()
+    {
+        Start();
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        site_exercise_info info = Record("Edit" + Environment.ProcessId);
+        ExerciseEditorController editor = new GameObject("ExerciseEditor").AddComponent<ExerciseEditorController>();
+        Load(editor, info);
+        string[] paths = FileUtil.GetFilePath(info);
+        string[] original = File.ReadAllLines(paths[0]);
+
+        // Start and end points trim a quarter from each end; the upload takes the site's pending rows.
+        Save(fail => editor.SaveExercise(0.25f, 0.25f, () => fail(null), code => fail(code)));
+        string[] trimmed = File.ReadAllLines(paths[0]);
+        Assert.Equal(original[(int)(0.25f * original.Length)..(int)((1 - 0.25f) * original.Length)], trimmed);
+        Assert.DoesNotContain(DBHelper.Instance.siteExerciseInfoDao.GetAll(info.site_id), e => e.action_flag != FlagConf.ACTION_FLAG_NOTHING);
+        // Half of a take of about 2.5 s (a fresh exercise keeps its add flag until uploaded).
+        Assert.InRange(DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id).exercise_time, 1, 2);
+        Assert.DoesNotContain(DBHelper.Instance.siteExerciseInfoDetailDao.GetAll(info.site_id), d => d.action_flag != FlagConf.ACTION_FLAG_NOTHING);
+
+        // A sync serves them back; a missing file is downloaded when the exercise is opened.
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        Assert.Equal(2, DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(info.site_id, info.site_exercise_id).Count(d => d.file_path.StartsWith(TestApp.Api.BaseUrl)));
+        File.Delete(paths[0]);
+        Load(editor, info);
+        Assert.Equal(trimmed, File.ReadAllLines(paths[0]));
+
+        Save(fail => editor.SaveAsNewExercise("Copy" + Environment.ProcessId, 0.1f, 0.1f, () => fail(null), code => fail(code)));
+        site_exercise_info copy = DBHelper.Instance.siteExerciseInfoDao.GetAll(info.site_id).Single(e => e.exercise_name == "Copy" + Environment.ProcessId);
+        Assert.NotEqual(info.site_exercise_id, copy.site_exercise_id);
+        string[] copyPaths = FileUtil.GetFilePath(copy);
+        Assert.Equal(2, copyPaths.Length);
+        Assert.All(copyPaths, p => Assert.Contains(Path.Combine("Exercise", copy.exercise_name, "MotionData"), p));
+        Assert.Equal(trimmed[(int)(0.1f * trimmed.Length)..(int)((1 - 0.1f) * trimmed.Length)], File.ReadAllLines(copyPaths[0]));
+        Assert.Equal(paths[0], FileUtil.GetFilePath(info)[0]);
+        Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(copy.site_id, copy.site_exercise_id), d => Assert.StartsWith(TestApp.Api.BaseUrl, d.file_path));
+
+        // A token the server refuses: ApiFail, and the edited rows stay pending.
+        Load(editor, DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id));
+        TokenDO token = KinmasPrefs.GetToken();
+        KinmasPrefs.SetToken(new TokenDO { access_token = "refused", refresh_token = token.refresh_token, expires_in = token.expires_in });
+        ApiErrorCode? code = null;
+        editor.SaveExercise(0, 0, () => Assert.Fail("saved with a refused token"), c => code = c);
+        Assert.True(TestApp.RunUntil(() => code != null));
+        KinmasPrefs.SetToken(token);
+        Assert.Equal(ApiErrorCode.ApiFail, code);
+        Assert.Equal(FlagConf.ACTION_FLAG_EDIT, DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id).action_flag);
+        Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(info.site_id, info.site_exercise_id), d => Assert.Equal(FlagConf.ACTION_FLAG_EDIT, d.action_flag));
+    }
+
+    /// <summary>
+    /// A member practises the exercise a site manager recorded: its motion is downloaded and read,
+    /// the seeded description media is fetched, and the timer runs two rounds of 2 s, each after a
+    /// 1 s rest, then says the practice is finished.
+    /// </summary>
+    [Fact]
+    public void PracticeAgainstTheStandard()
+    {
+        Start();
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        string name = "Practice" + Environment.ProcessId;
+        Record(name);
+        // The sync after a sign-in uploads it; the member's sync downloads it.
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        List<site_exercise_info> exercises = DBHelper.Instance.siteExerciseInfoDao.GetAll(KinmasPrefs.GetAccountInfo().site_id);
+
+        new GameObject("Avatar").AddComponent<Avatar>();
+        GameObject screen = new GameObject("Practice");
+        PracticeController practice = screen.AddComponent<PracticeController>();
+        PracticeUI ui = screen.AddComponent<PracticeUI>();
+        foreach (FieldInfo field in typeof(PracticeUI).GetFields())
+        {
+            if (field.FieldType == typeof(GameObject))
+            {
+                field.SetValue(ui, new GameObject(field.Name));
+            }
+            else if (typeof(Component).IsAssignableFrom(field.FieldType))
+            {
+                field.SetValue(ui, new GameObject(field.Name).AddComponent(field.FieldType));
+            }
+        }
+        TestApp.RunUntil(() => false, 0.1);
+
+        practice.model = PracticeController.PracticeModel.Standard;
+        practice.SelectedExercise = exercises.Single(e => e.exercise_name == name);
+        bool? downloaded = null;
+        Assert.False(practice.CheckPracticeMotionDataExist(ok => downloaded = ok));
+        Assert.True(TestApp.RunUntil(() => downloaded != null));
+        Assert.True(downloaded);
+        Assert.True(practice.CheckPracticeMotionDataExist(ok => Assert.Fail("downloaded again")));
+        Assert.True(practice.GetPracticeMotionData().Count > 10);
+
+        practice.SelectedExercise = exercises.Single(e => e.exercise_name == "Seated Knee Extension");
+        string media = null;
+        practice.GetDescriptionMedia((ok, path) => media = ok ? path : "");
+        Assert.True(TestApp.RunUntil(() => media != null));
+        Assert.Equal(Path.Combine(Application.dataPath, "DemoTeam", "Exercise", "Seated Knee Extension", "Video", "knee_extension.mp4"), media);
+        Assert.Equal("knee extension tip video\n", File.ReadAllText(media));
+
+        practice.SetTimer(2, 2, 1);
+        ui.OnClickPracticeButton();
+        var rounds = new List<string>();
+        int rests = 0;
+        bool resting = false;
+        DateTime start = DateTime.Now;
+        Assert.True(TestApp.RunUntil(() =>
+        {
+            bool countdown = GameObject.Find("CountdownDialog(Clone)") != null;
+            rests += countdown && !resting ? 1 : 0;
+            resting = countdown;
+            if (!rounds.Contains(ui.currentFrequencyText.text))
+            {
+                rounds.Add(ui.currentFrequencyText.text);
+            }
+            return GameObject.Find("AlertDialogCanvas(Clone)")?.activeSelf == true;
+        }, 15));
+        Assert.InRange((DateTime.Now - start).TotalSeconds, 6, 9);
+        Assert.Equal(new[] { "1/2", "2/2" }, rounds.Where(r => r.Contains('/')));
+        Assert.Equal(2, rests);
+        Assert.Equal(R.r_string.msg_practice_finish, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        UnityEngine.Object.Destroy(screen);
+    }
+
+    /// <summary>
+    /// Boots once per run: a second boot destroys the GameManager, whose OnDestroy (the app's quit)
+    /// closes the shared database.
+    /// </summary>
+    private static void Start()
+    {
+        if (GameManager.Instance == null)
+        {
+            TestApp.Boot();
+        }
+    }
+
+    private static void Load(ExerciseEditorController editor, site_exercise_info info)
+    {
+        bool? loaded = null;
+        editor.onLoadFileComplete = ok => loaded = ok;
+        editor.EditExercise(info);
+        Assert.True(TestApp.RunUntil(() => loaded != null));
+        Assert.True(loaded);
+        Assert.NotEmpty(editor.motionDataList);
+    }
+
+    /// <summary>
+    /// Runs an editor save (given a callback that takes null for success or the error code) until it
+    /// ends; it must succeed.
+    /// </summary>
+    private static void Save(Action<Action<ApiErrorCode?>> save)
+    {
+        bool done = false;
+        ApiErrorCode? error = null;
+        save(code => { error = code; done = true; });
+        Assert.True(TestApp.RunUntil(() => done, 30));
+        Assert.Null(error);
+    }
+
+    /// <summary>
+    /// Records an exercise of about 2.5 seconds through ExerciseController with the garment stand-in
+    /// connected over Wi-Fi and streaming; leaves the garment disconnected.
+    /// </summary>
+    private static site_exercise_info Record(string name)
+    {
+        KinMASDeviceConnectionController device = KinMASDeviceConnectionController.Instance;
+        device.ConnectWifiDevice();
+        WifiGarment garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B14");
+        try
+        {
+            garment.Connect();
+            Assert.True(TestApp.RunUntil(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
+            device.StartMotionCapture();
+            Assert.True(TestApp.RunUntil(() => device.IsDeviceRunning));
+            ExerciseController controller = new GameObject("ExerciseController").AddComponent<ExerciseController>();
+            controller.StartRecord(name, InitialPose.N_Pose);
+            TestApp.RunUntil(() => false, 2.5);
+            controller.StopRecord();
+            MoxiManager.Instance.StopMotionCapture();
+        }
+        finally
+        {
+            garment.Close();
+            TestApp.RunUntil(() => !device.IsDeviceConnected, 5);
+            MoxiManager.Instance.Disconnect();
+        }
+        return DBHelper.Instance.siteExerciseInfoDao.GetAll(KinmasPrefs.GetAccountInfo().site_id).Single(e => e.exercise_name == name);
+    }
+
+    static string Data(string name, [CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "data", name);
+    }
+}
