@@ -1,9 +1,11 @@
 // Stands in for the engine's frame loop (the part of Unity that calls the scripts), for Time, and for
-// Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame and AsyncOperation.
+// Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame and AsyncOperation, and for the
+// engine's main-thread SynchronizationContext (an await begun in a frame goes on in a later frame).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -21,6 +23,15 @@ namespace UnityEngine
         private static readonly List<(int frame, Action finish)> loads = new List<(int, Action)>();
         private static readonly Queue<Action> posted = new Queue<Action>();
         internal static bool quitRequested;
+        private static readonly SynchronizationContext mainThread = new MainThreadContext();
+
+        private sealed class MainThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                PlayerLoop.Post(() => d(state));
+            }
+        }
 
         /// <summary>Queues an action for the start of the next frame; callable from any thread.</summary>
         public static void Post(Action action)
@@ -34,6 +45,8 @@ namespace UnityEngine
         /// <summary>Runs one frame; false once Application.Quit was called.</summary>
         public static bool RunFrame()
         {
+            SynchronizationContext outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(mainThread);
             Time.BeginFrame();
             Action[] actions;
             lock (posted)
@@ -87,6 +100,7 @@ namespace UnityEngine
                     Guard(load.finish);
                 }
             }
+            SynchronizationContext.SetSynchronizationContext(outer);
             return !quitRequested;
         }
 
