@@ -164,6 +164,49 @@ public class ExerciseTests
         UnityEngine.Object.Destroy(screen);
     }
 
+    /// <summary>
+    /// A member practises against an earlier evaluation record of theirs whose motion files are only
+    /// on the server: chosen from the history list as PracticeUI builds it, its files are downloaded
+    /// and read.
+    /// </summary>
+    [Fact]
+    public void PracticeAgainstAHistoryRecord()
+    {
+        TestApp.OpenScene(GameManager.Scene_Practice);
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        AccountInfo account = KinmasPrefs.GetAccountInfo();
+        string member = KinmasPrefs.GetMemberID();
+        site_exercise_info squat = DBHelper.Instance.siteExerciseInfoDao.GetAll(account.site_id).Single(e => e.exercise_name == "Squat");
+        // An evaluation record as EvaluationController leaves it; the next sync uploads it, then only the server has its files.
+        string datetime = KinmasUtil.GetNowDatetimeUTC();
+        var record = new member_record_file { team_id = account.team_id, member_id = member, record_file_id = KinmasUtil.CreateGUID(), record_name = "Team Member_Basic Mobility_Squat", initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };
+        DBHelper.Instance.memberRecordFileDao.Insert(record);
+        foreach (var (clothing, part) in new[] { (0, "Upper"), (1, "Lower") })
+        {
+            var detail = new member_record_file_detail { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
+            DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
+            File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
+        }
+        DBHelper.Instance.memberEvaluationRecordDao.Insert(new member_evaluation_record { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, site_id = account.site_id, site_class_id = "ca0c8c20-1f2f-4496-9e21-e7b281050094", site_exercise_id = squat.site_exercise_id, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = member });
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        string[] paths = FileUtil.GetFilePath(record);
+        Array.ForEach(paths, File.Delete);
+
+        PracticeController practice = new GameObject("Practice").AddComponent<PracticeController>();
+        practice.SelectedExercise = squat;
+        // PracticeUI's history list for a member: their own evaluation records of the exercise.
+        member_record_file item = DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(account.team_id, practice.SelectedExercise.site_exercise_id, member).Select(e => DBHelper.Instance.memberRecordFileDao.GetById(e.member_id, e.record_file_id)).Single(r => r.record_file_id == record.record_file_id);
+        practice.model = PracticeController.PracticeModel.History;
+        practice.SelectedHistoryRecord = item;
+        bool? downloaded = null;
+        Assert.False(practice.CheckPracticeMotionDataExist(ok => downloaded = ok));
+        Assert.True(TestApp.RunUntil(() => downloaded != null, 30));
+        Assert.True(downloaded);
+        Assert.Equal(File.ReadAllText(Data("wifi_Lower.txt")), File.ReadAllText(paths.Single(p => p.EndsWith("_Lower.txt"))));
+        Assert.Equal(29, practice.GetPracticeMotionData().Count);
+        UnityEngine.Object.Destroy(practice.gameObject);
+    }
+
 
     private static void Load(ExerciseEditorController editor, site_exercise_info info)
     {
