@@ -26,21 +26,21 @@ public class AngleTests
     {
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
         AngleConfigurationUtil.Init();
-        JToken[] seeded = JObject.Parse(File.ReadAllText(Data("../../stubs/ApiServer/seed/seed.json")))["tables"]["angle_configuration"].ToArray();
+        JToken[] seeded = JObject.Parse(File.ReadAllText(TestApp.Data("../../stubs/ApiServer/seed/seed.json")))["tables"]["angle_configuration"].ToArray();
         Assert.Equal(seeded.Select(c => (string)c["angle_group_name"]).Distinct().OrderBy(n => n), AngleConfigurationUtil.GetAngleGroupNames().OrderBy(n => n));
         Assert.Equal(seeded.Where(c => (string)c["angle_group_name"] == "Upper Body").Select(c => (string)c["angle_name"]).OrderBy(n => n),
             AngleConfigurationUtil.GetAngleNames("Upper Body").OrderBy(n => n));
 
         KinMASDeviceConnectionController device = KinMASDeviceConnectionController.Instance;
         device.ConnectWifiDevice();
-        WifiGarment garment = new WifiGarment(new[] { Data("pose_Upper.txt"), Data("pose_Lower.txt") }, "B14");
+        WifiGarment garment = new WifiGarment(new[] { TestApp.Data("pose_Upper.txt"), TestApp.Data("pose_Lower.txt") }, "B14");
         garment.Connect();
         Dictionary<string, float> upper, lower;
         try
         {
-            Assert.True(Until(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
+            Assert.True(TestApp.RunUntil(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
             device.StartMotionCapture();
-            Assert.True(Until(() => device.MotionData[MoxiPosition.RightForearm].w < 0.5f && device.MotionData[MoxiPosition.RightCalf].w < 0.9f));
+            Assert.True(TestApp.RunUntil(() => device.MotionData[MoxiPosition.RightForearm].w < 0.5f && device.MotionData[MoxiPosition.RightCalf].w < 0.9f));
 
             // As AngleViewer reads them, with the avatar in the N pose.
             var motionData = MotionDataConverter.ChangeInitialPose(device.MotionData, InitialPose.N_Pose, true);
@@ -54,7 +54,7 @@ public class AngleTests
                 MoxiManager.Instance.StopMotionCapture();
             }
             garment.Close();
-            Until(() => !device.IsDeviceConnected);
+            TestApp.RunUntil(() => !device.IsDeviceConnected);
             MoxiManager.Instance.Disconnect();
         }
 
@@ -75,7 +75,7 @@ public class AngleTests
 
         // As ReportController.GetReportData and ComparisonAngleController.GetAngle: every 10 ms.
         List<float> angles = new List<float>();
-        MotionDataConverter.FromFile(new[] { Data("elbowbend_Upper.txt") }, 10).ForEach(md =>
+        MotionDataConverter.FromFile(new[] { TestApp.Data("elbowbend_Upper.txt") }, 10).ForEach(md =>
         {
             angles.Add(AngleConfigurationUtil.GetAngle("Upper Body", "Right Elbow", MotionDataConverter.ChangeInitialPose(md, InitialPose.N_Pose, true)).angle);
         });
@@ -93,20 +93,5 @@ public class AngleTests
     {
         return AngleConfigurationUtil.GetAngleNames(group).Zip(AngleConfigurationUtil.GetAngles(group, motionData), (name, angle) => (name, angle.angle))
             .ToDictionary(p => p.name, p => p.Item2);
-    }
-
-    static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "data", name));
-    }
-
-    static bool Until(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.ElapsedMilliseconds < 5000)
-        {
-            Thread.Sleep(10);
-        }
-        return condition();
     }
 }

@@ -29,7 +29,7 @@ public class ComparisonTests
         TestApp.OpenScene(GameManager.Scene_ComparisonAngle);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         member_record_file[] records = { Record("Team Member_Basic Mobility_Squat"), Record("Team Member_Basic Mobility_Lunge") };
-        Sync();
+        TestApp.Sync();
         FileUtil.GetFilePath(records[0]).ToList().ForEach(File.Delete);
 
         ComparisonAngleController controller = Scene();
@@ -177,27 +177,8 @@ public class ComparisonTests
         {
             var detail = new member_record_file_detail { team_id = Team, member_id = Member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
             DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
-            File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
+            File.Copy(TestApp.Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
         }
         return record;
-    }
-
-    /// <summary>
-    /// A sync from the settings panel (UserSettingPanel.OnClickSyncButton): the sync canvas.
-    /// </summary>
-    private static void Sync()
-    {
-        GameObject syncCanvas = new GameObject("SyncCanvas");
-        syncCanvas.AddComponent<SyncController>();
-        SyncUI syncUI = syncCanvas.AddComponent<SyncUI>();
-        syncUI.progressBar = syncCanvas.AddComponent<Slider>();
-        bool synced = false;
-        syncUI.StartSync(() => synced = true);
-        Assert.True(TestApp.RunUntil(() => synced, 60));
-    }
-
-    private static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 }

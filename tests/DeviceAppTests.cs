@@ -26,7 +26,7 @@ using Xunit;
 public class DeviceAppTests : IDisposable
 {
     const string Email = "manager@kinmas.test";
-    readonly WifiGarment garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B14");
+    readonly WifiGarment garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B14");
     readonly List<GameObject> made = new List<GameObject>();
     readonly DeviceConnectionController connection;
     bool connected;
@@ -167,7 +167,7 @@ public class DeviceAppTests : IDisposable
         Device.StartMotionCapture();
         Assert.True(TestApp.RunUntil(() => Device.MotionData[MoxiPosition.RightArm] != Quaternion.identity));
         Quaternion hip = Device.MotionData[MoxiPosition.Hip];
-        float[] line = File.ReadLines(Data("wifi_Lower.txt")).First().Split(',').Select(float.Parse).ToArray();
+        float[] line = File.ReadLines(TestApp.Data("wifi_Lower.txt")).First().Split(',').Select(float.Parse).ToArray();
         Assert.Equal(new Quaternion(line[4], line[5], line[6], line[3]), hip);
 
         live.StopMotionCapture();
@@ -376,11 +376,6 @@ public class DeviceAppTests : IDisposable
         GameObject child = new GameObject(name);
         child.transform.parent = parent.transform;
         return child;
-    }
-
-    static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 
     [DllImport("libc", SetLastError = true)]

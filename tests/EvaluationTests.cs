@@ -37,7 +37,7 @@ public class EvaluationTests : IDisposable
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         device = KinMASDeviceConnectionController.Instance;
         device.ConnectWifiDevice();
-        garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B13");
+        garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B13");
         garment.Connect();
         Assert.True(TestApp.RunUntil(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
         device.StartMotionCapture();
@@ -287,10 +287,5 @@ public class EvaluationTests : IDisposable
     static site_exercise_info_evaluation_comments Comment(string exercise, float total)
     {
         return Db.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(Site, exercise).Single(c => total <= c.max_score && total >= c.min_score);
-    }
-
-    static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 }

@@ -185,7 +185,7 @@ public class ExerciseTests
         {
             var detail = new member_record_file_detail { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
             DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
-            File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
+            File.Copy(TestApp.Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
         }
         DBHelper.Instance.memberEvaluationRecordDao.Insert(new member_evaluation_record { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, site_id = account.site_id, site_class_id = "ca0c8c20-1f2f-4496-9e21-e7b281050094", site_exercise_id = squat.site_exercise_id, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = member });
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
@@ -202,11 +202,10 @@ public class ExerciseTests
         Assert.False(practice.CheckPracticeMotionDataExist(ok => downloaded = ok));
         Assert.True(TestApp.RunUntil(() => downloaded != null, 30));
         Assert.True(downloaded);
-        Assert.Equal(File.ReadAllText(Data("wifi_Lower.txt")), File.ReadAllText(paths.Single(p => p.EndsWith("_Lower.txt"))));
+        Assert.Equal(File.ReadAllText(TestApp.Data("wifi_Lower.txt")), File.ReadAllText(paths.Single(p => p.EndsWith("_Lower.txt"))));
         Assert.Equal(29, practice.GetPracticeMotionData().Count);
         UnityEngine.Object.Destroy(practice.gameObject);
     }
-
 
     private static void Load(ExerciseEditorController editor, site_exercise_info info)
     {
@@ -239,7 +238,7 @@ public class ExerciseTests
     {
         KinMASDeviceConnectionController device = KinMASDeviceConnectionController.Instance;
         device.ConnectWifiDevice();
-        WifiGarment garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B14");
+        WifiGarment garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B14");
         try
         {
             garment.Connect();
@@ -259,10 +258,5 @@ public class ExerciseTests
             MoxiManager.Instance.Disconnect();
         }
         return DBHelper.Instance.siteExerciseInfoDao.GetAll(KinmasPrefs.GetAccountInfo().site_id).Single(e => e.exercise_name == name);
-    }
-
-    static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 }

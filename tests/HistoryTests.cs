@@ -37,7 +37,7 @@ public class HistoryTests
         Assert.True(TestApp.RunUntil(() => done != null, 30));
         Assert.True(done);
         Assert.Equal(uploaded.record_file_id, controller.SelectedRecordList.Single().record_file_id);
-        Assert.All(RecordFiles(uploaded), path => Assert.Equal(File.ReadAllText(Data(path.EndsWith("_Upper.txt") ? "wifi_Upper.txt" : "wifi_Lower.txt")), File.ReadAllText(path)));
+        Assert.All(RecordFiles(uploaded), path => Assert.Equal(File.ReadAllText(TestApp.Data(path.EndsWith("_Upper.txt") ? "wifi_Upper.txt" : "wifi_Lower.txt")), File.ReadAllText(path)));
 
         // HistoryReportUI.ShowPreviewReport for a General site, then its PDF.
         var report = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Report")).GetComponent<ReportUI>();
@@ -73,7 +73,7 @@ public class HistoryTests
         Assert.Equal(evaluation.record_file_id, rows[0].record_file_id);
         Assert.All(rows, r => Assert.Equal(1, r.action_flag));
 
-        Sync();
+        TestApp.Sync();
         Assert.All(Saved(controller, name), r => Assert.Equal(0, r.action_flag));
         Assert.Equal(0, DBHelper.Instance.humanBehaviorsRecordDao.Get(Team, Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
         Assert.Contains(rows[0].report_record_id, File.ReadAllText(Path.Combine(TestApp.Root, "Api", "data.json")));
@@ -169,12 +169,12 @@ public class HistoryTests
         {
             var detail = new member_record_file_detail { team_id = Team, member_id = Member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
             DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
-            File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
+            File.Copy(TestApp.Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
         }
         var evaluation = new member_evaluation_record { team_id = Team, member_id = Member, record_file_id = record.record_file_id, site_id = Site, site_class_id = Class, site_exercise_id = Squat, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = KinmasPrefs.GetMemberID() };
         DBHelper.Instance.memberEvaluationRecordDao.Insert(evaluation);
 
-        Sync();
+        TestApp.Sync();
         Assert.Equal(0, DBHelper.Instance.memberEvaluationRecordDao.Get(Team, Member, record.record_file_id).action_flag);
         RecordFiles(evaluation).ForEach(File.Delete);
         return evaluation;
@@ -205,24 +205,5 @@ public class HistoryTests
     private static List<string> RecordFiles(member_evaluation_record evaluation)
     {
         return FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(Member, evaluation.record_file_id)).ToList();
-    }
-
-    /// <summary>
-    /// A sync from the settings panel (UserSettingPanel.OnClickSyncButton): the sync canvas.
-    /// </summary>
-    private static void Sync()
-    {
-        GameObject syncCanvas = new GameObject("SyncCanvas");
-        syncCanvas.AddComponent<SyncController>();
-        SyncUI syncUI = syncCanvas.AddComponent<SyncUI>();
-        syncUI.progressBar = syncCanvas.AddComponent<Slider>();
-        bool synced = false;
-        syncUI.StartSync(() => synced = true);
-        Assert.True(TestApp.RunUntil(() => synced, 60));
-    }
-
-    private static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 }

@@ -193,7 +193,7 @@ public class LoginTests
             db.reportRecordDao.Insert(report);
         }
 
-        Sync();
+        TestApp.Sync();
 
         var uploads = site
             ? new (string, Func<short>)[] { ("device_info", () => db.deviceInfoDao.Get(memberId, id).action_flag), ("site_exercise_info", () => db.siteExerciseInfoDao.Get(SITE, id).action_flag), ("site_exercise_info_detail", () => db.siteExerciseInfoDetailDao.GetByExerciseId(SITE, id).Single().action_flag) }
@@ -217,7 +217,7 @@ public class LoginTests
         }
         db.deviceInfoDao.Delete(device);
 
-        Sync();
+        TestApp.Sync();
 
         AssertLocalHoldsServerRows(memberId);
     }
@@ -270,20 +270,6 @@ public class LoginTests
                     || p.Value.Type == JTokenType.Float || l[p.Name] == p.Value.ToString())), table + " " + row.ToString(Formatting.None));
             }
         }
-    }
-
-    /// <summary>
-    /// A second pass of the sync canvas, as the settings panel starts it.
-    /// </summary>
-    private static void Sync()
-    {
-        GameObject syncCanvas = new GameObject("SyncCanvas");
-        syncCanvas.AddComponent<SyncController>();
-        SyncUI syncUI = syncCanvas.AddComponent<SyncUI>();
-        syncUI.progressBar = syncCanvas.AddComponent<Slider>();
-        bool synced = false;
-        syncUI.StartSync(() => synced = true);
-        Assert.True(TestApp.RunUntil(() => synced, 60));
     }
 
     /// <summary>

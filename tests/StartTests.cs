@@ -66,7 +66,7 @@ public class StartTests
     {
         GameManager gm = TestApp.Boot();
         KinMASDeviceConnectionController.Instance.ConnectWifiDevice();
-        var garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B13");
+        var garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B13");
         garment.Connect();
         try
         {
@@ -117,10 +117,5 @@ public class StartTests
         dialog.Dismiss();
         PlayerLoop.RunFrame();
         Assert.True(dialog == null);
-    }
-
-    static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 }

@@ -74,8 +74,8 @@ public static class TestApp
     }
 
     /// <summary>
-    /// Logs in as the Login scene does (LoginController.Login), then syncs through the sync canvas
-    /// (SyncUI + SyncController), as LoginUI does before it opens the Launcher.
+    /// Logs in as the Login scene does (LoginController.Login), then syncs, as LoginUI does before it
+    /// opens the Launcher.
     /// </summary>
     public static void SignIn(string group, string email, string password)
     {
@@ -84,6 +84,15 @@ public static class TestApp
             isLatestVersion => loggedIn = true,
             error => Assert.Fail("login: " + error.ResponseCode + " " + error.Message));
         Assert.True(RunUntil(() => loggedIn));
+        Sync();
+    }
+
+    /// <summary>
+    /// A sync through the sync canvas (SyncUI + SyncController), as LoginUI and the settings panel
+    /// (UserSettingPanel.OnClickSyncButton) start it.
+    /// </summary>
+    public static void Sync()
+    {
         GameObject syncCanvas = new GameObject("SyncCanvas");
         syncCanvas.AddComponent<SyncController>();
         SyncUI syncUI = syncCanvas.AddComponent<SyncUI>();
@@ -91,5 +100,13 @@ public static class TestApp
         bool synced = false;
         syncUI.StartSync(() => synced = true);
         Assert.True(RunUntil(() => synced, 60));
+    }
+
+    /// <summary>
+    /// A file of tests/data.
+    /// </summary>
+    public static string Data(string name, [CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 }

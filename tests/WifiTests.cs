@@ -29,9 +29,9 @@ public class WifiTests : IDisposable
         hub.onConnected = (code, positions) => connected = code;
         hub.onCommandSuccess = () => Interlocked.Increment(ref acks);
         Assert.Contains("127.0.0.1:6000", hub.ConnectWifiDevice());
-        garment = new WifiGarment(new[] { Data("wifi_Upper.txt"), Data("wifi_Lower.txt") }, "B13");
+        garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B13");
         garment.Connect();
-        Assert.True(Until(() => hub.DeviceLinkStatus == DeviceLinkStatus.All));
+        Assert.True(TestApp.RunUntil(() => hub.DeviceLinkStatus == DeviceLinkStatus.All));
     }
 
     public void Dispose()
@@ -41,7 +41,7 @@ public class WifiTests : IDisposable
             hub.StopMotionCapture();
         }
         garment.Close();
-        Until(() => !hub.IsDeviceConnected);
+        TestApp.RunUntil(() => !hub.IsDeviceConnected);
         hub.Disconnect();
         hub.onCommandSuccess = null;
         hub.onMoxiError = null;
@@ -60,7 +60,7 @@ public class WifiTests : IDisposable
     {
         bool? outdated = null;
         hub.CheckDeviceVersion("B14", result => outdated = result);
-        Assert.True(Until(() => outdated != null));
+        Assert.True(TestApp.RunUntil(() => outdated != null));
         Assert.True(outdated);
     }
 
@@ -68,14 +68,14 @@ public class WifiTests : IDisposable
     public void InitialPoseSensorsAndCalibration()
     {
         hub.SetDeviceInitialPose(InitialPose.Sit);
-        Assert.True(Until(() => acks == 2));
+        Assert.True(TestApp.RunUntil(() => acks == 2));
         hub.SetDeviceSensorDisable(new List<MoxiPosition> { MoxiPosition.LeftArm, MoxiPosition.RightCalf });
-        Assert.True(Until(() => acks == 4));
+        Assert.True(TestApp.RunUntil(() => acks == 4));
 
         Dictionary<MoxiPosition, bool> status = null;
         hub.onCalibrationStatusChange = s => status = new Dictionary<MoxiPosition, bool>(s);
         hub.StartCalibration();
-        Assert.True(Until(() => status != null && status[MoxiPosition.Hip]));
+        Assert.True(TestApp.RunUntil(() => status != null && status[MoxiPosition.Hip]));
         Assert.False(status[MoxiPosition.LeftArm] || status[MoxiPosition.RightCalf]);
         Assert.True(status[MoxiPosition.Chest] && status[MoxiPosition.RightArm] && status[MoxiPosition.LeftThigh]);
 
@@ -83,7 +83,7 @@ public class WifiTests : IDisposable
         InitializationResult? result = null;
         hub.onInitializationFinish = r => result = r;
         hub.StartMotionCapture();
-        Assert.True(Until(() => result != null));
+        Assert.True(TestApp.RunUntil(() => result != null));
         Assert.Equal(InitializationResult.Poor, result);
     }
 
@@ -92,14 +92,14 @@ public class WifiTests : IDisposable
     {
         hub.StartMotionCapture();
         // The first five blocks after a start are dropped; then both garments' sensors follow the files.
-        Assert.True(Until(() => !hub.GetMotionData()[MoxiPosition.RightArm].Equals(MxMotionData.identity)));
+        Assert.True(TestApp.RunUntil(() => !hub.GetMotionData()[MoxiPosition.RightArm].Equals(MxMotionData.identity)));
         Dictionary<MoxiPosition, MxMotionData> data = hub.GetMotionData();
         Assert.Contains(data[MoxiPosition.RightArm], FileValues("wifi_Upper.txt", 5));
         Assert.Contains(data[MoxiPosition.LeftThigh], FileValues("wifi_Lower.txt", 3));
         Assert.Equal(FileValues("wifi_Lower.txt", 1)[0], data[MoxiPosition.Hip]);
 
         hub.StopMotionCapture();
-        Assert.True(Until(() => acks == 2));
+        Assert.True(TestApp.RunUntil(() => acks == 2));
         Assert.False(hub.IsDeviceRunning);
     }
 
@@ -128,7 +128,7 @@ public class WifiTests : IDisposable
         MoxiPosition[] positions = null;
         hub.onMoxiError = (type, code, p) => positions = type == MoxiDeviceType.Lower && code == MoxiErrorCode.SensorDisconnect ? p : null;
         garment.ReportSensorDisconnect(1, 0x02 | 0x20);
-        Assert.True(Until(() => positions != null));
+        Assert.True(TestApp.RunUntil(() => positions != null));
         Assert.Equal(new[] { MoxiPosition.LeftCalf, MoxiPosition.Hip }, positions);
     }
 
@@ -137,14 +137,9 @@ public class WifiTests : IDisposable
     {
         hub.StartMotionCapture();
         hub.Disconnect();
-        Assert.True(Until(() => !hub.IsDeviceConnected));
+        Assert.True(TestApp.RunUntil(() => !hub.IsDeviceConnected));
         Assert.Equal(DeviceLinkStatus.NoLink, hub.DeviceLinkStatus);
         Assert.True(garment.WaitClosed(TimeSpan.FromSeconds(5)));
-    }
-
-    static string Data(string name, [CallerFilePath] string source = "")
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "data", name);
     }
 
     /// <summary>
@@ -152,17 +147,7 @@ public class WifiTests : IDisposable
     /// </summary>
     static List<MxMotionData> FileValues(string name, int id)
     {
-        return File.ReadLines(Data(name)).Select(line => line.Split(',').Select(float.Parse).ToArray())
+        return File.ReadLines(TestApp.Data(name)).Select(line => line.Split(',').Select(float.Parse).ToArray())
             .Select(f => new MxMotionData(f[3 + (id - 1) * 5], f[4 + (id - 1) * 5], f[5 + (id - 1) * 5], f[6 + (id - 1) * 5])).ToList();
-    }
-
-    static bool Until(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.ElapsedMilliseconds < 5000)
-        {
-            Thread.Sleep(10);
-        }
-        return condition();
     }
 }
