@@ -28,7 +28,7 @@ public class ComparisonTests
     {
         TestApp.OpenScene(GameManager.Scene_ComparisonAngle);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
-        member_record_file[] records = { Record("Team Member_Basic Mobility_Squat"), Record("Team Member_Basic Mobility_Lunge") };
+        member_record_file[] records = { TestApp.Recording(Team, Member, "Team Member_Basic Mobility_Squat", KinmasUtil.GetNowDatetimeUTC()), TestApp.Recording(Team, Member, "Team Member_Basic Mobility_Lunge", KinmasUtil.GetNowDatetimeUTC()) };
         TestApp.Sync();
         FileUtil.GetFilePath(records[0]).ToList().ForEach(File.Delete);
 
@@ -162,23 +162,5 @@ public class ComparisonTests
         GameObject child = new GameObject(name);
         child.transform.parent = parent.transform;
         return child.GetComponent<T>() ?? child.AddComponent<T>();
-    }
-
-    /// <summary>
-    /// A recording of the team member as the garment's recorder leaves it: its rows and its
-    /// upper and lower motion files.
-    /// </summary>
-    private static member_record_file Record(string name)
-    {
-        string datetime = KinmasUtil.GetNowDatetimeUTC();
-        var record = new member_record_file { team_id = Team, member_id = Member, record_file_id = KinmasUtil.CreateGUID(), record_name = name, initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };
-        DBHelper.Instance.memberRecordFileDao.Insert(record);
-        foreach (var (clothing, part) in new[] { (0, "Upper"), (1, "Lower") })
-        {
-            var detail = new member_record_file_detail { team_id = Team, member_id = Member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
-            DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
-            File.Copy(TestApp.Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
-        }
-        return record;
     }
 }

@@ -179,14 +179,7 @@ public class ExerciseTests
         site_exercise_info squat = DBHelper.Instance.siteExerciseInfoDao.GetAll(account.site_id).Single(e => e.exercise_name == "Squat");
         // An evaluation record as EvaluationController leaves it; the next sync uploads it, then only the server has its files.
         string datetime = KinmasUtil.GetNowDatetimeUTC();
-        var record = new member_record_file { team_id = account.team_id, member_id = member, record_file_id = KinmasUtil.CreateGUID(), record_name = "Team Member_Basic Mobility_Squat", initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };
-        DBHelper.Instance.memberRecordFileDao.Insert(record);
-        foreach (var (clothing, part) in new[] { (0, "Upper"), (1, "Lower") })
-        {
-            var detail = new member_record_file_detail { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
-            DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
-            File.Copy(TestApp.Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
-        }
+        member_record_file record = TestApp.Recording(account.team_id, member, "Team Member_Basic Mobility_Squat", datetime);
         DBHelper.Instance.memberEvaluationRecordDao.Insert(new member_evaluation_record { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, site_id = account.site_id, site_class_id = "ca0c8c20-1f2f-4496-9e21-e7b281050094", site_exercise_id = squat.site_exercise_id, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = member });
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
         string[] paths = FileUtil.GetFilePath(record);

@@ -163,14 +163,7 @@ public class HistoryTests
         TestApp.OpenScene(GameManager.Scene_HistoryReport);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         string datetime = KinmasUtil.GetNowDatetimeUTC();
-        var record = new member_record_file { team_id = Team, member_id = Member, record_file_id = KinmasUtil.CreateGUID(), record_name = "Team Member_Basic Mobility_Squat", initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };
-        DBHelper.Instance.memberRecordFileDao.Insert(record);
-        foreach (var (clothing, part) in new[] { (0, "Upper"), (1, "Lower") })
-        {
-            var detail = new member_record_file_detail { team_id = Team, member_id = Member, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
-            DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
-            File.Copy(TestApp.Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
-        }
+        member_record_file record = TestApp.Recording(Team, Member, "Team Member_Basic Mobility_Squat", datetime);
         var evaluation = new member_evaluation_record { team_id = Team, member_id = Member, record_file_id = record.record_file_id, site_id = Site, site_class_id = Class, site_exercise_id = Squat, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = KinmasPrefs.GetMemberID() };
         DBHelper.Instance.memberEvaluationRecordDao.Insert(evaluation);
 

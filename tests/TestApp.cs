@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using KinmasMaster.Models;
+using MoxiEnum;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -100,6 +102,23 @@ public static class TestApp
         bool synced = false;
         syncUI.StartSync(() => synced = true);
         Assert.True(RunUntil(() => synced, 60));
+    }
+
+    /// <summary>
+    /// A recording of a member as the garment's recorder leaves it, waiting for upload: its rows and
+    /// its upper and lower motion files (copies of tests/data/wifi_*.txt).
+    /// </summary>
+    public static member_record_file Recording(string teamId, string memberId, string name, string datetime)
+    {
+        var record = new member_record_file { team_id = teamId, member_id = memberId, record_file_id = KinmasUtil.CreateGUID(), record_name = name, initial_pose_id = 1, start_datetime = datetime, end_datetime = datetime, time_offset = KinmasUtil.GetTimeOffset(), action_flag = 1, active_flag = 1 };
+        DBHelper.Instance.memberRecordFileDao.Insert(record);
+        foreach (var (clothing, part) in new[] { (0, "Upper"), (1, "Lower") })
+        {
+            var detail = new member_record_file_detail { team_id = teamId, member_id = memberId, record_file_id = record.record_file_id, data_type = (short)RecordFileDataType.MotionData, clothing_type = (short)clothing, file_name = $"{record.record_name}_{record.record_file_id}_{part}.txt", file_path = "", active_flag = 1, action_flag = 1 };
+            DBHelper.Instance.memberRecordFileDetailDao.Insert(detail);
+            File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
+        }
+        return record;
     }
 
     /// <summary>
