@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using ChartAndGraph;
 using KinmasMaster.Models;
 using MoxiEnum;
