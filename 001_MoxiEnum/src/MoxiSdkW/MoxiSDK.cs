@@ -734,7 +734,8 @@ namespace MoxiSdkW
 
         /// <summary>
         /// Safe to call more than once. After the first call the thread field is null and later
-        /// calls do nothing.
+        /// calls do nothing. It returns once the announcer has closed its UDP socket, so a listener
+        /// opened next on the same address can bind it again.
         /// </summary>
         public void StopBroadcast()
         {
@@ -742,6 +743,7 @@ namespace MoxiSdkW
             {
                 broadcastFlag = false;
                 broadcastHostThread.Interrupt();
+                broadcastHostThread.Join();
                 broadcastHostThread = null;
             }
         }
