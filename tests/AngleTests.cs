@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using KinmasMaster.Models;
 using MoxiDevice;
 using MoxiEnum;
 using MoxiSdk;
@@ -80,6 +81,35 @@ public class AngleTests
         for (int i = 0; i < angles.Count; i++)
         {
             Assert.Equal(Math.Min(5 * i, 90), angles[i], 0.01f);
+        }
+    }
+
+    [Fact]
+    public void DirectionTwoFlipsTheSignBeforeRangeThree()
+    {
+        // The seed's configurations all read direction 1, range 1: a site's own one with direction 2
+        // and range 3 reads the right elbow bent 90 degrees as -(360 - 90).
+        TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
+        var reversed = new angle_configuration
+        {
+            site_id = TestApp.Site, angle_configuration_id = "elbow-2-3", angle_group_name = "Elbow 2 3", angle_name = "Right Elbow",
+            angle_type_id = (short)AngleType.Vector2Vector, vector_id_1 = 3, quaternion_position_id_1 = (short)MoxiPosition.RightArm,
+            vector_id_2 = 3, quaternion_position_id_2 = (short)MoxiPosition.RightForearm, direction_id = 2, angle_range = 3,
+        };
+        DBHelper.Instance.angleConfigurationDao.InsertOrUpdate(reversed);
+        AngleConfigurationUtil.Init();
+        var bent = new Dictionary<MoxiPosition, UnityEngine.Quaternion>
+        {
+            { MoxiPosition.RightArm, new UnityEngine.Quaternion(0, 0, 0, 1) },
+            { MoxiPosition.RightForearm, new UnityEngine.Quaternion(0, 0.70710678f, 0, 0.70710678f) },
+        };
+        try
+        {
+            Assert.Equal(-270, AngleConfigurationUtil.GetAngle("Elbow 2 3", "Right Elbow", bent).angle, 0.01f);
+        }
+        finally
+        {
+            DBHelper.Instance.angleConfigurationDao.Delete(reversed);
         }
     }
 

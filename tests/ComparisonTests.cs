@@ -15,9 +15,6 @@ using Xunit;
 /// </summary>
 public class ComparisonTests
 {
-    private const string Team = "92ea548d-3e80-45cf-9464-4eada54c4cf7";
-    private const string Member = "6408d608-62d6-4d64-bdaf-e4ba4f6bb91b";
-
     /// <summary>
     /// Compares a record only the cloud holds (its files are downloaded) with a local one, selects
     /// one angle on its row toggle, then takes the screenshot and exports the angles.
@@ -27,7 +24,7 @@ public class ComparisonTests
     {
         TestApp.OpenScene(GameManager.Scene_ComparisonAngle);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
-        member_record_file[] records = { TestApp.Recording(Team, Member, "Team Member_Basic Mobility_Squat", KinmasUtil.GetNowDatetimeUTC()), TestApp.Recording(Team, Member, "Team Member_Basic Mobility_Lunge", KinmasUtil.GetNowDatetimeUTC()) };
+        member_record_file[] records = { TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Squat", KinmasUtil.GetNowDatetimeUTC()), TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Lunge", KinmasUtil.GetNowDatetimeUTC()) };
         TestApp.Sync();
         FileUtil.GetFilePath(records[0]).ToList().ForEach(File.Delete);
 

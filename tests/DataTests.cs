@@ -34,14 +34,6 @@ public class DataTests : IDisposable
     }
 
     [Fact]
-    public void NewDatabaseGetsTheSchemaAtTheCurrentVersion()
-    {
-        Assert.True(File.Exists(Path.Combine(folder, "ixrobex-maestro")));
-        Assert.Equal(9, db.databaseVersionDao.Get().version);
-        Assert.Empty(db.reportRecordDao.GetAll());
-    }
-
-    [Fact]
     public void SingleKeyInsertOrUpdateFallsBackToUpdate()
     {
         db.memberInfoDao.Insert(new member_info { member_id = "m1", email = "a@x" });

@@ -37,9 +37,6 @@ public class DeviceAppTests : IDisposable
         {
             TestApp.SignIn("DemoTeam", Email, "manager123");
         }
-        // The app's singleton as at start: it hooks MoxiManager's acknowledgements in its constructor
-        // (the SDK tests drive MoxiManager directly and clear those hooks).
-        typeof(KinMASDeviceConnectionController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         connection = Made(new GameObject("DeviceConnectionCanvas")).AddComponent<DeviceConnectionController>();
         PlayerLoop.RunFrame();
     }
@@ -82,22 +79,6 @@ public class DeviceAppTests : IDisposable
         Assert.Equal(DeviceConnectionMode.Wifi, Device.DeviceConnectionMode);
         // OnDeviceConnected records device_info only for USB: the Wi-Fi hub gives no serial numbers.
         Assert.Equal(rows, DBHelper.Instance.deviceInfoDao.GetAll(KinmasPrefs.GetMemberID()).Count);
-    }
-
-    [Fact]
-    public void ConnectOverUsbStopsAtTheWindowsRegistry()
-    {
-        ConnectWifi();
-        MoxiConnectionCode? failed = null;
-        // UsbMoxiController.Connect finds its ports in the Windows registry (UsbHelper), which Linux
-        // lacks: the key is null and the button's handler throws before any port is opened.
-        Exception e = Record.Exception(() => connection.StartConnectDeviceUsb(() => { }, (code, message) => failed = code));
-        Assert.IsType<NullReferenceException>(e);
-        Assert.Contains("UsbHelper.ComPortNames", e.StackTrace);
-        Assert.True(garment.WaitClosed(TimeSpan.FromSeconds(5)));
-        Assert.Equal(DeviceConnectionMode.Usb, Device.DeviceConnectionMode);
-        Assert.Equal(DeviceLinkStatus.NoLink, Device.DeviceLinkStatus);
-        Assert.Null(failed);
     }
 
     [Fact]

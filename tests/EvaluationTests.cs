@@ -23,10 +23,6 @@ using Xunit;
 [Collection("Wi-Fi hub")]
 public class EvaluationTests : IDisposable
 {
-    const string Site = "97b77c74-b43b-4134-a37a-a99b3d6a42fc";
-    const string Team = "92ea548d-3e80-45cf-9464-4eada54c4cf7";
-    const string Member = "6408d608-62d6-4d64-bdaf-e4ba4f6bb91b";
-    const string Class = "ca0c8c20-1f2f-4496-9e21-e7b281050094";
     readonly KinMASDeviceConnectionController device;
     readonly WifiGarment garment;
 
@@ -68,7 +64,7 @@ public class EvaluationTests : IDisposable
         EvaluationController evaluation = Evaluate(KinmasReportForm.General);
         List<member_evaluation_record> records = evaluation.CurrentEvaluationRecordList;
         Assert.Equal(3, records.Count);
-        Assert.All(records, r => Assert.All(FileUtil.GetFilePath(Db.memberRecordFileDao.GetById(Member, r.record_file_id)),
+        Assert.All(records, r => Assert.All(FileUtil.GetFilePath(Db.memberRecordFileDao.GetById(TestApp.Member, r.record_file_id)),
             f => Assert.True(new FileInfo(f).Length > 0)));
 
         // A token the server refuses: ApiFail, and every row stays pending.
@@ -81,7 +77,7 @@ public class EvaluationTests : IDisposable
         Assert.True(TestApp.RunUntil(() => error != null));
         KinmasPrefs.SetToken(token);
         Assert.Equal(ApiErrorCode.ApiFail, error);
-        Assert.All(records, r => Assert.Equal(1, Db.memberRecordFileDao.GetById(Member, r.record_file_id).action_flag));
+        Assert.All(records, r => Assert.Equal(1, Db.memberRecordFileDao.GetById(TestApp.Member, r.record_file_id).action_flag));
 
         bool uploaded = false;
         evaluation.UploadRecord(() => uploaded = true, e => Assert.Fail("upload: " + e));
@@ -89,8 +85,8 @@ public class EvaluationTests : IDisposable
         JObject server = JObject.Parse(File.ReadAllText(Path.Combine(TestApp.Root, "Api", "data.json")));
         foreach (member_evaluation_record r in records)
         {
-            Assert.Equal(0, Db.memberRecordFileDao.GetById(Member, r.record_file_id).action_flag);
-            Assert.All(Db.memberRecordFileDetailDao.GetByRecordId(Member, r.record_file_id), d => Assert.Equal(0, d.action_flag));
+            Assert.Equal(0, Db.memberRecordFileDao.GetById(TestApp.Member, r.record_file_id).action_flag);
+            Assert.All(Db.memberRecordFileDetailDao.GetByRecordId(TestApp.Member, r.record_file_id), d => Assert.Equal(0, d.action_flag));
             Assert.All(Db.memberEvaluationRecordDao.GetByEvalDatetime(r.eval_datetime), e => Assert.Equal(0, e.action_flag));
             Assert.Single(server["member_record_file"], row => (string)row["record_file_id"] == r.record_file_id);
             Assert.Single(server["member_evaluation_record"], row => (string)row["record_file_id"] == r.record_file_id);
@@ -119,7 +115,7 @@ public class EvaluationTests : IDisposable
         evaluation.StopRecord();
         evaluation.NextExercise();
         Assert.All(take, f => Assert.False(File.Exists(f)));
-        string[] kept = FileUtil.GetFilePath(Db.memberRecordFileDao.GetById(Member, evaluation.CurrentEvaluationRecordList.Single().record_file_id));
+        string[] kept = FileUtil.GetFilePath(Db.memberRecordFileDao.GetById(TestApp.Member, evaluation.CurrentEvaluationRecordList.Single().record_file_id));
         Assert.Equal(2, kept.Length);
         Assert.All(kept, f => Assert.True(new FileInfo(f).Length > 0));
     }
@@ -136,7 +132,7 @@ public class EvaluationTests : IDisposable
         if (form == KinmasReportForm.MelnoTix)
         {
             // MelnoTix suggestions are numbers of its video links.
-            Db.siteExerciseInfoEvaluationCommentsDao.GetAll().Where(c => c.site_id == Site).ToList()
+            Db.siteExerciseInfoEvaluationCommentsDao.GetAll().Where(c => c.site_id == TestApp.Site).ToList()
                 .ForEach(c => { c.evaluation_suggest = "1、2"; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
         }
         EvaluationController evaluation = Evaluate(form);
@@ -159,7 +155,7 @@ public class EvaluationTests : IDisposable
             case ReportDalnetroUI dalnetro:
                 AssertScores(dalnetro.anglePositionViewArray, dalnetro.scoresText.text, "Squat");
                 Assert.Equal("Team Manager", dalnetro.testerText.text);
-                Assert.Equal(Comment("12053a09-6c50-4c91-af43-9c6d6bc97a7e", float.Parse(dalnetro.scoresText.text)).evaluation_suggest, dalnetro.suggestText.text);
+                Assert.Equal(Comment(TestApp.Squat, float.Parse(dalnetro.scoresText.text)).evaluation_suggest, dalnetro.suggestText.text);
                 break;
         }
 
@@ -214,7 +210,7 @@ public class EvaluationTests : IDisposable
     /// </summary>
     static void SetReportForm(KinmasReportForm form)
     {
-        site_info site = Db.siteInfoDao.Get(Site);
+        site_info site = Db.siteInfoDao.Get(TestApp.Site);
         site.site_report_form = (short)form;
         Db.siteInfoDao.Update(site);
     }
@@ -223,8 +219,8 @@ public class EvaluationTests : IDisposable
     {
         SetReportForm(form);
         EvaluationController evaluation = new GameObject("Evaluation").AddComponent<EvaluationController>();
-        evaluation.SelectedClass = Db.siteClassInfoDao.Get(Site, Class);
-        evaluation.SelectedUser = Db.teamMemberInfoDao.Get(Team, Member);
+        evaluation.SelectedClass = Db.siteClassInfoDao.Get(TestApp.Site, TestApp.Class);
+        evaluation.SelectedUser = Db.teamMemberInfoDao.Get(TestApp.Team, TestApp.Member);
         return evaluation;
     }
 
@@ -285,6 +281,6 @@ public class EvaluationTests : IDisposable
 
     static site_exercise_info_evaluation_comments Comment(string exercise, float total)
     {
-        return Db.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(Site, exercise).Single(c => total <= c.max_score && total >= c.min_score);
+        return Db.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(TestApp.Site, exercise).Single(c => total <= c.max_score && total >= c.min_score);
     }
 }

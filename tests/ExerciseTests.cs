@@ -179,7 +179,7 @@ public class ExerciseTests
         // An evaluation record as EvaluationController leaves it; the next sync uploads it, then only the server has its files.
         string datetime = KinmasUtil.GetNowDatetimeUTC();
         member_record_file record = TestApp.Recording(account.team_id, member, "Team Member_Basic Mobility_Squat", datetime);
-        DBHelper.Instance.memberEvaluationRecordDao.Insert(new member_evaluation_record { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, site_id = account.site_id, site_class_id = "ca0c8c20-1f2f-4496-9e21-e7b281050094", site_exercise_id = squat.site_exercise_id, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = member });
+        DBHelper.Instance.memberEvaluationRecordDao.Insert(new member_evaluation_record { team_id = account.team_id, member_id = member, record_file_id = record.record_file_id, site_id = account.site_id, site_class_id = TestApp.Class, site_exercise_id = squat.site_exercise_id, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = member });
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
         string[] paths = FileUtil.GetFilePath(record);
         Array.ForEach(paths, File.Delete);

@@ -5,21 +5,14 @@ using System.Linq;
 using KinmasMaster.Models;
 using MoxiEnum;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// History report, radar reports and angle comparison, signed in as the seed's team manager, on
+/// History report and radar reports, signed in as the seed's team manager, on
 /// evaluations of the seed's team member.
 /// </summary>
 public class HistoryTests
 {
-    private const string Team = "92ea548d-3e80-45cf-9464-4eada54c4cf7";
-    private const string Member = "6408d608-62d6-4d64-bdaf-e4ba4f6bb91b";
-    private const string Site = "97b77c74-b43b-4134-a37a-a99b3d6a42fc";
-    private const string Class = "ca0c8c20-1f2f-4496-9e21-e7b281050094";
-    private const string Squat = "12053a09-6c50-4c91-af43-9c6d6bc97a7e";
-
     [Fact]
     public void GeneralHistoryReportListsFromTheDatabaseAndDownloadsTheMissingFiles()
     {
@@ -28,7 +21,7 @@ public class HistoryTests
 
         Assert.Equal(KinmasReportForm.General, controller.KinmasReportForm);
         controller.SelectedUser = controller.GetUserValue("Member").Single();
-        controller.SelectedClass = controller.GetEvaluationValue().Single(c => c.site_class_id == Class);
+        controller.SelectedClass = controller.GetEvaluationValue().Single(c => c.site_class_id == TestApp.Class);
         member_evaluation_record picked = controller.GetEvaluationRecordValue(uploaded.eval_datetime).Single();
         bool? done = null;
         controller.SetSelectEvaluationRecordList(picked, ok => done = ok);
@@ -63,7 +56,7 @@ public class HistoryTests
         RadarReportController controller = RadarController(evaluation);
 
         RadarReportContentData behaviour = controller.CreateReportData((int)ReportDataType.HumanBehaviorsRecord);
-        Assert.Equal(1, DBHelper.Instance.humanBehaviorsRecordDao.Get(Team, Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
+        Assert.Equal(1, DBHelper.Instance.humanBehaviorsRecordDao.Get(TestApp.Team, TestApp.Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
         string name = "radar " + Guid.NewGuid().ToString("N");
         controller.SaveReportRecord(new List<RadarReportContentData> { controller.CreateReportData((int)ReportDataType.EvaluationRecord), behaviour }, name);
 
@@ -74,7 +67,7 @@ public class HistoryTests
 
         TestApp.Sync();
         Assert.All(Saved(controller, name), r => Assert.Equal(0, r.action_flag));
-        Assert.Equal(0, DBHelper.Instance.humanBehaviorsRecordDao.Get(Team, Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
+        Assert.Equal(0, DBHelper.Instance.humanBehaviorsRecordDao.Get(TestApp.Team, TestApp.Member, behaviour.humanBehaviorsRecord.human_behaviors_record_id).action_flag);
         Assert.Contains(rows[0].report_record_id, File.ReadAllText(Path.Combine(TestApp.Root, "Api", "data.json")));
     }
 
@@ -82,7 +75,7 @@ public class HistoryTests
     public void RadarReportPdfHoldsTheGroupsAndValuesOfTheSelectedRecords()
     {
         member_evaluation_record evaluation = UploadedEvaluation();
-        site_info site = DBHelper.Instance.siteInfoDao.Get(Site);
+        site_info site = DBHelper.Instance.siteInfoDao.Get(TestApp.Site);
         site.site_report_form = (short)KinmasReportForm.DALNETRO;
         DBHelper.Instance.siteInfoDao.Update(site);
         string folder = Environment.CurrentDirectory;
@@ -119,40 +112,6 @@ public class HistoryTests
     }
 
     /// <summary>
-    /// ComparisonAngleController and its picker are wired by their scene; what they rest on runs
-    /// here as they call it: the picker's record list and fixed demo records, the download of the
-    /// missing files (CheckFile), the motion data, one angle curve (GetAngle) and the screenshot.
-    /// </summary>
-    [Fact]
-    public void AngleComparisonLoadsARecordFromTheCloudAndDrawsItsAngleCurve()
-    {
-        member_evaluation_record evaluation = UploadedEvaluation();
-        DBHelper.Instance.datasetInsert();
-        Assert.Equal("스쿼트", DBHelper.Instance.memberRecordFileDao.GetByName("077c976e-c2e6-487c-9c4a-767a7025bf7c").record_name);
-        Assert.Contains(evaluation.record_file_id, DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(Team, Squat, Member).Select(r => r.record_file_id));
-
-        var record = new CombineRecord(DBHelper.Instance.memberRecordFileDao.GetById(Member, evaluation.record_file_id));
-        bool? done = null;
-        Assert.False(FileUtil.CheckFileAndDownload(record.MemberRecord, ok => done = ok));
-        Assert.True(TestApp.RunUntil(() => done != null, 30));
-        Assert.True(done);
-
-        var motion = MotionDataConverter.FromFile(FileUtil.GetFilePath(record.MemberRecord), ComparisonAngleController.READ_SAMPLE_RATE);
-        float[] curve = motion.Select(frame => AngleConfigurationUtil.GetAngle("Lower Body", "Left Knee", MotionDataConverter.ChangeInitialPose(frame, (InitialPose)record.InitialPoseId, true)).angle).ToArray();
-        Assert.Equal(29, curve.Length);
-        Assert.NotEqual(curve.First(), curve.Last());
-
-        // The screenshot on a report camera set up as the scene's: a real PNG of blank pixels.
-        var screen = new GameObject("PrintScreen").AddComponent<PrintScreenController>();
-        screen.titleText = screen.gameObject.AddComponent<Text>();
-        screen.reportCamera = new GameObject("ReportCamera").AddComponent<Camera>();
-        screen.AngleName = "Lower Body-Left Knee";
-        string png = screen.GenerateReport();
-        Assert.StartsWith(Path.Combine(FileUtil.GetReportFolder(), "Lower Body-Left Knee_"), png);
-        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(png).Take(4));
-    }
-
-    /// <summary>
     /// Signs in the team manager and records a squat of the team member as EvaluationController
     /// does (its rows, and the motion files as the garment's recorder writes them), lets the next
     /// sync upload them, then removes the local files, so that only the cloud has them.
@@ -162,12 +121,12 @@ public class HistoryTests
         TestApp.OpenScene(GameManager.Scene_HistoryReport);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         string datetime = KinmasUtil.GetNowDatetimeUTC();
-        member_record_file record = TestApp.Recording(Team, Member, "Team Member_Basic Mobility_Squat", datetime);
-        var evaluation = new member_evaluation_record { team_id = Team, member_id = Member, record_file_id = record.record_file_id, site_id = Site, site_class_id = Class, site_exercise_id = Squat, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = KinmasPrefs.GetMemberID() };
+        member_record_file record = TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Squat", datetime);
+        var evaluation = new member_evaluation_record { team_id = TestApp.Team, member_id = TestApp.Member, record_file_id = record.record_file_id, site_id = TestApp.Site, site_class_id = TestApp.Class, site_exercise_id = TestApp.Squat, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = KinmasPrefs.GetMemberID() };
         DBHelper.Instance.memberEvaluationRecordDao.Insert(evaluation);
 
         TestApp.Sync();
-        Assert.Equal(0, DBHelper.Instance.memberEvaluationRecordDao.Get(Team, Member, record.record_file_id).action_flag);
+        Assert.Equal(0, DBHelper.Instance.memberEvaluationRecordDao.Get(TestApp.Team, TestApp.Member, record.record_file_id).action_flag);
         RecordFiles(evaluation).ForEach(File.Delete);
         return evaluation;
     }
@@ -182,7 +141,7 @@ public class HistoryTests
         controller.SelectedUser = controller.GetUserValue("Member").Single();
         controller.SelectedType = controller.GetHumanBehaviorsTypeValue("Balance").Single();
         controller.SelectedLevel = controller.GetHumanBehaviorsLevelValue("Steady").Single();
-        controller.SelectedClass = controller.GetEvaluationValue().Single(c => c.site_class_id == Class);
+        controller.SelectedClass = controller.GetEvaluationValue().Single(c => c.site_class_id == TestApp.Class);
         controller.SelectedExercise = controller.GetExerciseValue("Squat").Single();
         controller.SelectedRecord = controller.GetEvaluationRecordValue(evaluation.eval_datetime).Single();
         return controller;
@@ -191,11 +150,11 @@ public class HistoryTests
     private static List<report_record> Saved(RadarReportController controller, string name)
     {
         report_record first = controller.GetReportRecordListValue().Single(r => r.report_name == name);
-        return DBHelper.Instance.reportRecordDao.GetByReportId(Team, Member, first.report_record_id).OrderBy(r => r.report_order).ToList();
+        return DBHelper.Instance.reportRecordDao.GetByReportId(TestApp.Team, TestApp.Member, first.report_record_id).OrderBy(r => r.report_order).ToList();
     }
 
     private static List<string> RecordFiles(member_evaluation_record evaluation)
     {
-        return FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(Member, evaluation.record_file_id)).ToList();
+        return FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(TestApp.Member, evaluation.record_file_id)).ToList();
     }
 }

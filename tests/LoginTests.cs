@@ -20,12 +20,6 @@ using Xunit;
 /// </summary>
 public class LoginTests
 {
-    private const string SITE = "97b77c74-b43b-4134-a37a-a99b3d6a42fc";
-    private const string TEAM = "92ea548d-3e80-45cf-9464-4eada54c4cf7";
-    private const string MANAGER = "9b734714-2c85-413f-a7c1-17a87d1bdb6f";
-    private const string MEMBER = "6408d608-62d6-4d64-bdaf-e4ba4f6bb91b";
-    private const string SITE_MANAGER = "b04cc9da-db3f-4e18-b3f4-78d44b5461eb";
-
     [Fact]
     public void LogInKeepsTokenAccountAndMember()
     {
@@ -37,11 +31,11 @@ public class LoginTests
 
         Assert.True(latest);
         Assert.True(KinmasPrefs.GetToken().expires_in > KinmasUtil.GetNowTotalSeconds() + 60);
-        Assert.Equal(TEAM, KinmasPrefs.GetAccountInfo().team_id);
-        Assert.Equal(SITE, KinmasPrefs.GetAccountInfo().site_id);
+        Assert.Equal(TestApp.Team, KinmasPrefs.GetAccountInfo().team_id);
+        Assert.Equal(TestApp.Site, KinmasPrefs.GetAccountInfo().site_id);
         Assert.Equal((int)MemberIdentity.Normal, KinmasPrefs.GetAccountInfo().member_identity);
-        Assert.Equal(MEMBER, KinmasPrefs.GetMemberID());
-        Assert.Equal(MEMBER, DBHelper.Instance.memberInfoDao.GetByEmail("member@kinmas.test").member_id);
+        Assert.Equal(TestApp.Member, KinmasPrefs.GetMemberID());
+        Assert.Equal(TestApp.Member, DBHelper.Instance.memberInfoDao.GetByEmail("member@kinmas.test").member_id);
     }
 
     [Fact]
@@ -96,7 +90,7 @@ public class LoginTests
         member_info member = null;
         ApiManager.Instance.GetApiService<IMemberApiService>().Get(used.access_token).Subscribe(m => member = m, e => Assert.Fail(e.ToString()));
         Assert.True(TestApp.RunUntil(() => member != null));
-        Assert.Equal(MEMBER, member.member_id);
+        Assert.Equal(TestApp.Member, member.member_id);
     }
 
     [Fact]
@@ -140,19 +134,19 @@ public class LoginTests
     [Fact]
     public void TeamMemberSyncs()
     {
-        SyncAs("DemoTeam", "member@kinmas.test", "member123", MEMBER);
+        SyncAs("DemoTeam", "member@kinmas.test", "member123", TestApp.Member);
     }
 
     [Fact]
     public void TeamManagerSyncs()
     {
-        SyncAs("DemoTeam", "manager@kinmas.test", "manager123", MANAGER);
+        SyncAs("DemoTeam", "manager@kinmas.test", "manager123", TestApp.Manager);
     }
 
     [Fact]
     public void SiteManagerSyncs()
     {
-        SyncAs("DemoSite", "site@kinmas.test", "site123", SITE_MANAGER);
+        SyncAs("DemoSite", "site@kinmas.test", "site123", TestApp.SiteManager);
     }
 
     /// <summary>
@@ -170,13 +164,13 @@ public class LoginTests
         DBHelper db = DBHelper.Instance;
         var device = new device_info { member_id = memberId, device_serial_number = id, device_fw_version = "B14", last_datetime = "2026-02-01 10:00:00", action_flag = add };
         db.deviceInfoDao.Insert(device);
-        var exercise = new site_exercise_info { site_id = SITE, site_exercise_id = id, exercise_name = "Lunge " + id, initial_pose_id = 1, create_datetime = "2026-02-01 10:00:00", active_flag = 1, action_flag = add, description = "", description_media = "", exercise_time = 10 };
-        var exerciseDetail = new site_exercise_info_detail { site_id = SITE, site_exercise_id = id, data_type = (short)RecordFileDataType.MotionData, clothing_type = 0, file_name = "lunge_Upper.txt", file_path = "", active_flag = 1, action_flag = add };
-        var record = new member_record_file { team_id = TEAM, member_id = memberId, record_file_id = id, record_name = "squat", initial_pose_id = 1, start_datetime = "2026-02-01 10:00:00", end_datetime = "2026-02-01 10:00:10", time_offset = 8, active_flag = 1, action_flag = add };
-        var detail = new member_record_file_detail { team_id = TEAM, member_id = memberId, record_file_id = id, data_type = (short)RecordFileDataType.MotionData, clothing_type = 0, file_name = id + "_Upper.txt", file_path = "", active_flag = 1, action_flag = add };
-        var evaluation = new member_evaluation_record { team_id = TEAM, member_id = memberId, record_file_id = id, site_id = SITE, site_class_id = "", site_exercise_id = "", eval_datetime = "2026-02-01 10:00:00", active_flag = 1, action_flag = add, tester_member_id = memberId };
-        var behaviour = new human_behaviors_record { team_id = TEAM, member_id = memberId, human_behaviors_record_id = id, human_behaviors_type_id = "", human_behaviors_level_id = "", human_behaviors_record_datetime = "2026-02-01 10:00:00", tester_member_id = memberId, active_flag = 1, action_flag = add };
-        var report = new report_record { team_id = TEAM, member_id = memberId, report_record_id = id, report_order = 0, report_datetime = "2026-02-01 10:00:00", record_file_id = id, human_behaviors_record_id = "", tester_member_id = memberId, active_flag = 1, action_flag = add, report_name = "report" };
+        var exercise = new site_exercise_info { site_id = TestApp.Site, site_exercise_id = id, exercise_name = "Lunge " + id, initial_pose_id = 1, create_datetime = "2026-02-01 10:00:00", active_flag = 1, action_flag = add, description = "", description_media = "", exercise_time = 10 };
+        var exerciseDetail = new site_exercise_info_detail { site_id = TestApp.Site, site_exercise_id = id, data_type = (short)RecordFileDataType.MotionData, clothing_type = 0, file_name = "lunge_Upper.txt", file_path = "", active_flag = 1, action_flag = add };
+        var record = new member_record_file { team_id = TestApp.Team, member_id = memberId, record_file_id = id, record_name = "squat", initial_pose_id = 1, start_datetime = "2026-02-01 10:00:00", end_datetime = "2026-02-01 10:00:10", time_offset = 8, active_flag = 1, action_flag = add };
+        var detail = new member_record_file_detail { team_id = TestApp.Team, member_id = memberId, record_file_id = id, data_type = (short)RecordFileDataType.MotionData, clothing_type = 0, file_name = id + "_Upper.txt", file_path = "", active_flag = 1, action_flag = add };
+        var evaluation = new member_evaluation_record { team_id = TestApp.Team, member_id = memberId, record_file_id = id, site_id = TestApp.Site, site_class_id = "", site_exercise_id = "", eval_datetime = "2026-02-01 10:00:00", active_flag = 1, action_flag = add, tester_member_id = memberId };
+        var behaviour = new human_behaviors_record { team_id = TestApp.Team, member_id = memberId, human_behaviors_record_id = id, human_behaviors_type_id = "", human_behaviors_level_id = "", human_behaviors_record_datetime = "2026-02-01 10:00:00", tester_member_id = memberId, active_flag = 1, action_flag = add };
+        var report = new report_record { team_id = TestApp.Team, member_id = memberId, report_record_id = id, report_order = 0, report_datetime = "2026-02-01 10:00:00", record_file_id = id, human_behaviors_record_id = "", tester_member_id = memberId, active_flag = 1, action_flag = add, report_name = "report" };
         if (site)
         {
             db.siteExerciseInfoDao.Insert(exercise);
@@ -196,8 +190,8 @@ public class LoginTests
         TestApp.Sync();
 
         var uploads = site
-            ? new (string, Func<short>)[] { ("device_info", () => db.deviceInfoDao.Get(memberId, id).action_flag), ("site_exercise_info", () => db.siteExerciseInfoDao.Get(SITE, id).action_flag), ("site_exercise_info_detail", () => db.siteExerciseInfoDetailDao.GetByExerciseId(SITE, id).Single().action_flag) }
-            : new (string, Func<short>)[] { ("device_info", () => db.deviceInfoDao.Get(memberId, id).action_flag), ("member_record_file", () => db.memberRecordFileDao.GetById(memberId, id).action_flag), ("member_record_file_detail", () => db.memberRecordFileDetailDao.GetByRecordId(memberId, id).Single().action_flag), ("member_evaluation_record", () => db.memberEvaluationRecordDao.Get(TEAM, memberId, id).action_flag), ("human_behaviors_record", () => db.humanBehaviorsRecordDao.Get(TEAM, memberId, id).action_flag), ("report_record", () => db.reportRecordDao.Get(TEAM, memberId, id, "0").action_flag) };
+            ? new (string, Func<short>)[] { ("device_info", () => db.deviceInfoDao.Get(memberId, id).action_flag), ("site_exercise_info", () => db.siteExerciseInfoDao.Get(TestApp.Site, id).action_flag), ("site_exercise_info_detail", () => db.siteExerciseInfoDetailDao.GetByExerciseId(TestApp.Site, id).Single().action_flag) }
+            : new (string, Func<short>)[] { ("device_info", () => db.deviceInfoDao.Get(memberId, id).action_flag), ("member_record_file", () => db.memberRecordFileDao.GetById(memberId, id).action_flag), ("member_record_file_detail", () => db.memberRecordFileDetailDao.GetByRecordId(memberId, id).Single().action_flag), ("member_evaluation_record", () => db.memberEvaluationRecordDao.Get(TestApp.Team, memberId, id).action_flag), ("human_behaviors_record", () => db.humanBehaviorsRecordDao.Get(TestApp.Team, memberId, id).action_flag), ("report_record", () => db.reportRecordDao.Get(TestApp.Team, memberId, id, "0").action_flag) };
         foreach (var (table, flag) in uploads)
         {
             Assert.Contains(ServerRows(table), r => r.Properties().Any(p => (string)p.Value == id));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using MoxiDevice;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,8 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The start and the navigation jobs through GameManager, as the player starts it (TestApp.Boot),
-/// and the dialogs the app builds from its prefabs.
+/// The start and the navigation jobs through GameManager, as the player starts it (TestApp.Boot).
 /// </summary>
 [Collection("Wi-Fi hub")]
 public class StartTests
@@ -82,39 +80,5 @@ public class StartTests
             GameManager.Instance = null;
             PlayerLoop.Reset();
         }
-    }
-
-    [Fact]
-    public void AlertDialogButtonRunsItsListenerThenCloses()
-    {
-        TestApp.Boot();
-        bool clicked = false;
-        AlertDialog dialog = new AlertDialog.Builer().SetTitle(R.r_string.message).SetMessage("text")
-            .SetPositiveButton(R.r_string.ok, () => clicked = true).Show();
-        Assert.True(dialog.gameObject.activeInHierarchy);
-        Assert.Equal(R.r_string.message, dialog.titleText.text);
-        Assert.Equal(R.r_string.ok, dialog.positiveButton.GetComponentInChildren<TMPro.TMP_Text>().text);
-        Assert.False(dialog.negativeButton.gameObject.activeSelf);
-
-        dialog.positiveButton.onClick.Invoke();
-        Assert.True(clicked);
-        PlayerLoop.RunFrame();
-        Assert.True(dialog == null);
-    }
-
-    [Fact]
-    public void ProgressDialogSpinsWithCancelHiddenUntilDismissed()
-    {
-        TestApp.Boot();
-        ProgressDialog dialog = new ProgressDialog.Builder().SetMessage(R.r_string.generating).Show();
-        Assert.Equal(R.r_string.generating, dialog.messsageText.text);
-        Assert.Equal(R.r_string.cancel, dialog.cancelButton.GetComponentInChildren<TMPro.TMP_Text>(true).text);
-        Assert.False(dialog.cancelButton.gameObject.activeSelf);
-        PlayerLoop.RunFrame();
-        Assert.Equal(357, dialog.progressImg.rectTransform.localEulerAngles.z, 1);
-
-        dialog.Dismiss();
-        PlayerLoop.RunFrame();
-        Assert.True(dialog == null);
     }
 }

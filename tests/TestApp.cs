@@ -20,6 +20,15 @@ public static class TestApp
     public static string Root;
     public static ApiServer Api;
 
+    // The ids of stubs/ApiServer/seed/seed.json.
+    public const string Site = "97b77c74-b43b-4134-a37a-a99b3d6a42fc";
+    public const string Team = "92ea548d-3e80-45cf-9464-4eada54c4cf7";
+    public const string Manager = "9b734714-2c85-413f-a7c1-17a87d1bdb6f";
+    public const string Member = "6408d608-62d6-4d64-bdaf-e4ba4f6bb91b";
+    public const string SiteManager = "b04cc9da-db3f-4e18-b3f4-78d44b5461eb";
+    public const string Class = "ca0c8c20-1f2f-4496-9e21-e7b281050094";
+    public const string Squat = "12053a09-6c50-4c91-af43-9c6d6bc97a7e";
+
     [ModuleInitializer]
     internal static void Init()
     {
