@@ -479,7 +479,10 @@ public class EvaluationUI : MonoBehaviour
                     rsv = new RecordingSignalView.Builer().Show();
                     exerciseTime = System.DateTime.Now.Ticks;
 
-                    mainController.StartRecord();
+                    if (isFirstRecord)
+                        mainController.StartRecord();
+                    else
+                        mainController.ReRecord();
 
                     autoRecordCoroutine = StartCoroutine(AutoRecord());
                 })
