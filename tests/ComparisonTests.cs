@@ -6,7 +6,6 @@ using KinmasMaster.Models;
 using MoxiEnum;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using Xunit;
 
 /// <summary>
@@ -72,91 +71,30 @@ public class ComparisonTests
         root.SetActive(false);
         var controller = root.AddComponent<ComparisonAngleController>();
         var ui = root.AddComponent<ComparisonAngleUIController>();
-        ui.recordButton = Child<Button>(root, "RecordButton");
-        ui.exportButton = Child<Button>(root, "ExportButton");
-        typeof(ComparisonAngleUIController).GetFields().Where(f => f.FieldType == typeof(Text)).ToList().ForEach(f => f.SetValue(ui, Child<Text>(root, f.Name)));
+        ui.recordButton = TestApp.Child<Button>(root, "RecordButton");
+        ui.exportButton = TestApp.Child<Button>(root, "ExportButton");
+        typeof(ComparisonAngleUIController).GetFields().Where(f => f.FieldType == typeof(Text)).ToList().ForEach(f => f.SetValue(ui, TestApp.Child<Text>(root, f.Name)));
         ChartController[] charts = { root.AddComponent<ChartController>(), root.AddComponent<ChartController>() };
         root.AddComponent<ChartLabelController>();
-        controller.chart = Child<GraphChart>(root, "Chart");
-        controller.showcase1 = Showcase(root, "Showcase1", controller.chart);
-        controller.showcase2 = Showcase(root, "Showcase2", controller.chart);
+        controller.chart = TestApp.Child<GraphChart>(root, "Chart");
+        controller.showcase1 = TestApp.Showcase(root, "Showcase1", controller.chart);
+        controller.showcase2 = TestApp.Showcase(root, "Showcase2", controller.chart);
         controller.line1 = controller.showcase1.GetComponent<ChartProgressLine>();
         controller.line2 = controller.showcase2.GetComponent<ChartProgressLine>();
         controller.chartScroll1 = controller.showcase1.GetComponent<ChartScrollController>();
         controller.chartScroll2 = controller.showcase2.GetComponent<ChartScrollController>();
         charts[0].progressBar = controller.showcase1.transform.Find("Progress").GetComponent<Slider>();
         charts[1].progressBar = controller.showcase2.transform.Find("Progress").GetComponent<Slider>();
-        controller.slc = Child<ScoreLineController>(root, "ScoreLine");
-        controller.slc.scoreLineArea = Child<Transform>(controller.slc.gameObject, "Area").gameObject;
-        controller.slc.bestLine = Child<Slider>(controller.slc.gameObject, "Best");
-        controller.slc.averageLine = Child<Slider>(controller.slc.gameObject, "Average");
-        controller.slc.poorLine = Child<Slider>(controller.slc.gameObject, "Poor");
-        controller.psc = Child<PrintScreenController>(root, "PrintScreen");
-        controller.psc.titleText = Child<Text>(controller.psc.gameObject, "Title");
-        controller.psc.reportCamera = Child<Camera>(controller.psc.gameObject, "ReportCamera");
-        controller.positionUI = Child<PositionUI>(root, "Position");
-        controller.positionUI.lvPosition = Child<PositionListView>(controller.positionUI.gameObject, "List");
-        controller.positionUI.lvPosition.GridWithItem = Child<LayoutGroup>(controller.positionUI.lvPosition.gameObject, "Grid").gameObject;
-        controller.positionUI.lvPosition.itemView = PositionRow();
+        controller.slc = TestApp.Child<ScoreLineController>(root, "ScoreLine");
+        controller.slc.scoreLineArea = TestApp.Child<Transform>(controller.slc.gameObject, "Area").gameObject;
+        controller.slc.bestLine = TestApp.Child<Slider>(controller.slc.gameObject, "Best");
+        controller.slc.averageLine = TestApp.Child<Slider>(controller.slc.gameObject, "Average");
+        controller.slc.poorLine = TestApp.Child<Slider>(controller.slc.gameObject, "Poor");
+        controller.psc = TestApp.Child<PrintScreenController>(root, "PrintScreen");
+        controller.psc.titleText = TestApp.Child<Text>(controller.psc.gameObject, "Title");
+        controller.psc.reportCamera = TestApp.Child<Camera>(controller.psc.gameObject, "ReportCamera");
+        controller.positionUI = TestApp.AngleList(root);
         root.SetActive(true);
         return controller;
-    }
-
-    /// <summary>
-    /// One record's view: the avatar replay (its avatar comes from Prefab/Avatar), the video, the
-    /// play button, the progress bar, the start and end sliders, and the chart's progress markers.
-    /// </summary>
-    private static ShowcaseUI Showcase(GameObject root, string name, GraphChart chart)
-    {
-        GameObject view = Child<RawImage>(root, name).gameObject;
-        Child<Text>(view, "Name");
-        Button play = Child<Button>(view, "Play");
-        play.gameObject.AddComponent<Image>();
-        Child<Image>(play.gameObject, "Icon");
-        Child<Slider>(view, "Progress");
-        var showcase = view.AddComponent<ShowcaseUI>();
-        showcase.startPoint = Child<Slider>(view, "StartPoint");
-        showcase.endPoint = Child<Slider>(view, "EndPoint");
-        showcase.vsc = Child<VideoPlayer>(view, "Video").gameObject.AddComponent<VideoShowcaseController>();
-        GameObject avatar = Child<Camera>(Child<Transform>(view, "AvatarView").gameObject, "Camera").transform.parent.gameObject;
-        showcase.asc = avatar.AddComponent<AvatarShowcaseController>();
-        showcase.asc.avatarBornPosition = Child<Transform>(avatar, "BornPosition");
-        RectTransform markers = Child<RectTransform>(view, "Markers");
-        markers.sizeDelta = new Vector2(800, 200);
-        var line = view.AddComponent<ChartProgressLine>();
-        line.line = Child<Transform>(markers.gameObject, "Line");
-        line.startPointLine = Child<Transform>(markers.gameObject, "StartLine");
-        line.endPointLine = Child<Transform>(markers.gameObject, "EndLine");
-        line.startPoint = showcase.startPoint;
-        line.endPoint = showcase.endPoint;
-        view.AddComponent<ChartScrollController>().chart = chart;
-        return showcase;
-    }
-
-    /// <summary>
-    /// The angle list's row prefab (an asset: kept under an inactive holder, so only its copies wake).
-    /// </summary>
-    private static GameObject PositionRow()
-    {
-        GameObject holder = new GameObject("Prefabs");
-        holder.SetActive(false);
-        GameObject row = Child<Button>(holder, "PositionItem").gameObject;
-        var item = row.AddComponent<PositionItemView>();
-        item.toggle = Child<Toggle>(row, "Toggle");
-        item.toggle.targetGraphic = item.toggle.gameObject.AddComponent<Image>();
-        item.toggle.graphic = Child<Image>(item.toggle.gameObject, "Checkmark");
-        item.label = Child<Text>(row, "Label");
-        RectTransform labels = Child<RectTransform>(row, "AngleLabels");
-        labels.sizeDelta = new Vector2(60, 200);
-        item.angleLabel1 = Child<Text>(labels.gameObject, "Angle1").gameObject.AddComponent<ChartLabel>();
-        item.angleLabel2 = Child<Text>(labels.gameObject, "Angle2").gameObject.AddComponent<ChartLabel>();
-        return row;
-    }
-
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child.GetComponent<T>() ?? child.AddComponent<T>();
     }
 }

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using KinmasMaster.Models;
 using MoxiDevice;
 using MoxiEnum;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -50,7 +48,7 @@ public class DeviceAppTests : IDisposable
         garment.Close();
         TestApp.RunUntil(() => !MoxiManager.Instance.IsDeviceConnected);
         MoxiManager.Instance.Disconnect();
-        made.AddRange(new[] { "ProgressDialogCanvas(Clone)", "AlertDialogCanvas(Clone)" }.Select(GameObject.Find).Where(d => d != null));
+        made.AddRange(new[] { "ProgressDialogCanvas(Clone)", "AlertDialogCanvas(Clone)", "RecordingSignalViewCanvas(Clone)" }.Select(GameObject.Find).Where(d => d != null));
         made.ForEach(UnityEngine.Object.Destroy);
         PlayerLoop.RunFrame();
     }
@@ -173,10 +171,11 @@ public class DeviceAppTests : IDisposable
     [Fact]
     public void RecordALiveDemoAndUploadIt()
     {
-        string name = RecordLiveDemo("demo-upload", out Action<Action, Action<ApiErrorCode>> stop);
-        bool uploaded = false;
-        stop(() => uploaded = true, code => Assert.Fail(code.ToString()));
-        Assert.True(TestApp.RunUntil(() => uploaded, 30));
+        string name = RecordLiveDemo("demo-upload", out LiveDemoUI screen);
+        screen.OnClickRecordButton();
+        Assert.NotNull(GameObject.Find("ProgressDialogCanvas(Clone)"));
+        Assert.True(TestApp.RunUntil(() => GameObject.Find("ProgressDialogCanvas(Clone)") == null, 30));
+        Assert.Null(GameObject.Find("AlertDialogCanvas(Clone)"));
 
         member_record_file record = Row(name);
         Assert.Equal(0, record.action_flag);
@@ -192,12 +191,19 @@ public class DeviceAppTests : IDisposable
             Assert.True(new FileInfo(file).Length > 0);
             Assert.Equal(File.ReadAllBytes(file), http.GetByteArrayAsync(detail.file_path).Result);
         }
+
+        // An empty name is refused: nothing records.
+        screen.OnClickRecordButton();
+        TestApp.EnterName("");
+        Assert.Equal(R.r_string.error_exercise_name_empty, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        Assert.False(Device.IsRecording);
     }
 
     [Fact]
     public void RecordWithoutNetworkKeepsTheRowsPending()
     {
-        string name = RecordLiveDemo("demo-offline", out Action<Action, Action<ApiErrorCode>> stop);
+        string name = RecordLiveDemo("demo-offline", out LiveDemoUI screen);
+        LiveDemoController live = screen.GetComponent<LiveDemoController>();
         ApiErrorCode? error = null;
         int unshared = -1;
         Exception thrown = null;
@@ -206,7 +212,7 @@ public class DeviceAppTests : IDisposable
         Thread offline = new Thread(() =>
         {
             unshared = unshare(0x40000000);
-            thrown = Record.Exception(() => stop(() => Assert.Fail("uploaded"), code => error = code));
+            thrown = Record.Exception(() => live.StopRecord(() => Assert.Fail("uploaded"), code => error = code));
         });
         offline.Start();
         offline.Join();
@@ -257,20 +263,25 @@ public class DeviceAppTests : IDisposable
     }
 
     /// <summary>
-    /// Connects, starts capture and records for half a second as LiveDemoUI does; gives the
-    /// record's name and StopRecord.
+    /// Connects, starts capture and records for half a second from the live demo screen's record
+    /// button, typing the record's name into its dialog; gives the record's name and the screen.
     /// </summary>
-    string RecordLiveDemo(string name, out Action<Action, Action<ApiErrorCode>> stop)
+    string RecordLiveDemo(string name, out LiveDemoUI screen)
     {
         ConnectWifi();
-        LiveDemoController live = Made(new GameObject("LiveDemoController")).AddComponent<LiveDemoController>();
+        Made(UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar"))).name = "Avatar";
+        screen = Screen<LiveDemoUI>();
+        screen.gameObject.AddComponent<LiveDemoController>();
         PlayerLoop.RunFrame();
         Device.StartMotionCapture();
         Assert.True(TestApp.RunUntil(() => Device.MotionData[MoxiPosition.RightArm] != Quaternion.identity));
+
         name += Guid.NewGuid().ToString("N").Substring(0, 6);
-        live.StartRecord(name, InitialPose.Sit);
+        screen.OnClickRecordButton();
+        TestApp.EnterName(name);
+        Assert.True(Device.IsRecording);
+        Assert.NotNull(GameObject.Find("RecordingSignalViewCanvas(Clone)"));
         TestApp.RunUntil(() => false, 0.5);
-        stop = live.StopRecord;
         return name;
     }
 
@@ -298,18 +309,18 @@ public class DeviceAppTests : IDisposable
     {
         Made(new GameObject("Avatar")).AddComponent<Avatar>();
         MotionCapturePreoperationUI wizard = Screen<MotionCapturePreoperationUI>();
-        Toggle sit = Child(wizard.initialPoseSelector.gameObject, "Sit").AddComponent<Toggle>();
+        Toggle sit = TestApp.Child(wizard.initialPoseSelector.gameObject, "Sit").AddComponent<Toggle>();
         sit.group = wizard.initialPoseSelector;
         sit.isOn = true;
         foreach (MoxiPosition p in new[] { MoxiPosition.LeftArm, MoxiPosition.LeftForearm, MoxiPosition.RightArm, MoxiPosition.RightForearm })
         {
-            Child(wizard.sensorPositionContent, p.ToString()).AddComponent<Toggle>();
-            Child(wizard.sensorPositionContent, Lower(p).ToString()).AddComponent<Toggle>();
-            Child(wizard.upperPosition, p.ToString()).AddComponent<Toggle>();
-            Child(wizard.lowerPosition, Lower(p).ToString()).AddComponent<Toggle>();
+            TestApp.Child(wizard.sensorPositionContent, p.ToString()).AddComponent<Toggle>();
+            TestApp.Child(wizard.sensorPositionContent, Lower(p).ToString()).AddComponent<Toggle>();
+            TestApp.Child(wizard.upperPosition, p.ToString()).AddComponent<Toggle>();
+            TestApp.Child(wizard.lowerPosition, Lower(p).ToString()).AddComponent<Toggle>();
         }
-        Child(wizard.upperPosition, "Chest").AddComponent<Toggle>();
-        Child(wizard.lowerPosition, "Hip").AddComponent<Toggle>();
+        TestApp.Child(wizard.upperPosition, "Chest").AddComponent<Toggle>();
+        TestApp.Child(wizard.lowerPosition, "Hip").AddComponent<Toggle>();
         PlayerLoop.RunFrame();
         return wizard;
     }
@@ -325,37 +336,9 @@ public class DeviceAppTests : IDisposable
         };
     }
 
-    /// <summary>
-    /// A screen with its public widget and object fields filled with plain children (a widget with
-    /// a TMP_Text label), as its prefab would have them, enabled once filled.
-    /// </summary>
     T Screen<T>() where T : MonoBehaviour
     {
-        GameObject root = Made(new GameObject(typeof(T).Name));
-        root.SetActive(false);
-        T screen = root.AddComponent<T>();
-        foreach (FieldInfo field in typeof(T).GetFields().Where(f => f.DeclaringType == typeof(T)))
-        {
-            if (field.FieldType == typeof(GameObject))
-            {
-                field.SetValue(screen, Child(root, field.Name));
-            }
-            else if (typeof(Component).IsAssignableFrom(field.FieldType))
-            {
-                GameObject widget = Child(root, field.Name);
-                Child(widget, "Label").AddComponent<TMP_Text>();
-                field.SetValue(screen, widget.AddComponent(field.FieldType));
-            }
-        }
-        root.SetActive(true);
-        return screen;
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
+        return Made(TestApp.Screen<T>().gameObject).GetComponent<T>();
     }
 
     [DllImport("libc", SetLastError = true)]

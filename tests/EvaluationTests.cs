@@ -31,12 +31,19 @@ public class EvaluationTests : IDisposable
         TestApp.OpenScene(GameManager.Scene_Evaluation);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         device = KinMASDeviceConnectionController.Instance;
-        device.ConnectWifiDevice();
         garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B13");
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar")).name = "Avatar";
+    }
+
+    /// <summary>
+    /// The garment connects over Wi-Fi and streams.
+    /// </summary>
+    void Connect()
+    {
+        device.ConnectWifiDevice();
         garment.Connect();
         Assert.True(TestApp.RunUntil(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
         device.StartMotionCapture();
-        new GameObject("Avatar").AddComponent<Avatar>();
     }
 
     public void Dispose()
@@ -47,7 +54,7 @@ public class EvaluationTests : IDisposable
         garment.Close();
         TestApp.RunUntil(() => !device.IsDeviceConnected);
         MoxiManager.Instance.Disconnect();
-        foreach (string name in new[] { "Avatar", "Evaluation", "Report(Clone)", "ReportMelnoTix(Clone)", "ReportDALNETRO(Clone)", "AlertDialogCanvas(Clone)" })
+        foreach (string name in new[] { "Avatar", "Evaluation", "EvaluationUI", "RecordingSignalViewCanvas(Clone)", "Report(Clone)", "ReportMelnoTix(Clone)", "ReportDALNETRO(Clone)", "AlertDialogCanvas(Clone)" })
         {
             for (GameObject left = GameObject.Find(name); left != null; left = GameObject.Find(name))
             {
@@ -97,26 +104,35 @@ public class EvaluationTests : IDisposable
         }
     }
 
+    /// <summary>
+    /// The record button on the screen as the scene holds it, its class and member picked, the garment
+    /// connected once the screen has started: after the countdown a take; the button then re-records,
+    /// and only the last take's files stay.
+    /// </summary>
     [Fact]
-    public void ReRecordDiscardsTheTake()
+    public void ReRecordKeepsOnlyTheLastTake()
     {
-        EvaluationController evaluation = Controller(KinmasReportForm.General);
+        EvaluationUI screen = TestApp.Screen<EvaluationUI>();
+        EvaluationController evaluation = Controller(KinmasReportForm.General, screen.gameObject);
+        PlayerLoop.RunFrame();
+        Connect();
         string folder = Path.Combine(Environment.GetEnvironmentVariable("KINMAS_DATA_PATH"), "member@kinmas.test", "MotionData");
         string[] before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-        evaluation.StartRecord();
-        // File names carry the time to the second: the next take gets other names.
-        Thread.Sleep(1100);
-        evaluation.StopRecord();
+        screen.OnClickRecordButton();
+        Assert.True(TestApp.RunUntil(() => device.IsRecording));
+        screen.OnClickRecordButton();
         string[] take = Directory.GetFiles(folder).Except(before).ToArray();
         Assert.Equal(2, take.Length);
 
-        evaluation.ReRecord();
-        Thread.Sleep(200);
-        evaluation.StopRecord();
-        evaluation.NextExercise();
+        // The countdown gives the next take other file names, which carry the time to the second.
+        screen.OnClickRecordButton();
+        Assert.True(TestApp.RunUntil(() => device.IsRecording));
+        TestApp.RunUntil(() => false, 0.3);
+        screen.OnClickRecordButton();
+        screen.OnClickNextExerciseButton();
         Assert.All(take, f => Assert.False(File.Exists(f)));
         string[] kept = FileUtil.GetFilePath(Db.memberRecordFileDao.GetById(TestApp.Member, evaluation.CurrentEvaluationRecordList.Single().record_file_id));
-        Assert.Equal(2, kept.Length);
+        Assert.Equal(kept.OrderBy(f => f), Directory.GetFiles(folder).Except(before).OrderBy(f => f));
         Assert.All(kept, f => Assert.True(new FileInfo(f).Length > 0));
     }
 
@@ -215,10 +231,13 @@ public class EvaluationTests : IDisposable
         Db.siteInfoDao.Update(site);
     }
 
-    static EvaluationController Controller(KinmasReportForm form)
+    /// <summary>
+    /// The controller on its screen's object, the seed's class and member picked.
+    /// </summary>
+    static EvaluationController Controller(KinmasReportForm form, GameObject screen)
     {
         SetReportForm(form);
-        EvaluationController evaluation = new GameObject("Evaluation").AddComponent<EvaluationController>();
+        EvaluationController evaluation = screen.AddComponent<EvaluationController>();
         evaluation.SelectedClass = Db.siteClassInfoDao.Get(TestApp.Site, TestApp.Class);
         evaluation.SelectedUser = Db.teamMemberInfoDao.Get(TestApp.Team, TestApp.Member);
         return evaluation;
@@ -227,9 +246,10 @@ public class EvaluationTests : IDisposable
     /// <summary>
     /// Records every exercise of the class, as EvaluationUI's record and next buttons do.
     /// </summary>
-    static EvaluationController Evaluate(KinmasReportForm form)
+    EvaluationController Evaluate(KinmasReportForm form)
     {
-        EvaluationController evaluation = Controller(form);
+        Connect();
+        EvaluationController evaluation = Controller(form, new GameObject("Evaluation"));
         while (!evaluation.IsLastExercise)
         {
             evaluation.StartRecord();

@@ -2,16 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
+using ChartAndGraph;
 using KinmasMaster.Models;
 using MoxiDevice;
 using MoxiEnum;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The Exercise, ExerciseEditor and Practice jobs through their controllers: a site manager records a
+/// The Exercise, ExerciseEditor and Practice jobs through their screens and controllers: a site manager records a
 /// standard exercise from the garment stand-in, trims and uploads it; a team member practises it.
 /// </summary>
 [Collection("Wi-Fi hub")]
@@ -45,7 +47,7 @@ public class ExerciseTests
         TestApp.OpenScene(GameManager.Scene_Exercise_Editor);
         TestApp.SignIn("DemoSite", "site@kinmas.test", "site123");
         site_exercise_info info = Record("Edit" + Environment.ProcessId);
-        ExerciseEditorController editor = new GameObject("ExerciseEditor").AddComponent<ExerciseEditorController>();
+        ExerciseEditorController editor = Editor();
         Load(editor, info);
         string[] paths = FileUtil.GetFilePath(info);
         string[] original = File.ReadAllLines(paths[0]);
@@ -66,7 +68,14 @@ public class ExerciseTests
         Load(editor, info);
         Assert.Equal(trimmed, File.ReadAllLines(paths[0]));
 
-        Save(fail => editor.SaveAsNewExercise("Copy" + Environment.ProcessId, 0.1f, 0.1f, () => fail(null), code => fail(code)));
+        // Save as new from its button, the name typed into the dialog.
+        ExerciseEditorUI screen = editor.GetComponent<ExerciseEditorUI>();
+        screen.showcase.startPoint.value = 0.1f;
+        screen.showcase.endPoint.value = 0.1f;
+        screen.OnClickSaveAsNewButton();
+        TestApp.EnterName("Copy" + Environment.ProcessId);
+        Assert.True(TestApp.RunUntil(() => GameObject.Find("ProgressDialogCanvas(Clone)") == null, 30));
+        Assert.Null(GameObject.Find("AlertDialogCanvas(Clone)"));
         site_exercise_info copy = DBHelper.Instance.siteExerciseInfoDao.GetAll(info.site_id).Single(e => e.exercise_name == "Copy" + Environment.ProcessId);
         Assert.NotEqual(info.site_exercise_id, copy.site_exercise_id);
         string[] copyPaths = FileUtil.GetFilePath(copy);
@@ -106,21 +115,9 @@ public class ExerciseTests
         TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
         List<site_exercise_info> exercises = DBHelper.Instance.siteExerciseInfoDao.GetAll(KinmasPrefs.GetAccountInfo().site_id);
 
-        new GameObject("Avatar").AddComponent<Avatar>();
-        GameObject screen = new GameObject("Practice");
+        PracticeUI ui = TestApp.Screen<PracticeUI>();
+        GameObject screen = ui.gameObject;
         PracticeController practice = screen.AddComponent<PracticeController>();
-        PracticeUI ui = screen.AddComponent<PracticeUI>();
-        foreach (FieldInfo field in typeof(PracticeUI).GetFields())
-        {
-            if (field.FieldType == typeof(GameObject))
-            {
-                field.SetValue(ui, new GameObject(field.Name));
-            }
-            else if (typeof(Component).IsAssignableFrom(field.FieldType))
-            {
-                field.SetValue(ui, new GameObject(field.Name).AddComponent(field.FieldType));
-            }
-        }
         TestApp.RunUntil(() => false, 0.1);
 
         practice.model = PracticeController.PracticeModel.Standard;
@@ -202,11 +199,32 @@ public class ExerciseTests
     private static void Load(ExerciseEditorController editor, site_exercise_info info)
     {
         bool? loaded = null;
-        editor.onLoadFileComplete = ok => loaded = ok;
+        editor.onLoadFileComplete += ok => loaded = ok;
         editor.EditExercise(info);
         Assert.True(TestApp.RunUntil(() => loaded != null));
         Assert.True(loaded);
         Assert.NotEmpty(editor.motionDataList);
+    }
+
+    /// <summary>
+    /// The exercise editor's scene objects with the fields its inspector sets (ExerciseEditorUI,
+    /// ExerciseEditorController and ChartController on one object), woken together as a scene load does.
+    /// </summary>
+    private static ExerciseEditorController Editor()
+    {
+        GameObject root = new GameObject("ExerciseEditor");
+        root.SetActive(false);
+        var editor = root.AddComponent<ExerciseEditorController>();
+        var ui = root.AddComponent<ExerciseEditorUI>();
+        typeof(ExerciseEditorUI).GetFields().Where(f => new[] { typeof(Text), typeof(TMP_Text), typeof(Slider) }.Contains(f.FieldType)).ToList()
+            .ForEach(f => f.SetValue(ui, TestApp.Child(root, f.Name).AddComponent(f.FieldType)));
+        ui.chart = TestApp.Child<GraphChart>(root, "Chart");
+        ui.showcase = TestApp.Showcase(root, "Showcase", ui.chart);
+        root.AddComponent<ChartController>().progressBar = ui.showcase.transform.Find("Progress").GetComponent<Slider>();
+        root.AddComponent<ChartLabelController>();
+        ui.positionUI = TestApp.AngleList(root);
+        root.SetActive(true);
+        return editor;
     }
 
     /// <summary>
@@ -223,8 +241,9 @@ public class ExerciseTests
     }
 
     /// <summary>
-    /// Records an exercise of about 2.5 seconds through ExerciseController with the garment stand-in
-    /// connected over Wi-Fi and streaming; leaves the garment disconnected.
+    /// Records an exercise of about 2.5 seconds from the Exercise screen's record button, typing its
+    /// name into the dialog, with the garment stand-in connected over Wi-Fi and streaming; leaves the
+    /// garment disconnected.
     /// </summary>
     private static site_exercise_info Record(string name)
     {
@@ -237,10 +256,19 @@ public class ExerciseTests
             Assert.True(TestApp.RunUntil(() => device.DeviceLinkStatus == DeviceLinkStatus.All));
             device.StartMotionCapture();
             Assert.True(TestApp.RunUntil(() => device.IsDeviceRunning));
-            ExerciseController controller = new GameObject("ExerciseController").AddComponent<ExerciseController>();
-            controller.StartRecord(name, InitialPose.N_Pose);
+            // The avatar in the pose that the calibration wizard chose.
+            GameObject avatar = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar"));
+            avatar.name = "Avatar";
+            avatar.GetComponent<Avatar>().ChangePose(InitialPose.N_Pose);
+            ExerciseUI screen = TestApp.Screen<ExerciseUI>();
+            screen.gameObject.AddComponent<ExerciseController>();
+            PlayerLoop.RunFrame();
+            screen.OnClickRecordButton();
+            TestApp.EnterName(name);
             TestApp.RunUntil(() => false, 2.5);
-            controller.StopRecord();
+            screen.OnClickRecordButton();
+            // It offers to open the editor: not now.
+            GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().negativeButton.onClick.Invoke();
             MoxiManager.Instance.StopMotionCapture();
         }
         finally

@@ -1,13 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using ChartAndGraph;
 using KinmasMaster.Models;
 using MoxiEnum;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using Xunit;
 
 /// <summary>
@@ -128,6 +133,130 @@ public static class TestApp
             File.Copy(Data($"wifi_{part}.txt"), FileUtil.GetFilePath(detail));
         }
         return record;
+    }
+
+    /// <summary>
+    /// Types a name into the open name dialog (EditorTextDialog) and presses its positive button.
+    /// </summary>
+    public static void EnterName(string name)
+    {
+        PlayerLoop.RunFrame();
+        EditorTextDialog dialog = GameObject.Find("EditorTextDialogCanvas(Clone)").GetComponent<EditorTextDialog>();
+        dialog.inputField.text = name;
+        dialog.positiveButton.onClick.Invoke();
+    }
+
+    /// <summary>
+    /// A screen with its public widget and object fields filled with plain children (a widget with
+    /// a TMP_Text label; a button with an image; a KinmasButton on a Button with a Text label), as its
+    /// prefab would have them, enabled once filled.
+    /// </summary>
+    public static T Screen<T>() where T : MonoBehaviour
+    {
+        GameObject root = new GameObject(typeof(T).Name);
+        root.SetActive(false);
+        T screen = root.AddComponent<T>();
+        foreach (FieldInfo field in typeof(T).GetFields().Where(f => f.DeclaringType == typeof(T)))
+        {
+            if (field.FieldType == typeof(GameObject))
+            {
+                field.SetValue(screen, Child(root, field.Name));
+            }
+            else if (typeof(Component).IsAssignableFrom(field.FieldType))
+            {
+                GameObject widget = Child(root, field.Name);
+                Child(widget, "Label").AddComponent<TMP_Text>();
+                if (field.FieldType == typeof(KinmasButton))
+                {
+                    widget.AddComponent<Button>();
+                    Child(widget, "Text").AddComponent<Text>();
+                }
+                Component component = widget.AddComponent(field.FieldType);
+                if (component is Selectable selectable)
+                {
+                    selectable.targetGraphic = widget.AddComponent<Image>();
+                }
+                field.SetValue(screen, component);
+            }
+        }
+        root.SetActive(true);
+        return screen;
+    }
+
+    public static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
+    }
+
+    /// <summary>
+    /// One record's view: the avatar replay (its avatar comes from Prefab/Avatar), the video, the
+    /// play button, the progress bar, the start and end sliders, and the chart's progress markers.
+    /// </summary>
+    public static ShowcaseUI Showcase(GameObject root, string name, GraphChart chart)
+    {
+        GameObject view = Child<RawImage>(root, name).gameObject;
+        Child<Text>(view, "Name");
+        Button play = Child<Button>(view, "Play");
+        play.gameObject.AddComponent<Image>();
+        Child<Image>(play.gameObject, "Icon");
+        Child<Slider>(view, "Progress");
+        var showcase = view.AddComponent<ShowcaseUI>();
+        showcase.startPoint = Child<Slider>(view, "StartPoint");
+        showcase.endPoint = Child<Slider>(view, "EndPoint");
+        showcase.vsc = Child<VideoPlayer>(view, "Video").gameObject.AddComponent<VideoShowcaseController>();
+        GameObject avatar = Child<Camera>(Child<Transform>(view, "AvatarView").gameObject, "Camera").transform.parent.gameObject;
+        showcase.asc = avatar.AddComponent<AvatarShowcaseController>();
+        showcase.asc.avatarBornPosition = Child<Transform>(avatar, "BornPosition");
+        RectTransform markers = Child<RectTransform>(view, "Markers");
+        markers.sizeDelta = new Vector2(800, 200);
+        var line = view.AddComponent<ChartProgressLine>();
+        line.line = Child<Transform>(markers.gameObject, "Line");
+        line.startPointLine = Child<Transform>(markers.gameObject, "StartLine");
+        line.endPointLine = Child<Transform>(markers.gameObject, "EndLine");
+        line.startPoint = showcase.startPoint;
+        line.endPoint = showcase.endPoint;
+        view.AddComponent<ChartScrollController>().chart = chart;
+        return showcase;
+    }
+
+    /// <summary>
+    /// The angle list (PositionUI) with its list view and row prefab.
+    /// </summary>
+    public static PositionUI AngleList(GameObject root)
+    {
+        PositionUI positionUI = Child<PositionUI>(root, "Position");
+        positionUI.lvPosition = Child<PositionListView>(positionUI.gameObject, "List");
+        positionUI.lvPosition.GridWithItem = Child<LayoutGroup>(positionUI.lvPosition.gameObject, "Grid").gameObject;
+        positionUI.lvPosition.itemView = PositionRow();
+        return positionUI;
+    }
+
+    /// <summary>
+    /// The angle list's row prefab (an asset: kept under an inactive holder, so only its copies wake).
+    /// </summary>
+    private static GameObject PositionRow()
+    {
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        GameObject row = Child<Button>(holder, "PositionItem").gameObject;
+        var item = row.AddComponent<PositionItemView>();
+        item.toggle = Child<Toggle>(row, "Toggle");
+        item.toggle.targetGraphic = item.toggle.gameObject.AddComponent<Image>();
+        item.toggle.graphic = Child<Image>(item.toggle.gameObject, "Checkmark");
+        item.label = Child<Text>(row, "Label");
+        RectTransform labels = Child<RectTransform>(row, "AngleLabels");
+        labels.sizeDelta = new Vector2(60, 200);
+        item.angleLabel1 = Child<Text>(labels.gameObject, "Angle1").gameObject.AddComponent<ChartLabel>();
+        item.angleLabel2 = Child<Text>(labels.gameObject, "Angle2").gameObject.AddComponent<ChartLabel>();
+        return row;
+    }
+
+    public static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject child = Child(parent, name);
+        return child.GetComponent<T>() ?? child.AddComponent<T>();
     }
 
     /// <summary>
