@@ -155,8 +155,8 @@ public class ExerciseEditorController : MonoBehaviour
                 // with WriteAllLines.
                 fileStream.Dispose();
                 string fileName = fileStream.Name;
-                // Only the part after the last backslash is stored as the file name.
-                newDetail.file_name = fileName.Split('\\').Last();
+                // Only the file's name, without its folder, is stored as the file name.
+                newDetail.file_name = Path.GetFileName(fileName);
                 int skipTop = (int) (startPoint * allLines.Length);
                 int skipDown = (int) ((1 - endPoint) * allLines.Length) - skipTop;
                 string[] temp = allLines.ToList().GetRange(skipTop, skipDown).ToArray();

@@ -364,8 +364,8 @@ public class ApiServer
     }
 
     /// <summary>
-    /// Stores the uploaded file under files/&lt;new id&gt;/&lt;its name&gt; and the metadata row with that
-    /// file_path, the same file_name and the file's size.
+    /// Stores the uploaded file under files/&lt;new id&gt;/&lt;file_name as sent&gt; and the metadata row
+    /// with that file_path, the same file_name and the file's size.
     /// </summary>
     private object Upload(string table, Call call, bool conflict)
     {
@@ -375,7 +375,7 @@ public class ApiServer
             return new Failure(409);
         }
         IFormFile file = call.Form.Files.First(f => f.Name != "metadata");
-        string path = "files/" + Guid.NewGuid().ToString("N") + "/" + ((string)row["file_name"]).Split('/', '\\').Last();
+        string path = "files/" + Guid.NewGuid().ToString("N") + "/" + (string)row["file_name"];
         Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dataFolder, path)));
         using (var stream = File.Create(Path.Combine(dataFolder, path)))
         {
