@@ -55,6 +55,7 @@ internal class UsbKinMASDevice
     private UsbDevice port;
     private Timer identifyTimer;
     private bool isAttached;
+    private bool isUpdating;
     private List<byte> dataBuffer = new List<byte>();
 
     /// <summary>
@@ -177,7 +178,7 @@ internal class UsbKinMASDevice
             this.SendCommand(MoxiEnum.Command.UpdateDevice);
         }
         // From here the packet reader leaves the port to Ymodem.
-        this.status = MoxiEnum.DeviceStatus.Updating;
+        this.isUpdating = true;
         new Thread(() =>
         {
             MoxiEnum.MoxiDeviceType type = this.clothingType;
@@ -187,6 +188,7 @@ internal class UsbKinMASDevice
             }
             else
             {
+                this.isUpdating = false;
                 this.status = MoxiEnum.DeviceStatus.Broken;
             }
         }) { IsBackground = true }.Start();
@@ -205,7 +207,7 @@ internal class UsbKinMASDevice
 
     private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
     {
-        if (this.status == MoxiEnum.DeviceStatus.Updating)
+        if (this.isUpdating)
         {
             return;
         }
