@@ -99,7 +99,7 @@ public class LoginUI : MonoBehaviour
                         .SetLinkMessage(r_string.release_note, "https://www.vendor.example/wp-content/uploads/2021/05/KinMAS_Maestro_ReleaseNote.pdf")
                         .SetPositiveButton(r_string.ok, delegate
                         {
-                            string url = "https://downloads.vendor.example/kinmas-maestro/Vendor/Unity/KinMAS-Maestro_Windows_AutoUpdate.exe";
+                            string url = Environment.GetEnvironmentVariable("KINMAS_UPDATE_URL") ?? "https://downloads.vendor.example/kinmas-maestro/Vendor/Unity/KinMAS-Maestro_Windows_AutoUpdate.exe";
                             ShowDownloadProgressBar();
                             mainController.Download(url, OnDownloadProgressUpdate, isSuccess =>
                             {
