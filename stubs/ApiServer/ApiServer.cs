@@ -157,6 +157,7 @@ public class ApiServer
                 return;
             }
             ctx.Response.ContentType = "application/octet-stream";
+            ctx.Response.ContentLength = new FileInfo(file).Length;
             await ctx.Response.SendFileAsync(file);
         });
     }
@@ -203,25 +204,11 @@ public class ApiServer
     }
 
     /// <summary>
-    /// Takes the app's envelope {"data": ciphertext}, bare ciphertext, or plain JSON.
+    /// Takes the app's envelope {"data": ciphertext}.
     /// </summary>
     private static JObject Decode(string text)
     {
-        text = text.Trim();
-        if (text == "")
-        {
-            return null;
-        }
-        if (!text.StartsWith("{"))
-        {
-            return JObject.Parse(CyptoUtil.AESDecrypt(text.Trim('"')));
-        }
-        JObject json = JObject.Parse(text);
-        if (json.Count == 1 && json["data"]?.Type == JTokenType.String)
-        {
-            return JObject.Parse(CyptoUtil.AESDecrypt((string)json["data"]));
-        }
-        return json;
+        return JObject.Parse(CyptoUtil.AESDecrypt((string)JObject.Parse(text)["data"]));
     }
 
     /// <summary>
