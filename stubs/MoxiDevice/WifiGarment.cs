@@ -192,13 +192,13 @@ namespace MoxiDevice
                     }
                     break;
                 case 0x0B:
-                    // Calibration: step 1 reports the sensors present in the garment's data,
-                    // step 2 those of them that are enabled and so calibrated.
+                    // Calibration: step 1 reports the sensors present in the garment's data, step 2
+                    // the same ones as done, disabled ones too (the wizard waits for every position).
                     foreach (byte type in garments.Keys)
                     {
                         byte present = (byte)garments[type][0].Ids.Aggregate(0, (mask, id) => mask | SensorBit[id]);
                         SendCalibration(type, 1, new byte[] { present, 0, 0, 0 });
-                        SendCalibration(type, 2, new byte[] { (byte)(present & enabledSensors[type]), 0, 0, 0 });
+                        SendCalibration(type, 2, new byte[] { present, 0, 0, 0 });
                     }
                     break;
                 case 0x0E:
