@@ -3,11 +3,8 @@
 // KeyCode, Physics, Rigidbody, Collision, RaycastHit and JsonUtility. There is no renderer, audio
 // device, input device or physics: those calls do nothing or find nothing.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -106,153 +103,36 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>An 8-bit RGBA PNG of the pixels.</summary>
+        /// <summary>An 8-bit RGBA PNG of the pixels, written by StbImageWriteSharp.</summary>
         public byte[] EncodeToPNG()
         {
-            var raw = new MemoryStream();
-            for (int y = height - 1; y >= 0; y--)
-            {
-                raw.WriteByte(0);
-                for (int x = 0; x < width; x++)
-                {
-                    Color32 c = pixels[y * width + x];
-                    raw.Write(new[] { c.r, c.g, c.b, c.a });
-                }
-            }
-            var idat = new MemoryStream();
-            using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true))
-            {
-                raw.Position = 0;
-                raw.CopyTo(z);
-            }
+            byte[] rgba = Enumerable.Range(0, height).Reverse()
+                .SelectMany(y => pixels.Skip(y * width).Take(width))
+                .SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
             var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var header = new byte[13];
-            WriteBigEndian(header, 0, (uint)width);
-            WriteBigEndian(header, 4, (uint)height);
-            header[8] = 8;
-            header[9] = 6;
-            WriteChunk(png, "IHDR", header);
-            WriteChunk(png, "IDAT", idat.ToArray());
-            WriteChunk(png, "IEND", new byte[0]);
+            new StbImageWriteSharp.ImageWriter().WritePng(rgba, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
             return png.ToArray();
         }
 
-        /// <summary>Reads a non-interlaced 8-bit PNG (grey, RGB, grey+alpha or RGBA); false for anything else.</summary>
+        /// <summary>Reads a PNG or JPEG (any image StbImageSharp reads); false for anything else.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (data.Length < 33 || Encoding.ASCII.GetString(data, 12, 4) != "IHDR")
+            StbImageSharp.ImageResult image;
+            try
+            {
+                image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            }
+            catch (Exception)
             {
                 return false;
             }
-            int w = (int)ReadBigEndian(data, 16), h = (int)ReadBigEndian(data, 20);
-            int channels = data[25] switch { 0 => 1, 2 => 3, 4 => 2, 6 => 4, _ => 0 };
-            if (data[24] != 8 || channels == 0 || data[28] != 0)
+            Resize(image.Width, image.Height);
+            for (int i = 0; i < pixels.Length; i++)
             {
-                return false;
-            }
-            var idat = new MemoryStream();
-            for (int at = 8; at + 8 <= data.Length;)
-            {
-                int length = (int)ReadBigEndian(data, at);
-                if (Encoding.ASCII.GetString(data, at + 4, 4) == "IDAT")
-                {
-                    idat.Write(data, at + 8, length);
-                }
-                at += length + 12;
-            }
-            idat.Position = 0;
-            var raw = new MemoryStream();
-            using (var z = new ZLibStream(idat, CompressionMode.Decompress))
-            {
-                z.CopyTo(raw);
-            }
-            byte[] bytes = raw.ToArray();
-            int stride = w * channels;
-            var previous = new byte[stride];
-            Resize(w, h);
-            for (int row = 0; row < h; row++)
-            {
-                int start = row * (stride + 1) + 1;
-                var line = new byte[stride];
-                Array.Copy(bytes, start, line, 0, stride);
-                Unfilter(bytes[start - 1], line, previous, channels);
-                for (int x = 0; x < w; x++)
-                {
-                    byte[] p = line.Skip(x * channels).Take(channels).ToArray();
-                    pixels[(h - 1 - row) * w + x] = channels switch
-                    {
-                        1 => new Color32(p[0], p[0], p[0], 255),
-                        2 => new Color32(p[0], p[0], p[0], p[1]),
-                        3 => new Color32(p[0], p[1], p[2], 255),
-                        _ => new Color32(p[0], p[1], p[2], p[3]),
-                    };
-                }
-                previous = line;
+                int at = ((height - 1 - i / width) * width + i % width) * 4;
+                pixels[i] = new Color32(image.Data[at], image.Data[at + 1], image.Data[at + 2], image.Data[at + 3]);
             }
             return true;
-        }
-
-        private static void Unfilter(byte filter, byte[] line, byte[] previous, int bpp)
-        {
-            for (int i = 0; i < line.Length; i++)
-            {
-                int a = i >= bpp ? line[i - bpp] : 0, b = previous[i], c = i >= bpp ? previous[i - bpp] : 0;
-                int predictor = filter switch
-                {
-                    1 => a,
-                    2 => b,
-                    3 => (a + b) / 2,
-                    4 => Paeth(a, b, c),
-                    _ => 0,
-                };
-                line[i] = (byte)(line[i] + predictor);
-            }
-        }
-
-        private static int Paeth(int a, int b, int c)
-        {
-            int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
-            return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
-        }
-
-        private static void WriteChunk(Stream png, string type, byte[] body)
-        {
-            var head = new byte[8];
-            WriteBigEndian(head, 0, (uint)body.Length);
-            Encoding.ASCII.GetBytes(type, 0, 4, head, 4);
-            png.Write(head);
-            png.Write(body);
-            var crc = new byte[4];
-            WriteBigEndian(crc, 0, Crc32(head.Skip(4).Concat(body)));
-            png.Write(crc);
-        }
-
-        private static uint Crc32(IEnumerable<byte> bytes)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in bytes)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++)
-                {
-                    crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-                }
-            }
-            return ~crc;
-        }
-
-        private static void WriteBigEndian(byte[] buffer, int at, uint value)
-        {
-            buffer[at] = (byte)(value >> 24);
-            buffer[at + 1] = (byte)(value >> 16);
-            buffer[at + 2] = (byte)(value >> 8);
-            buffer[at + 3] = (byte)value;
-        }
-
-        private static uint ReadBigEndian(byte[] buffer, int at)
-        {
-            return (uint)(buffer[at] << 24 | buffer[at + 1] << 16 | buffer[at + 2] << 8 | buffer[at + 3]);
         }
     }
 
