@@ -157,6 +157,7 @@ public class ApiServer
                 return;
             }
             ctx.Response.ContentType = "application/octet-stream";
+            ctx.Response.ContentLength = new FileInfo(file).Length;
             await ctx.Response.SendFileAsync(file);
         });
     }
@@ -203,25 +204,11 @@ public class ApiServer
     }
 
     /// <summary>
-    /// Takes the app's envelope {"data": ciphertext}, bare ciphertext, or plain JSON.
+    /// Takes the app's envelope {"data": ciphertext}.
     /// </summary>
     private static JObject Decode(string text)
     {
-        text = text.Trim();
-        if (text == "")
-        {
-            return null;
-        }
-        if (!text.StartsWith("{"))
-        {
-            return JObject.Parse(CyptoUtil.AESDecrypt(text.Trim('"')));
-        }
-        JObject json = JObject.Parse(text);
-        if (json.Count == 1 && json["data"]?.Type == JTokenType.String)
-        {
-            return JObject.Parse(CyptoUtil.AESDecrypt((string)json["data"]));
-        }
-        return json;
+        return JObject.Parse(CyptoUtil.AESDecrypt((string)JObject.Parse(text)["data"]));
     }
 
     /// <summary>
@@ -364,8 +351,8 @@ public class ApiServer
     }
 
     /// <summary>
-    /// Stores the uploaded file under files/&lt;new id&gt;/&lt;its name&gt; and the metadata row with that
-    /// file_path, the same file_name and the file's size.
+    /// Stores the uploaded file under files/&lt;new id&gt;/&lt;file_name as sent&gt; and the metadata row
+    /// with that file_path, the same file_name and the file's size.
     /// </summary>
     private object Upload(string table, Call call, bool conflict)
     {
@@ -375,7 +362,7 @@ public class ApiServer
             return new Failure(409);
         }
         IFormFile file = call.Form.Files.First(f => f.Name != "metadata");
-        string path = "files/" + Guid.NewGuid().ToString("N") + "/" + ((string)row["file_name"]).Split('/', '\\').Last();
+        string path = "files/" + Guid.NewGuid().ToString("N") + "/" + (string)row["file_name"];
         Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dataFolder, path)));
         using (var stream = File.Create(Path.Combine(dataFolder, path)))
         {
