@@ -298,9 +298,9 @@ public class ComparisonAngleController : MonoBehaviour
                 {
                     CombineRecord combineRecord = crSet.ElementAt(i);
                     List<Dictionary<MoxiPosition, Quaternion>> motionDataList = this.motionDataList[i];
-                    // Tick timestamp divided by 1000 gives both files in one export the same
-                    // suffix.
-                    StreamWriter sw = FileUtil.Factory.CreateAngleDataFile($"{combineRecord.RecordName}_{timestamp}.csv");
+                    // Both files of one export share the timestamp; the slot number keeps two
+                    // records of one name (two sessions of an exercise) apart.
+                    StreamWriter sw = FileUtil.Factory.CreateAngleDataFile($"{combineRecord.RecordName}_{i + 1}_{timestamp}.csv");
                     List<AngleConfig> positions = positionUI.GetSelectedPositions();
                     string label = "";
                     foreach (var config in positions)
