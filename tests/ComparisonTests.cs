@@ -15,15 +15,16 @@ using Xunit;
 public class ComparisonTests
 {
     /// <summary>
-    /// Compares a record only the cloud holds (its files are downloaded) with a local one, selects
-    /// one angle on its row toggle, then takes the screenshot and exports the angles.
+    /// Compares two sessions of one exercise, one only the cloud holds (its files are downloaded) and
+    /// a local one, selects one angle on its row toggle, then takes the screenshot and exports the
+    /// angles.
     /// </summary>
     [Fact]
     public void AngleComparisonLoadsTwoRecordsDrawsTheSelectedAngleAndExportsIt()
     {
         TestApp.OpenScene(GameManager.Scene_ComparisonAngle);
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
-        member_record_file[] records = { TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Squat", KinmasUtil.GetNowDatetimeUTC()), TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Lunge", KinmasUtil.GetNowDatetimeUTC()) };
+        member_record_file[] records = { TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Squat", KinmasUtil.GetNowDatetimeUTC()), TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Squat", KinmasUtil.GetNowDatetimeUTC()) };
         TestApp.Sync();
         FileUtil.GetFilePath(records[0]).ToList().ForEach(File.Delete);
 
@@ -56,8 +57,10 @@ public class ComparisonTests
         controller.ExportAngleData(d => dir = d);
         Assert.True(TestApp.RunUntil(() => dir != null));
         Assert.Equal(Path.Combine(Application.dataPath, "manager@kinmas.test", "AngleData"), dir);
-        Assert.Single(Directory.GetFiles(dir, records[1].record_name + "_*.csv"));
-        string[] csv = File.ReadAllLines(Directory.GetFiles(dir, records[0].record_name + "_*.csv").Single());
+        // Two sessions of one exercise: a file each.
+        string[] files = Directory.GetFiles(dir, records[0].record_name + "_*.csv").Order().ToArray();
+        Assert.Equal(2, files.Length);
+        string[] csv = File.ReadAllLines(files[0]);
         Assert.Equal(angle.groupName + "-" + angle.angleName + ",", csv[0]);
         Assert.Equal(curve.Select(a => a + ","), csv.Skip(1));
     }

@@ -83,7 +83,12 @@ public class ExerciseTests
         Assert.All(copyPaths, p => Assert.Contains(Path.Combine("Exercise", copy.exercise_name, "MotionData"), p));
         Assert.Equal(trimmed[(int)(0.1f * trimmed.Length)..(int)((1 - 0.1f) * trimmed.Length)], File.ReadAllLines(copyPaths[0]));
         Assert.Equal(paths[0], FileUtil.GetFilePath(info)[0]);
-        Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(copy.site_id, copy.site_exercise_id), d => Assert.StartsWith(TestApp.Api.BaseUrl, d.file_path));
+        // Its rows name the files without their folder, as they went to the cloud.
+        Assert.All(DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId(copy.site_id, copy.site_exercise_id), d =>
+        {
+            Assert.StartsWith(TestApp.Api.BaseUrl, d.file_path);
+            Assert.Equal(Path.GetFileName(FileUtil.GetFilePath(d)), d.file_name);
+        });
 
         // A token the server refuses: ApiFail, and the edited rows stay pending.
         Load(editor, DBHelper.Instance.siteExerciseInfoDao.Get(info.site_id, info.site_exercise_id));
