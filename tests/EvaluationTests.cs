@@ -15,10 +15,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The Evaluation screen's work through EvaluationController and the report prefabs: the team
-/// manager evaluates "Team Member" on the seed's class "Basic Mobility" (3 exercises, knees and
-/// shoulders against 3 levels) wearing the Wi-Fi garment stand-in, uploads to the API stand-in and
-/// opens the report in each form, as EvaluationUI does.
+/// The Evaluation screen's work through its record button, EvaluationController and the report
+/// prefabs: the team manager evaluates "Team Member" on the seed's class "Basic Mobility" (3
+/// exercises, knees and shoulders against 3 levels) wearing the Wi-Fi garment stand-in, uploads to
+/// the API stand-in and opens the report in each form, as EvaluationUI does.
 /// </summary>
 [Collection("Wi-Fi hub")]
 public class EvaluationTests : IDisposable
