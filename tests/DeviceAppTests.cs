@@ -269,7 +269,7 @@ public class DeviceAppTests : IDisposable
     string RecordLiveDemo(string name, out LiveDemoUI screen)
     {
         ConnectWifi();
-        Made(UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar"))).name = "Avatar";
+        Made(TestApp.Avatar().gameObject);
         screen = Screen<LiveDemoUI>();
         screen.gameObject.AddComponent<LiveDemoController>();
         PlayerLoop.RunFrame();

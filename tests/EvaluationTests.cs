@@ -32,7 +32,7 @@ public class EvaluationTests : IDisposable
         TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
         device = KinMASDeviceConnectionController.Instance;
         garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B13");
-        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar")).name = "Avatar";
+        TestApp.Avatar();
     }
 
     /// <summary>

@@ -13,8 +13,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The Exercise, ExerciseEditor and Practice jobs through their screens and controllers: a site manager records a
-/// standard exercise from the garment stand-in, trims and uploads it; a team member practises it.
+/// The Exercise, ExerciseEditor and Practice jobs through their screens and controllers: a site
+/// manager records a standard exercise from the garment stand-in, trims and uploads it; a team
+/// member practises it.
 /// </summary>
 [Collection("Wi-Fi hub")]
 public class ExerciseTests
@@ -262,9 +263,7 @@ public class ExerciseTests
             device.StartMotionCapture();
             Assert.True(TestApp.RunUntil(() => device.IsDeviceRunning));
             // The avatar in the pose that the calibration wizard chose.
-            GameObject avatar = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar"));
-            avatar.name = "Avatar";
-            avatar.GetComponent<Avatar>().ChangePose(InitialPose.N_Pose);
+            TestApp.Avatar().ChangePose(InitialPose.N_Pose);
             ExerciseUI screen = TestApp.Screen<ExerciseUI>();
             screen.gameObject.AddComponent<ExerciseController>();
             PlayerLoop.RunFrame();

@@ -147,6 +147,16 @@ public static class TestApp
     }
 
     /// <summary>
+    /// The scene's avatar (Prefab/Avatar under the name the screens look it up by).
+    /// </summary>
+    public static Avatar Avatar()
+    {
+        GameObject avatar = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Avatar"));
+        avatar.name = "Avatar";
+        return avatar.GetComponent<Avatar>();
+    }
+
+    /// <summary>
     /// A screen with its public widget and object fields filled with plain children (a widget with
     /// a TMP_Text label; a button with an image; a KinmasButton on a Button with a Text label), as its
     /// prefab would have them, enabled once filled.
