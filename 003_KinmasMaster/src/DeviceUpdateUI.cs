@@ -87,15 +87,15 @@ public class DeviceUpdateUI : MonoBehaviour {
     private void OnDeviceUpdateComplete(MoxiEnum.MoxiDeviceType type) {
         Debug.Log(string.Format("{0} {1} complete", type, mode));
         // The complete callback can fire once per device. The finish state shows only after the
-        // combined progress reaches 1.
-        if (totalProgress >= 1f) {
-            Observable.NextFrame(FrameCountType.Update)
+        // combined progress reaches 1, read on the next frame after the progress posted before it.
+        Observable.NextFrame(FrameCountType.Update)
                     .SubscribeOnMainThread()
                     .Subscribe(_ => {
+            if (totalProgress >= 1f) {
                 messageText.text = R.r_string.complete;
                 btOk.SetActive(true);
-            });
-        }
+            }
+        });
     }
     private void OnDeviceUpdateError(MoxiEnum.MoxiDeviceType type, string errorMsg) {
         Observable.NextFrame(FrameCountType.Update)
