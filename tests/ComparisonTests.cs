@@ -66,6 +66,68 @@ public class ComparisonTests
     }
 
     /// <summary>
+    /// Fills both slots of the record picker as a team manager walks it: the member, an exercise of
+    /// the site, then the member's evaluation record of that exercise from the record list.
+    /// </summary>
+    [Fact]
+    public void RecordPickerFillsBothSlotsWithARecordOfAnExercise()
+    {
+        TestApp.OpenScene(GameManager.Scene_ComparisonAngle);
+        TestApp.SignIn("DemoTeam", "manager@kinmas.test", "manager123");
+        string datetime = KinmasUtil.GetNowDatetimeUTC();
+        member_record_file record = TestApp.Recording(TestApp.Team, TestApp.Member, "Team Member_Basic Mobility_Squat", datetime);
+        DBHelper.Instance.memberEvaluationRecordDao.Insert(new member_evaluation_record { team_id = TestApp.Team, member_id = TestApp.Member, record_file_id = record.record_file_id, site_id = TestApp.Site, site_class_id = TestApp.Class, site_exercise_id = TestApp.Squat, eval_datetime = datetime, active_flag = 1, action_flag = 1, assist = 0, tester_member_id = TestApp.Manager });
+        ComparisonAngleRecordSelectorUIController picker = Picker(Scene().gameObject);
+        PlayerLoop.RunFrame();
+
+        string name = KinmasUtil.NormalizeRecordName(record.record_name + "_" + record.record_file_id);
+        foreach (int slot in new[] { 0, 1 })
+        {
+            picker.OnClickRecordButton(slot);
+            Click(picker.userListView, "Team Member");
+            Click(picker.exerciseListView, "Squat");
+            Click(picker.rfListView, name);
+        }
+        PlayerLoop.RunFrame();
+        Assert.Equal(name, picker.recordButton1.GetComponentInChildren<Text>().text);
+        Assert.Equal(name, picker.recordButton2.GetComponentInChildren<Text>().text);
+        Assert.True(picker.comparisonButton.interactable);
+    }
+
+    /// <summary>
+    /// A tap on the list's row of that name, a frame later (when the rows it replaced are gone).
+    /// </summary>
+    private static void Click<T>(ListView<T> list, string name)
+    {
+        PlayerLoop.RunFrame();
+        list.GridWithItem.GetComponentsInChildren<Button>().Single(b => b.transform.Find("NameText").GetComponent<Text>().text == name).onClick.Invoke();
+    }
+
+    /// <summary>
+    /// The record picker on the scene's object with the fields its inspector sets: a label on each
+    /// button, and each list's row prefab (a button with a NameText).
+    /// </summary>
+    private static ComparisonAngleRecordSelectorUIController Picker(GameObject root)
+    {
+        var picker = root.AddComponent<ComparisonAngleRecordSelectorUIController>();
+        typeof(ComparisonAngleRecordSelectorUIController).GetFields().ToList().ForEach(f => f.SetValue(picker, f.FieldType == typeof(GameObject) ? TestApp.Child(root, f.Name) : TestApp.Child(root, f.Name).AddComponent(f.FieldType)));
+        new[] { picker.recordButton1, picker.recordButton2, picker.standardRecordButton }.ToList().ForEach(b => TestApp.Child<Text>(b.gameObject, "Label"));
+        Rows(picker.userListView);
+        Rows(picker.exerciseListView);
+        Rows(picker.rfListView);
+        return picker;
+    }
+
+    private static void Rows<T>(ListView<T> list)
+    {
+        list.GridWithItem = TestApp.Child<LayoutGroup>(list.gameObject, "Grid").gameObject;
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        list.itemView = TestApp.Child<Button>(holder, "Row").gameObject;
+        TestApp.Child<Text>(list.itemView, "NameText");
+    }
+
+    /// <summary>
     /// The scene's objects with the fields its inspector sets, woken together as a scene load does.
     /// </summary>
     private static ComparisonAngleController Scene()

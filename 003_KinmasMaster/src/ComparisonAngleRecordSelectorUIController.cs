@@ -259,8 +259,8 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
             case 2:
                 // Record Select
 
-                string BlueRecordId;
-                string NavyRecordID;
+                string BlueRecordId = null;
+                string NavyRecordID = null;
 
                 // For the three listed exercises step 2 shows no list: slot 1 gets the first fixed
                 // record and slot 2 the second, then the picker closes.
@@ -284,14 +284,11 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                         BlueRecordId = "2fde1e3a-4ce9-4bc6-9c1f-515daf7e568e";
                         NavyRecordID = "781d42f6-8c1d-4da7-aaad-c81dbe64b9a3";
                     }
-                    else
-                    {
-                        // Any other exercise exits the switch here, leaving the exercise panel
-                        // open and the slot empty.
-                        break;
-                    }
+                }
 
-
+                // Any other exercise, like "None", goes on to the record list below.
+                if (BlueRecordId != null)
+                {
                     // Only the first record id is checked; when it is missing datasetInsert is
                     // called before either record is read.
                     bool result = DBHelper.Instance.memberRecordFileDao.GetByName(BlueRecordId) != null;
