@@ -191,8 +191,7 @@ public class ExerciseEditorController : MonoBehaviour
         {
             ApiManager.CheckTokenExpireTime(()=>
             {
-            // After an addition succeeds it recurses for more exercises; after an update it goes
-            // to details instead.
+            // After an addition or an update succeeds it recurses for more exercises.
             if (exerciseInfo.action_flag == FlagConf.ACTION_FLAG_ADD)
             {
                 ApiManager.Instance.GetApiService<ISiteExerciseApiService>().
@@ -218,7 +217,7 @@ public class ExerciseEditorController : MonoBehaviour
                         //Update Success
                         exerciseInfo.action_flag = FlagConf.ACTION_FLAG_NOTHING;
                         DBHelper.Instance.siteExerciseInfoDao.InsertOrUpdate(exerciseInfo);
-                        CreateOrUpdateExerciseInfoDetail();
+                        CreateOrUpdateExerciseInfo();
                     },
                     error =>{ //Update ExerciseInfo Fail
                         Debug.Log("Update ExerciseInfo Fail : " + error);
