@@ -125,9 +125,8 @@ public class ExerciseEditorUI : MonoBehaviour {
 
     public void OnClickSaveAsNewButton() {
         new EditorTextDialog.Builer().SetTitle(r_string.new_exercise_name).SetPlaceholder(r_string.exercise_name).AddComponent(typeof(FileNameValidation)).SetPositiveButton(r_string.save, (string text) => {
-            // Empty names are rejected here, but the check runs before Trim, so a name of only
-            // spaces passes and is saved as an empty string.
-            if (text != "") {
+            // Empty names, and names of only spaces, are rejected here.
+            if (text.Trim() != "") {
                 ProgressDialog pd = new ProgressDialog.Builder().SetMessage(r_string.uploading).Show();
                 mainController.SaveAsNewExercise(text.Trim(), showcase.startPoint.value, showcase.endPoint.value, () => {
                     Debug.Log("Upload success");

@@ -248,8 +248,8 @@ public class ExerciseUI : MonoBehaviour
             new EditorTextDialog.Builer().SetTitle(R.r_string.exercise_name).SetPlaceholder(R.r_string.enter_exercise_name)
                 .AddComponent(typeof(FileNameValidation)).SetPositiveButton(R.r_string.start_record_exercise, inputText =>
                 {
-                    // Only the empty string is rejected here; the name is trimmed afterwards.
-                    if (inputText != "")
+                    // An empty name, or one of only spaces, is rejected here.
+                    if (inputText.Trim() != "")
                     {
                         mainController.StartRecord(inputText.Trim(), avatar.CurrentPose);
                         recordExerciseButton.SetEnable(false);
