@@ -433,8 +433,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
             else
             {
                 // Records with no local details are fetched from the server; the callback adds to
-                // list after this method may already have returned it, so such records appear only
-                // on a later refresh.
+                // list after this method may already have returned it, and redraws the list view.
                 if (KinmasUtil.CheckNetwork())
                 {
                     ProgressDialog progress = new ProgressDialog.Builder()
@@ -462,6 +461,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                                 if (result != null && result.Count > 0 && result[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
                                 {
                                     list.Add(rf);
+                                    rfListView.NotifyDataSetChange();
                                 }
                             }
                             progress.Dismiss();
