@@ -23,6 +23,7 @@ public class AngleConfigurationDao : BaseDao<angle_configuration>
         {
             list.Add(ParseObject(reader));
         }
+        reader.Close();
 
         return list;
     }

@@ -22,6 +22,7 @@ public class DatabaseVersionDao : BaseDao<database_version>
         {
             result = ParseObject(reader);
         }
+        reader.Close();
 
         return result;
     }

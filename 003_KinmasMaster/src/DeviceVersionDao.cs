@@ -23,11 +23,12 @@ public class DeviceVersionDao : BaseDao<device_version>
         {
             dv = ParseObject(reader);
         }
+        reader.Close();
         return dv;
     }
     public void DeleteAll()
     {
-        db.executeQuery(string.Format("DELETE FROM {0}", TABLE_NAME));
+        db.deleteAllData(TABLE_NAME);
     }
 
 

@@ -35,6 +35,7 @@ public class SiteExerciseInfoDao : BaseDao<site_exercise_info>
         while (reader.Read()) {
             record = ParseObject(reader);
         }
+        reader.Close();
         return record;
     }
 
@@ -52,6 +53,7 @@ public class SiteExerciseInfoDao : BaseDao<site_exercise_info>
             {
                 dataList.Add(ParseObject(reader));
             }
+            reader.Close();
         });
         return dataList;
     }
@@ -67,6 +69,7 @@ public class SiteExerciseInfoDao : BaseDao<site_exercise_info>
         {
             dataList.Add(ParseObject(reader));
         }
+        reader.Close();
         return dataList;
     }
 

@@ -32,6 +32,7 @@ public class SiteExerciseInfoDetailDao : BaseDao<site_exercise_info_detail>
         {
             dataList.Add(ParseObject(reader));
         }
+        reader.Close();
         return dataList;
     }
     public List<site_exercise_info_detail> GetAll(string site_id)
