@@ -56,6 +56,10 @@ public class StartTests
         Assert.Equal("", KinmasPrefs.GetMemberID());
         Assert.Null(KinmasPrefs.GetToken());
         Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Login));
+
+        // A second logout, with no account stored any more, loads Login again.
+        gm.Logout();
+        Assert.True(TestApp.RunUntil(() => SceneManager.GetActiveScene().name == GameManager.Scene_Login));
     }
 
     [Fact]

@@ -157,8 +157,12 @@ public class KinmasPrefs
     public static void Clear()
     {
         // Must run before the account info key is deleted, because the configuration key comes
-        // from that email.
-        PlayerPrefs.DeleteKey(GetAccountInfo().email.ToLower());
+        // from that email. With no account info stored there is no configuration to delete.
+        AccountInfo accountInfo = GetAccountInfo();
+        if (accountInfo != null)
+        {
+            PlayerPrefs.DeleteKey(accountInfo.email.ToLower());
+        }
         PlayerPrefs.DeleteKey(KEY_TOKEN);
         PlayerPrefs.DeleteKey(KEY_ACCOUNT_INFO);
         PlayerPrefs.DeleteKey(KEY_AUTO_LOGIN);
