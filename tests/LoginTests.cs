@@ -38,6 +38,35 @@ public class LoginTests
         Assert.Equal(TestApp.Member, DBHelper.Instance.memberInfoDao.GetByEmail("member@kinmas.test").member_id);
     }
 
+    /// <summary>
+    /// The server's version is told newer or not by its numbers: 1.0.10 is newer than 1.0.9.
+    /// </summary>
+    [Fact]
+    public void LogInComparesVersionsByTheirNumbers()
+    {
+        TestApp.Boot();
+        string appVersion = GameManager.AppVersion;
+        string serverVersion = TestApp.Api.Version;
+        try
+        {
+            foreach (var (app, server, latest) in new[] { ("1.0.9", "1.0.10", false), ("1.0.10", "1.0.9", true) })
+            {
+                GameManager.AppVersion = app;
+                TestApp.Api.Version = server;
+                bool? isLatest = null;
+                new GameObject("LoginController").AddComponent<LoginController>().Login("DemoTeam", "member@kinmas.test", "member123", false,
+                    isLatestVersion => isLatest = isLatestVersion, error => Assert.Fail(error.ResponseCode + " " + error.Message));
+                Assert.True(TestApp.RunUntil(() => isLatest != null));
+                Assert.Equal(latest, isLatest);
+            }
+        }
+        finally
+        {
+            GameManager.AppVersion = appVersion;
+            TestApp.Api.Version = serverVersion;
+        }
+    }
+
     [Fact]
     public void WrongPasswordAndWrongGroupShowTheirMessages()
     {

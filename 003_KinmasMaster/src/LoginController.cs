@@ -120,7 +120,7 @@ public class LoginController : MonoBehaviour
 
     bool CheckVersion(string latestVersion)
     {
-        int result = GameManager.AppVersion.CompareTo(latestVersion);
+        int result = new Version(GameManager.AppVersion).CompareTo(new Version(latestVersion));
         return result >= 0;
     }
 

@@ -40,6 +40,11 @@ public class ApiServer
     /// </summary>
     public string BaseUrl { get; private set; }
 
+    /// <summary>
+    /// The app version that sign-in names as the latest; the seed's version once Start has run.
+    /// </summary>
+    public string Version { get; set; }
+
     public ApiServer(string dataFolder, int port)
     {
         this.dataFolder = dataFolder;
@@ -66,6 +71,7 @@ public class ApiServer
         }
         Directory.CreateDirectory(dataFolder);
         store = new Store(dataFolder, (JObject)seed["tables"]);
+        Version = (string)seed["version"];
 
         var builder = WebApplication.CreateSlimBuilder();
         builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
@@ -262,7 +268,7 @@ public class ApiServer
             ["site_id"] = token["site_id"],
             ["team_id"] = token["team_id"],
             ["member_identity"] = token["member_identity"],
-            ["version"] = seed["version"],
+            ["version"] = Version,
         };
     }
 
