@@ -21,6 +21,7 @@ public class LoginUI : MonoBehaviour
 
     LoginController mainController;
     AlertDialog dialog;
+    ProgressDialog pd;
 
     public GameObject downloadProgressBarPanel;
     public TMP_Text downloadProgressBarTitle;
@@ -49,7 +50,7 @@ public class LoginUI : MonoBehaviour
                 dialog.Dismiss();
                 dialog = null;
             }
-            else
+            else if (pd == null && loginPanel.activeSelf && !downloadProgressBarPanel.activeSelf)
             {
                 OnClickLoginButton();
             }
@@ -81,7 +82,7 @@ public class LoginUI : MonoBehaviour
         }
         else
         {
-            ProgressDialog pd = new ProgressDialog.Builder().Show();
+            pd = new ProgressDialog.Builder().Show();
 
             mainController.Login(ifGroupName.text, ifEmail.text, ifPassword.text, false,
             isLatestVersion =>
@@ -94,7 +95,7 @@ public class LoginUI : MonoBehaviour
                 }
                 else
                 {
-                    new AlertDialog.Builer()
+                    dialog = new AlertDialog.Builer()
                         .SetTitle(r_string.message).SetMessage(r_string.msg_new_version)
                         .SetLinkMessage(r_string.release_note, "https://www.vendor.example/wp-content/uploads/2021/05/KinMAS_Maestro_ReleaseNote.pdf")
                         .SetPositiveButton(r_string.ok, delegate
@@ -136,7 +137,7 @@ public class LoginUI : MonoBehaviour
     }
     public void OnClickForgotPasswordButton()
     {
-        ProgressDialog pd = new ProgressDialog.Builder().Show();
+        pd = new ProgressDialog.Builder().Show();
 
         mainController.ForgotPassword(ifGroupName.text, ifEmail.text,
         () =>
