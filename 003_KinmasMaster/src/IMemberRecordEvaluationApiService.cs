@@ -13,7 +13,7 @@ using UniRx;
 public interface IMemberRecordEvaluationApiService {
     [Get("record/evaluation")]
     IObservable<List<member_evaluation_record>> Get([Header("Authorization")] string accessToken);
-    [Get("record/time")]
+    [Get("record/evaluation/time")]
     IObservable<List<member_evaluation_record>> GetByTime([Header("Authorization")] string accessToken, [Query("sTime")] string sTime,[Query("eTime")] string eTime);
     [Post("record/evaluation")]
     IObservable<member_evaluation_record> Add([Header("Authorization")] string accessToken, [Body] member_evaluation_record data);
