@@ -130,7 +130,7 @@ public class LoginController : MonoBehaviour
         notifier.SubscribeOnMainThread().Subscribe(x => { onProgressPublish.Invoke(x); });
 
         downloadEvent = ObservableWWW.GetAndGetBytes(url, null, notifier)
-           .DoOnError(ex =>
+           .CatchIgnore((Exception ex) =>
            {
                UnityEngine.Debug.Log("Error : " + ex);
                onSyncComplete.Invoke(false);
