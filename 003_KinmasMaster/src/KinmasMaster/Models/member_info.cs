@@ -20,7 +20,7 @@ namespace KinmasMaster.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (member_id, email).GetHashCode();
         }
     }
 }

@@ -45,7 +45,7 @@ namespace KinmasMaster.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (site_id, site_exercise_id).GetHashCode();
         }
     }
 }
