@@ -505,7 +505,7 @@ public class FileUtil
         }
 
         ObservableWWW.GetAndGetBytes(info.description_media)
-        .DoOnError(e =>
+        .CatchIgnore((Exception e) =>
         {
             onCheckComplete(false, "");
         })
