@@ -120,7 +120,7 @@ public class LoginController : MonoBehaviour
 
     bool CheckVersion(string latestVersion)
     {
-        int result = GameManager.AppVersion.CompareTo(latestVersion);
+        int result = new Version(GameManager.AppVersion).CompareTo(new Version(latestVersion));
         return result >= 0;
     }
 
@@ -130,7 +130,7 @@ public class LoginController : MonoBehaviour
         notifier.SubscribeOnMainThread().Subscribe(x => { onProgressPublish.Invoke(x); });
 
         downloadEvent = ObservableWWW.GetAndGetBytes(url, null, notifier)
-           .DoOnError(ex =>
+           .CatchIgnore((Exception ex) =>
            {
                UnityEngine.Debug.Log("Error : " + ex);
                onSyncComplete.Invoke(false);
