@@ -193,6 +193,28 @@ public class EvaluationTests : IDisposable
         Assert.Equal(pages, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).PageCount);
     }
 
+    /// <summary>
+    /// A fixed level on the first standard row of the squat's left knee: the knee gets that level's
+    /// score whatever it measured.
+    /// </summary>
+    [Fact]
+    public void DalnetroFixedLevelGivesThatLevelsScore()
+    {
+        site_exercise_info_evaluation_standard first = Db.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(TestApp.Site, TestApp.Squat).First();
+        first.evaluation_fix_level = 2;
+        Db.siteExerciseInfoEvaluationStandardDao.Update(first);
+        try
+        {
+            ReportDalnetroUI report = (ReportDalnetroUI)OpenReport(Evaluate(KinmasReportForm.DALNETRO));
+            Assert.Equal("6", report.anglePositionViewArray.Single(v => v.anglePosition == AnglePosition.LeftKnee).scores.text);
+        }
+        finally
+        {
+            first.evaluation_fix_level = 0;
+            Db.siteExerciseInfoEvaluationStandardDao.Update(first);
+        }
+    }
+
     [Fact]
     public void MmReportRowGoesToTheSheet()
     {

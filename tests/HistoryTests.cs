@@ -78,6 +78,7 @@ public class HistoryTests
         site_info site = DBHelper.Instance.siteInfoDao.Get(TestApp.Site);
         site.site_report_form = (short)KinmasReportForm.DALNETRO;
         DBHelper.Instance.siteInfoDao.Update(site);
+        site_exercise_info_evaluation_standard first = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(TestApp.Site, TestApp.Squat).First();
         string folder = Environment.CurrentDirectory;
         Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(TestApp.Root, "Radar")).FullName;
         try
@@ -102,9 +103,19 @@ public class HistoryTests
             ui.OnClickGenerateReportButton();
             string pdf = Directory.GetFiles(Environment.CurrentDirectory, "TeamMember_*.pdf").Single();
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+
+            // A fixed level 2 on the first standard row of the squat's left knee scores 6 for it.
+            first.evaluation_fix_level = 2;
+            DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.Update(first);
+            ui = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/RadarReportMelnoTix")).GetComponent<RadarReportMelnoTixUI>();
+            ui.PreviewReport(controller.SelectedUser, controller.SelectedReportRecord);
+            Assert.True(TestApp.RunUntil(() => ui.gameObject.activeSelf, 30));
+            Assert.Equal(9.0, ui.GetComponent<RadarReportMelnoTixController>().RadarCategories[name][0].value);
         }
         finally
         {
+            first.evaluation_fix_level = 0;
+            DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.Update(first);
             Environment.CurrentDirectory = folder;
             site.site_report_form = (short)KinmasReportForm.General;
             DBHelper.Instance.siteInfoDao.Update(site);

@@ -319,7 +319,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
     private site_exercise_info_evaluation_standard GetEvaluationResult(List<site_exercise_info_evaluation_standard> list, float angle) {
         // A fixed level skips angle matching; First() throws if no row has that level.
         if (list.First().evaluation_fix_level != 0) {
-            return list.Where((s) => s.evaluation_level == s.evaluation_fix_level).First();
+            return list.Where((s) => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
         switch (list.First().evaluation_eigenvalues_id) {

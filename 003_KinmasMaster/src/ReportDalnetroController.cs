@@ -176,7 +176,7 @@ public class ReportDalnetroController : ReportBaseController
     {
         if (list.First().evaluation_fix_level != 0)
         {
-            return list.Where(s => s.evaluation_level == s.evaluation_fix_level).First();
+            return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
         int eigenvalues = list.First().evaluation_eigenvalues_id;

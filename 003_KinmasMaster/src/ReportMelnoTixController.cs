@@ -211,7 +211,7 @@ public class ReportMelnoTixController : ReportBaseController
         // must exist or First() throws.
         if(list.First().evaluation_fix_level != 0)
         {
-            return list.Where(s => s.evaluation_level == s.evaluation_fix_level).First();
+            return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
         var arr = list.OrderBy(s => s.evaluation_order).ToArray();
