@@ -239,6 +239,29 @@ public class EvaluationTests : IDisposable
             float angle = float.Parse(row[i + 2], CultureInfo.InvariantCulture);
             Assert.Equal(angle > 90 ? "0" : angle > 60 ? "1" : "2", row[i + 1]);
         }
+
+        // The arm raise renamed "Squat" keeps its own entry, and the squat's left knee without its
+        // third level's standard gets level 1 over 90, else level 2.
+        site_exercise_info armRaise = Db.siteExerciseInfoDao.GetByClassId(TestApp.Site, TestApp.Class).Single(e => e.exercise_name == "Arm Raise");
+        site_exercise_info_evaluation_standard third = Db.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(TestApp.Site, TestApp.Squat).First(s => s.evaluation_level == 3);
+        armRaise.exercise_name = "Squat";
+        Db.siteExerciseInfoDao.Update(armRaise);
+        Db.siteExerciseInfoEvaluationStandardDao.Delete(third);
+        try
+        {
+            report.OnClickUploadAiButton();
+            GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().positiveButton.onClick.Invoke();
+            Assert.True(TestApp.RunUntil(() => JArray.Parse(File.ReadAllText(sheet)).Count == rows + 2));
+        }
+        finally
+        {
+            armRaise.exercise_name = "Arm Raise";
+            Db.siteExerciseInfoDao.Update(armRaise);
+            Db.siteExerciseInfoEvaluationStandardDao.Insert(third);
+        }
+        row = JArray.Parse(File.ReadAllText(sheet)).Last.Select(v => (string)v).ToArray();
+        Assert.Equal(new[] { "Squat", "Squat", "Seated Knee Extension" }, new[] { row[5], row[12], row[19] });
+        Assert.Equal(float.Parse(row[8], CultureInfo.InvariantCulture) > 90 ? "0" : "1", row[7]);
     }
 
     static DBHelper Db => DBHelper.Instance;

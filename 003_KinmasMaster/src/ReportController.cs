@@ -171,13 +171,13 @@ public class ReportController : ReportBaseController {
         site_class_info siteClassInfo = DBHelper.Instance.siteClassInfoDao.Get(firstRecord.site_id,
             firstRecord.site_class_id);
 
-        Dictionary<string, List<ReportData>> exerciseReportData = new Dictionary<string, List<ReportData>>();
+        List<KeyValuePair<string, List<ReportData>>> exerciseReportData = new List<KeyValuePair<string, List<ReportData>>>();
         foreach (member_evaluation_record record in recordList) {
             site_exercise_info exerciseInfo = DBHelper.Instance.siteExerciseInfoDao.Get(record.site_id,
                 record.site_exercise_id);
             List<ReportData> rd = GetReportData(exerciseInfo, record);
-            // Dictionary.Add throws if two records share an exercise name.
-            exerciseReportData.Add(exerciseInfo.exercise_name, rd);
+            // Kept in record order; two records of one exercise each get their own entry.
+            exerciseReportData.Add(new KeyValuePair<string, List<ReportData>>(exerciseInfo.exercise_name, rd));
         }
 
         // Everything after the first word becomes the last name. For example, "Ann Lee Smith"
@@ -191,9 +191,9 @@ public class ReportController : ReportBaseController {
         List<String> data = new List<string>() {
             memberInfo.email, firstName, lastName, teamInfo.team_name, siteClassInfo.class_name
         };
-        foreach (string exerciseName in exerciseReportData.Keys) {
-            data.Add(exerciseName);
-            foreach (var rd in exerciseReportData[exerciseName]) {
+        foreach (KeyValuePair<string, List<ReportData>> exercise in exerciseReportData) {
+            data.Add(exercise.Key);
+            foreach (var rd in exercise.Value) {
                 data.Add(rd.angleConfig.angleName);
                 // Levels are written shifted down by one, so level 1 is written as 0.
                 data.Add($"{rd.level.evaluation_level - 1}");

@@ -83,7 +83,8 @@ public class ReportData
 
         static List<site_exercise_info_evaluation_standard> GetLevel(List<site_exercise_info_evaluation_standard> list)
         {
-            short[] levels = DBHelper.Instance.siteExerciseInfoEvaluationStandardLevelDao.GetBySite(list.First().site_id).Select(l => l.evaluation_level).ToArray();
+            // Only the site's levels that this angle has standards for, so each has a row to pick.
+            short[] levels = DBHelper.Instance.siteExerciseInfoEvaluationStandardLevelDao.GetBySite(list.First().site_id).Select(l => l.evaluation_level).Where(l => list.Any(s => s.evaluation_level == l)).ToArray();
 
             List<site_exercise_info_evaluation_standard> results = new List<site_exercise_info_evaluation_standard>();
             for (int i = 0; i < levels.Length; i++)
