@@ -194,6 +194,44 @@ public class EvaluationTests : IDisposable
     }
 
     /// <summary>
+    /// The squat's total in no comment range: a comment typed on its page stays when the user pages
+    /// to the arm raise and back, and the arm raise's page shows no knee values (nor MelnoTix the
+    /// arm raise's suggestions on the squat's page).
+    /// </summary>
+    [Theory]
+    [InlineData(KinmasReportForm.MelnoTix)]
+    [InlineData(KinmasReportForm.DALNETRO)]
+    public void ReportPagesKeepTypedCommentsAndShowOnlyTheirRecord(KinmasReportForm form)
+    {
+        // MelnoTix suggestions are numbers of its video links.
+        Db.siteExerciseInfoEvaluationCommentsDao.GetAll().Where(c => c.site_id == TestApp.Site).ToList()
+            .ForEach(c => { c.evaluation_suggest = "1、2"; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
+        List<site_exercise_info_evaluation_comments> squat = Db.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(TestApp.Site, TestApp.Squat);
+        squat.ForEach(c => { c.min_score += 100; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
+        try
+        {
+            dynamic report = OpenReport(Evaluate(form));
+            report.OnCommentTextChanged("Typed on the squat");
+            report.OnClickNextPageButton();
+            foreach (ReportMelnoTixAnglePositionView knee in ((ReportMelnoTixAnglePositionView[])report.anglePositionViewArray).Where(v => v.anglePosition == AnglePosition.LeftKnee || v.anglePosition == AnglePosition.RightKnee))
+            {
+                Assert.Equal(("-", "0"), (knee.angle.text, knee.scores.text));
+            }
+            report.OnClickPreviousPageButton();
+            TestApp.RunUntil(() => false, 0.2);
+            Assert.Equal("Typed on the squat", (string)report.commentText.text);
+            if (form == KinmasReportForm.MelnoTix)
+            {
+                Assert.Equal(0, ((ReportMelnoTixUI)report).suggestDisplayPanel.childCount);
+            }
+        }
+        finally
+        {
+            squat.ForEach(c => { c.min_score -= 100; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
+        }
+    }
+
+    /// <summary>
     /// A fixed level on the first standard row of the squat's left knee: the knee gets that level's
     /// score whatever it measured.
     /// </summary>

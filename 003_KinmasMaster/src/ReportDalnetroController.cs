@@ -156,8 +156,8 @@ public class ReportDalnetroController : ReportBaseController
             this.ReportData.Add(GetAnglePosition(k), reportData);
         }
 
-        // Comments is not reset here, so a total outside every range keeps the previous page's
-        // comments; if ranges overlap, the last match wins.
+        // A total outside every range leaves Comments null; if ranges overlap, the last match wins.
+        Comments = null;
         DBHelper.Instance.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(record.site_id, record.site_exercise_id)
             .ForEach(comments =>
             {

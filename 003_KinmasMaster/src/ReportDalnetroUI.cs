@@ -130,8 +130,9 @@ public class ReportDalnetroUI : MonoBehaviour
         }
         else
         {
-            mainController.EditCommentText = "";
-            mainController.EditSuggestText = "";
+            // Without standard texts the page keeps what the user typed on it.
+            mainController.EditCommentText = mainController.EditCommentText ?? "";
+            mainController.EditSuggestText = mainController.EditSuggestText ?? "";
         }
 
         this.commentText.text = mainController.EditCommentText;

@@ -189,7 +189,7 @@ public class ReportMelnoTixController : ReportBaseController
         var comments = DBHelper.Instance.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(siteId, exerciseId);
         Comments = null;
         // When score ranges overlap, the last matching comment wins; with no match Comments stays
-        // null and the UI clears the comment.
+        // null and the UI shows only what was typed on the page.
         comments.ForEach(c =>
         {
             if (TotalScores <= c.max_score && TotalScores >= c.min_score)

@@ -90,7 +90,7 @@ public class ReportMelnoTixUI : MonoBehaviour
         foreach (var pv in anglePositionViewArray)
         {
             // Positions this exercise has no standard for throw KeyNotFoundException; the catch
-            // leaves those views unchanged.
+            // clears those views, so no earlier page's values stay on them.
             try
             {
                 ReportData reportData = mainController.ReportData[pv.anglePosition];
@@ -108,6 +108,8 @@ public class ReportMelnoTixUI : MonoBehaviour
             }
             catch
             {
+                pv.SetNoAngle();
+                pv.SetScores(0, 0);
             }
         }
         scoresText.text = mainController.TotalScores.ToString() ?? "";
@@ -124,6 +126,14 @@ public class ReportMelnoTixUI : MonoBehaviour
         var siteExerciseInfo = DBHelper.Instance.siteExerciseInfoDao.Get(currentRecord.site_id, currentRecord.site_exercise_id);
         exerciseInfoText.text = string.Format("{0} / {1}", siteClassInfo.class_name, siteExerciseInfo.exercise_name);
 
+        // This removes the old suggestion items from both panels before rebuilding them, also for
+        // a page without comments. It assumes both panels have the same child count.
+        for (int i = 0; i < suggestPanel.childCount; i++)
+        {
+            Destroy(suggestPanel.GetChild(i).gameObject);
+            Destroy(suggestDisplayPanel.GetChild(i).gameObject);
+        }
+
         if (mainController.Comments != null)
         {
             // Only an empty page gets the default comment, so edits made earlier are kept when
@@ -131,14 +141,6 @@ public class ReportMelnoTixUI : MonoBehaviour
             if (string.IsNullOrEmpty(mainController.EditCommentText))
             {
                 mainController.EditCommentText = mainController.Comments.evaluation_comment;
-            }
-
-            // This removes the old suggestion items from both panels before rebuilding them. It
-            // assumes both panels have the same child count.
-            for (int i = 0; i < suggestPanel.childCount; i++)
-            {
-                Destroy(suggestPanel.GetChild(i).gameObject);
-                Destroy(suggestDisplayPanel.GetChild(i).gameObject);
             }
 
             string[] textArray = null;
@@ -163,7 +165,8 @@ public class ReportMelnoTixUI : MonoBehaviour
         }
         else
         {
-            mainController.EditCommentText = "";
+            // Without a standard comment the page keeps what the user typed on it.
+            mainController.EditCommentText = mainController.EditCommentText ?? "";
         }
         commentText.text = mainController.EditCommentText;
         commentInputField.text = commentText.text;
