@@ -99,6 +99,8 @@ public class HistoryTests
             Assert.Equal(new[] { "Basic Mobility-Squat", "Balance" }, report.RadarGroups);
             // The squat's score from the seed's standards over the recorded motion, then the level's score.
             Assert.Equal(new[] { 6.0, 3.0 }, report.RadarCategories[name].Select(v => v.value));
+            // No class scores 80 or more, so the walk score is 0.
+            Assert.Equal("0", ui.walkScoresText.text);
 
             ui.OnClickGenerateReportButton();
             string pdf = Directory.GetFiles(Environment.CurrentDirectory, "TeamMember_*.pdf").Single();

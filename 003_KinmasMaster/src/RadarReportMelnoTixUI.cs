@@ -101,6 +101,7 @@ public class RadarReportMelnoTixUI : MonoBehaviour {
     private void InitReportAnalysisResult() {
         double[] ar = mainController.Analysis();
         eatScoresText.text = ar[0].ToString();
+        walkScoresText.text = ar[1].ToString();
         excretionScoresText.text = ar[2].ToString();
         walkExerciseText.text = mainController.GetAnalysisEvaluation();
     }
