@@ -101,10 +101,10 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
 
         // Init Radar Chart
-        Queue<UniRx.IObservable<List<RadarReportData>>> tasks = new Queue<UniRx.IObservable<List<RadarReportData>>>();
+        Queue<Func<List<RadarReportData>>> tasks = new Queue<Func<List<RadarReportData>>>();
         foreach (List<report_record> record in recordArray) {
             tasks.Enqueue(
-                UniRx.Observable.Start(() => {
+                new Func<List<RadarReportData>>(() => {
                     List<RadarReportData> rrdList = new List<RadarReportData>();
                     record.ForEach(r => {
                         string groupName = GetGroupName(r);
@@ -139,26 +139,24 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
     /// <summary>
     /// Runs the queued tasks in order and reports true once the queue is empty, or false after
-    /// repeated failures.
+    /// repeated failures. Each run starts the task anew, so a retry computes it again.
     /// </summary>
-    private void DoInitTask(Queue<UniRx.IObservable<List<RadarReportData>>> tasks, int i, int errorCount) {
+    private void DoInitTask(Queue<Func<List<RadarReportData>>> tasks, int i, int errorCount) {
         Debug.Log($"DoInitTask : {i} / {tasks.Count} , Error Count : {errorCount}");
         if (tasks.Count == 0) {
             onComplete?.Invoke(true);
             return;
         }
-        UniRx.IObservable<List<RadarReportData>> task = tasks.Dequeue();
+        Func<List<RadarReportData>> task = tasks.Peek();
         allTask.Add(
-            task
+            UniRx.Observable.Start(task)
                 .ObserveOnMainThread()
                 .DoOnError(ex => {
                     Debug.Log($"DoInitTask : {i} fail, try again!\n{ex}");
-                    // A failed task goes back to the end of the queue, and i still advances, so a
-                    // retried result is filed under a later recordArray index than the one it came
-                    // from. After three retries in a row the process stops.
+                    // A failed task stays at the head of the queue and is retried for the same
+                    // recordArray index. After three retries in a row the process stops.
                     if (errorCount++ < 3) {
-                        tasks.Enqueue(task);
-                        DoInitTask(tasks, i + 1, errorCount);
+                        DoInitTask(tasks, i, errorCount);
                     } else {
                         onComplete?.Invoke(false);
                         return;
@@ -167,6 +165,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
                 .Subscribe(
                     result => {
                         Debug.Log($"DoInitTask : {i} success");
+                        tasks.Dequeue();
                         // The category name is the report name, or the converted report time when
                         // there is none; Add throws if two sessions share a name.
                         if (string.IsNullOrEmpty(recordArray[i].First().report_name)) {
@@ -175,7 +174,9 @@ public class RadarReportMelnoTixController : ReportBaseController {
                             RadarCategories.Add(recordArray[i].First().report_name, result);
                         }
                         DoInitTask(tasks, i + 1, 0);
-                    }
+                    },
+                    // The error was handled in DoOnError, so it is not thrown again here.
+                    ex => { }
                 )
         );
     }
