@@ -508,6 +508,7 @@ public class RadarReportUI : MonoBehaviour {
 
     private void CloseHumanBehaviorsRecordSelector() {
         humanBehaviorsPanel.SetActive(false);
+        CloseAddReportContentPanel();
         
         CloseSelectHumanBehaviorsType();
         CloseSelectHumanBehaviorsLevel();
@@ -612,6 +613,7 @@ public class RadarReportUI : MonoBehaviour {
 
     private void CloseEvaluationRecordSelector() {
         evaluationRecordPanel.SetActive(false);
+        CloseAddReportContentPanel();
         
         CloseSelectClassPanel();
         CloseSelectExercisePanel();
