@@ -193,6 +193,66 @@ public class EvaluationTests : IDisposable
         Assert.Equal(pages, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).PageCount);
     }
 
+    /// <summary>
+    /// The squat's total in no comment range: a comment typed on its page stays when the user pages
+    /// to the arm raise and back, and the arm raise's page shows no knee values (nor MelnoTix the
+    /// arm raise's suggestions on the squat's page).
+    /// </summary>
+    [Theory]
+    [InlineData(KinmasReportForm.MelnoTix)]
+    [InlineData(KinmasReportForm.DALNETRO)]
+    public void ReportPagesKeepTypedCommentsAndShowOnlyTheirRecord(KinmasReportForm form)
+    {
+        // MelnoTix suggestions are numbers of its video links.
+        Db.siteExerciseInfoEvaluationCommentsDao.GetAll().Where(c => c.site_id == TestApp.Site).ToList()
+            .ForEach(c => { c.evaluation_suggest = "1、2"; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
+        List<site_exercise_info_evaluation_comments> squat = Db.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(TestApp.Site, TestApp.Squat);
+        squat.ForEach(c => { c.min_score += 100; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
+        try
+        {
+            dynamic report = OpenReport(Evaluate(form));
+            report.OnCommentTextChanged("Typed on the squat");
+            report.OnClickNextPageButton();
+            foreach (ReportMelnoTixAnglePositionView knee in ((ReportMelnoTixAnglePositionView[])report.anglePositionViewArray).Where(v => v.anglePosition == AnglePosition.LeftKnee || v.anglePosition == AnglePosition.RightKnee))
+            {
+                Assert.Equal(("-", "0"), (knee.angle.text, knee.scores.text));
+            }
+            report.OnClickPreviousPageButton();
+            TestApp.RunUntil(() => false, 0.2);
+            Assert.Equal("Typed on the squat", (string)report.commentText.text);
+            if (form == KinmasReportForm.MelnoTix)
+            {
+                Assert.Equal(0, ((ReportMelnoTixUI)report).suggestDisplayPanel.childCount);
+            }
+        }
+        finally
+        {
+            squat.ForEach(c => { c.min_score -= 100; Db.siteExerciseInfoEvaluationCommentsDao.Update(c); });
+        }
+    }
+
+    /// <summary>
+    /// A fixed level on the first standard row of the squat's left knee: the knee gets that level's
+    /// score whatever it measured.
+    /// </summary>
+    [Fact]
+    public void DalnetroFixedLevelGivesThatLevelsScore()
+    {
+        site_exercise_info_evaluation_standard first = Db.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(TestApp.Site, TestApp.Squat).First();
+        first.evaluation_fix_level = 2;
+        Db.siteExerciseInfoEvaluationStandardDao.Update(first);
+        try
+        {
+            ReportDalnetroUI report = (ReportDalnetroUI)OpenReport(Evaluate(KinmasReportForm.DALNETRO));
+            Assert.Equal("6", report.anglePositionViewArray.Single(v => v.anglePosition == AnglePosition.LeftKnee).scores.text);
+        }
+        finally
+        {
+            first.evaluation_fix_level = 0;
+            Db.siteExerciseInfoEvaluationStandardDao.Update(first);
+        }
+    }
+
     [Fact]
     public void MmReportRowGoesToTheSheet()
     {
@@ -217,6 +277,29 @@ public class EvaluationTests : IDisposable
             float angle = float.Parse(row[i + 2], CultureInfo.InvariantCulture);
             Assert.Equal(angle > 90 ? "0" : angle > 60 ? "1" : "2", row[i + 1]);
         }
+
+        // The arm raise renamed "Squat" keeps its own entry, and the squat's left knee without its
+        // third level's standard gets level 1 over 90, else level 2.
+        site_exercise_info armRaise = Db.siteExerciseInfoDao.GetByClassId(TestApp.Site, TestApp.Class).Single(e => e.exercise_name == "Arm Raise");
+        site_exercise_info_evaluation_standard third = Db.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(TestApp.Site, TestApp.Squat).First(s => s.evaluation_level == 3);
+        armRaise.exercise_name = "Squat";
+        Db.siteExerciseInfoDao.Update(armRaise);
+        Db.siteExerciseInfoEvaluationStandardDao.Delete(third);
+        try
+        {
+            report.OnClickUploadAiButton();
+            GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().positiveButton.onClick.Invoke();
+            Assert.True(TestApp.RunUntil(() => JArray.Parse(File.ReadAllText(sheet)).Count == rows + 2));
+        }
+        finally
+        {
+            armRaise.exercise_name = "Arm Raise";
+            Db.siteExerciseInfoDao.Update(armRaise);
+            Db.siteExerciseInfoEvaluationStandardDao.Insert(third);
+        }
+        row = JArray.Parse(File.ReadAllText(sheet)).Last.Select(v => (string)v).ToArray();
+        Assert.Equal(new[] { "Squat", "Squat", "Seated Knee Extension" }, new[] { row[5], row[12], row[19] });
+        Assert.Equal(float.Parse(row[8], CultureInfo.InvariantCulture) > 90 ? "0" : "1", row[7]);
     }
 
     static DBHelper Db => DBHelper.Instance;

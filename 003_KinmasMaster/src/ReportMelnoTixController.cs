@@ -189,7 +189,7 @@ public class ReportMelnoTixController : ReportBaseController
         var comments = DBHelper.Instance.siteExerciseInfoEvaluationCommentsDao.GetByExerciseId(siteId, exerciseId);
         Comments = null;
         // When score ranges overlap, the last matching comment wins; with no match Comments stays
-        // null and the UI clears the comment.
+        // null and the UI shows only what was typed on the page.
         comments.ForEach(c =>
         {
             if (TotalScores <= c.max_score && TotalScores >= c.min_score)
@@ -211,7 +211,7 @@ public class ReportMelnoTixController : ReportBaseController
         // must exist or First() throws.
         if(list.First().evaluation_fix_level != 0)
         {
-            return list.Where(s => s.evaluation_level == s.evaluation_fix_level).First();
+            return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
         var arr = list.OrderBy(s => s.evaluation_order).ToArray();
