@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using MoxiDevice;
 using MoxiEnum;
 using Xunit;
@@ -52,6 +56,33 @@ public class WifiTests : IDisposable
         Assert.True(TestApp.RunUntil(() => positions != null));
         hub.onMoxiError = appHook;
         Assert.Equal(new[] { MoxiPosition.LeftCalf, MoxiPosition.Hip }, positions);
+    }
+
+    /// <summary>
+    /// Another device on the hub's port, which sends the given bytes.
+    /// </summary>
+    static Socket Device(params byte[] data)
+    {
+        var device = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
+        device.Connect(IPAddress.Loopback, 6000);
+        device.Send(data);
+        return device;
+    }
+
+    [Fact]
+    public void PacketsSplitAcrossReadsArriveWholeWhileAnotherDeviceConnects()
+    {
+        var outdated = new ConcurrentQueue<bool>();
+        hub.CheckDeviceVersion("B12", outdated.Enqueue);
+        Assert.True(TestApp.RunUntil(() => outdated.Count == 1));
+        // A version answer (AE code readiness EA) from a second device, its header read alone.
+        using var first = Device(0xAE);
+        Thread.Sleep(200);
+        using var second = Device(0xAE, 0x03, 0x01, 0xEA);
+        Assert.True(TestApp.RunUntil(() => outdated.Count == 2));
+        first.Send(new byte[] { 0x03, 0x01, 0xEA });
+        Assert.True(TestApp.RunUntil(() => outdated.Count == 3));
+        Assert.Equal(new[] { false, true, true }, outdated);
     }
 
     [Fact]

@@ -10,8 +10,8 @@ using Mitalia;
 namespace MoxiSdkW
 {
     /// <summary>
-    /// Process-wide hub: it owns the listening servers, the accepted device sockets and the receive
-    /// buffer, and raises one event per parsed packet.
+    /// Process-wide hub: it owns the listening servers and the accepted device sockets, and raises
+    /// one event per parsed packet.
     /// </summary>
     internal class DeviceManager
     {
@@ -108,8 +108,6 @@ namespace MoxiSdkW
         #endregion
 
         #region Private member variables
-        private List<byte> dataBuffer = new List<byte>();
-
         private List<MoxiServer> serverList = new List<MoxiServer>();
         private List<Socket> connections = new List<Socket>();
         #endregion
@@ -160,16 +158,19 @@ namespace MoxiSdkW
                 {
                     server.StopBroadcast();
                 }
-                foreach (Socket connection in connections.ToArray())
+                lock (connections)
                 {
-                    connection?.Close();
+                    foreach (Socket connection in connections.ToArray())
+                    {
+                        connection?.Close();
+                    }
+                    foreach (MoxiServer server in serverList)
+                    {
+                        server.Close();
+                    }
+                    connections.Clear();
+                    serverList.Clear();
                 }
-                foreach (MoxiServer server in serverList)
-                {
-                    server.Close();
-                }
-                connections.Clear();
-                serverList.Clear();
             }
         }
 
@@ -321,10 +322,10 @@ namespace MoxiSdkW
             // 0x100000 is 1,048,576 bytes, the same size as the read buffer below.
             mClientSocket.ReceiveBufferSize = 0x100000;
             string clientInfo = mClientSocket.RemoteEndPoint.ToString();
-            connections.Add(mClientSocket);
-            // The parse buffer is shared. Each new connection clears it, discarding bytes left
-            // over from a previous connection.
-            dataBuffer.Clear();
+            lock (connections)
+                connections.Add(mClientSocket);
+            // Each connection has its own parse buffer, so packets of several devices do not mix.
+            List<byte> dataBuffer = new List<byte>();
             while (true)
             {
                 try
@@ -528,6 +529,16 @@ namespace MoxiSdkW
                                 break;
                             }
                         }
+                        // Too few bytes yet for a packet's length field, or for a whole connection packet
+                        else if (dataBuffer.Count <= 2
+                            && (dataBuffer[0] == MotionDataHeader
+                            || dataBuffer[0] == RawDataHeader
+                            || dataBuffer[0] == SensorDataHeader
+                            || dataBuffer[0] == RawMotionHeader
+                            || dataBuffer[0] == MoxiConnectionHeader))
+                        {
+                            break;
+                        }
 
                         // Check wrong data
                         if (dataBuffer.Count > 0)
@@ -584,7 +595,8 @@ namespace MoxiSdkW
             }
             // Reached on every exit from the loop, so a dead socket is removed from the broadcast
             // list used by Send.
-            connections.Remove(mClientSocket);
+            lock (connections)
+                connections.Remove(mClientSocket);
             mClientSocket?.Close();
         }
 
@@ -599,15 +611,18 @@ namespace MoxiSdkW
         /// </summary>
         private void Send(byte[] cmd)
         {
-            foreach (Socket connection in connections)
+            lock (connections)
             {
-                SocketError err;
-                connection.Send(cmd, 0, cmd.Length, SocketFlags.DontRoute, out err);
-                if (err != SocketError.Success)
+                foreach (Socket connection in connections)
                 {
-                    MoxiManager.SendLog(String.Format("{0} disconnect, Error : {1}", connection.RemoteEndPoint.ToString(), err), true);
-                    OnConnectionUpdate?.Invoke(this, new ConnectionUpdateEventArgs(connection.RemoteEndPoint.ToString(), ConnectionStatus.Disconnected));
-                    return;
+                    SocketError err;
+                    connection.Send(cmd, 0, cmd.Length, SocketFlags.DontRoute, out err);
+                    if (err != SocketError.Success)
+                    {
+                        MoxiManager.SendLog(String.Format("{0} disconnect, Error : {1}", connection.RemoteEndPoint.ToString(), err), true);
+                        OnConnectionUpdate?.Invoke(this, new ConnectionUpdateEventArgs(connection.RemoteEndPoint.ToString(), ConnectionStatus.Disconnected));
+                        return;
+                    }
                 }
             }
         }
