@@ -70,6 +70,19 @@ public class WifiTests : IDisposable
     }
 
     [Fact]
+    public void CalibrationStepOneListsTheMissingSensors()
+    {
+        MoxiPosition[] positions = null;
+        var appHook = hub.onMoxiError;
+        hub.onMoxiError = (type, code, p) => positions = type == MoxiDeviceType.Upper && code == MoxiErrorCode.SensorDisconnect ? p : null;
+        // Step 1 of the upper garment: every sensor bit but RightArm's (0x04).
+        using var device = Device(0xFE, 0x00, 0x00, 0x01, 0x2B, 0, 0, 0, 0xEF);
+        Assert.True(TestApp.RunUntil(() => positions != null));
+        hub.onMoxiError = appHook;
+        Assert.Equal(new[] { MoxiPosition.RightArm }, positions);
+    }
+
+    [Fact]
     public void PacketsSplitAcrossReadsArriveWholeWhileAnotherDeviceConnects()
     {
         var outdated = new ConcurrentQueue<bool>();

@@ -881,9 +881,9 @@ public class MoxiManager
                         chest))
                     {
                         SendLog(type + " Sensor fail");
-                        // A failure in step 1 reports every position whose bit is set in data[0].
-                        // It does not report only the missing ones.
-                        onMoxiError?.Invoke(type, MoxiEnum.MoxiErrorCode.SensorDisconnect, GetSensorPosition(type, data[0]));
+                        // A failure in step 1 reports the positions whose bit is clear in data[0],
+                        // the missing ones.
+                        onMoxiError?.Invoke(type, MoxiEnum.MoxiErrorCode.SensorDisconnect, GetSensorPosition(type, (byte)~data[0]));
                     }
                 }
                 catch (Exception) { }
