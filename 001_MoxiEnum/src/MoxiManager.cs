@@ -1154,7 +1154,7 @@ public class MoxiManager
                 var _2f = float.Parse(BitConverter.ToSingle(dataBuffer, 14 + i * 17).ToString("0.0000000"));
                 var _3f = float.Parse(BitConverter.ToSingle(dataBuffer, 18 + i * 17).ToString("0.0000000"));
                 var _4f = float.Parse(BitConverter.ToSingle(dataBuffer, 22 + i * 17).ToString("0.0000000"));
-                text += $"{_1f},{_2f},{_3f},{_4f},";
+                text += FormattableString.Invariant($"{_1f},{_2f},{_3f},{_4f},");
                 switch (type)
                 {
                     case MoxiEnum.MoxiDeviceType.Upper:
@@ -1243,7 +1243,7 @@ public class MoxiManager
             wearableTimestamp = timestamp;
             wearableTempDataText = $"{timestamp},";
         }
-        wearableTempDataText += $"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},";
+        wearableTempDataText += FormattableString.Invariant($"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},");
     }
 
     /// <summary>
@@ -1663,7 +1663,7 @@ public class MoxiManager
                 var _2f = float.Parse(BitConverter.ToSingle(dataBuffer, 32 + i * 35).ToString("0.0000000"));
                 var _3f = float.Parse(BitConverter.ToSingle(dataBuffer, 36 + i * 35).ToString("0.0000000"));
                 var _4f = float.Parse(BitConverter.ToSingle(dataBuffer, 40 + i * 35).ToString("0.0000000"));
-                text += $"{_1f},{_2f},{_3f},{_4f},";
+                text += FormattableString.Invariant($"{_1f},{_2f},{_3f},{_4f},");
                 switch (type)
                 {
                     case MoxiEnum.MoxiDeviceType.Upper:
@@ -1761,7 +1761,7 @@ public class MoxiManager
             wearableTimestamp = timestamp;
             wearableTempDataText = $"{timestamp},";
         }
-        wearableTempDataText += $"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},";
+        wearableTempDataText += FormattableString.Invariant($"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},");
     }
     /// <summary>
     /// 取得異常感應器，

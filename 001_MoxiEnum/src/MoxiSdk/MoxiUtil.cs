@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using MoxiSdk.Model;
@@ -139,10 +140,10 @@ namespace MoxiSdk
                         {
                             int position = int.Parse(elements[4 + i * 5]);
                             MxMotionData tempMotionData = new MxMotionData(
-                                float.Parse(elements[5 + i * 5]), // qx
-                                float.Parse(elements[6 + i * 5]), // qy
-                                float.Parse(elements[7 + i * 5]), // qz
-                                float.Parse(elements[8 + i * 5])  // qw
+                                float.Parse(elements[5 + i * 5], CultureInfo.InvariantCulture), // qx
+                                float.Parse(elements[6 + i * 5], CultureInfo.InvariantCulture), // qy
+                                float.Parse(elements[7 + i * 5], CultureInfo.InvariantCulture), // qz
+                                float.Parse(elements[8 + i * 5], CultureInfo.InvariantCulture)  // qw
                             );
                             // Sensor ids are 1-based and must be 1 to 5, otherwise the index falls
                             // outside the array.
@@ -167,10 +168,10 @@ namespace MoxiSdk
                         {
                             int position = int.Parse(elements[2 + i * 5]);
                             MxMotionData tempMotionData = new MxMotionData(
-                                float.Parse(elements[3 + i * 5]), // qx
-                                float.Parse(elements[4 + i * 5]), // qy
-                                float.Parse(elements[5 + i * 5]), // qz
-                                float.Parse(elements[6 + i * 5])  // qw
+                                float.Parse(elements[3 + i * 5], CultureInfo.InvariantCulture), // qx
+                                float.Parse(elements[4 + i * 5], CultureInfo.InvariantCulture), // qy
+                                float.Parse(elements[5 + i * 5], CultureInfo.InvariantCulture), // qz
+                                float.Parse(elements[6 + i * 5], CultureInfo.InvariantCulture)  // qw
                             );
                             motionData[position - 1] = tempMotionData;
                         }
@@ -236,10 +237,10 @@ namespace MoxiSdk
                     {
                         int position = int.Parse(elements[i]);
                         MxMotionData data2 = new MxMotionData(
-                            float.Parse(elements[i + 1]), // qx
-                            float.Parse(elements[i + 2]), // qy
-                            float.Parse(elements[i + 3]), // qz
-                            float.Parse(elements[i + 4])  // qw
+                            float.Parse(elements[i + 1], CultureInfo.InvariantCulture), // qx
+                            float.Parse(elements[i + 2], CultureInfo.InvariantCulture), // qy
+                            float.Parse(elements[i + 3], CultureInfo.InvariantCulture), // qz
+                            float.Parse(elements[i + 4], CultureInfo.InvariantCulture)  // qw
                         );
                         motionData[position] = data2;
                     }
