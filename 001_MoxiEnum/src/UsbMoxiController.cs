@@ -387,9 +387,10 @@ internal class UsbMoxiController : BaseMoxiController
             }
         }
         // The pre-increment counts this attach. For example, with two ports found and one ignored,
-        // the first attach makes 1 + 1 = 2, which reaches the total. The port list is queried
-        // again here rather than reused from Connect.
-        if (this.ignoreComPortList.Count + ++this.checkCount >= UsbHelper.GetIxrobexComPort().Count)
+        // the first attach makes 1 + 1 = 2, which reaches the total. An unknown device is counted
+        // once, by the ignore list. The port list is queried again here rather than reused from
+        // Connect.
+        if (this.ignoreComPortList.Count + (isUnknownDevice ? this.checkCount : ++this.checkCount) >= UsbHelper.GetIxrobexComPort().Count)
         {
             if (UsbMoxiController.deviceList.Count == 0)
             {

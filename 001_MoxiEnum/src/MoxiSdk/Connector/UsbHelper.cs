@@ -48,20 +48,20 @@ namespace MoxiSdk.Connector
             var _regex = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
             var comports = new List<string>();
 
-            var rk = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+            using var rk = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
             foreach (var sk1 in rk.GetSubKeyNames())
             {
-                var rk2 = rk.OpenSubKey(sk1);
+                using var rk2 = rk.OpenSubKey(sk1);
                 foreach (var sk2 in rk2.GetSubKeyNames())
                 {
                     var match = _regex.Match(sk2);
                     if (match.Success)
                     {
-                        var rk3 = rk2.OpenSubKey(sk2);
+                        using var rk3 = rk2.OpenSubKey(sk2);
                         foreach (var sk3 in rk3.GetSubKeyNames())
                         {
-                            var ds = rk3.OpenSubKey(sk3);
-                            var rk4 = ds.OpenSubKey("Device Parameters");
+                            using var ds = rk3.OpenSubKey(sk3);
+                            using var rk4 = ds.OpenSubKey("Device Parameters");
                             // Device instances without a "Device Parameters" subkey have no port
                             // name and are skipped.
                             if (rk4 != null)
