@@ -138,7 +138,6 @@ namespace ralvetro
         private readonly byte[] Cmd_Init_Pos = { 0xFE, 0x05, 0x00, 0xEF };
         private readonly byte[] Cmd_Sensor_Disable = { 0xFE, 0x06, 0x00, 0x00, 0xEF };
 
-        private List<byte> dataBuffer = new List<byte>();
         private List<Socket> connections = new List<Socket>();
 
         public event CalibrationStatusUpdateEventHandler OnCalibrationStatusUpdate;
@@ -188,28 +187,32 @@ namespace ralvetro
             {
                 // Iterates over a copy because receive threads remove their sockets from
                 // connections as they close.
-                foreach (var socket in connections.ToList())
-                    socket?.Close();
+                lock (connections)
+                    foreach (var socket in connections.ToList())
+                        socket?.Close();
                 serverSocket.Close();
             }
         }
 
         public void StartMotion()
         {
-            foreach (var socket in connections)
-                socket.Send(Cmd_Start);
+            lock (connections)
+                foreach (var socket in connections)
+                    socket.Send(Cmd_Start);
         }
 
         public void StopMotion()
         {
-            foreach (var socket in connections)
-                socket.Send(Cmd_Stop);
+            lock (connections)
+                foreach (var socket in connections)
+                    socket.Send(Cmd_Stop);
         }
 
         public void LinkState()
         {
-            foreach (var socket in connections)
-                socket.Send(Cmd_LinkState);
+            lock (connections)
+                foreach (var socket in connections)
+                    socket.Send(Cmd_LinkState);
         }
 
         public void InitialPose(byte pos)
@@ -218,8 +221,9 @@ namespace ralvetro
             // persists into later sends.
             var cmd = Cmd_Init_Pos;
             cmd[2] = pos;
-            foreach (var socket in connections)
-                socket.Send(cmd);
+            lock (connections)
+                foreach (var socket in connections)
+                    socket.Send(cmd);
         }
 
         public void DisableSensor(byte type, byte data)
@@ -229,8 +233,9 @@ namespace ralvetro
             var cmd = Cmd_Sensor_Disable;
             cmd[2] = type;
             cmd[3] = data;
-            foreach (var socket in connections)
-                socket.Send(cmd);
+            lock (connections)
+                foreach (var socket in connections)
+                    socket.Send(cmd);
         }
         
         /// <summary>
@@ -276,10 +281,10 @@ namespace ralvetro
             socket.NoDelay = true;
             socket.ReceiveBufferSize = 1024 * 1024;
             var remoteEndPoint = socket.RemoteEndPoint.ToString();
-            connections.Add(socket);
-            // The frame buffer is one field shared by every connection, so each new client clears
-            // whatever a previous client left behind.
-            dataBuffer.Clear();
+            lock (connections)
+                connections.Add(socket);
+            // Each hub's frames are parsed in a buffer of its own.
+            List<byte> dataBuffer = new List<byte>();
 
             while (true)
             {
@@ -331,8 +336,10 @@ namespace ralvetro
                                 OnDataReceived?.Invoke(this, new DataReceivedEventArgs(data));
                                 dataBuffer.RemoveRange(0, frameLength);
                             }
-                            else
+                            else if (dataBuffer.Count < frameLength)
                                 break;
+                            else
+                                dataBuffer.RemoveAt(0);
                         }
                         else if (dataBuffer[0] == LinkStateHeader && dataBuffer.Count >= Link_Data_Length && dataBuffer[2] == LinkStateFooter)
                         {
@@ -349,8 +356,17 @@ namespace ralvetro
                             OnErrorType?.Invoke(this, new ErrorTypeEventArgs((KinMASType)dataBuffer[1], (KinMASError)dataBuffer[2], dataBuffer[3]));
                             dataBuffer.RemoveRange(0, Error_Data_Length);
                         }
-                        else
+                        // A frame still short of its length waits for more bytes. A byte that starts
+                        // no frame, or a whole frame with a wrong footer, is dropped, and parsing
+                        // resumes at the next byte.
+                        else if ((dataBuffer[0] == CalDataHeader && dataBuffer.Count < Cal_Data_Length)
+                            || (dataBuffer[0] == MotionDataHeader && dataBuffer.Count <= 2)
+                            || (dataBuffer[0] == LinkStateHeader && dataBuffer.Count < Link_Data_Length)
+                            || (dataBuffer[0] == SettingHeader && dataBuffer.Count < Setting_Data_Length)
+                            || (dataBuffer[0] == ErrorHeader && dataBuffer.Count < Error_Data_Length))
                             break;
+                        else
+                            dataBuffer.RemoveAt(0);
                     }
                 }
                 catch (Exception)
@@ -364,14 +380,16 @@ namespace ralvetro
             }
             // Removing the socket only after the loop ends keeps broadcast commands from targeting
             // it until the receive thread has exited.
-            connections.Remove(socket);
+            lock (connections)
+                connections.Remove(socket);
             socket?.Close();
         }
 
         private void SetFastMode(bool mode)
         {
-            foreach(var socket in connections)
-                socket.Send(mode ? Cmd_Fast_On : Cmd_Fast_Off);
+            lock (connections)
+                foreach(var socket in connections)
+                    socket.Send(mode ? Cmd_Fast_On : Cmd_Fast_Off);
         }
     }
 }
