@@ -84,9 +84,10 @@ namespace ralvetro
             }
             else
             {
-                // Binary reads are turned into hex text and split on the 0D 0A 00 byte sequence;
-                // each piece is kept only if its byte count matches a known packet length.
-                var datas = BitConverter.ToString(dongleMgr.Buffer).Replace("-", "").Split(new string[] { "0D0A00" }, StringSplitOptions.RemoveEmptyEntries);
+                // Binary reads are turned into hex text and split on the 0D 0A 00 byte sequence, the
+                // dashes between bytes keeping the split on whole bytes; each piece is kept only if
+                // its byte count matches a known packet length.
+                var datas = BitConverter.ToString(dongleMgr.Buffer).Split(new string[] { "0D-0A-00" }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Replace("-", ""));
 
                 foreach (var data in datas)
                 {

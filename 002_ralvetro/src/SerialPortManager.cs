@@ -30,8 +30,8 @@ namespace ralvetro
                 port.StopBits = stopBits;
                 port.Open();
                 port.DtrEnable = true;
-                // The handler is added on every successful Init, so repeated calls deliver each
-                // event more than once.
+                // Removed first, so repeated calls deliver each event once.
+                port.DataReceived -= OnDataReceived;
                 port.DataReceived += OnDataReceived;
                 return true;
             }
