@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PdfSharp.Pdf.IO;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -134,6 +135,30 @@ public class EvaluationTests : IDisposable
         string[] kept = FileUtil.GetFilePath(Db.memberRecordFileDao.GetById(TestApp.Member, evaluation.CurrentEvaluationRecordList.Single().record_file_id));
         Assert.Equal(kept.OrderBy(f => f), Directory.GetFiles(folder).Except(before).OrderBy(f => f));
         Assert.All(kept, f => Assert.True(new FileInfo(f).Length > 0));
+    }
+
+    /// <summary>
+    /// The garment's link drops while the screen's calibration canvas is open: the canvas closes,
+    /// no new one opens, and the user is told.
+    /// </summary>
+    [Fact]
+    public void LinkDropClosesTheCalibration()
+    {
+        EvaluationUI screen = TestApp.Screen<EvaluationUI>();
+        Controller(KinmasReportForm.General, screen.gameObject);
+        PlayerLoop.RunFrame();
+        screen.OnClickConnectKinmasButton();
+        device.ConnectWifiDevice();
+        garment.Connect();
+        Assert.True(TestApp.RunUntil(() => screen.motionCaptureButton.GetComponent<Button>().interactable));
+        screen.OnClickMotionCaptureButton();
+        Assert.NotNull(GameObject.Find("MotionCapturePreoperationCanvas(Clone)"));
+
+        garment.Close();
+        Assert.True(TestApp.RunUntil(() => GameObject.Find("AlertDialogCanvas(Clone)") != null));
+        PlayerLoop.RunFrame();
+        Assert.Equal(R.r_string.msg_device_disconnected, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        Assert.Null(GameObject.Find("MotionCapturePreoperationCanvas(Clone)"));
     }
 
     /// <summary>

@@ -202,6 +202,58 @@ public class ExerciseTests
         UnityEngine.Object.Destroy(practice.gameObject);
     }
 
+    /// <summary>
+    /// The garment's link drops while the practice screen's calibration canvas is open: the canvas
+    /// closes, no new one opens, and the member is told.
+    /// </summary>
+    [Fact]
+    public void PracticeLinkDropClosesTheCalibration()
+    {
+        TestApp.OpenScene(GameManager.Scene_Practice);
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        PracticeUI ui = PracticeScreen();
+        KinMASDeviceConnectionController device = KinMASDeviceConnectionController.Instance;
+        WifiGarment garment = new WifiGarment(new[] { TestApp.Data("wifi_Upper.txt"), TestApp.Data("wifi_Lower.txt") }, "B14");
+        // The connect button arms the link check; its dialog connects over Wi-Fi.
+        ui.OnClickConnectKinmasButton();
+        device.ConnectWifiDevice();
+        garment.Connect();
+        // The screen lets the capture button be pressed once it has seen the link.
+        Assert.True(TestApp.RunUntil(() => ui.motionCaptureButton.GetComponent<Button>().interactable));
+        ui.OnClickMotionCaptureButton();
+        Assert.NotNull(GameObject.Find("MotionCapturePreoperationUI(Clone)"));
+
+        garment.Close();
+        Assert.True(TestApp.RunUntil(() => GameObject.Find("AlertDialogCanvas(Clone)") != null));
+        PlayerLoop.RunFrame();
+        Assert.Equal(R.r_string.msg_device_disconnected, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        Assert.Null(GameObject.Find("MotionCapturePreoperationUI(Clone)"));
+        MoxiManager.Instance.Disconnect();
+        UnityEngine.Object.Destroy(GameObject.Find("AlertDialogCanvas(Clone)"));
+        UnityEngine.Object.Destroy(ui.gameObject);
+        PlayerLoop.RunFrame();
+    }
+
+    /// <summary>
+    /// The practice screen with its controller, the scene's avatar, the calibration canvas prefab and
+    /// the exercise list's row prefab and grid, started at step 1 (the exercise list).
+    /// </summary>
+    private static PracticeUI PracticeScreen()
+    {
+        TestApp.Avatar();
+        PracticeUI ui = TestApp.Screen<PracticeUI>();
+        ui.gameObject.AddComponent<PracticeController>();
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        ui.MotionCapturePreoperationCanvas = TestApp.Screen<MotionCapturePreoperationUI>().gameObject;
+        ui.MotionCapturePreoperationCanvas.transform.parent = holder.transform;
+        ui.exerciseSelectorListView.itemView = TestApp.Child<Button>(holder, "ExerciseItem").gameObject;
+        TestApp.Child<Text>(ui.exerciseSelectorListView.itemView, "NameText");
+        ui.exerciseSelectorListView.GridWithItem = TestApp.Child<LayoutGroup>(ui.exerciseSelectorListView.gameObject, "Grid").gameObject;
+        PlayerLoop.RunFrame();
+        return ui;
+    }
+
     private static void Load(ExerciseEditorController editor, site_exercise_info info)
     {
         bool? loaded = null;

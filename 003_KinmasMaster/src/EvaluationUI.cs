@@ -386,14 +386,14 @@ public class EvaluationUI : MonoBehaviour
 
     public void OnClickMotionCaptureButton()
     {
-        // Any preparation canvas is removed before the toggle. If capture is not running this
-        // press starts a fresh one, and a new canvas is made.
-        if (motionCapturePreoperationCanvasObj != null)
+        // An open preparation canvas counts as "on": the press removes it and makes no new one.
+        bool isPreparing = motionCapturePreoperationCanvasObj != null;
+        if (isPreparing)
             Destroy(motionCapturePreoperationCanvasObj);
 
         if (KinMASDeviceConnectionController.Instance.IsDeviceRunning)
             StopMotionCapture();
-        else
+        else if (!isPreparing)
             StartMotionCapture();
     }
 

@@ -329,7 +329,9 @@ public class PracticeUI : MonoBehaviour
 
     public void OnClickMotionCaptureButton()
     {
-        if (motionCapturePreoperationCanvasObj != null)
+        // An open calibration canvas counts as "on": the press closes it and opens no new one.
+        bool isPreparing = motionCapturePreoperationCanvasObj != null;
+        if (isPreparing)
         {
             Destroy(motionCapturePreoperationCanvasObj);
         }
@@ -343,7 +345,7 @@ public class PracticeUI : MonoBehaviour
 
             StopMotionCapture();
         }
-        else
+        else if (!isPreparing)
         {
             StartMotionCapture();
         }
