@@ -203,6 +203,43 @@ public class ExerciseTests
     }
 
     /// <summary>
+    /// A member back at the exercise list after two practices clicks an exercise with a tip video:
+    /// one download and one dialog. A start with the practice time left empty is refused with a
+    /// message.
+    /// </summary>
+    [Fact]
+    public void PracticeStepsTakeOneClickOnceAndRefuseAnEmptyTime()
+    {
+        TestApp.OpenScene(GameManager.Scene_Practice);
+        TestApp.SignIn("DemoTeam", "member@kinmas.test", "member123");
+        PracticeUI ui = PracticeScreen();
+        ui.OnClickFinishPracticeButton();
+        ui.OnClickFinishPracticeButton();
+        PlayerLoop.RunFrame();
+        // The tip video is not yet here: the click's download keeps its dialog open.
+        string media = Path.Combine(Application.dataPath, "DemoTeam", "Exercise", "Seated Knee Extension", "Video", "knee_extension.mp4");
+        if (File.Exists(media))
+        {
+            File.Delete(media);
+        }
+        ui.exerciseSelectorListView.GridWithItem.GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<Text>().text == "Seated Knee Extension").onClick.Invoke();
+        int dialogs = 0;
+        for (GameObject dialog = GameObject.Find("ProgressDialogCanvas(Clone)"); dialog != null; dialog = GameObject.Find("ProgressDialogCanvas(Clone)"))
+        {
+            dialog.SetActive(false);
+            dialogs++;
+        }
+        Assert.Equal(1, dialogs);
+
+        ui.frequncyInputFiled.text = "2";
+        ui.OnClickStartButtonSetTimer();
+        Assert.Equal(R.r_string.error_practice_time, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        UnityEngine.Object.Destroy(GameObject.Find("AlertDialogCanvas(Clone)"));
+        UnityEngine.Object.Destroy(ui.gameObject);
+        PlayerLoop.RunFrame();
+    }
+
+    /// <summary>
     /// The garment's link drops while the practice screen's calibration canvas is open: the canvas
     /// closes, no new one opens, and the member is told.
     /// </summary>

@@ -679,9 +679,9 @@ public class PracticeUI : MonoBehaviour
     {
         exerciseSelectorListView.SetValue(GetExerciseValue());
 
-        // Uses += and runs on every return to step 1, so handlers pile up and one click runs the
-        // body once for each visit. The history list below assigns with = instead.
-        exerciseSelectorListView.onItemClick += ((itemView, p, item) =>
+        // Runs on every return to step 1, so the handler is assigned, as the history list below
+        // does, and one click runs the body once.
+        exerciseSelectorListView.onItemClick = ((itemView, p, item) =>
         {
             nextStepButton.interactable = true;
 
@@ -942,14 +942,18 @@ public class PracticeUI : MonoBehaviour
 
     public void OnClickStartButtonSetTimer()
     {
-        // int.Parse throws on empty or non-numeric fields, so every field must hold a number here.
-        int frequncy = int.Parse(frequncyInputFiled.text);
-        // Minutes times 60 plus seconds, for example 2 and 5 give 125. Only a zero practice time
-        // is rejected. A zero rest is accepted and gives an immediate countdown.
-        int practiceTime = int.Parse(minInputFiledPracticeTime.text) * 60 + int.Parse(secInputFiledPracticeTime.text);
-        int restTime = int.Parse(minInputFiledRestTime.text) * 60 + int.Parse(secInputFiledRestTime.text);
+        // A field left empty (or not a number) reads as 0.
+        int.TryParse(frequncyInputFiled.text, out int frequncy);
+        int.TryParse(minInputFiledPracticeTime.text, out int practiceMin);
+        int.TryParse(secInputFiledPracticeTime.text, out int practiceSec);
+        int.TryParse(minInputFiledRestTime.text, out int restMin);
+        int.TryParse(secInputFiledRestTime.text, out int restSec);
+        // Minutes times 60 plus seconds, for example 2 and 5 give 125. Zero rounds or a zero
+        // practice time is rejected. A zero rest is accepted and gives an immediate countdown.
+        int practiceTime = practiceMin * 60 + practiceSec;
+        int restTime = restMin * 60 + restSec;
 
-        if (practiceTime == 0)
+        if (frequncy == 0 || practiceTime == 0)
         {
             new AlertDialog.Builer().SetTitle(R.r_string.error).SetMessage(R.r_string.error_practice_time).SetPositiveButton(R.r_string.ok, null).Show();
             return;
