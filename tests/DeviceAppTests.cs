@@ -109,6 +109,31 @@ public class DeviceAppTests : IDisposable
         Assert.True(Device.IsDeviceRunning);
     }
 
+    /// <summary>
+    /// A sensor comes loose before the initial pose is sent: the pose's answers bring its error,
+    /// and the wizard closes with its progress dialog.
+    /// </summary>
+    [Fact]
+    public void DeviceErrorClosesTheWizardWithItsDialogAndIsReportedOnce()
+    {
+        ConnectWifi();
+        // The connection canvas closes once connected.
+        UnityEngine.Object.Destroy(connection.gameObject);
+        MotionCapturePreoperationUI wizard = Wizard();
+        garment.ReportSensorDisconnect(0, 0x02);
+        TestApp.RunUntil(() => false, 0.3);
+        wizard.OnInitialPosesNextButtonClick();
+        Assert.NotNull(GameObject.Find("ProgressDialogCanvas(Clone)"));
+        Assert.True(TestApp.RunUntil(() => wizard == null));
+        Assert.Null(GameObject.Find("ProgressDialogCanvas(Clone)"));
+
+        // The sensor is back: the next wizard's pose moves it one step.
+        wizard = Wizard();
+        wizard.selectSensorDisablePanel.SetActive(false);
+        wizard.OnInitialPosesNextButtonClick();
+        Assert.True(TestApp.RunUntil(() => wizard.selectSensorDisablePanel.activeSelf));
+    }
+
     [Fact]
     public void FastModeSkipsTheSensorCalibration()
     {

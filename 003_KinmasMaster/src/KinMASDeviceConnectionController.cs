@@ -506,7 +506,8 @@ public class KinMASDeviceConnectionController
     /// <summary>
     /// Completion is declared when every linked unit has answered, when capture is running (a
     /// single answer suffices), or when no unit is linked. The dialog and callbacks run on the next
-    /// frame, on the main thread. Any accumulated error replaces the success callbacks.
+    /// frame, on the main thread. Any accumulated error replaces the success callbacks and is
+    /// reported once.
     /// </summary>
     private void OnCommandSuccess()
     {
@@ -529,6 +530,7 @@ public class KinMASDeviceConnectionController
                 else
                 {
                     onDeviceError?.Invoke(errorMsg);
+                    errorMsg = "";
                 }
             });
         }
@@ -591,6 +593,7 @@ public class KinMASDeviceConnectionController
                 else
                 {
                     onDeviceError?.Invoke(errorMsg);
+                    errorMsg = "";
                 }
             });
         }

@@ -421,13 +421,15 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Any device error closes the whole wizard on the main thread. An exception from Destroy is
-    /// swallowed.
+    /// Any device error closes the whole wizard, and the progress dialog of a Next button with it,
+    /// on the main thread. An exception from Destroy is swallowed.
     /// </summary>
     void OnDeviceError(string msg)
     {
         Observable.NextFrame(FrameCountType.Update).SubscribeOnMainThread().Subscribe(_ =>
         {
+            pd?.Dismiss();
+            pd = null;
             try
             {
                 Destroy(gameObject);
