@@ -136,20 +136,20 @@ public class VideoShowcaseController : MonoBehaviour
     public void FastForward()
     {
         var ftime = CurrentTime + 5;
-        // Clamped to TotalTime; Stop discards the position, so the coroutine re-prepares and
-        // resumes if it had been playing.
-        vp.time = (ftime < TotalTime) ? ftime : TotalTime;
+        // Clamped to TotalTime; set after Stop, which discards the position, as Seek does; the
+        // coroutine re-prepares and resumes if it had been playing.
         videoSeekWasPlaying = vp.isPlaying;
         vp.Stop();
+        vp.time = (ftime < TotalTime) ? ftime : TotalTime;
         StartCoroutine(StartSeekVideo());
     }
 
     public void FastRewind()
     {
         var rtime = CurrentTime - 5;
-        vp.time = (rtime > 0) ? rtime : 0;
         videoSeekWasPlaying = vp.isPlaying;
         vp.Stop();
+        vp.time = (rtime > 0) ? rtime : 0;
         StartCoroutine(StartSeekVideo());
     }
 
@@ -199,6 +199,8 @@ public class VideoShowcaseController : MonoBehaviour
         TotalTime = (float)vp.frameCount / vp.frameRate;
         // Unsubscribes so later re-prepares during seeks do not reset these values.
         vp.prepareCompleted -= OnPrepareComplete;
+        if (onPrepareComplete != null)
+            onPrepareComplete();
     }
 
     public void OnVideoFinish(VideoPlayer vp)
@@ -213,7 +215,7 @@ public class VideoShowcaseController : MonoBehaviour
     {
         vp.Prepare();
         yield return null;
-        while (vp.isPrepared)
+        while (!vp.isPrepared)
         {
             yield return null;
         }
