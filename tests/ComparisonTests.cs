@@ -48,6 +48,9 @@ public class ComparisonTests
         Assert.True(TestApp.RunUntil(() => controller.chart.DataSource.VerticalViewSize > 0));
         Assert.Equal(curve.Min(), controller.chart.DataSource.VerticalViewOrigin, 3);
         Assert.Equal(curve.Max() - curve.Min(), controller.chart.DataSource.VerticalViewSize, 3);
+        // The score lines span the chart's view as they read it: from its origin to origin plus size.
+        Assert.True(TestApp.RunUntil(() => controller.slc.bestLine.minValue != 0));
+        Assert.InRange(controller.slc.bestLine.maxValue, controller.slc.bestLine.minValue, curve.Max());
 
         string png = controller.GenerateReport();
         Assert.StartsWith(Path.Combine(FileUtil.GetReportFolder(), angle.groupName + "-" + angle.angleName + "_"), png);

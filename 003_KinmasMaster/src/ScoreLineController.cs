@@ -48,8 +48,9 @@ public class ScoreLineController : MonoBehaviour
         else
         {
             min = (float)chart.DataSource.VerticalViewOrigin;
-            // For an origin of zero or more, the size alone is used as the top.
-            max = (float)chart.DataSource.VerticalViewSize;
+            // For an origin of zero or more the top is origin plus size too, e.g. 30 and 100 give
+            // 30 to 130.
+            max = (float)(chart.DataSource.VerticalViewOrigin + chart.DataSource.VerticalViewSize);
         }
 
         bestLine.minValue = min;
