@@ -73,8 +73,12 @@ public class ChartLabelController : MonoBehaviour
             {
                 labels = chart2LineLabels;
             }
-            // Throws if no line label was shown at this slot since the last clear.
-            HideLabel(labels[labelIndex]);
+            // Hide destroys a line label, so its slot is emptied; an empty slot has nothing to hide.
+            if (labels[labelIndex] != null)
+            {
+                HideLabel(labels[labelIndex]);
+                labels[labelIndex] = null;
+            }
         }
         ChartLabel[] chartLabels;
         if (chartIndex == 1)
