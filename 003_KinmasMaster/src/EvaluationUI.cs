@@ -248,10 +248,10 @@ public class EvaluationUI : MonoBehaviour
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
             if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
             {
-                // On disconnect an active recording is stopped first, then capture or its
-                // preparation canvas, and only then is the user told. A running recording is
+                // On disconnect an active recording or a pending countdown is stopped first, then
+                // capture or its preparation canvas, and only then is the user told. Both are
                 // stopped the same way as a button press.
-                if (KinMASDeviceConnectionController.Instance.IsRecording)
+                if (KinMASDeviceConnectionController.Instance.IsRecording || countdownDialog != null)
                     OnClickRecordButton();
                 if (KinMASDeviceConnectionController.Instance.IsDeviceRunning || motionCapturePreoperationCanvasObj != null)
                     OnClickMotionCaptureButton();
@@ -695,8 +695,8 @@ public class EvaluationUI : MonoBehaviour
             if (toggle.isOn)
             {
                 // Toggle names carry the speed, for example "1.5x" parses to 1.5, so renaming a
-                // toggle changes or breaks the speed. Parsing follows the current culture.
-                displayAvatar.SetSpeed(float.Parse(toggle.name.Replace("x", "")));
+                // toggle changes or breaks the speed. The dot is read under any locale.
+                displayAvatar.SetSpeed(float.Parse(toggle.name.Replace("x", ""), System.Globalization.CultureInfo.InvariantCulture));
                 speedText.text = toggle.name;
                 speedSelector.gameObject.SetActive(false);
             }

@@ -480,7 +480,7 @@ public class PracticeUI : MonoBehaviour
             {
                 // Toggle object names carry the rate, for example "x1.5", which yields 1.5. A name
                 // that does not parse after the "x" is removed throws here.
-                displayAvatar.SetSpeed(float.Parse(toggle.name.Replace("x", "")));
+                displayAvatar.SetSpeed(float.Parse(toggle.name.Replace("x", ""), System.Globalization.CultureInfo.InvariantCulture));
                 speedText.text = toggle.name;
                 speedSelector.gameObject.SetActive(false);
             }
