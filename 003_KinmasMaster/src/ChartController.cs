@@ -52,9 +52,9 @@ public class ChartController : MonoBehaviour
             if (i < currentAngle.Length)
             {
                 float deltaTime =  Time.deltaTime;
-                // Each frame adds up to half the samples, so a line is done within about two
-                // frames.
-                for (int j = 0; j < currentAngle.Length / 2; j++)
+                // Each frame adds up to half the samples, rounded up so a single sample is drawn
+                // too, so a line is done within about two frames.
+                for (int j = 0; j < (currentAngle.Length + 1) / 2; j++)
                 {
                     if (i < currentAngle.Length)
                     {

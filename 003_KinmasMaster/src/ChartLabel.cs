@@ -27,7 +27,9 @@ public class ChartLabel : MonoBehaviour
         this.dataLength = dataLength;
         angleDatas = data;
         this.progressBar = progressBar;
-        // Each Init adds another listener; it is removed only in OnDisable.
+        // Each Init adds the listener once, as a repeated Show of a label inits it again; it is
+        // removed in OnDisable.
+        progressBar.onValueChanged.RemoveListener(OnProgressValueChange);
         progressBar.onValueChanged.AddListener(OnProgressValueChange);
         labelText.material = material;
         this.isOnLine = isOnLine;

@@ -17,9 +17,8 @@ public class PositionSelectorUI : MonoBehaviour
         toggle = GetComponentInChildren<Toggle>();
         label = GetComponentInChildren<Text>();
 
-        // Set before the listener is attached, so it is right when the toggle starts off but not
-        // when it starts on.
-        label.material = material;
+        // Set from the toggle's state before the listener is attached.
+        label.material = toggle.isOn ? defaultMaterial : material;
 
         toggle.onValueChanged.AddListener((isOn) =>
         {

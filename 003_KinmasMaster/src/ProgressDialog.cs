@@ -50,9 +50,11 @@ public class ProgressDialog : MonoBehaviour
     {
         try
         {
-            // StopCoroutine throws when Show was never called, because timer is null; the empty
-            // catch swallows that and also skips destroying the dialog.
-            StopCoroutine(timer);
+            // Without Show there is no timer to stop; the dialog is still destroyed.
+            if (timer != null)
+            {
+                StopCoroutine(timer);
+            }
             gameObject.SetActive(false);
             Destroy(gameObject);
         }

@@ -127,6 +127,8 @@ public class VideoController : MonoBehaviour
     public void OnVideoFinish(VideoPlayer vp)
     {
         playButtonIcon.sprite = Resources.Load<Sprite>("Image/play");
+        // The bar stops a frame short of 1; the finish puts it at the end, so Play restarts.
+        progressBar.value = 1;
     }
 
     /// <summary>
