@@ -232,6 +232,11 @@ public class ExerciseTests
         Assert.Equal(1, dialogs);
 
         ui.frequncyInputFiled.text = "2";
+        // The practice time's fields cleared, as their edits report it.
+        ui.minInputFiledPracticeTime.text = "";
+        ui.OnValueChangeMin("");
+        ui.secInputFiledPracticeTime.text = "";
+        ui.OnValueChangeSec("");
         ui.OnClickStartButtonSetTimer();
         Assert.Equal(R.r_string.error_practice_time, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
         UnityEngine.Object.Destroy(GameObject.Find("AlertDialogCanvas(Clone)"));

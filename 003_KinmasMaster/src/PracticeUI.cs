@@ -971,9 +971,9 @@ public class PracticeUI : MonoBehaviour
 
     public void OnValueChangeFrequncy(string text)
     {
-        // Parses each edit, so clearing the field or typing "-" alone throws. Values of zero or
-        // less snap back to 1 round.
-        if (int.Parse(text) <= 0)
+        // An edit that is not a number (the field cleared, or "-" alone) is left as it is. Values
+        // of zero or less snap back to 1 round.
+        if (int.TryParse(text, out int value) && value <= 0)
         {
             frequncyInputFiled.text = (1).ToString() ?? "";
         }
@@ -981,7 +981,8 @@ public class PracticeUI : MonoBehaviour
 
     public void OnValueChangeMin(string text)
     {
-        var value = int.Parse(text);
+        // A cleared field reads as 0 and is left as it is.
+        int.TryParse(text, out int value);
         if (value < 0)
         {
             minInputFiledPracticeTime.text = (0).ToString() ?? "";
@@ -996,7 +997,8 @@ public class PracticeUI : MonoBehaviour
 
     public void OnValueChangeSec(string text)
     {
-        var value = int.Parse(text);
+        // A cleared field reads as 0 and is left as it is.
+        int.TryParse(text, out int value);
         if (value < 0)
         {
             secInputFiledPracticeTime.text = (0).ToString() ?? "";
