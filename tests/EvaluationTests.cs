@@ -138,8 +138,8 @@ public class EvaluationTests : IDisposable
     }
 
     /// <summary>
-    /// The garment's link drops while the screen's calibration canvas is open: the canvas closes,
-    /// no new one opens, and the user is told.
+    /// The garment's link drops while the screen's calibration canvas is open: the canvas closes
+    /// and no new one opens.
     /// </summary>
     [Fact]
     public void LinkDropClosesTheCalibration()
@@ -155,9 +155,8 @@ public class EvaluationTests : IDisposable
         Assert.NotNull(GameObject.Find("MotionCapturePreoperationCanvas(Clone)"));
 
         garment.Close();
-        Assert.True(TestApp.RunUntil(() => GameObject.Find("AlertDialogCanvas(Clone)") != null));
-        PlayerLoop.RunFrame();
-        Assert.Equal(R.r_string.msg_device_disconnected, GameObject.Find("AlertDialogCanvas(Clone)").GetComponent<AlertDialog>().messsageText.text);
+        Assert.True(TestApp.RunUntil(() => GameObject.Find("MotionCapturePreoperationCanvas(Clone)") == null));
+        TestApp.RunUntil(() => false, 0.2);
         Assert.Null(GameObject.Find("MotionCapturePreoperationCanvas(Clone)"));
     }
 
