@@ -329,7 +329,9 @@ public class PracticeUI : MonoBehaviour
 
     public void OnClickMotionCaptureButton()
     {
-        if (motionCapturePreoperationCanvasObj != null)
+        // An open calibration canvas counts as "on": the press closes it and opens no new one.
+        bool isPreparing = motionCapturePreoperationCanvasObj != null;
+        if (isPreparing)
         {
             Destroy(motionCapturePreoperationCanvasObj);
         }
@@ -343,7 +345,7 @@ public class PracticeUI : MonoBehaviour
 
             StopMotionCapture();
         }
-        else
+        else if (!isPreparing)
         {
             StartMotionCapture();
         }
@@ -478,7 +480,7 @@ public class PracticeUI : MonoBehaviour
             {
                 // Toggle object names carry the rate, for example "x1.5", which yields 1.5. A name
                 // that does not parse after the "x" is removed throws here.
-                displayAvatar.SetSpeed(float.Parse(toggle.name.Replace("x", "")));
+                displayAvatar.SetSpeed(float.Parse(toggle.name.Replace("x", ""), System.Globalization.CultureInfo.InvariantCulture));
                 speedText.text = toggle.name;
                 speedSelector.gameObject.SetActive(false);
             }
@@ -677,9 +679,9 @@ public class PracticeUI : MonoBehaviour
     {
         exerciseSelectorListView.SetValue(GetExerciseValue());
 
-        // Uses += and runs on every return to step 1, so handlers pile up and one click runs the
-        // body once for each visit. The history list below assigns with = instead.
-        exerciseSelectorListView.onItemClick += ((itemView, p, item) =>
+        // Runs on every return to step 1, so the handler is assigned, as the history list below
+        // does, and one click runs the body once.
+        exerciseSelectorListView.onItemClick = ((itemView, p, item) =>
         {
             nextStepButton.interactable = true;
 
@@ -940,14 +942,18 @@ public class PracticeUI : MonoBehaviour
 
     public void OnClickStartButtonSetTimer()
     {
-        // int.Parse throws on empty or non-numeric fields, so every field must hold a number here.
-        int frequncy = int.Parse(frequncyInputFiled.text);
-        // Minutes times 60 plus seconds, for example 2 and 5 give 125. Only a zero practice time
-        // is rejected. A zero rest is accepted and gives an immediate countdown.
-        int practiceTime = int.Parse(minInputFiledPracticeTime.text) * 60 + int.Parse(secInputFiledPracticeTime.text);
-        int restTime = int.Parse(minInputFiledRestTime.text) * 60 + int.Parse(secInputFiledRestTime.text);
+        // A field left empty (or not a number) reads as 0.
+        int.TryParse(frequncyInputFiled.text, out int frequncy);
+        int.TryParse(minInputFiledPracticeTime.text, out int practiceMin);
+        int.TryParse(secInputFiledPracticeTime.text, out int practiceSec);
+        int.TryParse(minInputFiledRestTime.text, out int restMin);
+        int.TryParse(secInputFiledRestTime.text, out int restSec);
+        // Minutes times 60 plus seconds, for example 2 and 5 give 125. Zero rounds or a zero
+        // practice time is rejected. A zero rest is accepted and gives an immediate countdown.
+        int practiceTime = practiceMin * 60 + practiceSec;
+        int restTime = restMin * 60 + restSec;
 
-        if (practiceTime == 0)
+        if (frequncy == 0 || practiceTime == 0)
         {
             new AlertDialog.Builer().SetTitle(R.r_string.error).SetMessage(R.r_string.error_practice_time).SetPositiveButton(R.r_string.ok, null).Show();
             return;
@@ -965,9 +971,9 @@ public class PracticeUI : MonoBehaviour
 
     public void OnValueChangeFrequncy(string text)
     {
-        // Parses each edit, so clearing the field or typing "-" alone throws. Values of zero or
-        // less snap back to 1 round.
-        if (int.Parse(text) <= 0)
+        // An edit that is not a number (the field cleared, or "-" alone) is left as it is. Values
+        // of zero or less snap back to 1 round.
+        if (int.TryParse(text, out int value) && value <= 0)
         {
             frequncyInputFiled.text = (1).ToString() ?? "";
         }
@@ -975,7 +981,8 @@ public class PracticeUI : MonoBehaviour
 
     public void OnValueChangeMin(string text)
     {
-        var value = int.Parse(text);
+        // A cleared field reads as 0 and is left as it is.
+        int.TryParse(text, out int value);
         if (value < 0)
         {
             minInputFiledPracticeTime.text = (0).ToString() ?? "";
@@ -990,7 +997,8 @@ public class PracticeUI : MonoBehaviour
 
     public void OnValueChangeSec(string text)
     {
-        var value = int.Parse(text);
+        // A cleared field reads as 0 and is left as it is.
+        int.TryParse(text, out int value);
         if (value < 0)
         {
             secInputFiledPracticeTime.text = (0).ToString() ?? "";
