@@ -1,6 +1,6 @@
 // Stands in for the Graph and Chart asset's candle chart types (ChartAndGraph.CandleChart,
 // CandleChartData with CandleValue, CandleSettings and CategoryData, ChartSparseDataSource): only
-// the types, which the asset's interfaces in 003_KinmasMaster/src/ChartAndGraph name.
+// the types, which the asset's interfaces in src/ChartAndGraph name.
 using UnityEngine;
 
 namespace ChartAndGraph
