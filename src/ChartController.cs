@@ -60,7 +60,7 @@ public class ChartController : MonoBehaviour
                     {
                         // The x value is the sample index times 10 here, but DrawLineWithVideo
                         // uses the bare index, so the two modes use different x scales.
-                        chart.DataSource.AddPointToCategory(GetCategoryName(currentPosition), i * 10, currentAngle[i]);
+                        chart.DataSource.AddPointToCategory(GetCategoryName(currentPosition), i * ComparisonAngleController.READ_SAMPLE_RATE, currentAngle[i]);
                         i++;
                     }
                 }

@@ -160,7 +160,7 @@ public class HistoryReportUI : MonoBehaviour {
             case STEP_1_SELECT_USER:
                 // Identity 3 chooses among team members; other accounts are set to themselves and
                 // skip ahead to the class step.
-                if (KinmasPrefs.GetAccountInfo().member_identity == 3) {
+                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager) {
                     ShowSelectUserPanel();
                     CloseSelectClassPanel();
                 } else {
@@ -228,8 +228,8 @@ public class HistoryReportUI : MonoBehaviour {
 
         // Previous shows only for identity 3, whose user step is real; Cancel shows only for
         // identity 0. Other identities get neither button.
-        scPreviousButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == 3);
-        scCancelButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == 0);
+        scPreviousButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager);
+        scCancelButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.Normal);
     }
 
     void CloseSelectClassPanel() {

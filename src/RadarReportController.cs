@@ -26,7 +26,7 @@ public class RadarReportController : MonoBehaviour
     void Awake()
     {
         // Identity 3 marks a team manager.
-        IsTeamManager = KinmasPrefs.GetAccountInfo().member_identity == 3;
+        IsTeamManager = KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager;
 
         var siteInfo = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id);
         KinmasReportForm = (KinmasReportForm)siteInfo.site_report_form;

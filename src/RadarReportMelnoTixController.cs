@@ -302,10 +302,10 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
             if (angles.Count > 0) {
                 switch (eigenvalues) {
-                    case 1:
+                    case (short)MoxiEnum.ReportEigenvalueType.Maximum:
                         value = angles.Max();
                         break;
-                    case 2:
+                    case (short)MoxiEnum.ReportEigenvalueType.Minimum:
                         value = angles.Min();
                         break;
                 }

@@ -550,7 +550,7 @@ public class RadarReportUI : MonoBehaviour {
                 CloseHumanBehaviorsRecordSelector();
                 // The argument 2 marks behaviour content, matching 1 used for evaluation content;
                 // it reads SelectedType and SelectedLevel, which steps 1 and 2 set.
-                AddReportContent( mainController.CreateReportData(2) );
+                AddReportContent( mainController.CreateReportData(RadarReportType.HUMAN_BEHAVIORS_RECORD) );
                 break;
         }
     }
@@ -667,7 +667,7 @@ public class RadarReportUI : MonoBehaviour {
                 CloseEvaluationRecordSelector();
                 // The argument 1 marks evaluation content; it reads the class, exercise and record
                 // chosen in steps 1 to 3.
-                AddReportContent( mainController.CreateReportData(1) );
+                AddReportContent( mainController.CreateReportData(RadarReportType.EVALUATION_RECORD) );
                 break;
         }
     }

@@ -137,10 +137,10 @@ public class ReportDalnetroController : ReportBaseController
             // angle at 0.
             switch (evaluationStandards.First().evaluation_eigenvalues_id)
             {
-                case 1:
+                case (short)ReportEigenvalueType.Maximum:
                     reportData.angle = angles.Max();
                     break;
-                case 2:
+                case (short)ReportEigenvalueType.Minimum:
                     reportData.angle = angles.Min();
                     break;
             }

@@ -168,10 +168,10 @@ public class ReportMelnoTixController : ReportBaseController
             // counts; any other value leaves the angle at its default.
             switch (prearrangement_split_value)
             {
-                case 1:
+                case (short)ReportEigenvalueType.Maximum:
                     data.angle = angles.Max();
                     break;
-                case 2:
+                case (short)ReportEigenvalueType.Minimum:
                     data.angle = angles.Min();
                     break;
                 default:
