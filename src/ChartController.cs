@@ -15,7 +15,7 @@ public class ChartController : MonoBehaviour
     private bool drawLine;
     private int currentPosition;
     private float[] currentAngle;
-    private int i;
+    private int drawnCount;
     private int dataLength;
     public Slider progressBar;
     private System.Action onDrawComplete;
@@ -49,19 +49,19 @@ public class ChartController : MonoBehaviour
     {
         if (drawLine)
         {
-            if (i < currentAngle.Length)
+            if (drawnCount < currentAngle.Length)
             {
                 float deltaTime =  Time.deltaTime;
                 // Each frame adds up to half the samples, rounded up so a single sample is drawn
                 // too, so a line is done within about two frames.
                 for (int j = 0; j < (currentAngle.Length + 1) / 2; j++)
                 {
-                    if (i < currentAngle.Length)
+                    if (drawnCount < currentAngle.Length)
                     {
                         // The x value is the sample index times 10 here, but DrawLineWithVideo
                         // uses the bare index, so the two modes use different x scales.
-                        chart.DataSource.AddPointToCategory(GetCategoryName(currentPosition), i * ComparisonAngleController.READ_SAMPLE_RATE, currentAngle[i]);
-                        i++;
+                        chart.DataSource.AddPointToCategory(GetCategoryName(currentPosition), drawnCount * ComparisonAngleController.READ_SAMPLE_RATE, currentAngle[drawnCount]);
+                        drawnCount++;
                     }
                 }
             }
@@ -83,7 +83,7 @@ public class ChartController : MonoBehaviour
         currentPosition = position;
         currentAngle = angles;
         drawLine = true;
-        i = 0;
+        drawnCount = 0;
         chart.DataSource.StartBatch();
         labelController.ShowLabel(index, position, angles, dataLength, (int)chart.DataSource.VerticalViewSize, progressBar, lineColors[position]);
     }

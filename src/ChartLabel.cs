@@ -36,10 +36,10 @@ public class ChartLabel : MonoBehaviour
         originPoint = labelText.transform.localPosition;
     }
     
-    private void OnProgressValueChange(float p)
+    private void OnProgressValueChange(float progress)
     {
         // The slider's 0 to 1 range maps to sample indices, capped at the last available angle.
-        int index = Mathf.Min((int)(p * (dataLength - 1)), angleDatas.Length - 1);
+        int index = Mathf.Min((int)(progress * (dataLength - 1)), angleDatas.Length - 1);
         if (angleDatas.Length != 0)
         {
             labelText.text = angleDatas[index].ToString();

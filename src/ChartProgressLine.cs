@@ -44,9 +44,9 @@ public class ChartProgressLine : MonoBehaviour
     {
         this.scale = scale;
     }
-    public void ScrollLine(float s)
+    public void ScrollLine(float progress)
     {
-        line.localPosition = new Vector3(s * width, 0, 0) + orignPoint;
+        line.localPosition = new Vector3(progress * width, 0, 0) + orignPoint;
     }
     public void OnStartPointChange(float v)
     {

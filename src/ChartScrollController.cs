@@ -86,9 +86,9 @@ public class ChartScrollController : MonoBehaviour
     /// Jumps the window so position is visible: unchanged if already inside, otherwise aligned so
     /// position is the right edge or the left edge.
     /// </summary>
-    void ScrollChartToProgress(float p)
+    void ScrollChartToProgress(float progress)
     {
-        float position = p * dataLength;
+        float position = progress * dataLength;
         if (position > ChartLowerBound && position <= ChartUpperBound)
         {
             currentUpperBound = ChartUpperBound;

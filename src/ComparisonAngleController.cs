@@ -94,8 +94,8 @@ public class ComparisonAngleController : MonoBehaviour
             if (selectPositionCount == 1)
             {
                 slc.EnableScoreLine();
-                var p = positionUI.GetSelectedPositions()[0];
-                psc.AngleName = p.groupName + "-" + p.angleName;
+                var selected = positionUI.GetSelectedPositions()[0];
+                psc.AngleName = selected.groupName + "-" + selected.angleName;
             }
             else
             {
@@ -192,9 +192,9 @@ public class ComparisonAngleController : MonoBehaviour
         chart.DataSource.Clear();
         // Relies on two ChartController components on this object, the first for record one and
         // the second for record two.
-        ChartController[] cells = GetComponents<ChartController>();
-        chart1 = cells[0];
-        chart2 = cells[1];
+        ChartController[] controllers = GetComponents<ChartController>();
+        chart1 = controllers[0];
+        chart2 = controllers[1];
         // The shared length is the longer record, so the shorter record's progress markers are
         // scaled by its share of that length.
         dataLength = Mathf.Max(GetDataLength(0), GetDataLength(1));
@@ -258,12 +258,12 @@ public class ComparisonAngleController : MonoBehaviour
     /// </summary>
     public float[] GetAngle(int index, AngleConfig config)
     {
-        List<float> positionList = new List<float>();
+        List<float> angles = new List<float>();
         foreach (var hmPositionQuaternion in motionDataList[index])
         {
-            positionList.Add(AngleConfigurationUtil.GetAngle(config.groupName, config.angleName, MotionDataConverter.ChangeInitialPose(hmPositionQuaternion, (InitialPose)crArray[index].InitialPoseId, true)).angle);
+            angles.Add(AngleConfigurationUtil.GetAngle(config.groupName, config.angleName, MotionDataConverter.ChangeInitialPose(hmPositionQuaternion, (InitialPose)crArray[index].InitialPoseId, true)).angle);
         }
-        return positionList.ToArray();
+        return angles.ToArray();
     }
     public int GetDataLength(int index)
     {

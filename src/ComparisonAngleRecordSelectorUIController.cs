@@ -291,9 +291,9 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                 {
                     // Only the first record id is checked; when it is missing datasetInsert is
                     // called before either record is read.
-                    bool result = DBHelper.Instance.memberRecordFileDao.GetByName(BlueRecordId) != null;
+                    bool recordExists = DBHelper.Instance.memberRecordFileDao.GetByName(BlueRecordId) != null;
 
-                    if (!result)
+                    if (!recordExists)
                     {
                         DBHelper.Instance.datasetInsert();
                     }
@@ -402,20 +402,20 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
     private List<member_record_file> GetItemList(string searchText = "")
     {
         List<member_record_file> list = new List<member_record_file>();
-        List<member_record_file> tmp;
+        List<member_record_file> recordFiles;
         if (selectedExercise.site_exercise_id == "None")
         {
             // The evaluation list is fetched again for every record file while filtering.
-            tmp = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
+            recordFiles = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
             .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMemberId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
         }
         else
         {
-            tmp = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
+            recordFiles = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
                    .Where(data => DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, selectedExercise.site_exercise_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
         }
 
-        tmp.ForEach(rf =>
+        recordFiles.ForEach(rf =>
         {
             List<member_record_file_detail> detailList = DBHelper.Instance.memberRecordFileDetailDao.GetByRecordId(selectedMemberId, rf.record_file_id);
             if (detailList.Count > 0)
@@ -479,9 +479,9 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
     }
 
     
-    public void OnValueChangeSearchBar(string str)
+    public void OnValueChangeSearchBar(string searchText)
     {
-        UpdateSelector(str);
+        UpdateSelector(searchText);
     }
     #endregion
 }

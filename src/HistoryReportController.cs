@@ -17,10 +17,10 @@ public class HistoryReportController : MonoBehaviour {
     public KinmasReportForm KinmasReportForm { get; private set; }
 
     private void Awake() {
-        var f = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id);
+        var siteInfo = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id);
         // The report form of the account's site, read once on Awake, decides which report flow the
         // UI shows.
-        KinmasReportForm = (KinmasReportForm)f.site_report_form;
+        KinmasReportForm = (KinmasReportForm)siteInfo.site_report_form;
     }
 
     public List<team_member_info> GetUserValue(string searchText = "") {
@@ -61,9 +61,9 @@ public class HistoryReportController : MonoBehaviour {
 
     public List<member_evaluation_record> GetEvaluationRecordValue(string searchText = "") {
         var list = new List<member_evaluation_record>();
-        var l = DBHelper.Instance.memberEvaluationRecordDao.GetByClassId(SelectedUser.team_id, SelectedUser.member_id, SelectedClass.site_class_id);
-        Debug.Log($"{SelectedUser.team_id} {SelectedUser.member_id} {SelectedClass.site_class_id} {l.Count}");
-        l.ForEach(t => {
+        var records = DBHelper.Instance.memberEvaluationRecordDao.GetByClassId(SelectedUser.team_id, SelectedUser.member_id, SelectedClass.site_class_id);
+        Debug.Log($"{SelectedUser.team_id} {SelectedUser.member_id} {SelectedClass.site_class_id} {records.Count}");
+        records.ForEach(t => {
             // Keeps only the first record per eval_datetime, so each evaluation session appears
             // once in the list.
             if (!CheckEvaluationRecordExists(list, t)) {
@@ -88,14 +88,14 @@ public class HistoryReportController : MonoBehaviour {
     }
 
     private bool CheckEvaluationRecordExists(List<member_evaluation_record> list, member_evaluation_record data) {
-        var flag = false;
+        var exists = false;
         list.ForEach(item => {
             if (item.eval_datetime == data.eval_datetime) {
-                flag = true;
+                exists = true;
             }
         });
 
-        return flag;
+        return exists;
     }
 
     public void SetSelectEvaluationRecordList(member_evaluation_record mer, System.Action<bool> onComplete) {

@@ -297,8 +297,8 @@ public class HistoryReportUI : MonoBehaviour {
                 reportMelnoTixui.PreviewReport(mainController.SelectedUser, mainController.SelectedRecordList);
                 break;
             case KinmasReportForm.DALNETRO:
-                var reportJmexui = Instantiate(Resources.Load<GameObject>("Prefab/ReportDALNETRO")).GetComponent<ReportDalnetroUI>();
-                reportJmexui.PreviewReport(mainController.SelectedUser, mainController.SelectedRecordList);
+                var reportDalnetroUi = Instantiate(Resources.Load<GameObject>("Prefab/ReportDALNETRO")).GetComponent<ReportDalnetroUI>();
+                reportDalnetroUi.PreviewReport(mainController.SelectedUser, mainController.SelectedRecordList);
                 break;
         }
     }

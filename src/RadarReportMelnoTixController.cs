@@ -47,11 +47,11 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
         // First() throws on an empty first list, so the null-conditional only covers a null
         // record, not a missing one.
-        string targetId = recordArray[0].First()?.tester_member_id;
-        if (string.IsNullOrEmpty(targetId)) {
+        string testerId = recordArray[0].First()?.tester_member_id;
+        if (string.IsNullOrEmpty(testerId)) {
             Tester = user;
         } else {
-            Tester = DBHelper.Instance.teamMemberInfoDao.Get(user.team_id, targetId);
+            Tester = DBHelper.Instance.teamMemberInfoDao.Get(user.team_id, testerId);
         }
 
         short rf = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
@@ -261,9 +261,9 @@ public class RadarReportMelnoTixController : ReportBaseController {
         } else {
             member_evaluation_record mer =
                 DBHelper.Instance.memberEvaluationRecordDao.Get(r.team_id, r.member_id, r.record_file_id);
-            double vv = GetRadarValue(mer);
+            double motionScore = GetRadarValue(mer);
             // Motion scores are kept at or above defaultValue; behaviour scores are not.
-            return vv > defaultValue ? vv : defaultValue;
+            return motionScore > defaultValue ? motionScore : defaultValue;
         }
     }
 
@@ -278,17 +278,17 @@ public class RadarReportMelnoTixController : ReportBaseController {
         Dictionary<AngleConfig, List<site_exercise_info_evaluation_standard>> exerciseStandard = new Dictionary<AngleConfig, List<site_exercise_info_evaluation_standard>>();
         list.ForEach(s => {
             angle_configuration ac = DBHelper.Instance.angleConfigurationDao.Get(s.site_id, s.angle_configuration_id);
-            AngleConfig ak = new AngleConfig(ac.angle_group_name, ac.angle_name);
-            if (!exerciseStandard.ContainsKey(ak)) {
-                exerciseStandard.Add(ak, new List<site_exercise_info_evaluation_standard>());
+            AngleConfig key = new AngleConfig(ac.angle_group_name, ac.angle_name);
+            if (!exerciseStandard.ContainsKey(key)) {
+                exerciseStandard.Add(key, new List<site_exercise_info_evaluation_standard>());
             }
-            exerciseStandard[ak].Add(s);
+            exerciseStandard[key].Add(s);
         });
 
         double score = 0;
 
         foreach (AngleConfig k in exerciseStandard.Keys) {
-            List<site_exercise_info_evaluation_standard> ar = exerciseStandard[k];
+            List<site_exercise_info_evaluation_standard> standards = exerciseStandard[k];
             List<float> angles = new List<float>();
 
             mdList.ForEach(md => {
@@ -297,7 +297,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
             // Eigenvalue 1 scores the largest angle and 2 the smallest; any other id leaves the
             // value at 0.
-            short eigenvalues = ar.First().evaluation_eigenvalues_id;
+            short eigenvalues = standards.First().evaluation_eigenvalues_id;
             float value = 0f;
 
             if (angles.Count > 0) {
@@ -310,7 +310,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
                         break;
                 }
 
-                score += GetEvaluationResult(ar, value).evaluation_score;
+                score += GetEvaluationResult(standards, value).evaluation_score;
             }
         }
 
@@ -328,23 +328,23 @@ public class RadarReportMelnoTixController : ReportBaseController {
                 // Rows in evaluation order form bands. For thresholds 90, 60 and 30 the band
                 // boundaries are (60, 90] and (30, 60]. An angle that matches no band gets the
                 // last row.
-                site_exercise_info_evaluation_standard[] oa = list.OrderBy(s => s.evaluation_order).ToArray();
-                if (oa.Length == 1) {
-                    return oa[0];
+                site_exercise_info_evaluation_standard[] standards = list.OrderBy(s => s.evaluation_order).ToArray();
+                if (standards.Length == 1) {
+                    return standards[0];
                 }
-                for (int i = 0; i < oa.Length - 1; ++i) {
-                    if (oa[i].evaluation_value > oa[i + 1].evaluation_value) {
-                        if (angle <= oa[i].evaluation_value && angle > oa[i + 1].evaluation_value) {
-                            return oa[i];
+                for (int i = 0; i < standards.Length - 1; ++i) {
+                    if (standards[i].evaluation_value > standards[i + 1].evaluation_value) {
+                        if (angle <= standards[i].evaluation_value && angle > standards[i + 1].evaluation_value) {
+                            return standards[i];
                         }
                     } else {
-                        if (angle >= oa[i].evaluation_value && angle < oa[i + 1].evaluation_value) {
-                            return oa[i];
+                        if (angle >= standards[i].evaluation_value && angle < standards[i + 1].evaluation_value) {
+                            return standards[i];
                         }
                     }
                 }
 
-                return oa.Last();
+                return standards.Last();
         }
     }
 
@@ -380,9 +380,9 @@ public class RadarReportMelnoTixController : ReportBaseController {
         return result;
     }
 
-    private int GetAnalysisEvaluationScores(string eva) {
-        Debug.Log(eva);
-        switch (eva) {
+    private int GetAnalysisEvaluationScores(string className) {
+        Debug.Log(className);
+        switch (className) {
             // The checks run in order and the first match wins, so "十一" gives 10, not 110.
             case string e when e.Contains("一"):
                 return 10;

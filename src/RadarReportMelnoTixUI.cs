@@ -99,10 +99,10 @@ public class RadarReportMelnoTixUI : MonoBehaviour {
     }
 
     private void InitReportAnalysisResult() {
-        double[] ar = mainController.Analysis();
-        eatScoresText.text = ar[0].ToString();
-        walkScoresText.text = ar[1].ToString();
-        excretionScoresText.text = ar[2].ToString();
+        double[] scores = mainController.Analysis();
+        eatScoresText.text = scores[0].ToString();
+        walkScoresText.text = scores[1].ToString();
+        excretionScoresText.text = scores[2].ToString();
         walkExerciseText.text = mainController.GetAnalysisEvaluation();
     }
 

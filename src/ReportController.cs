@@ -64,12 +64,12 @@ public class ReportController : ReportBaseController {
 		for (int i = 0; i < recordList.Count; i++) {
             member_evaluation_record r = recordList[i];
 
-            List<site_exercise_info_evaluation_standard> res = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao
+            List<site_exercise_info_evaluation_standard> standards = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao
                     .GetByExerciseId(r.site_id, r.site_exercise_id).Where(ees => ees.evaluation_order == 1).ToList();
 
             // Each line holds up to three standards. For example, 4 standards gives
             // CeilToInt(4/3f) = 2 lines. An integer divisor would round down to 1.
-            int newLines = Mathf.CeilToInt(res.Count / MaxCountLine);
+            int newLines = Mathf.CeilToInt(standards.Count / MaxCountLine);
 
             lines = AddDataToPage(r, lines, newLines);
         }

@@ -62,29 +62,29 @@ public class ReportExerciseItemView : MonoBehaviour {
         // The method is read from the first entry, so the list must not be empty.
         MoxiEnum.ReportMethod method = (MoxiEnum.ReportMethod) list.First().evaluation_method_id;
 
-        site_exercise_info_evaluation_standard[] array = list.OrderBy(s =>
+        site_exercise_info_evaluation_standard[] standards = list.OrderBy(s =>
             s.evaluation_order).ToArray();
 
-        if(array.Length == 1) {
-            return array[0];
+        if(standards.Length == 1) {
+            return standards[0];
         }
 
-        List<site_exercise_info_evaluation_standard> l = GetLevel(list);
+        List<site_exercise_info_evaluation_standard> levels = GetLevel(list);
 
         switch (method) {
             case MoxiEnum.ReportMethod.PreferredBiggerAngle:
-                for (int i = 1; i < array.Length; i++) {
+                for (int i = 1; i < standards.Length; i++) {
                     // The first threshold the angle passes picks the level. If none matches, the
                     // method falls through to the last level.
-                    if (angle > (array[i].evaluation_value)) {
-                        return l[i - 1];
+                    if (angle > standards[i].evaluation_value) {
+                        return levels[i - 1];
                     }
                 }
                 break;
             case MoxiEnum.ReportMethod.PreferredSmallerAngle:
-                for (int i = 1; i < array.Length; i++) {
-                    if (angle < (array[i].evaluation_value)) {
-                        return l[i - 1];
+                for (int i = 1; i < standards.Length; i++) {
+                    if (angle < standards[i].evaluation_value) {
+                        return levels[i - 1];
                     }
                 }
                 break;
@@ -92,21 +92,21 @@ public class ReportExerciseItemView : MonoBehaviour {
                 // oIndex counts the thresholds at or below the angle, and lIndex is its distance
                 // from the middle band. For example, with 4 thresholds an angle in the middle band
                 // gives oIndex 2 and lIndex 0, and one above all thresholds gives lIndex 2.
-                int oIndex = array.Length;
-                for (int i = 0; i < array.Length; i++) {
-                    if (angle < array[i].evaluation_value) {
+                int oIndex = standards.Length;
+                for (int i = 0; i < standards.Length; i++) {
+                    if (angle < standards[i].evaluation_value) {
                         oIndex = i;
                         break;
                     }
                 }
-                int lIndex = Mathf.Abs(oIndex - array.Length / 2);
-                site_exercise_info_evaluation_standard target = l[lIndex];
+                int lIndex = Mathf.Abs(oIndex - standards.Length / 2);
+                site_exercise_info_evaluation_standard target = levels[lIndex];
                 // This sets the order on the returned standard object itself, giving the band the
                 // pointer uses.
                 target.evaluation_order = (byte) (oIndex + 1);
                 return target;
         }
-        return l.Last();
+        return levels.Last();
     }
 
     private List<site_exercise_info_evaluation_standard> GetLevel(List<site_exercise_info_evaluation_standard> list) {
