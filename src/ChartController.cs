@@ -51,7 +51,6 @@ public class ChartController : MonoBehaviour
         {
             if (drawnCount < currentAngle.Length)
             {
-                float deltaTime =  Time.deltaTime;
                 // Each frame adds up to half the samples, rounded up so a single sample is drawn
                 // too, so a line is done within about two frames.
                 for (int j = 0; j < (currentAngle.Length + 1) / 2; j++)
@@ -103,7 +102,7 @@ public class ChartController : MonoBehaviour
     }
     public void ShowLine(int position, bool isShown)
     {
-        chart.DataSource.SetCategoryEnabled(GetCategoryName(position).ToString(), isShown);
+        chart.DataSource.SetCategoryEnabled(GetCategoryName(position), isShown);
     }
     private string GetCategoryName(int position)
     {

@@ -102,13 +102,11 @@ public class GoogleSheetManager
 
         ServiceAccountCredential credential = new ServiceAccountCredential(initializer.FromPrivateKey(gCred.private_key));
 
-        var service = new SheetsService(new BaseClientService.Initializer()
+        return new SheetsService(new BaseClientService.Initializer()
         {
             HttpClientInitializer = credential,
             ApplicationName = Application.productName
         });
-
-        return service;
     }
 }
 

@@ -165,8 +165,7 @@ public class HistoryReportUI : MonoBehaviour {
                     CloseSelectClassPanel();
                 } else {
                     // For member select himself evaluation
-                    var selectUser = DBHelper.Instance.teamMemberInfoDao.Get(KinmasPrefs.GetAccountInfo().team_id, KinmasPrefs.GetMemberID());
-                    mainController.SelectedUser = selectUser;
+                    mainController.SelectedUser = DBHelper.Instance.teamMemberInfoDao.Get(KinmasPrefs.GetAccountInfo().team_id, KinmasPrefs.GetMemberID());
                     NextStep();
                 }
                 break;

@@ -172,7 +172,7 @@ public class RadarReportController : MonoBehaviour
         switch (dataType)
         {
             case (int)ReportDataType.EvaluationRecord:
-                reportData.evaluationRecord = (SelectedRecord);
+                reportData.evaluationRecord = SelectedRecord;
                 break;
             case (int)ReportDataType.HumanBehaviorsRecord:
                 reportData.humanBehaviorsRecord = CreateHumanBehaviorsRecord();

@@ -54,8 +54,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
             Tester = DBHelper.Instance.teamMemberInfoDao.Get(user.team_id, testerId);
         }
 
-        short rf = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
-        KinmasReportForm = (MoxiEnum.KinmasReportForm)rf;
+        KinmasReportForm = (MoxiEnum.KinmasReportForm)DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
 
         InitReportData();
     }

@@ -179,7 +179,6 @@ public class ReportDalnetroController : ReportBaseController
             return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
-        int eigenvalues = list.First().evaluation_eigenvalues_id;
         // Standards are walked in evaluation_order and each one bounds a range up to the next
         // value, descending or ascending.
         var evaluationStandards = list.OrderBy(s => s.evaluation_order).ToArray();
