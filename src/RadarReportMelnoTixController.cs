@@ -148,7 +148,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
         }
         Func<List<RadarReportData>> task = tasks.Peek();
         allTask.Add(
-            UniRx.Observable.Start(task)
+            Observable.Start(task)
                 .ObserveOnMainThread()
                 .DoOnError(ex => {
                     Debug.Log($"DoInitTask : {i} fail, try again!\n{ex}");

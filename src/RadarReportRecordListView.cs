@@ -6,8 +6,8 @@ using System;
 
 public class RadarReportRecordListView : ListView<report_record>
 {
-    public System.Action onItemSelectedListener;
-    public System.Action onItemSelectedFailListener;
+    public Action onItemSelectedListener;
+    public Action onItemSelectedFailListener;
     public List<report_record> SelectedRecordList { get; private set; }
 
     public int MaxSelectCount { set; get; }

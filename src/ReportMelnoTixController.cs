@@ -11,10 +11,10 @@ using UnityEngine;
 /// </summary>
 public class ReportMelnoTixController : ReportBaseController
 {
-    private KinmasMaster.Models.team_member_info user;
-    private List<KinmasMaster.Models.member_evaluation_record> recordList;
+    private team_member_info user;
+    private List<member_evaluation_record> recordList;
     private string[] editCommentTextArray;
-    public KinmasMaster.Models.team_member_info Tester { get; private set; }
+    public team_member_info Tester { get; private set; }
     public Dictionary<AnglePosition, ReportData> ReportData { get; private set; }
     /// <summary>
     /// Edited comment text is kept per page, indexed by currentPage - 1, so edits survive paging;
@@ -59,7 +59,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// <summary>
     /// 当前页面的数据
     /// </summary>
-    public KinmasMaster.Models.member_evaluation_record CurrentRecord
+    public member_evaluation_record CurrentRecord
     {
         // Pages are 1-based; currentPage must stay within 1..TotalPage or this indexing throws.
         get
@@ -72,7 +72,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// recordList must be non-empty: First() throws on an empty list and the first record supplies
     /// the tester for every page.
     /// </summary>
-    public void Init(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList)
+    public void Init(team_member_info user, List<member_evaluation_record> recordList)
     {
         this.user = user;
         this.recordList = recordList;
@@ -116,7 +116,7 @@ public class ReportMelnoTixController : ReportBaseController
     }
 
     public float TotalScores { get; private set; }
-    public KinmasMaster.Models.site_exercise_info_evaluation_comments Comments { get; private set; }
+    public site_exercise_info_evaluation_comments Comments { get; private set; }
 
     /// <summary>
     /// Rebuilds ReportData, TotalScores and Comments for the current page. Standards are grouped by
@@ -132,14 +132,14 @@ public class ReportMelnoTixController : ReportBaseController
         var exerciseId = currentRecord.site_exercise_id;
         var exerciseInfo = DBHelper.Instance.siteExerciseInfoDao.Get(siteId, exerciseId);
         var preAngleStandardList = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(siteId, exerciseId);
-        var exerciseStandard = new Dictionary<AngleConfig, List<KinmasMaster.Models.site_exercise_info_evaluation_standard>>();
+        var exerciseStandard = new Dictionary<AngleConfig, List<site_exercise_info_evaluation_standard>>();
         preAngleStandardList.ForEach(s =>
         {
             var angleConfig = DBHelper.Instance.angleConfigurationDao.Get(new string[] { s.site_id, s.angle_configuration_id });
             var angleConfigKey = new AngleConfig(angleConfig.angle_group_name, angleConfig.angle_name);
             if (!exerciseStandard.ContainsKey(angleConfigKey))
             {
-                exerciseStandard.Add(angleConfigKey, new List<KinmasMaster.Models.site_exercise_info_evaluation_standard>());
+                exerciseStandard.Add(angleConfigKey, new List<site_exercise_info_evaluation_standard>());
             }
             exerciseStandard[angleConfigKey].Add(s);
         });
@@ -205,7 +205,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// give the first level, because 75 &lt;= 90 and 75 &gt; 60. An angle outside every band gets
     /// the last level.
     /// </summary>
-    private KinmasMaster.Models.site_exercise_info_evaluation_standard GetEvaluationResult(List<KinmasMaster.Models.site_exercise_info_evaluation_standard> list, float angle)
+    private site_exercise_info_evaluation_standard GetEvaluationResult(List<site_exercise_info_evaluation_standard> list, float angle)
     {
         // A non-zero fixed level skips angle matching; the level whose evaluation_level equals it
         // must exist or First() throws.
@@ -245,7 +245,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// <summary>
     /// The target shown is the value of the order-1 standard, so each group needs one.
     /// </summary>
-    private float GetTargetValue(List<KinmasMaster.Models.site_exercise_info_evaluation_standard> list)
+    private float GetTargetValue(List<site_exercise_info_evaluation_standard> list)
     {
         return list.Where(s => s.evaluation_order == 1).First().evaluation_value;
     }

@@ -1,3 +1,4 @@
+using KinmasMaster.Models;
 using SFB;
 using System;
 using System.Collections.Generic;
@@ -63,7 +64,7 @@ public class ReportMelnoTixUI : MonoBehaviour
         nextPageButton.gameObject.SetActive(!mainController.IsLastPage);
     }
 
-    public void PreviewReport(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList)
+    public void PreviewReport(team_member_info user, List<member_evaluation_record> recordList)
     {
         if (mainController == null)
         {

@@ -46,7 +46,7 @@ public class ReportUI : MonoBehaviour
         nextPageButton.gameObject.SetActive(!mainController.IsLastPage);
     }
 
-    public void PreviewReport(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList, KinmasReportForm reportForm)
+    public void PreviewReport(team_member_info user, List<member_evaluation_record> recordList, KinmasReportForm reportForm)
     {
         if (mainController == null)
         {
@@ -86,7 +86,7 @@ public class ReportUI : MonoBehaviour
     /// Same page walk as the other report, but it waits 0.1 s per page instead of one frame; the
     /// last page is written after the loop.
     /// </summary>
-    private System.Collections.IEnumerator GenerateReport(string path)
+    private IEnumerator GenerateReport(string path)
     {
         ProgressDialog pd = new ProgressDialog.Builder().SetMessage(R.r_string.generating).Show();
         mainController.BeginGenerateReport(path);

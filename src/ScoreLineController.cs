@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using ChartAndGraph;
-using UnityEngine.UI;
 
 public class ScoreLineController : MonoBehaviour
 {
