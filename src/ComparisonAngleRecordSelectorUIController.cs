@@ -407,12 +407,12 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
         {
             // The evaluation list is fetched again for every record file while filtering.
             recordFiles = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
-            .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMemberId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
+            .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMemberId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(evaluation => evaluation.record_file_id).Contains(data.record_file_id)).ToList();
         }
         else
         {
             recordFiles = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
-                   .Where(data => DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, selectedExercise.site_exercise_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
+                   .Where(data => DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, selectedExercise.site_exercise_id, selectedMemberId).Select(evaluation => evaluation.record_file_id).Contains(data.record_file_id)).ToList();
         }
 
         recordFiles.ForEach(rf =>

@@ -56,31 +56,31 @@ public class ReportExerciseAngleGraphResultItemView : MonoBehaviour {
                 Transform l1 = dashboard.Find("Level1");
                 Transform l2 = dashboard.Find("Level2");
                 Transform l3 = dashboard.Find("Level3");
-                List<Transform> ts = new List<Transform>();
+                List<Transform> segments = new List<Transform>();
 
                 switch (levels) {
                     case 3:
-                        ts.Add(l1);
-                        ts.Add(l2);
-                        ts.Add(l3);
+                        segments.Add(l1);
+                        segments.Add(l2);
+                        segments.Add(l3);
                         break;
                     case 2:
                         l2.gameObject.SetActive(false);
                         // With two levels the middle segment is hidden and Level1 is half filled,
                         // so two segments cover the dial.
                         l1.GetComponent<Image>().fillAmount = 0.5f;
-                        ts.Add(l1);
-                        ts.Add(l3);
+                        segments.Add(l1);
+                        segments.Add(l3);
                         break;
                     case 1:
-                        ts.Add(l1);
+                        segments.Add(l1);
                         break;
                 }
                 for (int i = 0; i < levels; i++) {
                     var info = DBHelper.Instance.siteExerciseInfoEvaluationStandardLevelDao.Get(standardList[i].site_id,
                         standardList[i].evaluation_level);
                     // Labels are taken in standardList order.
-                    ts[i].GetComponentInChildren<Text>().text = $"{standardList[i].evaluation_value}";
+                    segments[i].GetComponentInChildren<Text>().text = $"{standardList[i].evaluation_value}";
                 }
 
                 break;

@@ -152,15 +152,15 @@ public class ReportMelnoTixUI : MonoBehaviour
             {
                 // Each suggestion is built twice: black in suggestPanel and blue in
                 // suggestDisplayPanel, with separators only between items.
-                GameObject text = Instantiate(hyperlinkTextPrefab, suggestPanel);
-                text.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.black);
-                text = Instantiate(hyperlinkTextPrefab, suggestDisplayPanel);
-                text.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.blue);
+                GameObject hyperlink = Instantiate(hyperlinkTextPrefab, suggestPanel);
+                hyperlink.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.black);
+                hyperlink = Instantiate(hyperlinkTextPrefab, suggestDisplayPanel);
+                hyperlink.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.blue);
 
                 if (i < textArray.Length - 1)
                 {
-                    text = Instantiate(hyperlinkSymbolTextPrefab, suggestPanel);
-                    text = Instantiate(hyperlinkSymbolTextPrefab, suggestDisplayPanel);
+                    hyperlink = Instantiate(hyperlinkSymbolTextPrefab, suggestPanel);
+                    hyperlink = Instantiate(hyperlinkSymbolTextPrefab, suggestDisplayPanel);
                 }
             }
         }

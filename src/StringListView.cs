@@ -4,15 +4,15 @@ using UnityEngine.UI;
 
 public class StringListView : ListView<string>
 {
-    public override void OnRefreshItemView(GameObject itemView, string str)
+    public override void OnRefreshItemView(GameObject itemView, string item)
     {
-        itemView.transform.Find("NameText").GetComponent<Text>().text = str;
+        itemView.transform.Find("NameText").GetComponent<Text>().text = item;
     }
     /// <summary>
     /// Wraps arguments as a list, so SetValue("a", "b") shows two entries.
     /// </summary>
-    public void SetValue(params string[] str)
+    public void SetValue(params string[] items)
     {
-        base.SetValue(str.ToList());
+        base.SetValue(items.ToList());
     }
 }
