@@ -1,7 +1,9 @@
 using KinmasMaster.Models;
+using MoxiEnum;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -40,8 +42,8 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
     public Text selectRecordTitleText;
     public Text record1Text;
     public Text record2Text;
-    public TMPro.TMP_Text selectStandardTitleText;
-    public TMPro.TMP_Text selectHistoryTitleText;
+    public TMP_Text selectStandardTitleText;
+    public TMP_Text selectHistoryTitleText;
     public Text comparisonButtonText;
 
     private void Start()
@@ -217,7 +219,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
         {
             case 0:
                 // User select
-                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager)
+                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager)
                 {
                     selectorUserPanel.SetActive(true);
                     selectorUserTitleText.text = $"{R.r_string.select_user} {selectorIndex}";
@@ -425,7 +427,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                    .Replace("_Pants.txt", "")
                    .Replace("_Upper.txt", "")
                    .Replace("_Lower.txt", "");
-                if (detailList[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
+                if (detailList[0].data_type == (int)RecordFileDataType.MotionData && fileName.Contains(searchText))
                 {
                     list.Add(rf);
                 }
@@ -458,7 +460,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                                 .Replace("_Pants.txt", "")
                                 .Replace("_Upper.txt", "")
                                 .Replace("_Lower.txt", "");
-                                if (result != null && result.Count > 0 && result[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
+                                if (result != null && result.Count > 0 && result[0].data_type == (int)RecordFileDataType.MotionData && fileName.Contains(searchText))
                                 {
                                     list.Add(rf);
                                     rfListView.NotifyDataSetChange();

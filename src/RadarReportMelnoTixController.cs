@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using KinmasMaster.Models;
+using MoxiEnum;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UniRx;
@@ -32,7 +33,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
     /// </summary>
     public team_member_info Tester { get; private set; }
 
-    public MoxiEnum.KinmasReportForm KinmasReportForm { get; private set; }
+    public KinmasReportForm KinmasReportForm { get; private set; }
 
     /// <summary>
     /// Public Application Function
@@ -54,7 +55,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
             Tester = DBHelper.Instance.teamMemberInfoDao.Get(user.team_id, testerId);
         }
 
-        KinmasReportForm = (MoxiEnum.KinmasReportForm)DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
+        KinmasReportForm = (KinmasReportForm)DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
 
         InitReportData();
     }
@@ -80,12 +81,12 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
     private void InitReportData() {
         switch (KinmasReportForm) {
-            case MoxiEnum.KinmasReportForm.MelnoTix:
+            case KinmasReportForm.MelnoTix:
                 // Values below this floor are raised to it and missing groups are filled with it,
                 // so with MelnoTix a motion score of 12 is shown as 30.
                 defaultValue = 30;
                 break;
-            case MoxiEnum.KinmasReportForm.DALNETRO:
+            case KinmasReportForm.DALNETRO:
                 defaultValue = 0;
                 break;
         }
@@ -186,7 +187,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
     /// </summary>
     private void InitRadarGroup() {
         switch (KinmasReportForm) {
-            case MoxiEnum.KinmasReportForm.MelnoTix:
+            case KinmasReportForm.MelnoTix:
                 List<string> group = new List<string>();
 
                 List<human_behaviors_type> behaviorTypeList = DBHelper.Instance.humanBehaviorsTypeDao
@@ -213,7 +214,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
                 RadarGroups = group.ToArray();
                 break;
 
-            case MoxiEnum.KinmasReportForm.DALNETRO:
+            case KinmasReportForm.DALNETRO:
                 HashSet<string> groupSet = new HashSet<string>();
                 recordArray.ToList().ForEach(list => {
                     list.ForEach(r => {
@@ -242,7 +243,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
             site_exercise_info sei = DBHelper.Instance.siteExerciseInfoDao.Get(mer.site_id, mer.site_exercise_id);
 
             groupName = sei.exercise_name;
-            if (KinmasReportForm == MoxiEnum.KinmasReportForm.DALNETRO) {
+            if (KinmasReportForm == KinmasReportForm.DALNETRO) {
                 groupName =
                     DBHelper.Instance.siteClassInfoDao.Get(mer.site_id, mer.site_class_id).class_name + "-" +
                     sei.exercise_name;
@@ -269,7 +270,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
     private double GetRadarValue(member_evaluation_record record) {
         // Loads the motion frames for the record; the argument 10 is passed to the converter as
         // given.
-        List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> mdList = MotionDataConverter.FromFile(FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(record.member_id, record.record_file_id)), 10);
+        List<Dictionary<MoxiPosition, Quaternion>> mdList = MotionDataConverter.FromFile(FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(record.member_id, record.record_file_id)), 10);
         site_exercise_info exerciseInfo = DBHelper.Instance.siteExerciseInfoDao.Get(record.site_id, record.site_exercise_id);
         List<site_exercise_info_evaluation_standard> list = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(record.site_id, record.site_exercise_id);
 
@@ -291,7 +292,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
             List<float> angles = new List<float>();
 
             mdList.ForEach(md => {
-                angles.Add(AngleConfigurationUtil.GetAngle(k.groupName, k.angleName, MotionDataConverter.ChangeInitialPose(md, (MoxiEnum.InitialPose)exerciseInfo.initial_pose_id, true)).angle);
+                angles.Add(AngleConfigurationUtil.GetAngle(k.groupName, k.angleName, MotionDataConverter.ChangeInitialPose(md, (InitialPose)exerciseInfo.initial_pose_id, true)).angle);
             });
 
             // Eigenvalue 1 scores the largest angle and 2 the smallest; any other id leaves the
@@ -301,10 +302,10 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
             if (angles.Count > 0) {
                 switch (eigenvalues) {
-                    case (short)MoxiEnum.ReportEigenvalueType.Maximum:
+                    case (short)ReportEigenvalueType.Maximum:
                         value = angles.Max();
                         break;
-                    case (short)MoxiEnum.ReportEigenvalueType.Minimum:
+                    case (short)ReportEigenvalueType.Minimum:
                         value = angles.Min();
                         break;
                 }

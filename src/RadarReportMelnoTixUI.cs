@@ -8,6 +8,7 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using ChartAndGraph;
 using KinmasMaster.Models;
+using MoxiEnum;
 using UniRx;
 
 public class RadarReportMelnoTixUI : MonoBehaviour {
@@ -47,8 +48,8 @@ public class RadarReportMelnoTixUI : MonoBehaviour {
                 subjectText.text = user.name;
                 testDateText.text = KinmasUtil.GetNowDatetime();
                 testerText.text = mainController.Tester.name;
-                radarBackground.SetActive(mainController.KinmasReportForm == MoxiEnum.KinmasReportForm.MelnoTix);
-                analysisPanel.SetActive(mainController.KinmasReportForm == MoxiEnum.KinmasReportForm.MelnoTix);
+                radarBackground.SetActive(mainController.KinmasReportForm == KinmasReportForm.MelnoTix);
+                analysisPanel.SetActive(mainController.KinmasReportForm == KinmasReportForm.MelnoTix);
                 // Tag and line colours are picked by category index, so there must be at least as
                 // many materials as categories.
                 lineColors = Resources.LoadAll<Material>("Material/Radar Chart");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using KinmasMaster.Models;
+using MoxiEnum;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -417,7 +418,7 @@ public class RadarReportUI : MonoBehaviour {
         // only. Any other form leaves the previous limit and opens no selector.
         switch ( mainController.KinmasReportForm ) {
             
-            case MoxiEnum.KinmasReportForm.MelnoTix :
+            case KinmasReportForm.MelnoTix :
                 // The limit is set here rather than when the create panel opens, so until content
                 // is first added it keeps its last value, starting at 1.
                 ContentCountLimit = 1;
@@ -433,7 +434,7 @@ public class RadarReportUI : MonoBehaviour {
                     .Show();
                 break;
             
-            case MoxiEnum.KinmasReportForm.DALNETRO:
+            case KinmasReportForm.DALNETRO:
                 ContentCountLimit = 3;
                 ShowEvaluationRecordSelector();
                 break;

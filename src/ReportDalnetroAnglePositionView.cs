@@ -1,3 +1,5 @@
+using MoxiEnum;
+using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -5,16 +7,16 @@ using UnityEngine;
 /// </summary>
 public class ReportDalnetroAnglePositionView : MonoBehaviour {
 
-    public MoxiEnum.AnglePosition anglePosition;
-    public TMPro.TMP_Text anglePositionText;
+    public AnglePosition anglePosition;
+    public TMP_Text anglePositionText;
 
-    public TMPro.TMP_Text angleText;
+    public TMP_Text angleText;
 
-    public TMPro.TMP_Text angle;
+    public TMP_Text angle;
 
-    public TMPro.TMP_Text scoresText;
+    public TMP_Text scoresText;
 
-    public TMPro.TMP_Text scores;
+    public TMP_Text scores;
 
     private Transform point;
 
@@ -38,46 +40,46 @@ public class ReportDalnetroAnglePositionView : MonoBehaviour {
 
     private void InitText() {
         switch (anglePosition) {
-            case MoxiEnum.AnglePosition.Neck:
+            case AnglePosition.Neck:
                 anglePositionText.text = "頸";
                 break;
-            case MoxiEnum.AnglePosition.UpperTrunk:
+            case AnglePosition.UpperTrunk:
                 anglePositionText.text = "上核";
                 break;
-            case MoxiEnum.AnglePosition.LeftShoulder:
+            case AnglePosition.LeftShoulder:
                 anglePositionText.text = "左肩";
                 break;
-            case MoxiEnum.AnglePosition.LeftElbow:
+            case AnglePosition.LeftElbow:
                 anglePositionText.text = "左肘";
                 break;
-            case MoxiEnum.AnglePosition.RightShoulder:
+            case AnglePosition.RightShoulder:
                 anglePositionText.text = "右肩";
                 break;
-            case MoxiEnum.AnglePosition.RightElbow:
+            case AnglePosition.RightElbow:
                 anglePositionText.text = "右肘";
                 break;
-            case MoxiEnum.AnglePosition.Lateralbending:
+            case AnglePosition.Lateralbending:
                 anglePositionText.text = "側核";
                 break;
-            case MoxiEnum.AnglePosition.LowerTrunk:
+            case AnglePosition.LowerTrunk:
                 anglePositionText.text = "下核";
                 break;
-            case MoxiEnum.AnglePosition.LeftHip:
+            case AnglePosition.LeftHip:
                 anglePositionText.text = "左髖";
                 break;
-            case MoxiEnum.AnglePosition.LeftKnee:
+            case AnglePosition.LeftKnee:
                 anglePositionText.text = "左膝";
                 break;
-            case MoxiEnum.AnglePosition.RightHip:
+            case AnglePosition.RightHip:
                 anglePositionText.text = "右髖";
                 break;
-            case MoxiEnum.AnglePosition.RightKnee:
+            case AnglePosition.RightKnee:
                 anglePositionText.text = "右膝";
                 break;
-            case MoxiEnum.AnglePosition.LeftAnkle:
+            case AnglePosition.LeftAnkle:
                 anglePositionText.text = "左踝";
                 break;
-            case MoxiEnum.AnglePosition.RightAnkle:
+            case AnglePosition.RightAnkle:
                 anglePositionText.text = "右踝";
                 break;
         }

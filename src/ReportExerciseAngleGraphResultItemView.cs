@@ -1,4 +1,5 @@
 using KinmasMaster.Models;
+using MoxiEnum;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,8 +47,8 @@ public class ReportExerciseAngleGraphResultItemView : MonoBehaviour {
     /// </summary>
     private void InitDashboard() {
         switch (evaluation_method) {
-            case (byte) MoxiEnum.ReportMethod.PreferredBiggerAngle:
-            case (byte) MoxiEnum.ReportMethod.PreferredSmallerAngle:
+            case (byte) ReportMethod.PreferredBiggerAngle:
+            case (byte) ReportMethod.PreferredSmallerAngle:
                 dashboard.gameObject.SetActive(true);
                 dashboard5.gameObject.SetActive(false);
                 // The level count is the number of standard rows for this angle. Only 1, 2 and 3
@@ -84,7 +85,7 @@ public class ReportExerciseAngleGraphResultItemView : MonoBehaviour {
                 }
 
                 break;
-            case (byte) MoxiEnum.ReportMethod.SpecificTarget:
+            case (byte) ReportMethod.SpecificTarget:
                 dashboard.gameObject.SetActive(false);
                 dashboard5.gameObject.SetActive(true);
                 // Labels go from Level5 down to Level1. For values 10, 20, 30, 40 they read "<10",
@@ -109,8 +110,8 @@ public class ReportExerciseAngleGraphResultItemView : MonoBehaviour {
     /// </summary>
     private void InitPointer() {
         switch (evaluation_method) {
-            case (byte) MoxiEnum.ReportMethod.PreferredBiggerAngle:
-            case (byte) MoxiEnum.ReportMethod.PreferredSmallerAngle:
+            case (byte) ReportMethod.PreferredBiggerAngle:
+            case (byte) ReportMethod.PreferredSmallerAngle:
                 int levels = standardList.Count;
                 // The pointer points at the middle of its segment. For example, 3 levels gives a
                 // step of 60, so level 2 gives 60 + 30 = 90 and z = 180 - 90 = 90.
@@ -118,7 +119,7 @@ public class ReportExerciseAngleGraphResultItemView : MonoBehaviour {
                 float offset = step / 2;
                 pointer.localEulerAngles = new Vector3(180, 0, 180 - ((rd.level.evaluation_level - 1) * step + offset));
                 break;
-            case (byte) MoxiEnum.ReportMethod.SpecificTarget:
+            case (byte) ReportMethod.SpecificTarget:
                 // Five bands of 180/5 = 36 degrees. For example, order 3 gives 72 + 18 = 90.
                 step = 36;
                 offset = step / 2;

@@ -1,4 +1,5 @@
 using KinmasMaster.Models;
+using MoxiEnum;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -48,7 +49,7 @@ public class ReportExerciseItemView : MonoBehaviour {
             motionDatas.ForEach(md => {
                 angles.Add(AngleConfigurationUtil.GetAngle(k.groupName, k.angleName, 
                     MotionDataConverter.ChangeInitialPose(md,
-                    (MoxiEnum.InitialPose) exerciseInfo.initial_pose_id, true)).angle);
+                    (InitialPose) exerciseInfo.initial_pose_id, true)).angle);
             });
             rdList.Add(ReportData.Factory.Create(k, angles, list));
         }
@@ -60,7 +61,7 @@ public class ReportExerciseItemView : MonoBehaviour {
     /// </summary>
     private site_exercise_info_evaluation_standard GetEvaluationResult(List<site_exercise_info_evaluation_standard> list, float angle) {
         // The method is read from the first entry, so the list must not be empty.
-        MoxiEnum.ReportMethod method = (MoxiEnum.ReportMethod) list.First().evaluation_method_id;
+        ReportMethod method = (ReportMethod) list.First().evaluation_method_id;
 
         site_exercise_info_evaluation_standard[] standards = list.OrderBy(s =>
             s.evaluation_order).ToArray();
@@ -72,7 +73,7 @@ public class ReportExerciseItemView : MonoBehaviour {
         List<site_exercise_info_evaluation_standard> levels = GetLevel(list);
 
         switch (method) {
-            case MoxiEnum.ReportMethod.PreferredBiggerAngle:
+            case ReportMethod.PreferredBiggerAngle:
                 for (int i = 1; i < standards.Length; i++) {
                     // The first threshold the angle passes picks the level. If none matches, the
                     // method falls through to the last level.
@@ -81,14 +82,14 @@ public class ReportExerciseItemView : MonoBehaviour {
                     }
                 }
                 break;
-            case MoxiEnum.ReportMethod.PreferredSmallerAngle:
+            case ReportMethod.PreferredSmallerAngle:
                 for (int i = 1; i < standards.Length; i++) {
                     if (angle < standards[i].evaluation_value) {
                         return levels[i - 1];
                     }
                 }
                 break;
-            case MoxiEnum.ReportMethod.SpecificTarget:
+            case ReportMethod.SpecificTarget:
                 // oIndex counts the thresholds at or below the angle, and lIndex is its distance
                 // from the middle band. For example, with 4 thresholds an angle in the middle band
                 // gives oIndex 2 and lIndex 0, and one above all thresholds gives lIndex 2.

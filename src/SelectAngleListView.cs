@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -30,7 +31,7 @@ public class SelectAngleListView : ListView<AngleConfig>
         SetOnSelectListener(OnItemSelected);
     }
 
-    void SetOnSelectListener(UnityEngine.Events.UnityAction<Toggle> listener)
+    void SetOnSelectListener(UnityAction<Toggle> listener)
     {
         itemViewList.ForEach((view) =>
         {
@@ -60,8 +61,8 @@ public class SelectAngleListView : ListView<AngleConfig>
     {
         MaxSelectCount = max;
     }
-    UnityEngine.Events.UnityAction<Toggle> onItemSelected;
-    public void SetOnItemSelected(UnityEngine.Events.UnityAction<Toggle> action)
+    UnityAction<Toggle> onItemSelected;
+    public void SetOnItemSelected(UnityAction<Toggle> action)
     {
         onItemSelected = action;
     }
