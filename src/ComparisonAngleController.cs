@@ -240,10 +240,10 @@ public class ComparisonAngleController : MonoBehaviour
         chart2.ClearLinePoints(position);
     }
 
-    void InitShowcase(CombineRecord[] rfArray)
+    void InitShowcase(CombineRecord[] records)
     {
-        showcase1.Init(rfArray[0], motionDataList[0]);
-        showcase2.Init(rfArray[1], motionDataList[1]);
+        showcase1.Init(records[0], motionDataList[0]);
+        showcase2.Init(records[1], motionDataList[1]);
     }
     void InitMotionData()
     {

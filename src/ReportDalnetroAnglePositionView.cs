@@ -95,21 +95,21 @@ public class ReportDalnetroAnglePositionView : MonoBehaviour {
     }
 
     public void SetScores(float scores, int level) {
-        Color c = Color.black;
+        Color color = Color.black;
         // Levels 1 to 3 get their own colours. Any other level stays black.
         switch (level) {
             case 1:
-                c = new Color(0f, .78431372549019607843137254901961f,
+                color = new Color(0f, .78431372549019607843137254901961f,
                     .32549019607843137254901960784314f);
                 break;
             case 2:
-                c = new Color(.11764705882352941176470588235294f, .56470588235294117647058823529412f, 1);
+                color = new Color(.11764705882352941176470588235294f, .56470588235294117647058823529412f, 1);
                 break;
             case 3:
-                c = new Color(1, .09019607843137254901960784313725f, .26666666666666666666666666666667f);
+                color = new Color(1, .09019607843137254901960784313725f, .26666666666666666666666666666667f);
                 break;
         }
-        this.scores.color = c;
+        this.scores.color = color;
         this.scores.text = $"{scores}" ?? "";
     }
 }

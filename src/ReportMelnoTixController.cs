@@ -157,7 +157,7 @@ public class ReportMelnoTixController : ReportBaseController
 
             var data = new ReportData();
             //计算EvaluationStandard为1 还是 2 //1最大值 2最小值
-            var prearrangement_split_value = standardList.First().evaluation_eigenvalues_id;
+            var eigenvalues = standardList.First().evaluation_eigenvalues_id;
             // With no frames the angle falls back to 0 instead of letting Max or Min throw on an
             // empty list.
             if (angles.Count == 0)
@@ -166,7 +166,7 @@ public class ReportMelnoTixController : ReportBaseController
             }
             // The first standard in the group decides whether the peak (1) or the lowest (2) angle
             // counts; any other value leaves the angle at its default.
-            switch (prearrangement_split_value)
+            switch (eigenvalues)
             {
                 case (short)ReportEigenvalueType.Maximum:
                     data.angle = angles.Max();
@@ -214,31 +214,31 @@ public class ReportMelnoTixController : ReportBaseController
             return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
-        var arr = list.OrderBy(s => s.evaluation_order).ToArray();
-        if (arr.Length == 1)
+        var standards = list.OrderBy(s => s.evaluation_order).ToArray();
+        if (standards.Length == 1)
         {
-            return arr[0];
+            return standards[0];
         }
         else
         {
-            for (var i = 0; i < arr.Length - 1; i++)
+            for (var i = 0; i < standards.Length - 1; i++)
             {
-                if (arr[i].evaluation_value > arr[i + 1].evaluation_value)
+                if (standards[i].evaluation_value > standards[i + 1].evaluation_value)
                 {
-                    if (angle <= arr[i].evaluation_value && angle > arr[i + 1].evaluation_value)
+                    if (angle <= standards[i].evaluation_value && angle > standards[i + 1].evaluation_value)
                     {
-                        return arr[i];
+                        return standards[i];
                     }
                 }
                 else
                 {
-                    if (angle >= arr[i].evaluation_value && angle < arr[i + 1].evaluation_value)
+                    if (angle >= standards[i].evaluation_value && angle < standards[i + 1].evaluation_value)
                     {
-                        return arr[i];
+                        return standards[i];
                     }
                 }
             }
-            return arr.Last();
+            return standards.Last();
         }
     }
 
@@ -278,13 +278,13 @@ public class ReportMelnoTixController : ReportBaseController
     /// </summary>
     public void GetCommentSuggestLink(ref string[] textArray, ref string[] linkArray)
     {
-        var arr = Comments.evaluation_suggest.Split('、');
-        textArray = new string[arr.Length];
-        linkArray = new string[arr.Length];
-        for (var i = 0; i < arr.Length; i++)
+        var suggestions = Comments.evaluation_suggest.Split('、');
+        textArray = new string[suggestions.Length];
+        linkArray = new string[suggestions.Length];
+        for (var i = 0; i < suggestions.Length; i++)
         {
-            textArray[i] = arr[i];
-            linkArray[i] = suggestVideoLinkArray[int.Parse(arr[i])];
+            textArray[i] = suggestions[i];
+            linkArray[i] = suggestVideoLinkArray[int.Parse(suggestions[i])];
         }
     }
     public string GetDefaultReportFileName()
