@@ -1,7 +1,9 @@
 using KinmasMaster.Models;
+using MoxiEnum;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -40,8 +42,8 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
     public Text selectRecordTitleText;
     public Text record1Text;
     public Text record2Text;
-    public TMPro.TMP_Text selectStandardTitleText;
-    public TMPro.TMP_Text selectHistoryTitleText;
+    public TMP_Text selectStandardTitleText;
+    public TMP_Text selectHistoryTitleText;
     public Text comparisonButtonText;
 
     private void Start()
@@ -217,7 +219,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
         {
             case 0:
                 // User select
-                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager)
+                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager)
                 {
                     selectorUserPanel.SetActive(true);
                     selectorUserTitleText.text = $"{R.r_string.select_user} {selectorIndex}";
@@ -291,9 +293,9 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                 {
                     // Only the first record id is checked; when it is missing datasetInsert is
                     // called before either record is read.
-                    bool result = DBHelper.Instance.memberRecordFileDao.GetByName(BlueRecordId) != null;
+                    bool recordExists = DBHelper.Instance.memberRecordFileDao.GetByName(BlueRecordId) != null;
 
-                    if (!result)
+                    if (!recordExists)
                     {
                         DBHelper.Instance.datasetInsert();
                     }
@@ -402,20 +404,20 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
     private List<member_record_file> GetItemList(string searchText = "")
     {
         List<member_record_file> list = new List<member_record_file>();
-        List<member_record_file> tmp;
+        List<member_record_file> recordFiles;
         if (selectedExercise.site_exercise_id == "None")
         {
             // The evaluation list is fetched again for every record file while filtering.
-            tmp = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
-            .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMemberId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
+            recordFiles = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
+            .Where(data => !DBHelper.Instance.memberEvaluationRecordDao.GetByMemberId(KinmasPrefs.GetAccountInfo().team_id, selectedMemberId).Select(evaluation => evaluation.record_file_id).Contains(data.record_file_id)).ToList();
         }
         else
         {
-            tmp = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
-                   .Where(data => DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, selectedExercise.site_exercise_id, selectedMemberId).Select(data2 => data2.record_file_id).Contains(data.record_file_id)).ToList();
+            recordFiles = DBHelper.Instance.memberRecordFileDao.GetAll(selectedMemberId)
+                   .Where(data => DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, selectedExercise.site_exercise_id, selectedMemberId).Select(evaluation => evaluation.record_file_id).Contains(data.record_file_id)).ToList();
         }
 
-        tmp.ForEach(rf =>
+        recordFiles.ForEach(rf =>
         {
             List<member_record_file_detail> detailList = DBHelper.Instance.memberRecordFileDetailDao.GetByRecordId(selectedMemberId, rf.record_file_id);
             if (detailList.Count > 0)
@@ -425,7 +427,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                    .Replace("_Pants.txt", "")
                    .Replace("_Upper.txt", "")
                    .Replace("_Lower.txt", "");
-                if (detailList[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
+                if (detailList[0].data_type == (int)RecordFileDataType.MotionData && fileName.Contains(searchText))
                 {
                     list.Add(rf);
                 }
@@ -458,7 +460,7 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
                                 .Replace("_Pants.txt", "")
                                 .Replace("_Upper.txt", "")
                                 .Replace("_Lower.txt", "");
-                                if (result != null && result.Count > 0 && result[0].data_type == (int)MoxiEnum.RecordFileDataType.MotionData && fileName.Contains(searchText))
+                                if (result != null && result.Count > 0 && result[0].data_type == (int)RecordFileDataType.MotionData && fileName.Contains(searchText))
                                 {
                                     list.Add(rf);
                                     rfListView.NotifyDataSetChange();
@@ -479,9 +481,9 @@ public class ComparisonAngleRecordSelectorUIController : MonoBehaviour
     }
 
     
-    public void OnValueChangeSearchBar(string str)
+    public void OnValueChangeSearchBar(string searchText)
     {
-        UpdateSelector(str);
+        UpdateSelector(searchText);
     }
     #endregion
 }

@@ -160,13 +160,12 @@ public class HistoryReportUI : MonoBehaviour {
             case STEP_1_SELECT_USER:
                 // Identity 3 chooses among team members; other accounts are set to themselves and
                 // skip ahead to the class step.
-                if (KinmasPrefs.GetAccountInfo().member_identity == 3) {
+                if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager) {
                     ShowSelectUserPanel();
                     CloseSelectClassPanel();
                 } else {
                     // For member select himself evaluation
-                    var selectUser = DBHelper.Instance.teamMemberInfoDao.Get(KinmasPrefs.GetAccountInfo().team_id, KinmasPrefs.GetMemberID());
-                    mainController.SelectedUser = selectUser;
+                    mainController.SelectedUser = DBHelper.Instance.teamMemberInfoDao.Get(KinmasPrefs.GetAccountInfo().team_id, KinmasPrefs.GetMemberID());
                     NextStep();
                 }
                 break;
@@ -228,8 +227,8 @@ public class HistoryReportUI : MonoBehaviour {
 
         // Previous shows only for identity 3, whose user step is real; Cancel shows only for
         // identity 0. Other identities get neither button.
-        scPreviousButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == 3);
-        scCancelButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == 0);
+        scPreviousButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager);
+        scCancelButton.gameObject.SetActive(KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.Normal);
     }
 
     void CloseSelectClassPanel() {
@@ -297,8 +296,8 @@ public class HistoryReportUI : MonoBehaviour {
                 reportMelnoTixui.PreviewReport(mainController.SelectedUser, mainController.SelectedRecordList);
                 break;
             case KinmasReportForm.DALNETRO:
-                var reportJmexui = Instantiate(Resources.Load<GameObject>("Prefab/ReportDALNETRO")).GetComponent<ReportDalnetroUI>();
-                reportJmexui.PreviewReport(mainController.SelectedUser, mainController.SelectedRecordList);
+                var reportDalnetroUi = Instantiate(Resources.Load<GameObject>("Prefab/ReportDALNETRO")).GetComponent<ReportDalnetroUI>();
+                reportDalnetroUi.PreviewReport(mainController.SelectedUser, mainController.SelectedRecordList);
                 break;
         }
     }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using KinmasMaster.Models;
+using MoxiEnum;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UniRx;
@@ -32,7 +33,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
     /// </summary>
     public team_member_info Tester { get; private set; }
 
-    public MoxiEnum.KinmasReportForm KinmasReportForm { get; private set; }
+    public KinmasReportForm KinmasReportForm { get; private set; }
 
     /// <summary>
     /// Public Application Function
@@ -47,15 +48,14 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
         // First() throws on an empty first list, so the null-conditional only covers a null
         // record, not a missing one.
-        string targetId = recordArray[0].First()?.tester_member_id;
-        if (string.IsNullOrEmpty(targetId)) {
+        string testerId = recordArray[0].First()?.tester_member_id;
+        if (string.IsNullOrEmpty(testerId)) {
             Tester = user;
         } else {
-            Tester = DBHelper.Instance.teamMemberInfoDao.Get(user.team_id, targetId);
+            Tester = DBHelper.Instance.teamMemberInfoDao.Get(user.team_id, testerId);
         }
 
-        short rf = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
-        KinmasReportForm = (MoxiEnum.KinmasReportForm)rf;
+        KinmasReportForm = (KinmasReportForm)DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_report_form;
 
         InitReportData();
     }
@@ -81,12 +81,12 @@ public class RadarReportMelnoTixController : ReportBaseController {
 
     private void InitReportData() {
         switch (KinmasReportForm) {
-            case MoxiEnum.KinmasReportForm.MelnoTix:
+            case KinmasReportForm.MelnoTix:
                 // Values below this floor are raised to it and missing groups are filled with it,
                 // so with MelnoTix a motion score of 12 is shown as 30.
                 defaultValue = 30;
                 break;
-            case MoxiEnum.KinmasReportForm.DALNETRO:
+            case KinmasReportForm.DALNETRO:
                 defaultValue = 0;
                 break;
         }
@@ -149,7 +149,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
         }
         Func<List<RadarReportData>> task = tasks.Peek();
         allTask.Add(
-            UniRx.Observable.Start(task)
+            Observable.Start(task)
                 .ObserveOnMainThread()
                 .DoOnError(ex => {
                     Debug.Log($"DoInitTask : {i} fail, try again!\n{ex}");
@@ -187,7 +187,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
     /// </summary>
     private void InitRadarGroup() {
         switch (KinmasReportForm) {
-            case MoxiEnum.KinmasReportForm.MelnoTix:
+            case KinmasReportForm.MelnoTix:
                 List<string> group = new List<string>();
 
                 List<human_behaviors_type> behaviorTypeList = DBHelper.Instance.humanBehaviorsTypeDao
@@ -214,7 +214,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
                 RadarGroups = group.ToArray();
                 break;
 
-            case MoxiEnum.KinmasReportForm.DALNETRO:
+            case KinmasReportForm.DALNETRO:
                 HashSet<string> groupSet = new HashSet<string>();
                 recordArray.ToList().ForEach(list => {
                     list.ForEach(r => {
@@ -243,7 +243,7 @@ public class RadarReportMelnoTixController : ReportBaseController {
             site_exercise_info sei = DBHelper.Instance.siteExerciseInfoDao.Get(mer.site_id, mer.site_exercise_id);
 
             groupName = sei.exercise_name;
-            if (KinmasReportForm == MoxiEnum.KinmasReportForm.DALNETRO) {
+            if (KinmasReportForm == KinmasReportForm.DALNETRO) {
                 groupName =
                     DBHelper.Instance.siteClassInfoDao.Get(mer.site_id, mer.site_class_id).class_name + "-" +
                     sei.exercise_name;
@@ -261,16 +261,16 @@ public class RadarReportMelnoTixController : ReportBaseController {
         } else {
             member_evaluation_record mer =
                 DBHelper.Instance.memberEvaluationRecordDao.Get(r.team_id, r.member_id, r.record_file_id);
-            double vv = GetRadarValue(mer);
+            double motionScore = GetRadarValue(mer);
             // Motion scores are kept at or above defaultValue; behaviour scores are not.
-            return vv > defaultValue ? vv : defaultValue;
+            return motionScore > defaultValue ? motionScore : defaultValue;
         }
     }
 
     private double GetRadarValue(member_evaluation_record record) {
         // Loads the motion frames for the record; the argument 10 is passed to the converter as
         // given.
-        List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> mdList = MotionDataConverter.FromFile(FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(record.member_id, record.record_file_id)), 10);
+        List<Dictionary<MoxiPosition, Quaternion>> mdList = MotionDataConverter.FromFile(FileUtil.GetFilePath(DBHelper.Instance.memberRecordFileDao.GetById(record.member_id, record.record_file_id)), 10);
         site_exercise_info exerciseInfo = DBHelper.Instance.siteExerciseInfoDao.Get(record.site_id, record.site_exercise_id);
         List<site_exercise_info_evaluation_standard> list = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(record.site_id, record.site_exercise_id);
 
@@ -278,39 +278,39 @@ public class RadarReportMelnoTixController : ReportBaseController {
         Dictionary<AngleConfig, List<site_exercise_info_evaluation_standard>> exerciseStandard = new Dictionary<AngleConfig, List<site_exercise_info_evaluation_standard>>();
         list.ForEach(s => {
             angle_configuration ac = DBHelper.Instance.angleConfigurationDao.Get(s.site_id, s.angle_configuration_id);
-            AngleConfig ak = new AngleConfig(ac.angle_group_name, ac.angle_name);
-            if (!exerciseStandard.ContainsKey(ak)) {
-                exerciseStandard.Add(ak, new List<site_exercise_info_evaluation_standard>());
+            AngleConfig key = new AngleConfig(ac.angle_group_name, ac.angle_name);
+            if (!exerciseStandard.ContainsKey(key)) {
+                exerciseStandard.Add(key, new List<site_exercise_info_evaluation_standard>());
             }
-            exerciseStandard[ak].Add(s);
+            exerciseStandard[key].Add(s);
         });
 
         double score = 0;
 
         foreach (AngleConfig k in exerciseStandard.Keys) {
-            List<site_exercise_info_evaluation_standard> ar = exerciseStandard[k];
+            List<site_exercise_info_evaluation_standard> standards = exerciseStandard[k];
             List<float> angles = new List<float>();
 
             mdList.ForEach(md => {
-                angles.Add(AngleConfigurationUtil.GetAngle(k.groupName, k.angleName, MotionDataConverter.ChangeInitialPose(md, (MoxiEnum.InitialPose)exerciseInfo.initial_pose_id, true)).angle);
+                angles.Add(AngleConfigurationUtil.GetAngle(k.groupName, k.angleName, MotionDataConverter.ChangeInitialPose(md, (InitialPose)exerciseInfo.initial_pose_id, true)).angle);
             });
 
             // Eigenvalue 1 scores the largest angle and 2 the smallest; any other id leaves the
             // value at 0.
-            short eigenvalues = ar.First().evaluation_eigenvalues_id;
+            short eigenvalues = standards.First().evaluation_eigenvalues_id;
             float value = 0f;
 
             if (angles.Count > 0) {
                 switch (eigenvalues) {
-                    case 1:
+                    case (short)ReportEigenvalueType.Maximum:
                         value = angles.Max();
                         break;
-                    case 2:
+                    case (short)ReportEigenvalueType.Minimum:
                         value = angles.Min();
                         break;
                 }
 
-                score += GetEvaluationResult(ar, value).evaluation_score;
+                score += GetEvaluationResult(standards, value).evaluation_score;
             }
         }
 
@@ -328,23 +328,23 @@ public class RadarReportMelnoTixController : ReportBaseController {
                 // Rows in evaluation order form bands. For thresholds 90, 60 and 30 the band
                 // boundaries are (60, 90] and (30, 60]. An angle that matches no band gets the
                 // last row.
-                site_exercise_info_evaluation_standard[] oa = list.OrderBy(s => s.evaluation_order).ToArray();
-                if (oa.Length == 1) {
-                    return oa[0];
+                site_exercise_info_evaluation_standard[] standards = list.OrderBy(s => s.evaluation_order).ToArray();
+                if (standards.Length == 1) {
+                    return standards[0];
                 }
-                for (int i = 0; i < oa.Length - 1; ++i) {
-                    if (oa[i].evaluation_value > oa[i + 1].evaluation_value) {
-                        if (angle <= oa[i].evaluation_value && angle > oa[i + 1].evaluation_value) {
-                            return oa[i];
+                for (int i = 0; i < standards.Length - 1; ++i) {
+                    if (standards[i].evaluation_value > standards[i + 1].evaluation_value) {
+                        if (angle <= standards[i].evaluation_value && angle > standards[i + 1].evaluation_value) {
+                            return standards[i];
                         }
                     } else {
-                        if (angle >= oa[i].evaluation_value && angle < oa[i + 1].evaluation_value) {
-                            return oa[i];
+                        if (angle >= standards[i].evaluation_value && angle < standards[i + 1].evaluation_value) {
+                            return standards[i];
                         }
                     }
                 }
 
-                return oa.Last();
+                return standards.Last();
         }
     }
 
@@ -380,9 +380,9 @@ public class RadarReportMelnoTixController : ReportBaseController {
         return result;
     }
 
-    private int GetAnalysisEvaluationScores(string eva) {
-        Debug.Log(eva);
-        switch (eva) {
+    private int GetAnalysisEvaluationScores(string className) {
+        Debug.Log(className);
+        switch (className) {
             // The checks run in order and the first match wins, so "十一" gives 10, not 110.
             case string e when e.Contains("一"):
                 return 10;

@@ -8,6 +8,7 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using ChartAndGraph;
 using KinmasMaster.Models;
+using MoxiEnum;
 using UniRx;
 
 public class RadarReportMelnoTixUI : MonoBehaviour {
@@ -47,8 +48,8 @@ public class RadarReportMelnoTixUI : MonoBehaviour {
                 subjectText.text = user.name;
                 testDateText.text = KinmasUtil.GetNowDatetime();
                 testerText.text = mainController.Tester.name;
-                radarBackground.SetActive(mainController.KinmasReportForm == MoxiEnum.KinmasReportForm.MelnoTix);
-                analysisPanel.SetActive(mainController.KinmasReportForm == MoxiEnum.KinmasReportForm.MelnoTix);
+                radarBackground.SetActive(mainController.KinmasReportForm == KinmasReportForm.MelnoTix);
+                analysisPanel.SetActive(mainController.KinmasReportForm == KinmasReportForm.MelnoTix);
                 // Tag and line colours are picked by category index, so there must be at least as
                 // many materials as categories.
                 lineColors = Resources.LoadAll<Material>("Material/Radar Chart");
@@ -99,10 +100,10 @@ public class RadarReportMelnoTixUI : MonoBehaviour {
     }
 
     private void InitReportAnalysisResult() {
-        double[] ar = mainController.Analysis();
-        eatScoresText.text = ar[0].ToString();
-        walkScoresText.text = ar[1].ToString();
-        excretionScoresText.text = ar[2].ToString();
+        double[] scores = mainController.Analysis();
+        eatScoresText.text = scores[0].ToString();
+        walkScoresText.text = scores[1].ToString();
+        excretionScoresText.text = scores[2].ToString();
         walkExerciseText.text = mainController.GetAnalysisEvaluation();
     }
 

@@ -137,10 +137,10 @@ public class ReportDalnetroController : ReportBaseController
             // angle at 0.
             switch (evaluationStandards.First().evaluation_eigenvalues_id)
             {
-                case 1:
+                case (short)ReportEigenvalueType.Maximum:
                     reportData.angle = angles.Max();
                     break;
-                case 2:
+                case (short)ReportEigenvalueType.Minimum:
                     reportData.angle = angles.Min();
                     break;
             }
@@ -179,7 +179,6 @@ public class ReportDalnetroController : ReportBaseController
             return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
-        int eigenvalues = list.First().evaluation_eigenvalues_id;
         // Standards are walked in evaluation_order and each one bounds a range up to the next
         // value, descending or ascending.
         var evaluationStandards = list.OrderBy(s => s.evaluation_order).ToArray();

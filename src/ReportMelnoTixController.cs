@@ -11,10 +11,10 @@ using UnityEngine;
 /// </summary>
 public class ReportMelnoTixController : ReportBaseController
 {
-    private KinmasMaster.Models.team_member_info user;
-    private List<KinmasMaster.Models.member_evaluation_record> recordList;
+    private team_member_info user;
+    private List<member_evaluation_record> recordList;
     private string[] editCommentTextArray;
-    public KinmasMaster.Models.team_member_info Tester { get; private set; }
+    public team_member_info Tester { get; private set; }
     public Dictionary<AnglePosition, ReportData> ReportData { get; private set; }
     /// <summary>
     /// Edited comment text is kept per page, indexed by currentPage - 1, so edits survive paging;
@@ -59,7 +59,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// <summary>
     /// 当前页面的数据
     /// </summary>
-    public KinmasMaster.Models.member_evaluation_record CurrentRecord
+    public member_evaluation_record CurrentRecord
     {
         // Pages are 1-based; currentPage must stay within 1..TotalPage or this indexing throws.
         get
@@ -72,7 +72,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// recordList must be non-empty: First() throws on an empty list and the first record supplies
     /// the tester for every page.
     /// </summary>
-    public void Init(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList)
+    public void Init(team_member_info user, List<member_evaluation_record> recordList)
     {
         this.user = user;
         this.recordList = recordList;
@@ -116,7 +116,7 @@ public class ReportMelnoTixController : ReportBaseController
     }
 
     public float TotalScores { get; private set; }
-    public KinmasMaster.Models.site_exercise_info_evaluation_comments Comments { get; private set; }
+    public site_exercise_info_evaluation_comments Comments { get; private set; }
 
     /// <summary>
     /// Rebuilds ReportData, TotalScores and Comments for the current page. Standards are grouped by
@@ -132,14 +132,14 @@ public class ReportMelnoTixController : ReportBaseController
         var exerciseId = currentRecord.site_exercise_id;
         var exerciseInfo = DBHelper.Instance.siteExerciseInfoDao.Get(siteId, exerciseId);
         var preAngleStandardList = DBHelper.Instance.siteExerciseInfoEvaluationStandardDao.GetByExerciseId(siteId, exerciseId);
-        var exerciseStandard = new Dictionary<AngleConfig, List<KinmasMaster.Models.site_exercise_info_evaluation_standard>>();
+        var exerciseStandard = new Dictionary<AngleConfig, List<site_exercise_info_evaluation_standard>>();
         preAngleStandardList.ForEach(s =>
         {
             var angleConfig = DBHelper.Instance.angleConfigurationDao.Get(new string[] { s.site_id, s.angle_configuration_id });
             var angleConfigKey = new AngleConfig(angleConfig.angle_group_name, angleConfig.angle_name);
             if (!exerciseStandard.ContainsKey(angleConfigKey))
             {
-                exerciseStandard.Add(angleConfigKey, new List<KinmasMaster.Models.site_exercise_info_evaluation_standard>());
+                exerciseStandard.Add(angleConfigKey, new List<site_exercise_info_evaluation_standard>());
             }
             exerciseStandard[angleConfigKey].Add(s);
         });
@@ -157,7 +157,7 @@ public class ReportMelnoTixController : ReportBaseController
 
             var data = new ReportData();
             //计算EvaluationStandard为1 还是 2 //1最大值 2最小值
-            var prearrangement_split_value = standardList.First().evaluation_eigenvalues_id;
+            var eigenvalues = standardList.First().evaluation_eigenvalues_id;
             // With no frames the angle falls back to 0 instead of letting Max or Min throw on an
             // empty list.
             if (angles.Count == 0)
@@ -166,12 +166,12 @@ public class ReportMelnoTixController : ReportBaseController
             }
             // The first standard in the group decides whether the peak (1) or the lowest (2) angle
             // counts; any other value leaves the angle at its default.
-            switch (prearrangement_split_value)
+            switch (eigenvalues)
             {
-                case 1:
+                case (short)ReportEigenvalueType.Maximum:
                     data.angle = angles.Max();
                     break;
-                case 2:
+                case (short)ReportEigenvalueType.Minimum:
                     data.angle = angles.Min();
                     break;
                 default:
@@ -205,7 +205,7 @@ public class ReportMelnoTixController : ReportBaseController
     /// give the first level, because 75 &lt;= 90 and 75 &gt; 60. An angle outside every band gets
     /// the last level.
     /// </summary>
-    private KinmasMaster.Models.site_exercise_info_evaluation_standard GetEvaluationResult(List<KinmasMaster.Models.site_exercise_info_evaluation_standard> list, float angle)
+    private site_exercise_info_evaluation_standard GetEvaluationResult(List<site_exercise_info_evaluation_standard> list, float angle)
     {
         // A non-zero fixed level skips angle matching; the level whose evaluation_level equals it
         // must exist or First() throws.
@@ -214,38 +214,38 @@ public class ReportMelnoTixController : ReportBaseController
             return list.Where(s => s.evaluation_level == list.First().evaluation_fix_level).First();
         }
 
-        var arr = list.OrderBy(s => s.evaluation_order).ToArray();
-        if (arr.Length == 1)
+        var standards = list.OrderBy(s => s.evaluation_order).ToArray();
+        if (standards.Length == 1)
         {
-            return arr[0];
+            return standards[0];
         }
         else
         {
-            for (var i = 0; i < arr.Length - 1; i++)
+            for (var i = 0; i < standards.Length - 1; i++)
             {
-                if (arr[i].evaluation_value > arr[i + 1].evaluation_value)
+                if (standards[i].evaluation_value > standards[i + 1].evaluation_value)
                 {
-                    if (angle <= arr[i].evaluation_value && angle > arr[i + 1].evaluation_value)
+                    if (angle <= standards[i].evaluation_value && angle > standards[i + 1].evaluation_value)
                     {
-                        return arr[i];
+                        return standards[i];
                     }
                 }
                 else
                 {
-                    if (angle >= arr[i].evaluation_value && angle < arr[i + 1].evaluation_value)
+                    if (angle >= standards[i].evaluation_value && angle < standards[i + 1].evaluation_value)
                     {
-                        return arr[i];
+                        return standards[i];
                     }
                 }
             }
-            return arr.Last();
+            return standards.Last();
         }
     }
 
     /// <summary>
     /// The target shown is the value of the order-1 standard, so each group needs one.
     /// </summary>
-    private float GetTargetValue(List<KinmasMaster.Models.site_exercise_info_evaluation_standard> list)
+    private float GetTargetValue(List<site_exercise_info_evaluation_standard> list)
     {
         return list.Where(s => s.evaluation_order == 1).First().evaluation_value;
     }
@@ -278,13 +278,13 @@ public class ReportMelnoTixController : ReportBaseController
     /// </summary>
     public void GetCommentSuggestLink(ref string[] textArray, ref string[] linkArray)
     {
-        var arr = Comments.evaluation_suggest.Split('、');
-        textArray = new string[arr.Length];
-        linkArray = new string[arr.Length];
-        for (var i = 0; i < arr.Length; i++)
+        var suggestions = Comments.evaluation_suggest.Split('、');
+        textArray = new string[suggestions.Length];
+        linkArray = new string[suggestions.Length];
+        for (var i = 0; i < suggestions.Length; i++)
         {
-            textArray[i] = arr[i];
-            linkArray[i] = suggestVideoLinkArray[int.Parse(arr[i])];
+            textArray[i] = suggestions[i];
+            linkArray[i] = suggestVideoLinkArray[int.Parse(suggestions[i])];
         }
     }
     public string GetDefaultReportFileName()

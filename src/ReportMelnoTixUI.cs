@@ -1,3 +1,4 @@
+using KinmasMaster.Models;
 using SFB;
 using System;
 using System.Collections.Generic;
@@ -63,7 +64,7 @@ public class ReportMelnoTixUI : MonoBehaviour
         nextPageButton.gameObject.SetActive(!mainController.IsLastPage);
     }
 
-    public void PreviewReport(KinmasMaster.Models.team_member_info user, List<KinmasMaster.Models.member_evaluation_record> recordList)
+    public void PreviewReport(team_member_info user, List<member_evaluation_record> recordList)
     {
         if (mainController == null)
         {
@@ -151,15 +152,15 @@ public class ReportMelnoTixUI : MonoBehaviour
             {
                 // Each suggestion is built twice: black in suggestPanel and blue in
                 // suggestDisplayPanel, with separators only between items.
-                GameObject text = Instantiate(hyperlinkTextPrefab, suggestPanel);
-                text.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.black);
-                text = Instantiate(hyperlinkTextPrefab, suggestDisplayPanel);
-                text.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.blue);
+                GameObject hyperlink = Instantiate(hyperlinkTextPrefab, suggestPanel);
+                hyperlink.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.black);
+                hyperlink = Instantiate(hyperlinkTextPrefab, suggestDisplayPanel);
+                hyperlink.GetComponent<HyperlinkText>().Init(textArray[i], linkArray[i], Color.blue);
 
                 if (i < textArray.Length - 1)
                 {
-                    text = Instantiate(hyperlinkSymbolTextPrefab, suggestPanel);
-                    text = Instantiate(hyperlinkSymbolTextPrefab, suggestDisplayPanel);
+                    hyperlink = Instantiate(hyperlinkSymbolTextPrefab, suggestPanel);
+                    hyperlink = Instantiate(hyperlinkSymbolTextPrefab, suggestDisplayPanel);
                 }
             }
         }
