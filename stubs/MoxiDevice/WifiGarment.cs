@@ -19,7 +19,7 @@ namespace MoxiDevice
     public class WifiGarment
     {
         /// <summary>
-        /// The hub listens on this port of each local address (MoxiSDK.cs InitServer).
+        /// The hub listens on this port of each local address (DeviceManager.cs InitServer).
         /// </summary>
         const int HubPort = 6000;
 
