@@ -6,5 +6,5 @@ namespace MoxiCallback {
     /// </summary>
     /// <param name="type">device type</param>
     /// <param name="dataBuffer">raw data buffer</param>
-    internal delegate void OnReceivedRawMotionData(MoxiDeviceType type, System.Byte[] dataBuffer);
+    internal delegate void OnReceivedRawMotionData(MoxiDeviceType type, byte[] dataBuffer);
 }
