@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// What MoxiManager drives, whatever the link: the mode, the callbacks it sets once per connect,
 /// and the start, stop and setting commands. UsbMoxiController and WirelessMoxiController fill it in.
@@ -57,5 +59,5 @@ internal abstract class BaseMoxiController
     {
     }
 
-    public abstract void ChangeDeviceSetting(MoxiEnum.DeviceSettingCommand command, System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, byte> data = null);
+    public abstract void ChangeDeviceSetting(MoxiEnum.DeviceSettingCommand command, Dictionary<MoxiEnum.MoxiDeviceType, byte> data = null);
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using MoxiSdk.Model;
 
 internal class MoxiMotionDataConverter
@@ -11,12 +13,12 @@ internal class MoxiMotionDataConverter
         return new MxMotionData(value.w, -value.y, value.z, -value.x);
     }
 
-    public static System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData> MappingToUnity(System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData> motionData)
+    public static Dictionary<MoxiEnum.MoxiPosition, MxMotionData> MappingToUnity(Dictionary<MoxiEnum.MoxiPosition, MxMotionData> motionData)
     {
-        System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData> dictionary = new System.Collections.Generic.Dictionary<MoxiEnum.MoxiPosition, MxMotionData>();
+        Dictionary<MoxiEnum.MoxiPosition, MxMotionData> dictionary = new Dictionary<MoxiEnum.MoxiPosition, MxMotionData>();
         // Copies the keys to an array so they can be indexed. Each output entry gets the same
         // mapping as the single-value overload.
-        MoxiEnum.MoxiPosition[] array = System.Linq.Enumerable.ToArray<MoxiEnum.MoxiPosition>(motionData.Keys);
+        MoxiEnum.MoxiPosition[] array = motionData.Keys.ToArray();
         for (int i = 0; i < motionData.Count; i++)
         {
             MxMotionData mxMotionData = motionData[array[i]];
