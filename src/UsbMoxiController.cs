@@ -63,7 +63,7 @@ internal class UsbMoxiController : BaseMoxiController
     /// </summary>
     internal UsbKinMASDevice[] GetDeviceByStatus(params MoxiEnum.DeviceStatus[] status)
     {
-        return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(UsbMoxiController.deviceList, (UsbKinMASDevice d) =>
+        return UsbMoxiController.deviceList.Where((UsbKinMASDevice d) =>
         {
             bool flag = false;
             foreach (MoxiEnum.DeviceStatus b in status)
@@ -71,7 +71,7 @@ internal class UsbMoxiController : BaseMoxiController
                 flag |= (d.status == b);
             }
             return flag;
-        }));
+        }).ToArray();
     }
 
     private MoxiEnum.DeviceLinkStatus GetLinkStatus()
@@ -152,7 +152,7 @@ internal class UsbMoxiController : BaseMoxiController
     /// </summary>
     public void SendCommand(MoxiEnum.Command command)
     {
-        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbMoxiController.deviceList, (UsbKinMASDevice d) => (d.status == MoxiEnum.DeviceStatus.Connected || d.status == MoxiEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
+        UsbMoxiController.deviceList.Where((UsbKinMASDevice d) => (d.status == MoxiEnum.DeviceStatus.Connected || d.status == MoxiEnum.DeviceStatus.Connecting)).ToList().ForEach(delegate (UsbKinMASDevice device)
         {
             if (device.IsOpen())
             {
@@ -165,7 +165,7 @@ internal class UsbMoxiController : BaseMoxiController
     {
         // Only devices already in Connected status start streaming. Connecting devices are left
         // out of every Start method.
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice d)
     {
         d.StartMotionCapture(this.onCalibrationStatusUpdate, this.onReceivedMotionData);
     });
@@ -178,7 +178,7 @@ internal class UsbMoxiController : BaseMoxiController
 
     public override void StartRawData()
     {
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice d)
         {
             d.StartRawData(this.onReceivedRawData);
         });
@@ -191,7 +191,7 @@ internal class UsbMoxiController : BaseMoxiController
 
     public override void StartSensorData()
     {
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice d)
     {
         d.StartSensorData(this.onReceivedSensorData);
     });
@@ -204,7 +204,7 @@ internal class UsbMoxiController : BaseMoxiController
 
     public override void StartCalibration()
     {
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice d)
     {
         d.StartMagCheck(this.onCalibrationStatusUpdate);
     });
@@ -212,7 +212,7 @@ internal class UsbMoxiController : BaseMoxiController
 
     public override void StartEnginnerData()
     {
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice d)
         {
             d.StartEnginnerData(this.onReceivedEnginnerData);
         });
@@ -225,7 +225,7 @@ internal class UsbMoxiController : BaseMoxiController
 
     public override void StartRawMotion()
     {
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice d)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice d)
     {
         d.StartRawMotion(this.onCalibrationStatusUpdate, this.onReceivedRawMotionData);
     });
@@ -263,9 +263,9 @@ internal class UsbMoxiController : BaseMoxiController
     /// With data, each device gets the byte keyed by its own clothing type, so data needs an entry
     /// for every connected type. Without data, 0 is sent.
     /// </summary>
-    public override void ChangeDeviceSetting(MoxiEnum.DeviceSettingCommand command, System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, byte> data = null)
+    public override void ChangeDeviceSetting(MoxiEnum.DeviceSettingCommand command, Dictionary<MoxiEnum.MoxiDeviceType, byte> data = null)
     {
-        System.Linq.Enumerable.ToList(this.GetAllConnectedDevice()).ForEach(delegate (UsbKinMASDevice device)
+        this.GetAllConnectedDevice().ToList().ForEach(delegate (UsbKinMASDevice device)
     {
         if (device.IsOpen())
         {
@@ -317,7 +317,7 @@ internal class UsbMoxiController : BaseMoxiController
         // found port has answered.
         this.checkCount = 0;
         this.ignoreComPortList.Clear();
-        System.Collections.Generic.List<string> kinmasComPort = UsbHelper.GetIxrobexComPort();
+        List<string> kinmasComPort = UsbHelper.GetIxrobexComPort();
         if (kinmasComPort.Count > 0)
         {
             foreach (string current in kinmasComPort)
@@ -471,7 +471,7 @@ internal class UsbMoxiController : BaseMoxiController
     internal void CheckSensor(UsbKinMASDevice.OnCheckSensorFinish onCheckSensorFinish)
     {
         this.checkCount = 0;
-        System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(UsbMoxiController.deviceList, (UsbKinMASDevice d) => (d.status == MoxiEnum.DeviceStatus.Connecting))).ForEach(delegate (UsbKinMASDevice device)
+        UsbMoxiController.deviceList.Where((UsbKinMASDevice d) => (d.status == MoxiEnum.DeviceStatus.Connecting)).ToList().ForEach(delegate (UsbKinMASDevice device)
     {
         device.onCheckSensorFinish = onCheckSensorFinish;
     });
@@ -482,7 +482,7 @@ internal class UsbMoxiController : BaseMoxiController
     /// Tries one update per active or broken device, looked up again by clothing type. Returns true
     /// if any update started.
     /// </summary>
-    public bool StartUpdateDevice(string updateFIlePath, System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartUpdateDevice(string updateFIlePath, Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
         bool result = false;
         UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
@@ -502,14 +502,14 @@ internal class UsbMoxiController : BaseMoxiController
     /// <summary>
     /// Two devices of the same clothing type would resolve to the first one found.
     /// </summary>
-    public bool StartUpdateDevice(string updateFIlePath, MoxiEnum.MoxiDeviceType type, System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartUpdateDevice(string updateFIlePath, MoxiEnum.MoxiDeviceType type, Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
-        UsbKinMASDevice usbKinMASDevice = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
+        UsbKinMASDevice usbKinMASDevice = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
                 MoxiEnum.DeviceStatus.Connecting,
                 MoxiEnum.DeviceStatus.Connected,
                 MoxiEnum.DeviceStatus.Broken
-        }), (UsbKinMASDevice d) => (d.clothingType == type)));
+        }).Where((UsbKinMASDevice d) => (d.clothingType == type)).FirstOrDefault();
         if (usbKinMASDevice != null)
         {
             usbKinMASDevice.StartUpdateDevice(updateFIlePath, onDeviceUpdateComplete, onDeviceUpdateError, onDeviceUpdate);
@@ -522,7 +522,7 @@ internal class UsbMoxiController : BaseMoxiController
     /// Repair targets only devices in Broken status, using the same update routine. Returns false
     /// when none are broken.
     /// </summary>
-    public bool StartRepairDevice(string updateFIlePath, System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartRepairDevice(string updateFIlePath, Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
         bool result = false;
         UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
