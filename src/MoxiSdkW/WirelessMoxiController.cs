@@ -100,13 +100,13 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public void InitCallback()
     {
-        MoxiSdkW.DeviceManager.Instance.OnConnectionUpdate += OnConnectionUpdate;
-        MoxiSdkW.DeviceManager.Instance.OnLinkState += OnLinkState;
-        MoxiSdkW.DeviceManager.Instance.OnSettingType += OnSettingType;
-        MoxiSdkW.DeviceManager.Instance.OnCalibrationStatusUpdate += OnCalibrationStatusUpdate;
-        MoxiSdkW.DeviceManager.Instance.OnDataReceived += OnDataReceived;
-        MoxiSdkW.DeviceManager.Instance.OnErrorType += OnErrorType;
-        MoxiSdkW.DeviceManager.Instance.OnMoxiConnectionUpdate += OnKinmasConnectionUpdate;
+        DeviceManager.Instance.OnConnectionUpdate += OnConnectionUpdate;
+        DeviceManager.Instance.OnLinkState += OnLinkState;
+        DeviceManager.Instance.OnSettingType += OnSettingType;
+        DeviceManager.Instance.OnCalibrationStatusUpdate += OnCalibrationStatusUpdate;
+        DeviceManager.Instance.OnDataReceived += OnDataReceived;
+        DeviceManager.Instance.OnErrorType += OnErrorType;
+        DeviceManager.Instance.OnMoxiConnectionUpdate += OnKinmasConnectionUpdate;
     }
 
     /// <summary>
@@ -114,13 +114,13 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public void ClearCallback()
     {
-        MoxiSdkW.DeviceManager.Instance.OnConnectionUpdate -= OnConnectionUpdate;
-        MoxiSdkW.DeviceManager.Instance.OnLinkState -= OnLinkState;
-        MoxiSdkW.DeviceManager.Instance.OnSettingType -= OnSettingType;
-        MoxiSdkW.DeviceManager.Instance.OnCalibrationStatusUpdate -= OnCalibrationStatusUpdate;
-        MoxiSdkW.DeviceManager.Instance.OnDataReceived -= OnDataReceived;
-        MoxiSdkW.DeviceManager.Instance.OnErrorType -= OnErrorType;
-        MoxiSdkW.DeviceManager.Instance.OnMoxiConnectionUpdate -= OnKinmasConnectionUpdate;
+        DeviceManager.Instance.OnConnectionUpdate -= OnConnectionUpdate;
+        DeviceManager.Instance.OnLinkState -= OnLinkState;
+        DeviceManager.Instance.OnSettingType -= OnSettingType;
+        DeviceManager.Instance.OnCalibrationStatusUpdate -= OnCalibrationStatusUpdate;
+        DeviceManager.Instance.OnDataReceived -= OnDataReceived;
+        DeviceManager.Instance.OnErrorType -= OnErrorType;
+        DeviceManager.Instance.OnMoxiConnectionUpdate -= OnKinmasConnectionUpdate;
     }
        
     /// <summary>
@@ -147,7 +147,7 @@ internal class WirelessMoxiController : BaseMoxiController
             this.CloseServer();
         }
 
-        this.serverIp = MoxiSdkW.DeviceManager.Instance.InitServer();
+        this.serverIp = DeviceManager.Instance.InitServer();
         return this.serverIp;
     }
 
@@ -156,7 +156,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StartMotionCapture()
     {
-        MoxiSdkW.DeviceManager.Instance.StartMotion();
+        DeviceManager.Instance.StartMotion();
     }
 
     /// <summary>
@@ -164,7 +164,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StopMotionCapture()
     {
-        MoxiSdkW.DeviceManager.Instance.StopMotion();
+        DeviceManager.Instance.StopMotion();
     }
 
     /// <summary>
@@ -172,7 +172,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StartRawData()
     {
-        MoxiSdkW.DeviceManager.Instance.StartRawData();
+        DeviceManager.Instance.StartRawData();
     }
 
     /// <summary>
@@ -180,7 +180,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StopRawData()
     {
-        MoxiSdkW.DeviceManager.Instance.StopRawData();
+        DeviceManager.Instance.StopRawData();
     }
 
     /// <summary>
@@ -188,7 +188,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StartSensorData()
     {
-        MoxiSdkW.DeviceManager.Instance.StartSensorData();
+        DeviceManager.Instance.StartSensorData();
     }
 
     /// <summary>
@@ -196,7 +196,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StopSensorData()
     {
-        MoxiSdkW.DeviceManager.Instance.StopSensorData();
+        DeviceManager.Instance.StopSensorData();
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StartCalibration()
     {
-        MoxiSdkW.DeviceManager.Instance.StartMagCheck();
+        DeviceManager.Instance.StartMagCheck();
     }
 
     /// <summary>
@@ -212,7 +212,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     public override void StartRawMotion()
     {
-        MoxiSdkW.DeviceManager.Instance.StartRawMotionData();
+        DeviceManager.Instance.StartRawMotionData();
     }
 
     /// <summary>
@@ -225,7 +225,7 @@ internal class WirelessMoxiController : BaseMoxiController
         // Only one version-check callback is kept, and a later call replaces it. It also receives
         // every later SDK connection-code event, not just the result of this check.
         this.kinmasCallback = callback;
-        MoxiSdkW.DeviceManager.Instance.CheckDeviceVersion(newestVersion);
+        DeviceManager.Instance.CheckDeviceVersion(newestVersion);
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ internal class WirelessMoxiController : BaseMoxiController
     {
         // Besides closing the server, this resets the local state, so DeviceLinkStatus reads
         // NoLink and ConnectionCount reads 0 until new events arrive.
-        MoxiSdkW.DeviceManager.Instance.CloseServer();
+        DeviceManager.Instance.CloseServer();
         this.serverIp = "";
         this.ConnectionCount = 0;
         this.deviceLinkStatus = MoxiEnum.DeviceLinkStatus.NoLink;
@@ -259,7 +259,7 @@ internal class WirelessMoxiController : BaseMoxiController
     {
         // This only asks the SDK for the state. The result arrives later through OnLinkState, and
         // DeviceLinkStatus changes only when that event fires.
-        MoxiSdkW.DeviceManager.Instance.LinkState();
+        DeviceManager.Instance.LinkState();
     }
 
     /// <summary>
@@ -279,25 +279,25 @@ internal class WirelessMoxiController : BaseMoxiController
                 // Both calibration commands land here. Only CalibrationOnlyInitialPose enables
                 // fast mode, and the setting is pushed to the SDK instance at the same time.
                 this.isFastMode = deviceSetting == MoxiEnum.DeviceSettingCommand.CalibrationOnlyInitialPose;
-                MoxiSdkW.DeviceManager.Instance.IsFastMode = this.isFastMode;
+                DeviceManager.Instance.IsFastMode = this.isFastMode;
                 break;
             case MoxiEnum.DeviceSettingCommand.SelectInitialPose:
                 // Only the Upper entry is read, so data must be non-null and contain Upper or this
                 // throws.
-                MoxiSdkW.DeviceManager.Instance.InitialPose(data[MoxiEnum.MoxiDeviceType.Upper]);
+                DeviceManager.Instance.InitialPose(data[MoxiEnum.MoxiDeviceType.Upper]);
                 break;
             case MoxiEnum.DeviceSettingCommand.SelectSensorDisable:
                 // Every entry is sent to the SDK, with the device type cast to its byte value as
                 // the sensor id. data must be non-null here.
                 foreach (var d in data.Keys)
                 {
-                    MoxiSdkW.DeviceManager.Instance.DisableSensor((byte)d, data[d]);
+                    DeviceManager.Instance.DisableSensor((byte)d, data[d]);
                 }
 
                 break;
             case MoxiEnum.DeviceSettingCommand.ReverseFlag:
                 // Only the Lower entry is read, so data must be non-null and contain Lower.
-                MoxiSdkW.DeviceManager.Instance.SetReverseFlag(data[MoxiEnum.MoxiDeviceType.Lower]);
+                DeviceManager.Instance.SetReverseFlag(data[MoxiEnum.MoxiDeviceType.Lower]);
                 break;
         }
     }
@@ -307,11 +307,11 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.ConnectionUpdateEventArgs"/> instance containing the event data.</param>
-    private void OnConnectionUpdate(object sender, MoxiSdkW.ConnectionUpdateEventArgs e)
+    private void OnConnectionUpdate(object sender, ConnectionUpdateEventArgs e)
     {
         // Every status other than Connected counts as a disconnect. The count can go below zero if
         // disconnects outnumber connects, for example after CloseServer has reset it to 0.
-        if (e.Status == MoxiSdkW.ConnectionStatus.Connected)
+        if (e.Status == ConnectionStatus.Connected)
         {
             this.ConnectionCount++;
         }
@@ -323,7 +323,7 @@ internal class WirelessMoxiController : BaseMoxiController
             this.deviceLinkStatus = MoxiEnum.DeviceLinkStatus.NoLink;
         }
 
-        if (e.Status == MoxiSdkW.ConnectionStatus.Connected)
+        if (e.Status == ConnectionStatus.Connected)
         {
             this.onConnected?.Invoke(MoxiEnum.MoxiConnectionCode.Success, null);
         }
@@ -338,7 +338,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.LinkStateEventArgs"/> instance containing the event data.</param>
-    private void OnLinkState(object sender, MoxiSdkW.LinkStateEventArgs e)
+    private void OnLinkState(object sender, LinkStateEventArgs e)
     {
         // The SDK state is cast directly, which relies on both enums sharing the same numeric
         // values.
@@ -350,7 +350,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.SettingTypeEventArgs"/> instance containing the event data.</param>
-    private void OnSettingType(object sender, MoxiSdkW.SettingTypeEventArgs e)
+    private void OnSettingType(object sender, SettingTypeEventArgs e)
     {
     }
 
@@ -359,7 +359,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.CalibrationStatusUpdateEventArgs"/> instance containing the event data.</param>
-    private void OnCalibrationStatusUpdate(object sender, MoxiSdkW.CalibrationStatusUpdateEventArgs e)
+    private void OnCalibrationStatusUpdate(object sender, CalibrationStatusUpdateEventArgs e)
     {
         // The SDK type value is cast directly into MoxiDeviceType, which relies on the two enums
         // having matching values.
@@ -371,7 +371,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.DataReceivedEventArgs"/> instance containing the event data.</param>
-    private void OnDataReceived(object sender, MoxiSdkW.DataReceivedEventArgs e)
+    private void OnDataReceived(object sender, DataReceivedEventArgs e)
     {
         // Any exception from parsing or from subscriber callbacks is swallowed so that the SDK
         // event source is unaffected. The cost is that malformed packets and faulty handlers
@@ -554,7 +554,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.ErrorTypeEventArgs"/> instance containing the event data.</param>
-    private void OnErrorType(object sender, MoxiSdkW.ErrorTypeEventArgs e)
+    private void OnErrorType(object sender, ErrorTypeEventArgs e)
     {
         // Type and error code are cast numerically into this library's enums.
         this.onDeviceError?.Invoke((MoxiEnum.MoxiDeviceType)e.Type, (MoxiEnum.MoxiErrorCode)e.Error, e.Data);
@@ -565,7 +565,7 @@ internal class WirelessMoxiController : BaseMoxiController
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="MoxiSdkW.MoxiConnectionUpdateEventArgs"/> instance containing the event data.</param>
-    private void OnKinmasConnectionUpdate(object sender, MoxiSdkW.MoxiConnectionUpdateEventArgs e)
+    private void OnKinmasConnectionUpdate(object sender, MoxiConnectionUpdateEventArgs e)
     {
         this.kinmasCallback?.Invoke(e.Status, e.Data);
     }
