@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 /// <summary>
 /// MoxiManager 主要功能
@@ -212,7 +213,7 @@ public class MoxiManager
     /// <summary>
     /// 穿戴裝置內部數值
     /// </summary>
-    public MoxiSdk.Model.EngineerData[] engineerDatas = new EngineerData[11];
+    public EngineerData[] engineerDatas = new EngineerData[11];
     /// <summary>
     /// 是否在跳躍 (依照Sensor解析計算)
     /// </summary>
@@ -1014,7 +1015,7 @@ public class MoxiManager
     /// Change Device Setting 完成會收到 
     /// </summary>
     /// <param name="setting"></param>
-    private void OnChangeDeviceSettingFinish(MoxiSdk.Model.DeviceSetting setting)
+    private void OnChangeDeviceSettingFinish(DeviceSetting setting)
     {
         onChangeDeviceSettingFinish?.Invoke(setting);
     }
@@ -1427,7 +1428,7 @@ public class MoxiManager
     /// <param name="sensor_data_buffer"></param>
     private void OnReceivedEnginnerData(MoxiEnum.MoxiDeviceType type, byte[] sensor_data_buffer)
     {
-        string[] strs = System.Text.Encoding.UTF8.GetString(sensor_data_buffer).Split(' ');
+        string[] strs = Encoding.UTF8.GetString(sensor_data_buffer).Split(' ');
         for (int i = 0; i < strs.Length; i++)
         {
             string[] s1 = strs[i].Split(Convert.ToChar(","));

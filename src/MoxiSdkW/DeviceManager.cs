@@ -303,7 +303,7 @@ namespace MoxiSdkW
                     mserver.receiveMessage = new Thread(ReceiveMessage);
                     mserver.receiveMessage.Start(clientSocket);
                 }
-                catch (System.Exception)
+                catch (Exception)
                 {
                     break;
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using MoxiSdk.Model;
@@ -47,7 +48,7 @@ namespace MoxiSdk.Avatar
         public float QtoDeg(MxMotionData q)
         {
             // Rotation angle in radians from w; w must lie between -1 and 1, or the result is NaN.
-            return (float)System.Math.Acos(q.w) * 2f;
+            return (float)Math.Acos(q.w) * 2f;
         }
 
         /// <summary>
@@ -55,7 +56,7 @@ namespace MoxiSdk.Avatar
         /// </summary>
         public float Sig(float x, float o, float s, float m)
         {
-            return (0.5f + 0.5f * m * (float)(System.Math.Tanh(s * (x - o))));
+            return (0.5f + 0.5f * m * (float)(Math.Tanh(s * (x - o))));
         }
 
         public float HeightProb(float height)
@@ -111,7 +112,7 @@ namespace MoxiSdk.Avatar
             }
             else
             {
-                return System.Math.Abs(QtoDeg(current[bone.ParentId]) - QtoDeg(pre[bone.ParentId])) / updateTime;
+                return Math.Abs(QtoDeg(current[bone.ParentId]) - QtoDeg(pre[bone.ParentId])) / updateTime;
             }
         }
 

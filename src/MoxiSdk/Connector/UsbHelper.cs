@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
@@ -81,7 +82,7 @@ namespace MoxiSdk.Connector
             // The path is relative to the working directory, so this works only when launched from
             // the application folder.
             var shPath = "./IxroBex-Maestro_Data/StreamingAssets/MacOS/lsusb.sh";
-            var process = new System.Diagnostics.Process
+            var process = new Process
             {
                 StartInfo =
                 {
