@@ -36,24 +36,24 @@ namespace MoxiSdkW
         /// Every command frame starts with 0xFE and ends with 0xEF. Bytes in between are the
         /// command code and any arguments.
         /// </summary>
-        private readonly byte[] Cmd_Start = { (byte)0xFE, 0x01, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Stop = { (byte)0xFE, 0x02, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_LinkState = { (byte)0xFE, 0x03, (byte)0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Start = { 0xFE, 0x01, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Stop = { 0xFE, 0x02, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_LinkState = { 0xFE, 0x03, 0xEF }; // header, cmd, footer
         /// <summary>
         /// The third byte selects the mode: 0x01 turns fast mode off and 0x02 turns it on.
         /// </summary>
-        private readonly byte[] Cmd_Fast_Off = { (byte)0xFE, 0x04, 0x01, (byte)0xEF }; // header, cmd, off/on, footer
-        private readonly byte[] Cmd_Fast_On = { (byte)0xFE, 0x04, 0x02, (byte)0xEF }; // header, cmd, off/on, footer
-        private readonly byte[] Cmd_Init_Pos = { (byte)0xFE, 0x05, 0, (byte)0xEF }; // header, cmd, pos, footer
-        private readonly byte[] Cmd_Sensor_Disable = { (byte)0xFE, 0x06, 0, 0, (byte)0xEF }; // header, cmd, type, data, footer
-        private readonly byte[] Cmd_Raw_Start = { (byte)0xFE, 0x07, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Raw_Stop = { (byte)0xFE, 0x08, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Sensor_Start = { (byte)0xFE, 0x09, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Sensor_Stop = { (byte)0xFE, 0x0A, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Mag_Check = { (byte)0xFE, 0x0B, (byte)0xEF }; // Mag Check, header, cmd, footer
-        private readonly byte[] Cmd_Reverse_Flag = { (byte)0xFE, 0x0C, 0, (byte)0xEF }; // Kinemetic Reverse Flag, header, cmd, flag(1 : on, 0 : off), footer
-        private readonly byte[] Cmd_Raw_Motion_Data_Start = { (byte)0xFE, 0x0D, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_CheckDeviceVersion = { (byte)0xFE, 0x0E, (byte)0xEF }; // header, cmd, body(string version), footer
+        private readonly byte[] Cmd_Fast_Off = { 0xFE, 0x04, 0x01, 0xEF }; // header, cmd, off/on, footer
+        private readonly byte[] Cmd_Fast_On = { 0xFE, 0x04, 0x02, 0xEF }; // header, cmd, off/on, footer
+        private readonly byte[] Cmd_Init_Pos = { 0xFE, 0x05, 0, 0xEF }; // header, cmd, pos, footer
+        private readonly byte[] Cmd_Sensor_Disable = { 0xFE, 0x06, 0, 0, 0xEF }; // header, cmd, type, data, footer
+        private readonly byte[] Cmd_Raw_Start = { 0xFE, 0x07, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Raw_Stop = { 0xFE, 0x08, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Sensor_Start = { 0xFE, 0x09, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Sensor_Stop = { 0xFE, 0x0A, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Mag_Check = { 0xFE, 0x0B, 0xEF }; // Mag Check, header, cmd, footer
+        private readonly byte[] Cmd_Reverse_Flag = { 0xFE, 0x0C, 0, 0xEF }; // Kinemetic Reverse Flag, header, cmd, flag(1 : on, 0 : off), footer
+        private readonly byte[] Cmd_Raw_Motion_Data_Start = { 0xFE, 0x0D, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_CheckDeviceVersion = { 0xFE, 0x0E, 0xEF }; // header, cmd, body(string version), footer
         #endregion
 
         #region Constants
@@ -409,7 +409,7 @@ namespace MoxiSdkW
                             && dataBuffer.Count >= Link_Data_Length
                             && dataBuffer[2] == LinkStateFooter)
                         {
-                            OnLinkState?.Invoke(this, new LinkStateEventArgs((int)dataBuffer[1]));
+                            OnLinkState?.Invoke(this, new LinkStateEventArgs(dataBuffer[1]));
                             dataBuffer.RemoveRange(0, Link_Data_Length);
                             continue;
                         }

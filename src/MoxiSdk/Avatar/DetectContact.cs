@@ -106,7 +106,7 @@ namespace MoxiSdk.Avatar
         {
             // Walks up the parents while the bone's own rotation is identity, stopping at bones
             // whose parent is Hip.
-            if (MxMotionData.identity.Equals((object)current[bone.Id]) && bone.ParentId != MoxiEnum.MoxiPosition.Hip)
+            if (MxMotionData.identity.Equals(current[bone.Id]) && bone.ParentId != MoxiEnum.MoxiPosition.Hip)
             {
                 return GetVelocity(initialSkeleton.GetBone(bone.ParentId), current, pre, updateTime);
             }
