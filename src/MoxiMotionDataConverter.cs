@@ -15,15 +15,15 @@ internal class MoxiMotionDataConverter
 
     public static Dictionary<MoxiEnum.MoxiPosition, MxMotionData> MappingToUnity(Dictionary<MoxiEnum.MoxiPosition, MxMotionData> motionData)
     {
-        Dictionary<MoxiEnum.MoxiPosition, MxMotionData> dictionary = new Dictionary<MoxiEnum.MoxiPosition, MxMotionData>();
+        Dictionary<MoxiEnum.MoxiPosition, MxMotionData> result = new Dictionary<MoxiEnum.MoxiPosition, MxMotionData>();
         // Copies the keys to an array so they can be indexed. Each output entry gets the same
         // mapping as the single-value overload.
-        MoxiEnum.MoxiPosition[] array = motionData.Keys.ToArray();
+        MoxiEnum.MoxiPosition[] positions = motionData.Keys.ToArray();
         for (int i = 0; i < motionData.Count; i++)
         {
-            MxMotionData mxMotionData = motionData[array[i]];
-            dictionary[array[i]] = new MxMotionData(mxMotionData.w, -mxMotionData.y, mxMotionData.z, -mxMotionData.x);
+            MxMotionData mxMotionData = motionData[positions[i]];
+            result[positions[i]] = new MxMotionData(mxMotionData.w, -mxMotionData.y, mxMotionData.z, -mxMotionData.x);
         }
-        return dictionary;
+        return result;
     }
 }

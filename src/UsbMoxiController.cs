@@ -65,12 +65,12 @@ internal class UsbMoxiController : BaseMoxiController
     {
         return UsbMoxiController.deviceList.Where((UsbKinMASDevice d) =>
         {
-            bool flag = false;
+            bool matches = false;
             foreach (MoxiEnum.DeviceStatus b in status)
             {
-                flag |= (d.status == b);
+                matches |= (d.status == b);
             }
-            return flag;
+            return matches;
         }).ToArray();
     }
 
@@ -119,12 +119,12 @@ internal class UsbMoxiController : BaseMoxiController
     /// </summary>
     public bool IsDeviceRunning()
     {
-        bool flag = false;
+        bool running = false;
         foreach (UsbKinMASDevice current in UsbMoxiController.deviceList)
         {
-            flag |= current.isRunning;
+            running |= current.isRunning;
         }
-        return flag;
+        return running;
     }
 
     /// <summary>
@@ -443,7 +443,7 @@ internal class UsbMoxiController : BaseMoxiController
     /// </summary>
     private bool CheckDeviceVersionNotSupport()
     {
-        string text = "";
+        string oldVersions = "";
         bool result = false;
         UsbKinMASDevice[] deviceByStatus = this.GetDeviceByStatus(new MoxiEnum.DeviceStatus[]
         {
@@ -458,7 +458,7 @@ internal class UsbMoxiController : BaseMoxiController
             if (string.Compare(usbKinMASDevice.fwVersion, "B06") <= 0)
             {
                 result = true;
-                text = text + usbKinMASDevice.fwVersion + " ";
+                oldVersions = oldVersions + usbKinMASDevice.fwVersion + " ";
             }
         }
         return result;

@@ -37,26 +37,26 @@ namespace Mitalia
         {
             this.initialValue = (ushort)initialValue;
 
-            ushort temp, a;
+            ushort remainder, value;
             // Entry i is the CRC remainder of byte i placed in the high byte, computed eight bits
             // at a time.
             for (int i = 0; i < table.Length; ++i)
             {
-                temp = 0;
-                a = (ushort)(i << 8);
+                remainder = 0;
+                value = (ushort)(i << 8);
                 for (int j = 0; j < 8; ++j)
                 {
-                    if (((temp ^ a) & 0x8000) != 0)
+                    if (((remainder ^ value) & 0x8000) != 0)
                     {
-                        temp = (ushort)((temp << 1) ^ poly);
+                        remainder = (ushort)((remainder << 1) ^ poly);
                     }
                     else
                     {
-                        temp <<= 1;
+                        remainder <<= 1;
                     }
-                    a <<= 1;
+                    value <<= 1;
                 }
-                table[i] = temp;
+                table[i] = remainder;
             }
         }
     }

@@ -119,7 +119,7 @@ namespace MoxiSdk
             /// </summary>
             private static Dictionary<int, MxMotionData[]> LoadFile(string[] datas, int readSampleRate)
             {
-                Dictionary<int, MxMotionData[]> temp = new Dictionary<int, MxMotionData[]>();
+                Dictionary<int, MxMotionData[]> samples = new Dictionary<int, MxMotionData[]>();
                 int start = -1;
                 foreach (string data in datas)
                 {
@@ -139,7 +139,7 @@ namespace MoxiSdk
                         for (int i = 0; i < 5; i++)
                         {
                             int position = int.Parse(elements[4 + i * 5]);
-                            MxMotionData tempMotionData = new MxMotionData(
+                            MxMotionData rotation = new MxMotionData(
                                 float.Parse(elements[5 + i * 5], CultureInfo.InvariantCulture), // qx
                                 float.Parse(elements[6 + i * 5], CultureInfo.InvariantCulture), // qy
                                 float.Parse(elements[7 + i * 5], CultureInfo.InvariantCulture), // qz
@@ -147,11 +147,11 @@ namespace MoxiSdk
                             );
                             // Sensor ids are 1-based and must be 1 to 5, otherwise the index falls
                             // outside the array.
-                            motionData[position - 1] = tempMotionData;
+                            motionData[position - 1] = rotation;
                         }
                         // Times are stored relative to the first row, so the first key is 0; a
                         // repeated time overwrites the earlier row.
-                        temp[time - start] = motionData;
+                        samples[time - start] = motionData;
                     }
                     else
                     {
@@ -167,15 +167,15 @@ namespace MoxiSdk
                         for (int i = 0; i < 5; i++)
                         {
                             int position = int.Parse(elements[2 + i * 5]);
-                            MxMotionData tempMotionData = new MxMotionData(
+                            MxMotionData rotation = new MxMotionData(
                                 float.Parse(elements[3 + i * 5], CultureInfo.InvariantCulture), // qx
                                 float.Parse(elements[4 + i * 5], CultureInfo.InvariantCulture), // qy
                                 float.Parse(elements[5 + i * 5], CultureInfo.InvariantCulture), // qz
                                 float.Parse(elements[6 + i * 5], CultureInfo.InvariantCulture)  // qw
                             );
-                            motionData[position - 1] = tempMotionData;
+                            motionData[position - 1] = rotation;
                         }
-                        temp[time - start] = motionData;
+                        samples[time - start] = motionData;
                     }
                 }
 
@@ -183,7 +183,7 @@ namespace MoxiSdk
                 int count = 0;
                 // Relies on dictionary key order matching insertion order, which holds here
                 // because entries are only added, never removed.
-                int[] keys = temp.Keys.ToArray<int>();
+                int[] keys = samples.Keys.ToArray<int>();
                 for (int i = 0; i < keys.Length - 1; i++)
                 {
                     int startKey = keys[i];
@@ -193,8 +193,8 @@ namespace MoxiSdk
                         // Example: keys 0 and 25 with count 10 give lerp 0.4.
                         float lerp = (count - startKey) / (float)(endKey - startKey);
 
-                        MxMotionData[] startData = temp[startKey];
-                        MxMotionData[] endData = temp[endKey];
+                        MxMotionData[] startData = samples[startKey];
+                        MxMotionData[] endData = samples[endKey];
 
                         MxMotionData[] interpolateData = new MxMotionData[startData.Length];
                         for (int j = 0; j < startData.Length; j++)
@@ -236,13 +236,13 @@ namespace MoxiSdk
                     for (int i = 1; i < elements.Length; i += 5)
                     {
                         int position = int.Parse(elements[i]);
-                        MxMotionData data2 = new MxMotionData(
+                        MxMotionData rotation = new MxMotionData(
                             float.Parse(elements[i + 1], CultureInfo.InvariantCulture), // qx
                             float.Parse(elements[i + 2], CultureInfo.InvariantCulture), // qy
                             float.Parse(elements[i + 3], CultureInfo.InvariantCulture), // qz
                             float.Parse(elements[i + 4], CultureInfo.InvariantCulture)  // qw
                         );
-                        motionData[position] = data2;
+                        motionData[position] = rotation;
                     }
                     motionDatas[t - startTime] = motionData;
                 }

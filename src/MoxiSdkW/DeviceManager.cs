@@ -330,12 +330,12 @@ namespace MoxiSdkW
             {
                 try
                 {
-                    long st = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                    long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     byte[] result = new byte[0x100000];
                     SocketError err;
                     int length = mClientSocket.Receive(result, 0, result.Length, SocketFlags.None, out err);
-                    long en = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-                    MoxiManager.SendLog(String.Format("=={0}=={1}=={2}", err, length, en - st), true);
+                    long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                    MoxiManager.SendLog(String.Format("=={0}=={1}=={2}", err, length, endMs - startMs), true);
                     // A zero-length read means the peer closed the connection. A timeout is kept
                     // as a read of no bytes, and any other error ends the connection.
                     if (length == 0 || err != SocketError.Success)
@@ -370,10 +370,10 @@ namespace MoxiSdkW
                             // four data bytes at 4 to 7, footer at 8.
                             var buf = dataBuffer.GetRange(0, Cal_Data_Length).ToArray();
 
-                            byte[] byteArray = new byte[4];
-                            Array.Copy(buf, 4, byteArray, 0, byteArray.Length);
+                            byte[] stepData = new byte[4];
+                            Array.Copy(buf, 4, stepData, 0, stepData.Length);
 
-                            OnCalibrationStatusUpdate?.Invoke(this, new CalibrationStatusUpdateEventArgs((MoxiType)buf[2], buf[3] , byteArray));
+                            OnCalibrationStatusUpdate?.Invoke(this, new CalibrationStatusUpdateEventArgs((MoxiType)buf[2], buf[3] , stepData));
                             dataBuffer.RemoveRange(0, Cal_Data_Length);
                             continue;
                         }

@@ -399,8 +399,8 @@ internal class WirelessMoxiController : BaseMoxiController
 
         // Byte 0 selects the packet kind: 190 carries motion, 171 raw, 172 sensor and 173 raw
         // motion. Any other value is ignored.
-        byte statusCode = data[0];
-        switch (statusCode)
+        byte packetKind = data[0];
+        switch (packetKind)
         {
             case 190:
                 // Every packet kind shares one header. Bytes 1-2 hold the declared length as a

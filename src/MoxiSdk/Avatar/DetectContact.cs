@@ -79,16 +79,16 @@ namespace MoxiSdk.Avatar
             List<MoxiBone> bones = skeleton.Bones;
 
             MoxiBone result = null;
-            float temp = 0;
+            float bestScore = 0;
 
             for (int i = 0; i < bones.Count; i++)
             {
-                float tempValue = CalProb(skeleton, bones[i], current, pre, updateTime);
+                float score = CalProb(skeleton, bones[i], current, pre, updateTime);
                 // Toes are scored but never selected, so the result is always another bone or the
                 // previous pick.
-                if (tempValue > temp && bones[i].Id != MoxiEnum.MoxiPosition.LeftToe && bones[i].Id != MoxiEnum.MoxiPosition.RightToe)
+                if (score > bestScore && bones[i].Id != MoxiEnum.MoxiPosition.LeftToe && bones[i].Id != MoxiEnum.MoxiPosition.RightToe)
                 {
-                    temp = tempValue;
+                    bestScore = score;
                     result = bones[i];
                 }
             }
