@@ -183,7 +183,7 @@ namespace MoxiSdk
                 int count = 0;
                 // Relies on dictionary key order matching insertion order, which holds here
                 // because entries are only added, never removed.
-                int[] keys = samples.Keys.ToArray<int>();
+                int[] keys = samples.Keys.ToArray();
                 for (int i = 0; i < keys.Length - 1; i++)
                 {
                     int startKey = keys[i];
