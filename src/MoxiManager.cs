@@ -1165,19 +1165,19 @@ public class MoxiManager
                         switch ((MoxiEnum.UpperPosition)t)
                         {
                             case MoxiEnum.UpperPosition.Chest:
-                                quaternions[1] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.UpperPosition.LeftArm:
-                                quaternions[3] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.UpperPosition.LeftForearm:
-                                quaternions[2] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.UpperPosition.RightArm:
-                                quaternions[5] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.UpperPosition.RightForearm:
-                                quaternions[4] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                         }
                         break;
@@ -1185,19 +1185,19 @@ public class MoxiManager
                         switch ((MoxiEnum.LowerPosition)t)
                         {
                             case MoxiEnum.LowerPosition.Hip:
-                                quaternions[6] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.LowerPosition.LeftCalf:
-                                quaternions[7] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.LowerPosition.LeftThigh:
-                                quaternions[8] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.LowerPosition.RightCalf:
-                                quaternions[9] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                             case MoxiEnum.LowerPosition.RightThigh:
-                                quaternions[10] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
                                 break;
                         }
                         break;
@@ -1671,24 +1671,24 @@ public class MoxiManager
                         switch ((MoxiEnum.UpperPosition)t)
                         {
                             case MoxiEnum.UpperPosition.Chest:
-                                quaternions[1] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[1] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.Chest] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.LeftArm:
-                                quaternions[3] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[3] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.LeftForearm:
-                                quaternions[2] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[2] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.RightArm:
-                                quaternions[5] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[5] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightArm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.RightForearm:
-                                quaternions[4] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[4] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                         }
                         break;
@@ -1696,24 +1696,24 @@ public class MoxiManager
                         switch ((MoxiEnum.LowerPosition)t)
                         {
                             case MoxiEnum.LowerPosition.Hip:
-                                quaternions[6] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[6] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.Hip] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.LeftCalf:
-                                quaternions[7] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[7] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.LeftThigh:
-                                quaternions[8] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[8] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.RightCalf:
-                                quaternions[9] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[9] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.RightThigh:
-                                quaternions[10] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[10] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                         }
                         break;

@@ -455,7 +455,7 @@ internal class UsbMoxiController : BaseMoxiController
             UsbKinMASDevice usbKinMASDevice = deviceByStatus[i];
             // Uses culture-sensitive string ordering, so "B06" itself and anything sorting before
             // it count as unsupported.
-            if (string.Compare(usbKinMASDevice.fwVersion, "B06") <= 0)
+            if (string.Compare(usbKinMASDevice.fwVersion, NotSupportVersion) <= 0)
             {
                 result = true;
                 oldVersions = oldVersions + usbKinMASDevice.fwVersion + " ";
