@@ -396,9 +396,9 @@ public class MoxiManager
 
         InitMotionData();
         HasWearableDevice = false;
-        // Resetting c3t restarts the calibration heading pairing. Resetting skipCount drops the
+        // Resetting firstHeading restarts the calibration heading pairing. Resetting skipCount drops the
         // first five packets again.
-        c3t = 999;
+        firstHeading = 999;
         skipCount = 0;
 
         IsDeviceRunning = true;
@@ -466,7 +466,7 @@ public class MoxiManager
 
         InitMotionData();
         HasWearableDevice = false;
-        c3t = 999;
+        firstHeading = 999;
         skipCount = 0;
 
         IsDeviceRunning = true;
@@ -747,9 +747,9 @@ public class MoxiManager
         }
         else
         {
-            var wMoxici = moxiController as WirelessMoxiController;
+            var wirelessController = moxiController as WirelessMoxiController;
 
-            wMoxici.CheckDeviceVersion(newestVersion, (status, data) =>
+            wirelessController.CheckDeviceVersion(newestVersion, (status, data) =>
             {
                 // On Wi-Fi, only the Error_DeviceVersionIsOld status counts as outdated.
                 check = status == MoxiEnum.MoxiConnectionCode.Error_DeviceVersionIsOld;
@@ -865,14 +865,14 @@ public class MoxiManager
                 try
                 {
                     // The status byte is padded to 8 characters so that index 7 is bit 0. With
-                    // this padding, s[7] is bit 0x01, s[6] is 0x02, s[5] is 0x04, s[4] is 0x08 and
-                    // s[2] is 0x20, which matches the masks used in GetSensorPosition.
-                    var s = Convert.ToString(data[0], 2).PadLeft(8, '0');
-                    var chest = s[2] == '1';
-                    var right_for = s[4] == '1';
-                    var right_arm = s[5] == '1';
-                    var left_for = s[6] == '1';
-                    var left_arm = s[7] == '1';
+                    // this padding, bits[7] is bit 0x01, bits[6] is 0x02, bits[5] is 0x04, bits[4] is 0x08 and
+                    // bits[2] is 0x20, which matches the masks used in GetSensorPosition.
+                    var bits = Convert.ToString(data[0], 2).PadLeft(8, '0');
+                    var chest = bits[2] == '1';
+                    var right_for = bits[4] == '1';
+                    var right_arm = bits[5] == '1';
+                    var left_for = bits[6] == '1';
+                    var left_arm = bits[7] == '1';
 
                     if (!(
                         left_arm &&
@@ -892,12 +892,12 @@ public class MoxiManager
             case 2:
                 try
                 {
-                    var s = Convert.ToString(data[0], 2).PadLeft(8, '0');
-                    var chest = s[2] == '1';
-                    var right_for = s[4] == '1';
-                    var right_arm = s[5] == '1';
-                    var left_for = s[6] == '1';
-                    var left_arm = s[7] == '1';
+                    var bits = Convert.ToString(data[0], 2).PadLeft(8, '0');
+                    var chest = bits[2] == '1';
+                    var right_for = bits[4] == '1';
+                    var right_arm = bits[5] == '1';
+                    var left_for = bits[6] == '1';
+                    var left_arm = bits[7] == '1';
                     switch (type)
                     {
                         case MoxiEnum.MoxiDeviceType.Upper:
@@ -924,12 +924,12 @@ public class MoxiManager
                 break;
             case 3:
                 {
-                    var f3 = BitConverter.ToSingle(data, 0);
+                    var heading = BitConverter.ToSingle(data, 0);
                     // The heading is brought into range: -190 becomes 170. Values above 180 are
                     // left unchanged.
-                    if (f3 < -180f)
+                    if (heading < -180f)
                     {
-                        f3 += 360f;
+                        heading += 360f;
                     }
 
                     // With only one device linked there is no second heading to compare, so the
@@ -943,60 +943,60 @@ public class MoxiManager
 
                     // The first step-3 report only stores its heading and returns 0. The grade is
                     // produced when the second half reports.
-                    var result = CheckInitialization(f3);
+                    var difference = CheckInitialization(heading);
 
-                    if (result != 0)
+                    if (difference != 0)
                     {
                         CalibrationComplete();
-                        MoxiEnum.InitializationResult r;
+                        MoxiEnum.InitializationResult grade;
                         // With the threshold at 15, a difference below 15 is Good, below 45 is
                         // Poor, and 45 or more is Bad.
-                        if (result < InitializationThreshold)
+                        if (difference < InitializationThreshold)
                         {
-                            r = MoxiEnum.InitializationResult.Good;
+                            grade = MoxiEnum.InitializationResult.Good;
                         }
-                        else if (result < InitializationThreshold * 3)
+                        else if (difference < InitializationThreshold * 3)
                         {
-                            r = MoxiEnum.InitializationResult.Poor;
+                            grade = MoxiEnum.InitializationResult.Poor;
                         }
                         else
                         {
-                            r = MoxiEnum.InitializationResult.Bad;
+                            grade = MoxiEnum.InitializationResult.Bad;
                         }
-                        string s = "";
+                        string message = "";
                         if (type == MoxiEnum.MoxiDeviceType.Upper)
                         {
-                            s = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", r, f3, c3t);
+                            message = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", grade, heading, firstHeading);
                         }
                         else
                         {
-                            s = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", r, c3t, f3);
+                            message = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", grade, firstHeading, heading);
                         }
-                        SendLog(s, true);
-                        onInitializationFinish?.Invoke(r);
+                        SendLog(message, true);
+                        onInitializationFinish?.Invoke(grade);
                     }
                 }
                 break;
         }
     }
-    private float c3t = 999;
-    private float CheckInitialization(float f)
+    private float firstHeading = 999;
+    private float CheckInitialization(float heading)
     {
-        // 999 is a sentinel meaning no heading has been stored yet. The start methods reset c3t to
+        // 999 is a sentinel meaning no heading has been stored yet. The start methods reset firstHeading to
         // it.
-        if (c3t == 999)
+        if (firstHeading == 999)
         {
-            c3t = f;
+            firstHeading = heading;
             return 0;
         }
         // This is the angular distance on a circle. Headings of 170 and -170 give |340| > 180, so
         // the result is 360 - 340 = 20.
-        var a = Math.Abs(c3t - f);
-        if (a > 180)
+        var difference = Math.Abs(firstHeading - heading);
+        if (difference > 180)
         {
-            return 360 - a;
+            return 360 - difference;
         }
-        return a;
+        return difference;
     }
 
     /// <summary>
