@@ -1099,7 +1099,7 @@ public class MoxiManager
             }
             for (int i = 0; i < 5; i++)
             {
-                var t = dataBuffer[9 + i * 17];
+                var position = dataBuffer[9 + i * 17];
                 // When the packet reports a single active sensor, the position byte is remapped
                 // before it is looked up. For example, an Upper LeftForearm id becomes 4 and a
                 // LeftArm id becomes 5. The later switch then casts this remapped number back to
@@ -1109,95 +1109,95 @@ public class MoxiManager
                     switch (type)
                     {
                         case MoxiEnum.MoxiDeviceType.Upper:
-                            switch ((MoxiEnum.UpperPosition)t)
+                            switch ((MoxiEnum.UpperPosition)position)
                             {
                                 case MoxiEnum.UpperPosition.LeftForearm:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.UpperPosition.LeftArm:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.UpperPosition.RightForearm:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.UpperPosition.RightArm:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                         case MoxiEnum.MoxiDeviceType.Lower:
-                            switch ((MoxiEnum.LowerPosition)t)
+                            switch ((MoxiEnum.LowerPosition)position)
                             {
                                 case MoxiEnum.LowerPosition.LeftCalf:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.LowerPosition.LeftThigh:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.LowerPosition.RightCalf:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.LowerPosition.RightThigh:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                     }
                 }
-                text += t + ",";
+                text += position + ",";
 
                 // Each sensor block is 17 bytes starting at offset 9: one position byte, then four
                 // single-precision floats at +1, +5, +9 and +13. For i = 2 the block starts at 43,
                 // so the floats are read at 44, 48, 52 and 56. The ToString/Parse round trip
                 // rounds each component to seven decimals, so the stored quaternion matches what
                 // is written to the record line.
-                var _1f = float.Parse(BitConverter.ToSingle(dataBuffer, 10 + i * 17).ToString("0.0000000"));
-                var _2f = float.Parse(BitConverter.ToSingle(dataBuffer, 14 + i * 17).ToString("0.0000000"));
-                var _3f = float.Parse(BitConverter.ToSingle(dataBuffer, 18 + i * 17).ToString("0.0000000"));
-                var _4f = float.Parse(BitConverter.ToSingle(dataBuffer, 22 + i * 17).ToString("0.0000000"));
-                text += FormattableString.Invariant($"{_1f},{_2f},{_3f},{_4f},");
+                var w = float.Parse(BitConverter.ToSingle(dataBuffer, 10 + i * 17).ToString("0.0000000"));
+                var x = float.Parse(BitConverter.ToSingle(dataBuffer, 14 + i * 17).ToString("0.0000000"));
+                var y = float.Parse(BitConverter.ToSingle(dataBuffer, 18 + i * 17).ToString("0.0000000"));
+                var z = float.Parse(BitConverter.ToSingle(dataBuffer, 22 + i * 17).ToString("0.0000000"));
+                text += FormattableString.Invariant($"{w},{x},{y},{z},");
                 switch (type)
                 {
                     case MoxiEnum.MoxiDeviceType.Upper:
                         // Upper positions fill quaternion slots 1 to 5 and lower positions fill
                         // slots 6 to 10. Slot 0 is never written here. An id not listed in the
                         // switch leaves the previous value in place.
-                        switch ((MoxiEnum.UpperPosition)t)
+                        switch ((MoxiEnum.UpperPosition)position)
                         {
                             case MoxiEnum.UpperPosition.Chest:
-                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.LeftArm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.LeftForearm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.RightArm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.RightForearm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(w, x, y, z);
                                 break;
                         }
                         break;
                     case MoxiEnum.MoxiDeviceType.Lower:
-                        switch ((MoxiEnum.LowerPosition)t)
+                        switch ((MoxiEnum.LowerPosition)position)
                         {
                             case MoxiEnum.LowerPosition.Hip:
-                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.LeftCalf:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.LeftThigh:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.RightCalf:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.RightThigh:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(w, x, y, z);
                                 break;
                         }
                         break;
@@ -1221,13 +1221,13 @@ public class MoxiManager
     {
         var timestamp = BitConverter.ToInt64(dataBuffer, 0);
         Byte sensor = dataBuffer[8];
-        var f1 = float.Parse(BitConverter.ToSingle(dataBuffer, 9).ToString("0.0000000"));
-        var f2 = float.Parse(BitConverter.ToSingle(dataBuffer, 13).ToString("0.0000000"));
-        var f3 = float.Parse(BitConverter.ToSingle(dataBuffer, 17).ToString("0.0000000"));
-        var f4 = float.Parse(BitConverter.ToSingle(dataBuffer, 21).ToString("0.0000000"));
+        var w = float.Parse(BitConverter.ToSingle(dataBuffer, 9).ToString("0.0000000"));
+        var x = float.Parse(BitConverter.ToSingle(dataBuffer, 13).ToString("0.0000000"));
+        var y = float.Parse(BitConverter.ToSingle(dataBuffer, 17).ToString("0.0000000"));
+        var z = float.Parse(BitConverter.ToSingle(dataBuffer, 21).ToString("0.0000000"));
         // The wearable sensor byte indexes quaternions directly, so it must be below the
         // MoxiPosition count or an IndexOutOfRangeException is thrown.
-        quaternions[sensor] = new MxMotionData(f1, f2, f3, f4);
+        quaternions[sensor] = new MxMotionData(w, x, y, z);
         // Wearable samples arrive one sensor at a time. They are buffered until the timestamp
         // changes, and then the whole previous frame is written as one line. On the first frame
         // the buffer is empty, so an empty line is recorded. The final frame stays unwritten until
@@ -1244,7 +1244,7 @@ public class MoxiManager
             wearableTimestamp = timestamp;
             wearableTempDataText = $"{timestamp},";
         }
-        wearableTempDataText += FormattableString.Invariant($"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},");
+        wearableTempDataText += FormattableString.Invariant($"{sensor},{w:0.0000000},{x:0.0000000},{y:0.0000000},{z:0.0000000},");
     }
 
     /// <summary>
@@ -1314,8 +1314,8 @@ public class MoxiManager
                 // Raw-data blocks are 19 bytes per sensor from offset 6: one position byte and
                 // nine Int16 values. For i = 3 the position byte is at 63 and the shorts run from
                 // 64 to 80.
-                var t = data[6 + snsrData_s * i];
-                text += t + ",";
+                var position = data[6 + snsrData_s * i];
+                text += position + ",";
                 short x1 = 0, x2 = 0, x3 = 0, y1 = 0, y2 = 0, y3 = 0, z1 = 0, z2 = 0, z3 = 0;
                 x1 = BitConverter.ToInt16(data, 7 + snsrData_s * i);
                 x2 = BitConverter.ToInt16(data, 9 + snsrData_s * i);
@@ -1363,8 +1363,8 @@ public class MoxiManager
                 // Sensor-data blocks are 37 bytes per sensor from offset 6: one position byte and
                 // nine floats. For i = 4 the position byte is at 154 and the last float starts at
                 // 187, so the buffer needs at least 191 bytes.
-                Byte t = sensor_data_buffer[6 + snsrData_s * i];
-                text += t + ",";
+                Byte position = sensor_data_buffer[6 + snsrData_s * i];
+                text += position + ",";
                 float x1 = 0, x2 = 0, x3 = 0, y1 = 0, y2 = 0, y3 = 0, z1 = 0, z2 = 0, z3 = 0;
                 x1 = BitConverter.ToSingle(sensor_data_buffer, 7 + snsrData_s * i);
                 x2 = BitConverter.ToSingle(sensor_data_buffer, 11 + snsrData_s * i);
@@ -1599,48 +1599,48 @@ public class MoxiManager
 
             for (int i = 0; i < 5; i++)
             {
-                var t = dataBuffer[9 + i * 35];
+                var position = dataBuffer[9 + i * 35];
                 if (sensorNumber == 1)
                 {
                     switch (type)
                     {
                         case MoxiEnum.MoxiDeviceType.Upper:
-                            switch ((MoxiEnum.UpperPosition)t)
+                            switch ((MoxiEnum.UpperPosition)position)
                             {
                                 case MoxiEnum.UpperPosition.LeftForearm:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.UpperPosition.LeftArm:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.UpperPosition.RightForearm:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.UpperPosition.RightArm:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                         case MoxiEnum.MoxiDeviceType.Lower:
-                            switch ((MoxiEnum.LowerPosition)t)
+                            switch ((MoxiEnum.LowerPosition)position)
                             {
                                 case MoxiEnum.LowerPosition.LeftCalf:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.LowerPosition.LeftThigh:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.LowerPosition.RightCalf:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.LowerPosition.RightThigh:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                     }
                 }
-                text += t + ",";
+                text += position + ",";
 
                 var a1 = BitConverter.ToInt16(dataBuffer, 10 + i * 35);
                 var a2 = BitConverter.ToInt16(dataBuffer, 12 + i * 35);
@@ -1660,59 +1660,59 @@ public class MoxiManager
                 // readings (accelerometer, gyro, magnetometer), then four floats. For i = 1 the
                 // block starts at 44, the shorts sit at 45..61 and the floats at 63, 67, 71 and
                 // 75.
-                var _1f = float.Parse(BitConverter.ToSingle(dataBuffer, 28 + i * 35).ToString("0.0000000"));
-                var _2f = float.Parse(BitConverter.ToSingle(dataBuffer, 32 + i * 35).ToString("0.0000000"));
-                var _3f = float.Parse(BitConverter.ToSingle(dataBuffer, 36 + i * 35).ToString("0.0000000"));
-                var _4f = float.Parse(BitConverter.ToSingle(dataBuffer, 40 + i * 35).ToString("0.0000000"));
-                text += FormattableString.Invariant($"{_1f},{_2f},{_3f},{_4f},");
+                var w = float.Parse(BitConverter.ToSingle(dataBuffer, 28 + i * 35).ToString("0.0000000"));
+                var x = float.Parse(BitConverter.ToSingle(dataBuffer, 32 + i * 35).ToString("0.0000000"));
+                var y = float.Parse(BitConverter.ToSingle(dataBuffer, 36 + i * 35).ToString("0.0000000"));
+                var z = float.Parse(BitConverter.ToSingle(dataBuffer, 40 + i * 35).ToString("0.0000000"));
+                text += FormattableString.Invariant($"{w},{x},{y},{z},");
                 switch (type)
                 {
                     case MoxiEnum.MoxiDeviceType.Upper:
-                        switch ((MoxiEnum.UpperPosition)t)
+                        switch ((MoxiEnum.UpperPosition)position)
                         {
                             case MoxiEnum.UpperPosition.Chest:
-                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.Chest] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.LeftArm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.LeftForearm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.RightArm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.RightArm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.RightForearm:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                         }
                         break;
                     case MoxiEnum.MoxiDeviceType.Lower:
-                        switch ((MoxiEnum.LowerPosition)t)
+                        switch ((MoxiEnum.LowerPosition)position)
                         {
                             case MoxiEnum.LowerPosition.Hip:
-                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.Hip] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.LeftCalf:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.LeftThigh:
-                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.RightCalf:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.RightThigh:
-                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(w, x, y, z);
                                 rawDatas[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                         }
@@ -1747,11 +1747,11 @@ public class MoxiManager
         var m2 = BitConverter.ToInt16(dataBuffer, 23);
         var m3 = BitConverter.ToInt16(dataBuffer, 25);
         rawDatas[sensor] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
-        var f1 = float.Parse(BitConverter.ToSingle(dataBuffer, 27).ToString("0.0000000"));
-        var f2 = float.Parse(BitConverter.ToSingle(dataBuffer, 31).ToString("0.0000000"));
-        var f3 = float.Parse(BitConverter.ToSingle(dataBuffer, 35).ToString("0.0000000"));
-        var f4 = float.Parse(BitConverter.ToSingle(dataBuffer, 39).ToString("0.0000000"));
-        quaternions[sensor] = new MxMotionData(f1, f2, f3, f4);
+        var w = float.Parse(BitConverter.ToSingle(dataBuffer, 27).ToString("0.0000000"));
+        var x = float.Parse(BitConverter.ToSingle(dataBuffer, 31).ToString("0.0000000"));
+        var y = float.Parse(BitConverter.ToSingle(dataBuffer, 35).ToString("0.0000000"));
+        var z = float.Parse(BitConverter.ToSingle(dataBuffer, 39).ToString("0.0000000"));
+        quaternions[sensor] = new MxMotionData(w, x, y, z);
         if (wearableTimestamp != timestamp)
         {
             if (wearableTempDataText != "")
@@ -1762,7 +1762,7 @@ public class MoxiManager
             wearableTimestamp = timestamp;
             wearableTempDataText = $"{timestamp},";
         }
-        wearableTempDataText += FormattableString.Invariant($"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},");
+        wearableTempDataText += FormattableString.Invariant($"{sensor},{w:0.0000000},{x:0.0000000},{y:0.0000000},{z:0.0000000},");
     }
     /// <summary>
     /// 取得異常感應器，
