@@ -1428,10 +1428,10 @@ public class MoxiManager
     /// <param name="sensor_data_buffer"></param>
     private void OnReceivedEnginnerData(MoxiEnum.MoxiDeviceType type, byte[] sensor_data_buffer)
     {
-        string[] strs = Encoding.UTF8.GetString(sensor_data_buffer).Split(' ');
-        for (int i = 0; i < strs.Length; i++)
+        string[] entries = Encoding.UTF8.GetString(sensor_data_buffer).Split(' ');
+        for (int i = 0; i < entries.Length; i++)
         {
-            string[] s1 = strs[i].Split(Convert.ToChar(","));
+            string[] fields = entries[i].Split(Convert.ToChar(","));
             if (i < 5)
             {
                 // With the reverse flag set, lower-body entries 1↔3 and 2↔4 are swapped by
@@ -1471,41 +1471,41 @@ public class MoxiManager
                 // 0 to 17 are taken through j, and 18 to 37 are read at fixed positions.
                 engineerDatas[index] = new EngineerData()
                 {
-                    accX = int.Parse(s1[j++]),
-                    accY = int.Parse(s1[j++]),
-                    accZ = int.Parse(s1[j++]),
-                    gyroX = int.Parse(s1[j++]),
-                    gyroY = int.Parse(s1[j++]),
-                    gyroZ = int.Parse(s1[j++]),
-                    magX = int.Parse(s1[j++]),
-                    magY = int.Parse(s1[j++]),
-                    magZ = int.Parse(s1[j++]),
-                    accCalX = float.Parse(s1[j++]),
-                    accCalY = float.Parse(s1[j++]),
-                    accCalZ = float.Parse(s1[j++]),
-                    gyroCalX = float.Parse(s1[j++]),
-                    gyroCalY = float.Parse(s1[j++]),
-                    gyroCalZ = float.Parse(s1[j++]),
-                    magCalX = float.Parse(s1[j++]),
-                    magCalY = float.Parse(s1[j++]),
-                    magCalZ = float.Parse(s1[j++]),
-                    quaternion = new MxMotionData(float.Parse(s1[18]), float.Parse(s1[19]), float.Parse(s1[20]), float.Parse(s1[21])),
-                    sensor_status = int.Parse(s1[22]),
-                    magBiasX = float.Parse(s1[23]),
-                    magBiasY = float.Parse(s1[24]),
-                    magBiasZ = float.Parse(s1[25]),
-                    sumOfAvg1 = float.Parse(s1[26]),
-                    sumOfAvg2 = float.Parse(s1[27]),
-                    sumOfAvg3 = float.Parse(s1[28]),
-                    sumOfAvg4 = float.Parse(s1[29]),
-                    var1 = float.Parse(s1[30]),
-                    var2 = float.Parse(s1[31]),
-                    var3 = float.Parse(s1[32]),
-                    var4 = float.Parse(s1[33]),
-                    gyroBiasX = float.Parse(s1[34]),
-                    gyroBiasY = float.Parse(s1[35]),
-                    gyroBiasZ = float.Parse(s1[36]),
-                    mag_norm = float.Parse(s1[37])
+                    accX = int.Parse(fields[j++]),
+                    accY = int.Parse(fields[j++]),
+                    accZ = int.Parse(fields[j++]),
+                    gyroX = int.Parse(fields[j++]),
+                    gyroY = int.Parse(fields[j++]),
+                    gyroZ = int.Parse(fields[j++]),
+                    magX = int.Parse(fields[j++]),
+                    magY = int.Parse(fields[j++]),
+                    magZ = int.Parse(fields[j++]),
+                    accCalX = float.Parse(fields[j++]),
+                    accCalY = float.Parse(fields[j++]),
+                    accCalZ = float.Parse(fields[j++]),
+                    gyroCalX = float.Parse(fields[j++]),
+                    gyroCalY = float.Parse(fields[j++]),
+                    gyroCalZ = float.Parse(fields[j++]),
+                    magCalX = float.Parse(fields[j++]),
+                    magCalY = float.Parse(fields[j++]),
+                    magCalZ = float.Parse(fields[j++]),
+                    quaternion = new MxMotionData(float.Parse(fields[18]), float.Parse(fields[19]), float.Parse(fields[20]), float.Parse(fields[21])),
+                    sensor_status = int.Parse(fields[22]),
+                    magBiasX = float.Parse(fields[23]),
+                    magBiasY = float.Parse(fields[24]),
+                    magBiasZ = float.Parse(fields[25]),
+                    sumOfAvg1 = float.Parse(fields[26]),
+                    sumOfAvg2 = float.Parse(fields[27]),
+                    sumOfAvg3 = float.Parse(fields[28]),
+                    sumOfAvg4 = float.Parse(fields[29]),
+                    var1 = float.Parse(fields[30]),
+                    var2 = float.Parse(fields[31]),
+                    var3 = float.Parse(fields[32]),
+                    var4 = float.Parse(fields[33]),
+                    gyroBiasX = float.Parse(fields[34]),
+                    gyroBiasY = float.Parse(fields[35]),
+                    gyroBiasZ = float.Parse(fields[36]),
+                    mag_norm = float.Parse(fields[37])
                 };
                 engineerDatas[index].SetDirection(i);
                 quaternions[index] = engineerDatas[index].quaternion;
