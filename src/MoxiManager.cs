@@ -1079,7 +1079,7 @@ public class MoxiManager
         string text = "";
         try
         {
-            var type1 = dataBuffer[1];
+            var packetType = dataBuffer[1];
 
             var timestamp = BitConverter.ToInt32(dataBuffer, 2);
             text += timestamp + ",";
@@ -1301,7 +1301,7 @@ public class MoxiManager
         Byte first = data.First();
         var last = data.Last();
         string text = "";
-        var type1 = data[1];
+        var packetType = data[1];
 
         var timestamp = BitConverter.ToInt32(data, 2);
         text += timestamp + ",";
@@ -1350,7 +1350,7 @@ public class MoxiManager
         Byte first = sensor_data_buffer.First();
         var last = sensor_data_buffer.Last();
         string text = "";
-        var type1 = sensor_data_buffer[1];
+        var packetType = sensor_data_buffer[1];
 
         var timestamp = BitConverter.ToInt32(sensor_data_buffer, 2);
         text += timestamp + ",";
@@ -1578,7 +1578,7 @@ public class MoxiManager
         string text = "";
         try
         {
-            var type1 = dataBuffer[1];
+            var packetType = dataBuffer[1];
 
             var timestamp = BitConverter.ToInt32(dataBuffer, 2);
             text += timestamp + ",";
