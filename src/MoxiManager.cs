@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 /// <summary>
 /// MoxiManager 主要功能
@@ -212,7 +213,7 @@ public class MoxiManager
     /// <summary>
     /// 穿戴裝置內部數值
     /// </summary>
-    public MoxiSdk.Model.EngineerData[] engineerDatas = new EngineerData[11];
+    public EngineerData[] engineerDatas = new EngineerData[11];
     /// <summary>
     /// 是否在跳躍 (依照Sensor解析計算)
     /// </summary>
@@ -395,9 +396,9 @@ public class MoxiManager
 
         InitMotionData();
         HasWearableDevice = false;
-        // Resetting c3t restarts the calibration heading pairing. Resetting skipCount drops the
+        // Resetting firstHeading restarts the calibration heading pairing. Resetting skipCount drops the
         // first five packets again.
-        c3t = 999;
+        firstHeading = 999;
         skipCount = 0;
 
         IsDeviceRunning = true;
@@ -465,7 +466,7 @@ public class MoxiManager
 
         InitMotionData();
         HasWearableDevice = false;
-        c3t = 999;
+        firstHeading = 999;
         skipCount = 0;
 
         IsDeviceRunning = true;
@@ -746,9 +747,9 @@ public class MoxiManager
         }
         else
         {
-            var wMoxici = moxiController as WirelessMoxiController;
+            var wirelessController = moxiController as WirelessMoxiController;
 
-            wMoxici.CheckDeviceVersion(newestVersion, (status, data) =>
+            wirelessController.CheckDeviceVersion(newestVersion, (status, data) =>
             {
                 // On Wi-Fi, only the Error_DeviceVersionIsOld status counts as outdated.
                 check = status == MoxiEnum.MoxiConnectionCode.Error_DeviceVersionIsOld;
@@ -864,14 +865,14 @@ public class MoxiManager
                 try
                 {
                     // The status byte is padded to 8 characters so that index 7 is bit 0. With
-                    // this padding, s[7] is bit 0x01, s[6] is 0x02, s[5] is 0x04, s[4] is 0x08 and
-                    // s[2] is 0x20, which matches the masks used in GetSensorPosition.
-                    var s = Convert.ToString(data[0], 2).PadLeft(8, '0');
-                    var chest = s[2] == '1';
-                    var right_for = s[4] == '1';
-                    var right_arm = s[5] == '1';
-                    var left_for = s[6] == '1';
-                    var left_arm = s[7] == '1';
+                    // this padding, bits[7] is bit 0x01, bits[6] is 0x02, bits[5] is 0x04, bits[4] is 0x08 and
+                    // bits[2] is 0x20, which matches the masks used in GetSensorPosition.
+                    var bits = Convert.ToString(data[0], 2).PadLeft(8, '0');
+                    var chest = bits[2] == '1';
+                    var right_for = bits[4] == '1';
+                    var right_arm = bits[5] == '1';
+                    var left_for = bits[6] == '1';
+                    var left_arm = bits[7] == '1';
 
                     if (!(
                         left_arm &&
@@ -891,12 +892,12 @@ public class MoxiManager
             case 2:
                 try
                 {
-                    var s = Convert.ToString(data[0], 2).PadLeft(8, '0');
-                    var chest = s[2] == '1';
-                    var right_for = s[4] == '1';
-                    var right_arm = s[5] == '1';
-                    var left_for = s[6] == '1';
-                    var left_arm = s[7] == '1';
+                    var bits = Convert.ToString(data[0], 2).PadLeft(8, '0');
+                    var chest = bits[2] == '1';
+                    var right_for = bits[4] == '1';
+                    var right_arm = bits[5] == '1';
+                    var left_for = bits[6] == '1';
+                    var left_arm = bits[7] == '1';
                     switch (type)
                     {
                         case MoxiEnum.MoxiDeviceType.Upper:
@@ -923,12 +924,12 @@ public class MoxiManager
                 break;
             case 3:
                 {
-                    var f3 = BitConverter.ToSingle(data, 0);
+                    var heading = BitConverter.ToSingle(data, 0);
                     // The heading is brought into range: -190 becomes 170. Values above 180 are
                     // left unchanged.
-                    if (f3 < -180f)
+                    if (heading < -180f)
                     {
-                        f3 += 360f;
+                        heading += 360f;
                     }
 
                     // With only one device linked there is no second heading to compare, so the
@@ -942,60 +943,60 @@ public class MoxiManager
 
                     // The first step-3 report only stores its heading and returns 0. The grade is
                     // produced when the second half reports.
-                    var result = CheckInitialization(f3);
+                    var difference = CheckInitialization(heading);
 
-                    if (result != 0)
+                    if (difference != 0)
                     {
                         CalibrationComplete();
-                        MoxiEnum.InitializationResult r;
+                        MoxiEnum.InitializationResult grade;
                         // With the threshold at 15, a difference below 15 is Good, below 45 is
                         // Poor, and 45 or more is Bad.
-                        if (result < InitializationThreshold)
+                        if (difference < InitializationThreshold)
                         {
-                            r = MoxiEnum.InitializationResult.Good;
+                            grade = MoxiEnum.InitializationResult.Good;
                         }
-                        else if (result < InitializationThreshold * 3)
+                        else if (difference < InitializationThreshold * 3)
                         {
-                            r = MoxiEnum.InitializationResult.Poor;
+                            grade = MoxiEnum.InitializationResult.Poor;
                         }
                         else
                         {
-                            r = MoxiEnum.InitializationResult.Bad;
+                            grade = MoxiEnum.InitializationResult.Bad;
                         }
-                        string s = "";
+                        string message = "";
                         if (type == MoxiEnum.MoxiDeviceType.Upper)
                         {
-                            s = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", r, f3, c3t);
+                            message = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", grade, heading, firstHeading);
                         }
                         else
                         {
-                            s = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", r, c3t, f3);
+                            message = string.Format("InitializationResult {0}, Upper : {1}, Lower : {2}", grade, firstHeading, heading);
                         }
-                        SendLog(s, true);
-                        onInitializationFinish?.Invoke(r);
+                        SendLog(message, true);
+                        onInitializationFinish?.Invoke(grade);
                     }
                 }
                 break;
         }
     }
-    private float c3t = 999;
-    private float CheckInitialization(float f)
+    private float firstHeading = 999;
+    private float CheckInitialization(float heading)
     {
-        // 999 is a sentinel meaning no heading has been stored yet. The start methods reset c3t to
+        // 999 is a sentinel meaning no heading has been stored yet. The start methods reset firstHeading to
         // it.
-        if (c3t == 999)
+        if (firstHeading == 999)
         {
-            c3t = f;
+            firstHeading = heading;
             return 0;
         }
         // This is the angular distance on a circle. Headings of 170 and -170 give |340| > 180, so
         // the result is 360 - 340 = 20.
-        var a = Math.Abs(c3t - f);
-        if (a > 180)
+        var difference = Math.Abs(firstHeading - heading);
+        if (difference > 180)
         {
-            return 360 - a;
+            return 360 - difference;
         }
-        return a;
+        return difference;
     }
 
     /// <summary>
@@ -1014,7 +1015,7 @@ public class MoxiManager
     /// Change Device Setting 完成會收到 
     /// </summary>
     /// <param name="setting"></param>
-    private void OnChangeDeviceSettingFinish(MoxiSdk.Model.DeviceSetting setting)
+    private void OnChangeDeviceSettingFinish(DeviceSetting setting)
     {
         onChangeDeviceSettingFinish?.Invoke(setting);
     }
@@ -1078,7 +1079,7 @@ public class MoxiManager
         string text = "";
         try
         {
-            var type1 = dataBuffer[1];
+            var packetType = dataBuffer[1];
 
             var timestamp = BitConverter.ToInt32(dataBuffer, 2);
             text += timestamp + ",";
@@ -1098,7 +1099,7 @@ public class MoxiManager
             }
             for (int i = 0; i < 5; i++)
             {
-                var t = dataBuffer[9 + i * 17];
+                var position = dataBuffer[9 + i * 17];
                 // When the packet reports a single active sensor, the position byte is remapped
                 // before it is looked up. For example, an Upper LeftForearm id becomes 4 and a
                 // LeftArm id becomes 5. The later switch then casts this remapped number back to
@@ -1108,95 +1109,95 @@ public class MoxiManager
                     switch (type)
                     {
                         case MoxiEnum.MoxiDeviceType.Upper:
-                            switch ((MoxiEnum.UpperPosition)t)
+                            switch ((MoxiEnum.UpperPosition)position)
                             {
                                 case MoxiEnum.UpperPosition.LeftForearm:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.UpperPosition.LeftArm:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.UpperPosition.RightForearm:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.UpperPosition.RightArm:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                         case MoxiEnum.MoxiDeviceType.Lower:
-                            switch ((MoxiEnum.LowerPosition)t)
+                            switch ((MoxiEnum.LowerPosition)position)
                             {
                                 case MoxiEnum.LowerPosition.LeftCalf:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.LowerPosition.LeftThigh:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.LowerPosition.RightCalf:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.LowerPosition.RightThigh:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                     }
                 }
-                text += t + ",";
+                text += position + ",";
 
                 // Each sensor block is 17 bytes starting at offset 9: one position byte, then four
                 // single-precision floats at +1, +5, +9 and +13. For i = 2 the block starts at 43,
                 // so the floats are read at 44, 48, 52 and 56. The ToString/Parse round trip
                 // rounds each component to seven decimals, so the stored quaternion matches what
                 // is written to the record line.
-                var _1f = float.Parse(BitConverter.ToSingle(dataBuffer, 10 + i * 17).ToString("0.0000000"));
-                var _2f = float.Parse(BitConverter.ToSingle(dataBuffer, 14 + i * 17).ToString("0.0000000"));
-                var _3f = float.Parse(BitConverter.ToSingle(dataBuffer, 18 + i * 17).ToString("0.0000000"));
-                var _4f = float.Parse(BitConverter.ToSingle(dataBuffer, 22 + i * 17).ToString("0.0000000"));
-                text += FormattableString.Invariant($"{_1f},{_2f},{_3f},{_4f},");
+                var w = float.Parse(BitConverter.ToSingle(dataBuffer, 10 + i * 17).ToString("0.0000000"));
+                var x = float.Parse(BitConverter.ToSingle(dataBuffer, 14 + i * 17).ToString("0.0000000"));
+                var y = float.Parse(BitConverter.ToSingle(dataBuffer, 18 + i * 17).ToString("0.0000000"));
+                var z = float.Parse(BitConverter.ToSingle(dataBuffer, 22 + i * 17).ToString("0.0000000"));
+                text += FormattableString.Invariant($"{w},{x},{y},{z},");
                 switch (type)
                 {
                     case MoxiEnum.MoxiDeviceType.Upper:
                         // Upper positions fill quaternion slots 1 to 5 and lower positions fill
                         // slots 6 to 10. Slot 0 is never written here. An id not listed in the
                         // switch leaves the previous value in place.
-                        switch ((MoxiEnum.UpperPosition)t)
+                        switch ((MoxiEnum.UpperPosition)position)
                         {
                             case MoxiEnum.UpperPosition.Chest:
-                                quaternions[1] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.LeftArm:
-                                quaternions[3] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.LeftForearm:
-                                quaternions[2] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.RightArm:
-                                quaternions[5] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.UpperPosition.RightForearm:
-                                quaternions[4] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(w, x, y, z);
                                 break;
                         }
                         break;
                     case MoxiEnum.MoxiDeviceType.Lower:
-                        switch ((MoxiEnum.LowerPosition)t)
+                        switch ((MoxiEnum.LowerPosition)position)
                         {
                             case MoxiEnum.LowerPosition.Hip:
-                                quaternions[6] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.LeftCalf:
-                                quaternions[7] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.LeftThigh:
-                                quaternions[8] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.RightCalf:
-                                quaternions[9] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(w, x, y, z);
                                 break;
                             case MoxiEnum.LowerPosition.RightThigh:
-                                quaternions[10] = new MxMotionData(_1f, _2f, _3f, _4f);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(w, x, y, z);
                                 break;
                         }
                         break;
@@ -1220,13 +1221,13 @@ public class MoxiManager
     {
         var timestamp = BitConverter.ToInt64(dataBuffer, 0);
         Byte sensor = dataBuffer[8];
-        var f1 = float.Parse(BitConverter.ToSingle(dataBuffer, 9).ToString("0.0000000"));
-        var f2 = float.Parse(BitConverter.ToSingle(dataBuffer, 13).ToString("0.0000000"));
-        var f3 = float.Parse(BitConverter.ToSingle(dataBuffer, 17).ToString("0.0000000"));
-        var f4 = float.Parse(BitConverter.ToSingle(dataBuffer, 21).ToString("0.0000000"));
+        var w = float.Parse(BitConverter.ToSingle(dataBuffer, 9).ToString("0.0000000"));
+        var x = float.Parse(BitConverter.ToSingle(dataBuffer, 13).ToString("0.0000000"));
+        var y = float.Parse(BitConverter.ToSingle(dataBuffer, 17).ToString("0.0000000"));
+        var z = float.Parse(BitConverter.ToSingle(dataBuffer, 21).ToString("0.0000000"));
         // The wearable sensor byte indexes quaternions directly, so it must be below the
         // MoxiPosition count or an IndexOutOfRangeException is thrown.
-        quaternions[sensor] = new MxMotionData(f1, f2, f3, f4);
+        quaternions[sensor] = new MxMotionData(w, x, y, z);
         // Wearable samples arrive one sensor at a time. They are buffered until the timestamp
         // changes, and then the whole previous frame is written as one line. On the first frame
         // the buffer is empty, so an empty line is recorded. The final frame stays unwritten until
@@ -1243,7 +1244,7 @@ public class MoxiManager
             wearableTimestamp = timestamp;
             wearableTempDataText = $"{timestamp},";
         }
-        wearableTempDataText += FormattableString.Invariant($"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},");
+        wearableTempDataText += FormattableString.Invariant($"{sensor},{w:0.0000000},{x:0.0000000},{y:0.0000000},{z:0.0000000},");
     }
 
     /// <summary>
@@ -1300,7 +1301,7 @@ public class MoxiManager
         Byte first = data.First();
         var last = data.Last();
         string text = "";
-        var type1 = data[1];
+        var packetType = data[1];
 
         var timestamp = BitConverter.ToInt32(data, 2);
         text += timestamp + ",";
@@ -1313,8 +1314,8 @@ public class MoxiManager
                 // Raw-data blocks are 19 bytes per sensor from offset 6: one position byte and
                 // nine Int16 values. For i = 3 the position byte is at 63 and the shorts run from
                 // 64 to 80.
-                var t = data[6 + snsrData_s * i];
-                text += t + ",";
+                var position = data[6 + snsrData_s * i];
+                text += position + ",";
                 short x1 = 0, x2 = 0, x3 = 0, y1 = 0, y2 = 0, y3 = 0, z1 = 0, z2 = 0, z3 = 0;
                 x1 = BitConverter.ToInt16(data, 7 + snsrData_s * i);
                 x2 = BitConverter.ToInt16(data, 9 + snsrData_s * i);
@@ -1349,7 +1350,7 @@ public class MoxiManager
         Byte first = sensor_data_buffer.First();
         var last = sensor_data_buffer.Last();
         string text = "";
-        var type1 = sensor_data_buffer[1];
+        var packetType = sensor_data_buffer[1];
 
         var timestamp = BitConverter.ToInt32(sensor_data_buffer, 2);
         text += timestamp + ",";
@@ -1362,8 +1363,8 @@ public class MoxiManager
                 // Sensor-data blocks are 37 bytes per sensor from offset 6: one position byte and
                 // nine floats. For i = 4 the position byte is at 154 and the last float starts at
                 // 187, so the buffer needs at least 191 bytes.
-                Byte t = sensor_data_buffer[6 + snsrData_s * i];
-                text += t + ",";
+                Byte position = sensor_data_buffer[6 + snsrData_s * i];
+                text += position + ",";
                 float x1 = 0, x2 = 0, x3 = 0, y1 = 0, y2 = 0, y3 = 0, z1 = 0, z2 = 0, z3 = 0;
                 x1 = BitConverter.ToSingle(sensor_data_buffer, 7 + snsrData_s * i);
                 x2 = BitConverter.ToSingle(sensor_data_buffer, 11 + snsrData_s * i);
@@ -1427,10 +1428,10 @@ public class MoxiManager
     /// <param name="sensor_data_buffer"></param>
     private void OnReceivedEnginnerData(MoxiEnum.MoxiDeviceType type, byte[] sensor_data_buffer)
     {
-        string[] strs = System.Text.Encoding.UTF8.GetString(sensor_data_buffer).Split(' ');
-        for (int i = 0; i < strs.Length; i++)
+        string[] entries = Encoding.UTF8.GetString(sensor_data_buffer).Split(' ');
+        for (int i = 0; i < entries.Length; i++)
         {
-            string[] s1 = strs[i].Split(Convert.ToChar(","));
+            string[] fields = entries[i].Split(Convert.ToChar(","));
             if (i < 5)
             {
                 // With the reverse flag set, lower-body entries 1↔3 and 2↔4 are swapped by
@@ -1470,41 +1471,41 @@ public class MoxiManager
                 // 0 to 17 are taken through j, and 18 to 37 are read at fixed positions.
                 engineerDatas[index] = new EngineerData()
                 {
-                    accX = int.Parse(s1[j++]),
-                    accY = int.Parse(s1[j++]),
-                    accZ = int.Parse(s1[j++]),
-                    gyroX = int.Parse(s1[j++]),
-                    gyroY = int.Parse(s1[j++]),
-                    gyroZ = int.Parse(s1[j++]),
-                    magX = int.Parse(s1[j++]),
-                    magY = int.Parse(s1[j++]),
-                    magZ = int.Parse(s1[j++]),
-                    accCalX = float.Parse(s1[j++]),
-                    accCalY = float.Parse(s1[j++]),
-                    accCalZ = float.Parse(s1[j++]),
-                    gyroCalX = float.Parse(s1[j++]),
-                    gyroCalY = float.Parse(s1[j++]),
-                    gyroCalZ = float.Parse(s1[j++]),
-                    magCalX = float.Parse(s1[j++]),
-                    magCalY = float.Parse(s1[j++]),
-                    magCalZ = float.Parse(s1[j++]),
-                    quaternion = new MxMotionData(float.Parse(s1[18]), float.Parse(s1[19]), float.Parse(s1[20]), float.Parse(s1[21])),
-                    sensor_status = int.Parse(s1[22]),
-                    magBiasX = float.Parse(s1[23]),
-                    magBiasY = float.Parse(s1[24]),
-                    magBiasZ = float.Parse(s1[25]),
-                    sumOfAvg1 = float.Parse(s1[26]),
-                    sumOfAvg2 = float.Parse(s1[27]),
-                    sumOfAvg3 = float.Parse(s1[28]),
-                    sumOfAvg4 = float.Parse(s1[29]),
-                    var1 = float.Parse(s1[30]),
-                    var2 = float.Parse(s1[31]),
-                    var3 = float.Parse(s1[32]),
-                    var4 = float.Parse(s1[33]),
-                    gyroBiasX = float.Parse(s1[34]),
-                    gyroBiasY = float.Parse(s1[35]),
-                    gyroBiasZ = float.Parse(s1[36]),
-                    mag_norm = float.Parse(s1[37])
+                    accX = int.Parse(fields[j++]),
+                    accY = int.Parse(fields[j++]),
+                    accZ = int.Parse(fields[j++]),
+                    gyroX = int.Parse(fields[j++]),
+                    gyroY = int.Parse(fields[j++]),
+                    gyroZ = int.Parse(fields[j++]),
+                    magX = int.Parse(fields[j++]),
+                    magY = int.Parse(fields[j++]),
+                    magZ = int.Parse(fields[j++]),
+                    accCalX = float.Parse(fields[j++]),
+                    accCalY = float.Parse(fields[j++]),
+                    accCalZ = float.Parse(fields[j++]),
+                    gyroCalX = float.Parse(fields[j++]),
+                    gyroCalY = float.Parse(fields[j++]),
+                    gyroCalZ = float.Parse(fields[j++]),
+                    magCalX = float.Parse(fields[j++]),
+                    magCalY = float.Parse(fields[j++]),
+                    magCalZ = float.Parse(fields[j++]),
+                    quaternion = new MxMotionData(float.Parse(fields[18]), float.Parse(fields[19]), float.Parse(fields[20]), float.Parse(fields[21])),
+                    sensor_status = int.Parse(fields[22]),
+                    magBiasX = float.Parse(fields[23]),
+                    magBiasY = float.Parse(fields[24]),
+                    magBiasZ = float.Parse(fields[25]),
+                    sumOfAvg1 = float.Parse(fields[26]),
+                    sumOfAvg2 = float.Parse(fields[27]),
+                    sumOfAvg3 = float.Parse(fields[28]),
+                    sumOfAvg4 = float.Parse(fields[29]),
+                    var1 = float.Parse(fields[30]),
+                    var2 = float.Parse(fields[31]),
+                    var3 = float.Parse(fields[32]),
+                    var4 = float.Parse(fields[33]),
+                    gyroBiasX = float.Parse(fields[34]),
+                    gyroBiasY = float.Parse(fields[35]),
+                    gyroBiasZ = float.Parse(fields[36]),
+                    mag_norm = float.Parse(fields[37])
                 };
                 engineerDatas[index].SetDirection(i);
                 quaternions[index] = engineerDatas[index].quaternion;
@@ -1577,7 +1578,7 @@ public class MoxiManager
         string text = "";
         try
         {
-            var type1 = dataBuffer[1];
+            var packetType = dataBuffer[1];
 
             var timestamp = BitConverter.ToInt32(dataBuffer, 2);
             text += timestamp + ",";
@@ -1598,48 +1599,48 @@ public class MoxiManager
 
             for (int i = 0; i < 5; i++)
             {
-                var t = dataBuffer[9 + i * 35];
+                var position = dataBuffer[9 + i * 35];
                 if (sensorNumber == 1)
                 {
                     switch (type)
                     {
                         case MoxiEnum.MoxiDeviceType.Upper:
-                            switch ((MoxiEnum.UpperPosition)t)
+                            switch ((MoxiEnum.UpperPosition)position)
                             {
                                 case MoxiEnum.UpperPosition.LeftForearm:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.UpperPosition.LeftArm:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.UpperPosition.RightForearm:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.UpperPosition.RightArm:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                         case MoxiEnum.MoxiDeviceType.Lower:
-                            switch ((MoxiEnum.LowerPosition)t)
+                            switch ((MoxiEnum.LowerPosition)position)
                             {
                                 case MoxiEnum.LowerPosition.LeftCalf:
-                                    t = 4;
+                                    position = 4;
                                     break;
                                 case MoxiEnum.LowerPosition.LeftThigh:
-                                    t = 5;
+                                    position = 5;
                                     break;
                                 case MoxiEnum.LowerPosition.RightCalf:
-                                    t = 2;
+                                    position = 2;
                                     break;
                                 case MoxiEnum.LowerPosition.RightThigh:
-                                    t = 3;
+                                    position = 3;
                                     break;
                             }
                             break;
                     }
                 }
-                text += t + ",";
+                text += position + ",";
 
                 var a1 = BitConverter.ToInt16(dataBuffer, 10 + i * 35);
                 var a2 = BitConverter.ToInt16(dataBuffer, 12 + i * 35);
@@ -1659,60 +1660,60 @@ public class MoxiManager
                 // readings (accelerometer, gyro, magnetometer), then four floats. For i = 1 the
                 // block starts at 44, the shorts sit at 45..61 and the floats at 63, 67, 71 and
                 // 75.
-                var _1f = float.Parse(BitConverter.ToSingle(dataBuffer, 28 + i * 35).ToString("0.0000000"));
-                var _2f = float.Parse(BitConverter.ToSingle(dataBuffer, 32 + i * 35).ToString("0.0000000"));
-                var _3f = float.Parse(BitConverter.ToSingle(dataBuffer, 36 + i * 35).ToString("0.0000000"));
-                var _4f = float.Parse(BitConverter.ToSingle(dataBuffer, 40 + i * 35).ToString("0.0000000"));
-                text += FormattableString.Invariant($"{_1f},{_2f},{_3f},{_4f},");
+                var w = float.Parse(BitConverter.ToSingle(dataBuffer, 28 + i * 35).ToString("0.0000000"));
+                var x = float.Parse(BitConverter.ToSingle(dataBuffer, 32 + i * 35).ToString("0.0000000"));
+                var y = float.Parse(BitConverter.ToSingle(dataBuffer, 36 + i * 35).ToString("0.0000000"));
+                var z = float.Parse(BitConverter.ToSingle(dataBuffer, 40 + i * 35).ToString("0.0000000"));
+                text += FormattableString.Invariant($"{w},{x},{y},{z},");
                 switch (type)
                 {
                     case MoxiEnum.MoxiDeviceType.Upper:
-                        switch ((MoxiEnum.UpperPosition)t)
+                        switch ((MoxiEnum.UpperPosition)position)
                         {
                             case MoxiEnum.UpperPosition.Chest:
-                                quaternions[1] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[1] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Chest] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.Chest] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.LeftArm:
-                                quaternions[3] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[3] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftArm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.LeftForearm:
-                                quaternions[2] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[2] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftForearm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.RightArm:
-                                quaternions[5] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[5] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightArm] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightArm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.UpperPosition.RightForearm:
-                                quaternions[4] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[4] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightForearm] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                         }
                         break;
                     case MoxiEnum.MoxiDeviceType.Lower:
-                        switch ((MoxiEnum.LowerPosition)t)
+                        switch ((MoxiEnum.LowerPosition)position)
                         {
                             case MoxiEnum.LowerPosition.Hip:
-                                quaternions[6] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[6] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.Hip] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.Hip] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.LeftCalf:
-                                quaternions[7] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[7] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftCalf] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.LeftThigh:
-                                quaternions[8] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[8] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.LeftThigh] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.RightCalf:
-                                quaternions[9] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[9] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightCalf] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                             case MoxiEnum.LowerPosition.RightThigh:
-                                quaternions[10] = new MxMotionData(_1f, _2f, _3f, _4f);
-                                rawDatas[10] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
+                                quaternions[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxMotionData(w, x, y, z);
+                                rawDatas[(int)MoxiEnum.MoxiPosition.RightThigh] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
                                 break;
                         }
                         break;
@@ -1746,11 +1747,11 @@ public class MoxiManager
         var m2 = BitConverter.ToInt16(dataBuffer, 23);
         var m3 = BitConverter.ToInt16(dataBuffer, 25);
         rawDatas[sensor] = new MxRawData(a1, a2, a3, g1, g2, g3, m1, m2, m3);
-        var f1 = float.Parse(BitConverter.ToSingle(dataBuffer, 27).ToString("0.0000000"));
-        var f2 = float.Parse(BitConverter.ToSingle(dataBuffer, 31).ToString("0.0000000"));
-        var f3 = float.Parse(BitConverter.ToSingle(dataBuffer, 35).ToString("0.0000000"));
-        var f4 = float.Parse(BitConverter.ToSingle(dataBuffer, 39).ToString("0.0000000"));
-        quaternions[sensor] = new MxMotionData(f1, f2, f3, f4);
+        var w = float.Parse(BitConverter.ToSingle(dataBuffer, 27).ToString("0.0000000"));
+        var x = float.Parse(BitConverter.ToSingle(dataBuffer, 31).ToString("0.0000000"));
+        var y = float.Parse(BitConverter.ToSingle(dataBuffer, 35).ToString("0.0000000"));
+        var z = float.Parse(BitConverter.ToSingle(dataBuffer, 39).ToString("0.0000000"));
+        quaternions[sensor] = new MxMotionData(w, x, y, z);
         if (wearableTimestamp != timestamp)
         {
             if (wearableTempDataText != "")
@@ -1761,7 +1762,7 @@ public class MoxiManager
             wearableTimestamp = timestamp;
             wearableTempDataText = $"{timestamp},";
         }
-        wearableTempDataText += FormattableString.Invariant($"{sensor},{f1:0.0000000},{f2:0.0000000},{f3:0.0000000},{f4:0.0000000},");
+        wearableTempDataText += FormattableString.Invariant($"{sensor},{w:0.0000000},{x:0.0000000},{y:0.0000000},{z:0.0000000},");
     }
     /// <summary>
     /// 取得異常感應器，

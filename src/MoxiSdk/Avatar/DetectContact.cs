@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using MoxiSdk.Model;
@@ -47,7 +48,7 @@ namespace MoxiSdk.Avatar
         public float QtoDeg(MxMotionData q)
         {
             // Rotation angle in radians from w; w must lie between -1 and 1, or the result is NaN.
-            return (float)System.Math.Acos(q.w) * 2f;
+            return (float)Math.Acos(q.w) * 2f;
         }
 
         /// <summary>
@@ -55,7 +56,7 @@ namespace MoxiSdk.Avatar
         /// </summary>
         public float Sig(float x, float o, float s, float m)
         {
-            return (0.5f + 0.5f * m * (float)(System.Math.Tanh(s * (x - o))));
+            return (0.5f + 0.5f * m * (float)(Math.Tanh(s * (x - o))));
         }
 
         public float HeightProb(float height)
@@ -78,16 +79,16 @@ namespace MoxiSdk.Avatar
             List<MoxiBone> bones = skeleton.Bones;
 
             MoxiBone result = null;
-            float temp = 0;
+            float bestScore = 0;
 
             for (int i = 0; i < bones.Count; i++)
             {
-                float tempValue = CalProb(skeleton, bones[i], current, pre, updateTime);
+                float score = CalProb(skeleton, bones[i], current, pre, updateTime);
                 // Toes are scored but never selected, so the result is always another bone or the
                 // previous pick.
-                if (tempValue > temp && bones[i].Id != MoxiEnum.MoxiPosition.LeftToe && bones[i].Id != MoxiEnum.MoxiPosition.RightToe)
+                if (score > bestScore && bones[i].Id != MoxiEnum.MoxiPosition.LeftToe && bones[i].Id != MoxiEnum.MoxiPosition.RightToe)
                 {
-                    temp = tempValue;
+                    bestScore = score;
                     result = bones[i];
                 }
             }
@@ -105,13 +106,13 @@ namespace MoxiSdk.Avatar
         {
             // Walks up the parents while the bone's own rotation is identity, stopping at bones
             // whose parent is Hip.
-            if (MxMotionData.identity.Equals((object)current[bone.Id]) && bone.ParentId != MoxiEnum.MoxiPosition.Hip)
+            if (MxMotionData.identity.Equals(current[bone.Id]) && bone.ParentId != MoxiEnum.MoxiPosition.Hip)
             {
                 return GetVelocity(initialSkeleton.GetBone(bone.ParentId), current, pre, updateTime);
             }
             else
             {
-                return System.Math.Abs(QtoDeg(current[bone.ParentId]) - QtoDeg(pre[bone.ParentId])) / updateTime;
+                return Math.Abs(QtoDeg(current[bone.ParentId]) - QtoDeg(pre[bone.ParentId])) / updateTime;
             }
         }
 

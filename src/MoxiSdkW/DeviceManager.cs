@@ -36,24 +36,24 @@ namespace MoxiSdkW
         /// Every command frame starts with 0xFE and ends with 0xEF. Bytes in between are the
         /// command code and any arguments.
         /// </summary>
-        private readonly byte[] Cmd_Start = { (byte)0xFE, 0x01, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Stop = { (byte)0xFE, 0x02, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_LinkState = { (byte)0xFE, 0x03, (byte)0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Start = { 0xFE, 0x01, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Stop = { 0xFE, 0x02, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_LinkState = { 0xFE, 0x03, 0xEF }; // header, cmd, footer
         /// <summary>
         /// The third byte selects the mode: 0x01 turns fast mode off and 0x02 turns it on.
         /// </summary>
-        private readonly byte[] Cmd_Fast_Off = { (byte)0xFE, 0x04, 0x01, (byte)0xEF }; // header, cmd, off/on, footer
-        private readonly byte[] Cmd_Fast_On = { (byte)0xFE, 0x04, 0x02, (byte)0xEF }; // header, cmd, off/on, footer
-        private readonly byte[] Cmd_Init_Pos = { (byte)0xFE, 0x05, 0, (byte)0xEF }; // header, cmd, pos, footer
-        private readonly byte[] Cmd_Sensor_Disable = { (byte)0xFE, 0x06, 0, 0, (byte)0xEF }; // header, cmd, type, data, footer
-        private readonly byte[] Cmd_Raw_Start = { (byte)0xFE, 0x07, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Raw_Stop = { (byte)0xFE, 0x08, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Sensor_Start = { (byte)0xFE, 0x09, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Sensor_Stop = { (byte)0xFE, 0x0A, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_Mag_Check = { (byte)0xFE, 0x0B, (byte)0xEF }; // Mag Check, header, cmd, footer
-        private readonly byte[] Cmd_Reverse_Flag = { (byte)0xFE, 0x0C, 0, (byte)0xEF }; // Kinemetic Reverse Flag, header, cmd, flag(1 : on, 0 : off), footer
-        private readonly byte[] Cmd_Raw_Motion_Data_Start = { (byte)0xFE, 0x0D, (byte)0xEF }; // header, cmd, footer
-        private readonly byte[] Cmd_CheckDeviceVersion = { (byte)0xFE, 0x0E, (byte)0xEF }; // header, cmd, body(string version), footer
+        private readonly byte[] Cmd_Fast_Off = { 0xFE, 0x04, 0x01, 0xEF }; // header, cmd, off/on, footer
+        private readonly byte[] Cmd_Fast_On = { 0xFE, 0x04, 0x02, 0xEF }; // header, cmd, off/on, footer
+        private readonly byte[] Cmd_Init_Pos = { 0xFE, 0x05, 0, 0xEF }; // header, cmd, pos, footer
+        private readonly byte[] Cmd_Sensor_Disable = { 0xFE, 0x06, 0, 0, 0xEF }; // header, cmd, type, data, footer
+        private readonly byte[] Cmd_Raw_Start = { 0xFE, 0x07, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Raw_Stop = { 0xFE, 0x08, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Sensor_Start = { 0xFE, 0x09, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Sensor_Stop = { 0xFE, 0x0A, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_Mag_Check = { 0xFE, 0x0B, 0xEF }; // Mag Check, header, cmd, footer
+        private readonly byte[] Cmd_Reverse_Flag = { 0xFE, 0x0C, 0, 0xEF }; // Kinemetic Reverse Flag, header, cmd, flag(1 : on, 0 : off), footer
+        private readonly byte[] Cmd_Raw_Motion_Data_Start = { 0xFE, 0x0D, 0xEF }; // header, cmd, footer
+        private readonly byte[] Cmd_CheckDeviceVersion = { 0xFE, 0x0E, 0xEF }; // header, cmd, body(string version), footer
         #endregion
 
         #region Constants
@@ -303,7 +303,7 @@ namespace MoxiSdkW
                     mserver.receiveMessage = new Thread(ReceiveMessage);
                     mserver.receiveMessage.Start(clientSocket);
                 }
-                catch (System.Exception)
+                catch (Exception)
                 {
                     break;
                 }
@@ -330,12 +330,12 @@ namespace MoxiSdkW
             {
                 try
                 {
-                    long st = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                    long startMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     byte[] result = new byte[0x100000];
                     SocketError err;
                     int length = mClientSocket.Receive(result, 0, result.Length, SocketFlags.None, out err);
-                    long en = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-                    MoxiManager.SendLog(String.Format("=={0}=={1}=={2}", err, length, en - st), true);
+                    long endMs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                    MoxiManager.SendLog(String.Format("=={0}=={1}=={2}", err, length, endMs - startMs), true);
                     // A zero-length read means the peer closed the connection. A timeout is kept
                     // as a read of no bytes, and any other error ends the connection.
                     if (length == 0 || err != SocketError.Success)
@@ -370,10 +370,10 @@ namespace MoxiSdkW
                             // four data bytes at 4 to 7, footer at 8.
                             var buf = dataBuffer.GetRange(0, Cal_Data_Length).ToArray();
 
-                            byte[] byteArray = new byte[4];
-                            Array.Copy(buf, 4, byteArray, 0, byteArray.Length);
+                            byte[] stepData = new byte[4];
+                            Array.Copy(buf, 4, stepData, 0, stepData.Length);
 
-                            OnCalibrationStatusUpdate?.Invoke(this, new CalibrationStatusUpdateEventArgs((MoxiType)buf[2], buf[3] , byteArray));
+                            OnCalibrationStatusUpdate?.Invoke(this, new CalibrationStatusUpdateEventArgs((MoxiType)buf[2], buf[3] , stepData));
                             dataBuffer.RemoveRange(0, Cal_Data_Length);
                             continue;
                         }
@@ -409,7 +409,7 @@ namespace MoxiSdkW
                             && dataBuffer.Count >= Link_Data_Length
                             && dataBuffer[2] == LinkStateFooter)
                         {
-                            OnLinkState?.Invoke(this, new LinkStateEventArgs((int)dataBuffer[1]));
+                            OnLinkState?.Invoke(this, new LinkStateEventArgs(dataBuffer[1]));
                             dataBuffer.RemoveRange(0, Link_Data_Length);
                             continue;
                         }
