@@ -9,7 +9,7 @@ using System.Threading;
 /// <summary>
 /// One garment on one USB serial port: opens it, identifies the unit, sends commands and settings,
 /// and turns incoming packets into the callbacks UsbMoxiController and MoxiManager use.
-/// The source does not give the USB framing. This class uses the Wi-Fi hub's (MoxiSdkW/DeviceManager.cs):
+/// The USB framing is the Wi-Fi hub's (MoxiSdkW/DeviceManager.cs):
 /// out, FE cmd EF for a Command and FE setting data EF for a DeviceSettingCommand (the hub's
 /// FE 05 pose EF is SelectInitialPose); in, FE type ... EF with type a DataType, where the motion,
 /// raw, sensor and raw-motion packets are the per-garment blocks MoxiManager parses (95, 102, 192

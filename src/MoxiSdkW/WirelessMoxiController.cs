@@ -124,7 +124,7 @@ internal class WirelessMoxiController : BaseMoxiController
     }
        
     /// <summary>
-    /// Kinmases the connect.
+    /// Opens the hub's servers for the garments to connect to.
     /// </summary>
     /// <returns>server ip</returns>
     public string Connect()
