@@ -59,8 +59,8 @@ namespace ralvetro
                 {
                     if (item.Contains(Search_Name))
                     {
-                        var tmp = item.Split(' ');
-                        OnDeviceSearched?.Invoke(this, new MOTiDeviceSearchedEventArgs(tmp[0], tmp[1]));
+                        var fields = item.Split(' ');
+                        OnDeviceSearched?.Invoke(this, new MOTiDeviceSearchedEventArgs(fields[0], fields[1]));
                     }
                     else if (item.Contains("Connected"))
                     {
@@ -99,9 +99,9 @@ namespace ralvetro
                         case MOTi_Cal_SensorData_Length:
                         case MOTi_MotionData_Length:
                             {
-                                var d = HexStrToBytes(data);
+                                var packet = HexStrToBytes(data);
                                 
-                                OnDataReceived?.Invoke(this, new DataReceivedEventArgs(d));
+                                OnDataReceived?.Invoke(this, new DataReceivedEventArgs(packet));
                                 break;
                             }
                         default:
@@ -195,8 +195,8 @@ namespace ralvetro
         {
             // The interval unit is written as two uppercase hex digits, e.g. 10 becomes "0A";
             // values above 255 produce more digits.
-            var str = string.Format(Cmd_M_Interval, string.Format("{0:X2}", unit));
-            return Send(str);
+            var cmd = string.Format(Cmd_M_Interval, string.Format("{0:X2}", unit));
+            return Send(cmd);
         }
     }
 }
