@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using KinmasMaster.Models;
+using MoxiEnum;
 
 using Debug = UnityEngine.Debug;
 using Vector3 = UnityEngine.Vector3;
@@ -69,15 +70,15 @@ public class AngleConfigurationUtil
         List<angle_configuration> ac = new List<angle_configuration>();
        
         // Identities outside the four listed cases load no configurations at all.
-        MoxiEnum.MemberIdentity identity = (MoxiEnum.MemberIdentity)account.member_identity;
+        MemberIdentity identity = (MemberIdentity)account.member_identity;
         switch (identity)
         {
-            case MoxiEnum.MemberIdentity.DALNETRO:
-            case MoxiEnum.MemberIdentity.SiteManager:
+            case MemberIdentity.DALNETRO:
+            case MemberIdentity.SiteManager:
                 ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetBySiteId(account.site_id));
                 break;
-            case MoxiEnum.MemberIdentity.User:
-            case MoxiEnum.MemberIdentity.TeamManager:
+            case MemberIdentity.User:
+            case MemberIdentity.TeamManager:
                 ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetByTeamId(account.team_id));
                 break;
             default:
@@ -121,7 +122,7 @@ public class AngleConfigurationUtil
         return acs.ToArray();
     }
     
-    public static AngleData[] GetAngles(string groupName, Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionData)
+    public static AngleData[] GetAngles(string groupName, Dictionary<MoxiPosition, Quaternion> motionData)
     {
         // Any angle whose type is not handled comes back as null in this array.
         List<AngleData> angles = new List<AngleData>();;
@@ -133,7 +134,7 @@ public class AngleConfigurationUtil
     }
     
     // Except for no configuration DB
-    public static AngleData GetAngle(string groupName, string name, Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionData)
+    public static AngleData GetAngle(string groupName, string name, Dictionary<MoxiPosition, Quaternion> motionData)
     {
         // An unknown group leaves angleConfigurations null, so the next TryGetValue throws; an
         // unknown name leaves angleConfiguration null and the switch throws.
@@ -175,10 +176,10 @@ public class AngleConfigurationUtil
         return angle;
     }
 
-    private static Quaternion GetQ(int p, Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionData)
+    private static Quaternion GetQ(int p, Dictionary<MoxiPosition, Quaternion> motionData)
     {
         // Throws when the configured position has no quaternion in motionData.
-        return motionData[(MoxiEnum.MoxiPosition)p];
+        return motionData[(MoxiPosition)p];
     }
     private static PlaneType GetPType(int p)
     {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using KinmasMaster.Models;
+using MoxiEnum;
 
 /// <summary>
 /// Process-wide access point for the local SQLite database. It owns the single connection and one
@@ -1175,7 +1176,7 @@ public class DBHelper
                     member_id = records[i, 0],
                     record_file_id = records[i, 1],
                     record_name = records[i, 2],
-                    initial_pose_id = (short)MoxiEnum.InitialPose.N_Pose,
+                    initial_pose_id = (short)InitialPose.N_Pose,
                     start_datetime = "",
                     end_datetime = "",
                     active_flag = 1,

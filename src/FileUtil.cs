@@ -61,17 +61,17 @@ public class FileUtil
     private static string GetGroupDir()
     {
         var root = Root + "/";
-        switch ((MoxiEnum.MemberIdentity)KinmasPrefs.GetAccountInfo().member_identity)
+        switch ((MemberIdentity)KinmasPrefs.GetAccountInfo().member_identity)
         {
-            case MoxiEnum.MemberIdentity.DALNETRO:
-            case MoxiEnum.MemberIdentity.SiteManager:
+            case MemberIdentity.DALNETRO:
+            case MemberIdentity.SiteManager:
                 {
                     var siteName = DBHelper.Instance.siteInfoDao.Get(KinmasPrefs.GetAccountInfo().site_id).site_name;
                     root += siteName;
                 }
                 break;
-            case MoxiEnum.MemberIdentity.User:
-            case MoxiEnum.MemberIdentity.TeamManager:
+            case MemberIdentity.User:
+            case MemberIdentity.TeamManager:
                 {
                     var teamName = DBHelper.Instance.teamInfoDao.Get(KinmasPrefs.GetAccountInfo().team_id).team_name;
                     root += teamName;
@@ -95,14 +95,14 @@ public class FileUtil
     private static string GetAccountName()
     {
         var info = KinmasPrefs.GetAccountInfo();
-        switch ((MoxiEnum.MemberIdentity)info.member_identity)
+        switch ((MemberIdentity)info.member_identity)
         {
-            case MoxiEnum.MemberIdentity.DALNETRO:
-            case MoxiEnum.MemberIdentity.SiteManager:
+            case MemberIdentity.DALNETRO:
+            case MemberIdentity.SiteManager:
                 return DBHelper.Instance.siteMemberInfoDao.Get(info.site_id, KinmasPrefs.GetMemberID()).name;
-            case MoxiEnum.MemberIdentity.TeamManager:
+            case MemberIdentity.TeamManager:
                 return DBHelper.Instance.teamInfoDao.Get(info.team_id).team_name;
-            case MoxiEnum.MemberIdentity.User:
+            case MemberIdentity.User:
                 return DBHelper.Instance.teamMemberInfoDao.Get(info.team_id, KinmasPrefs.GetMemberID()).name;
         }
         return "";

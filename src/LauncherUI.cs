@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using MoxiEnum;
 /// <summary>
 /// Home menu: shows the site or team panel by the stored member identity and opens the chosen
 /// module scene.
@@ -24,16 +25,16 @@ public class LauncherUI : MonoBehaviour
         versionText.text = "Ver " + Application.version;
         // Needs stored account info; an identity not listed leaves both panels as set in the
         // scene.
-        switch ((MoxiEnum.MemberIdentity)KinmasPrefs.GetAccountInfo().member_identity)
+        switch ((MemberIdentity)KinmasPrefs.GetAccountInfo().member_identity)
         {
-            case MoxiEnum.MemberIdentity.DALNETRO:
-            case MoxiEnum.MemberIdentity.SiteManager:
+            case MemberIdentity.DALNETRO:
+            case MemberIdentity.SiteManager:
                 teamPanel.SetActive(false);
                 sitePanel.SetActive(true);
                 btExercise.GetComponentInChildren<Text>().text = R.r_string.exercise;
                 break;
-            case MoxiEnum.MemberIdentity.User:
-            case MoxiEnum.MemberIdentity.TeamManager:
+            case MemberIdentity.User:
+            case MemberIdentity.TeamManager:
                 teamPanel.SetActive(true);
                 sitePanel.SetActive(false);
                 btLiveDemo.GetComponentInChildren<Text>().text = R.r_string.live_demo;

@@ -8,6 +8,7 @@ using SFB;
 using KinmasMaster.Models;
 using Newtonsoft.Json;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 public class LoginController : MonoBehaviour
 {
@@ -53,13 +54,13 @@ public class LoginController : MonoBehaviour
                         if (error is HttpResponseException)
                         {
                             HttpResponseException ex = error as HttpResponseException;
-                            UnityEngine.Debug.Log("API : GetMemberInfo , Http Code : " + ex.ResponseCode.ToString());
+                            Debug.Log("API : GetMemberInfo , Http Code : " + ex.ResponseCode.ToString());
                             onError.Invoke(ex);
                         }
                         else
                         {
                             onError.Invoke(new HttpResponseException(500, error));
-                            UnityEngine.Debug.Log("Retrofit Error:" + error);
+                            Debug.Log("Retrofit Error:" + error);
                         }
                     });
                 }
@@ -74,13 +75,13 @@ public class LoginController : MonoBehaviour
                 if (error is HttpResponseException)
                 {
                     HttpResponseException ex = error as HttpResponseException;
-                    UnityEngine.Debug.Log("API : Login , Http Code : " + ex.ResponseCode.ToString() + ", Error Message : " + ex.Message);
+                    Debug.Log("API : Login , Http Code : " + ex.ResponseCode.ToString() + ", Error Message : " + ex.Message);
                     onError.Invoke(ex);
                 }
                 else
                 {
                     onError.Invoke(new HttpResponseException(500, error));
-                    UnityEngine.Debug.Log("Retrofit Error:" + error);
+                    Debug.Log("Retrofit Error:" + error);
                 }
             });
     }
@@ -107,13 +108,13 @@ public class LoginController : MonoBehaviour
                 if (error is HttpResponseException)
                 {
                     HttpResponseException ex = error as HttpResponseException;
-                    UnityEngine.Debug.Log("API : ForgotPassword , Http Code : " + ex.ResponseCode.ToString());
+                    Debug.Log("API : ForgotPassword , Http Code : " + ex.ResponseCode.ToString());
                     onError.Invoke(ex);
                 }
                 else
                 {
                     onError.Invoke(new HttpResponseException(500, error));
-                    UnityEngine.Debug.Log("Retrofit Error:" + error);
+                    Debug.Log("Retrofit Error:" + error);
                 }
             });
     }
@@ -132,7 +133,7 @@ public class LoginController : MonoBehaviour
         downloadEvent = ObservableWWW.GetAndGetBytes(url, null, notifier)
            .CatchIgnore((Exception ex) =>
            {
-               UnityEngine.Debug.Log("Error : " + ex);
+               Debug.Log("Error : " + ex);
                onSyncComplete.Invoke(false);
            })
            .Subscribe(result =>

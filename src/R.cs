@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Interface text comes from String/Chinese for the three Chinese system languages and from
@@ -22,6 +23,6 @@ public class R
         {
             textAsset = Resources.Load<TextAsset>("String/Chinese");
         }
-        r_string = Newtonsoft.Json.JsonConvert.DeserializeObject<ResourceString>(textAsset.text);
+        r_string = JsonConvert.DeserializeObject<ResourceString>(textAsset.text);
     }
 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using MoxiSdk;
 using MoxiSdk.Model;
 using KinmasMaster.Models;
+using MoxiEnum;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using TMPro;
@@ -37,7 +38,7 @@ public class UserSettingPanel : MonoBehaviour
 
 		// The toggle is on only when the stored calibration type equals
 		// CalibrationOnlyInitialPose.
-		var fastMode = (setting.calibrationType == (int)MoxiEnum.DeviceSettingCommand.CalibrationOnlyInitialPose);
+		var fastMode = (setting.calibrationType == (int)DeviceSettingCommand.CalibrationOnlyInitialPose);
 		fastModeToggle.isOn = fastMode;
 		// These handlers are removed in OnDisable, so the panel never subscribes twice when it is
 		// shown again.
@@ -52,8 +53,8 @@ public class UserSettingPanel : MonoBehaviour
 		deviceResetButton.interactable = !KinMASDeviceConnectionController.Instance.IsDeviceRunning;
 		// These two lines overwrite the running check above, so the reset buttons depend only on
 		// the link status.
-		factoryResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
-		deviceResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
+		factoryResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
+		deviceResetButton.interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
 	}
 
 	void OnDisable()
@@ -92,15 +93,15 @@ public class UserSettingPanel : MonoBehaviour
 			return;
 		}
 
-		MoxiEnum.DeviceSettingCommand command;
+		DeviceSettingCommand command;
 
 		if (fastModeToggle.isOn)
         {
-			command = MoxiEnum.DeviceSettingCommand.CalibrationOnlyInitialPose;
+			command = DeviceSettingCommand.CalibrationOnlyInitialPose;
 		}
         else
         {
-			command = MoxiEnum.DeviceSettingCommand.CalibrationSensorStatusCheck;
+			command = DeviceSettingCommand.CalibrationSensorStatusCheck;
 		}
 
 		var setting = KinmasPrefs.GetDeviceSetting();
