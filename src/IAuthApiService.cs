@@ -13,8 +13,8 @@ public interface IAuthApiService {
 
 
     [Post("auth/signin")]
-    IObservable<SighInDO> SignIn([Body] AccountDO obj);
+    IObservable<SighInDO> SignIn([Body] AccountDO account);
     [Post("auth/refresh")]
-    IObservable<TokenDO> Refresh([Body] RefreshDO obj);
+    IObservable<TokenDO> Refresh([Body] RefreshDO refresh);
 
 }

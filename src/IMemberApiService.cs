@@ -24,7 +24,7 @@ public interface IMemberApiService {
     /// This call is sent without an Authorization header. The response is untyped object.
     /// </summary>
     [Post("member/temporary-password")]
-    IObservable<object> ForgotPassword([Body] ForgotPasswordDO obj);
+    IObservable<object> ForgotPassword([Body] ForgotPasswordDO forgotPassword);
 
 
 }

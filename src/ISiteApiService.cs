@@ -23,8 +23,8 @@ public interface ISiteApiService {
     /// </summary>
     [Patch("site/{sid}/member/version")]
     IObservable<object> UpdateMemberVersion([Header("Authorization")] string accessToken, [Path("sid")]string sid,
-        [Body] PatchMemberVersionDO obj);
+        [Body] PatchMemberVersionDO memberVersion);
 
     [Patch("site/{sid}/member/version")]
-    IObservable<object> ChangePassword([Header("Authorization")] string accessToken, [Path("sid")] string sid, [Body] ChangePasswordDO obj);
+    IObservable<object> ChangePassword([Header("Authorization")] string accessToken, [Path("sid")] string sid, [Body] ChangePasswordDO changePassword);
 }

@@ -18,7 +18,7 @@ public interface ITeamApiService {
 
     [Patch("team/{tid}/member/version")]
     IObservable<object> UpdateMemberVersion([Header("Authorization")] string accessToken, [Path("tid")] string tid,
-        [Body] PatchMemberVersionDO obj);
+        [Body] PatchMemberVersionDO memberVersion);
 
     /// <summary>
     /// Unlike the member-level ForgotPassword, this one needs both an Authorization header and a
@@ -26,10 +26,10 @@ public interface ITeamApiService {
     /// </summary>
     [Post("team/{tid}/member/temporary-password")]
     IObservable<object> ForgotPassword([Header("Authorization")] string accessToken, [Path("tid")] string tid,
-        [Body] ForgotPasswordDO obj);
+        [Body] ForgotPasswordDO forgotPassword);
 
     [Patch("team/{tid}/member/version")]
-    IObservable<object> ChangePassword([Header("Authorization")] string accessToken, [Path("tid")] string tid, [Body] ChangePasswordDO obj);
+    IObservable<object> ChangePassword([Header("Authorization")] string accessToken, [Path("tid")] string tid, [Body] ChangePasswordDO changePassword);
 
 
     [Get("team/{tid}/record")]
