@@ -132,7 +132,7 @@ public class MotionDataConverter : MonoBehaviour
     /// </summary>
     private static Dictionary<int, Quaternion[]> LoadFile(string[] datas, int readSampleRate)
     {
-        Dictionary<int, Quaternion[]> result_1 = new Dictionary<int, Quaternion[]>();
+        Dictionary<int, Quaternion[]> samples = new Dictionary<int, Quaternion[]>();
         int startTime = -1;
         foreach (string data in datas)
         {
@@ -156,7 +156,7 @@ public class MotionDataConverter : MonoBehaviour
                     qs[i] = q;
                 }
                 // A repeated timestamp overwrites the earlier line.
-                result_1[time - startTime] = qs;
+                samples[time - startTime] = qs;
             }
             else
             {
@@ -171,15 +171,15 @@ public class MotionDataConverter : MonoBehaviour
                 for (int i = 0; i < 5; i++)
                 {
                     int ele = int.Parse(moxiData[2 + i * 5]);
-                    Quaternion result_2 = new Quaternion(float.Parse(moxiData[4 + i * 5]), float.Parse(moxiData[5 + i * 5]), float.Parse(moxiData[6 + i * 5]), float.Parse(moxiData[3 + i * 5]));
-                        q[i] = result_2;
+                    Quaternion rotation = new Quaternion(float.Parse(moxiData[4 + i * 5]), float.Parse(moxiData[5 + i * 5]), float.Parse(moxiData[6 + i * 5]), float.Parse(moxiData[3 + i * 5]));
+                        q[i] = rotation;
                 }
-                result_1[time - startTime] = q;
+                samples[time - startTime] = q;
             }
         }
         Dictionary<int, Quaternion[]> result = new Dictionary<int, Quaternion[]>();
         int time_idx = 0;
-        int[] motionDatasKey = result_1.Keys.ToArray();
+        int[] motionDatasKey = samples.Keys.ToArray();
         // Keys are walked in insertion order, so the resampling assumes lines arrive in increasing
         // time.
         for (int j = 0; j < motionDatasKey.Length - 1; j++)
@@ -191,12 +191,12 @@ public class MotionDataConverter : MonoBehaviour
                 // Example: keys 0 and 30 with time_idx 10 give a slerp weight of 10/30, about
                 // 0.33.
                 float percentage = (time_idx - startKey) / (float)(endKey - startKey);
-                Quaternion[] startData = result_1[startKey];
-                Quaternion[] endData = result_1[endKey];
+                Quaternion[] startData = samples[startKey];
+                Quaternion[] endData = samples[endKey];
                 Quaternion[] eleQuaternions = new Quaternion[startData.Length];
-                for (int j_1 = 0; j_1 < startData.Length; j_1++)
+                for (int k = 0; k < startData.Length; k++)
                 {
-                    eleQuaternions[j_1] = Quaternion.Slerp(startData[j_1], endData[j_1], percentage);
+                    eleQuaternions[k] = Quaternion.Slerp(startData[k], endData[k], percentage);
                 }
                 result[time_idx] = eleQuaternions;
                 time_idx += readSampleRate;
@@ -212,7 +212,7 @@ public class MotionDataConverter : MonoBehaviour
     }
     private static Dictionary<int, Dictionary<int, Quaternion>> LoadWearableFile(string[] datas)
     {
-        Dictionary<int, Dictionary<int, Quaternion>> result_3 = new Dictionary<int, Dictionary<int, Quaternion>>();
+        Dictionary<int, Dictionary<int, Quaternion>> samples = new Dictionary<int, Dictionary<int, Quaternion>>();
         int startTime = -1;
         foreach (string data in datas)
         {
@@ -232,9 +232,9 @@ public class MotionDataConverter : MonoBehaviour
                 Quaternion q = new Quaternion(float.Parse(moxiData[i + 2]), float.Parse(moxiData[i + 3]), float.Parse(moxiData[i + 4]), float.Parse(moxiData[i + 1]));
                 eleMotionData[ele] = q;
             }
-            result_3[time - startTime] = eleMotionData;
+            samples[time - startTime] = eleMotionData;
         }
-        return result_3;
+        return samples;
     }
     /// <summary>
     /// Advances the caller's cursor i to the first key not before t and returns that sample; past
@@ -300,30 +300,30 @@ public class MotionDataConverter : MonoBehaviour
         float d = float.MaxValue;
         float result = 0;
         float rd;
-        List<float> motionData = new List<float> { d1, d2 };
+        List<float> candidates = new List<float> { d1, d2 };
         for (int i = 0; i < 2; i++)
         {
             // The 360 wrap is used only when a negative value is involved; example: deg -170 and
             // limit 170 give 20, not 340.
-            if ((int)deg < 0 || (int)motionData[i] < 0)
+            if ((int)deg < 0 || (int)candidates[i] < 0)
             {
-                if (Math.Abs(deg - motionData[i]) > 180)
+                if (Math.Abs(deg - candidates[i]) > 180)
                 {
-                    rd = 360 - Math.Abs(deg - motionData[i]);
+                    rd = 360 - Math.Abs(deg - candidates[i]);
                 }
                 else
                 {
-                    rd = Math.Abs(deg - motionData[i]);
+                    rd = Math.Abs(deg - candidates[i]);
                 }
             }
             else
             {
-                rd = Math.Abs(deg - motionData[i]);
+                rd = Math.Abs(deg - candidates[i]);
             }
             if (rd <= d)
             {
                 d = rd;
-                result = motionData[i];
+                result = candidates[i];
             }
         }
         return result;
@@ -335,13 +335,13 @@ public class MotionDataConverter : MonoBehaviour
     /// </summary>
     public static Dictionary<MoxiPosition, Quaternion> JointConstraints(Dictionary<MoxiPosition, Quaternion> motionData, List<string> loc, InitialPose initialPose)
     {
-        foreach (string t in loc)
+        foreach (string joint in loc)
         {
             // Limits start wide open each pass, so a pose with no case here leaves that joint
             // unclamped.
             float[] upper = new float[] { 180f, 180f, 180f };
             float[] lower = new float[] { -180f, -180f, -180f };
-            if (t == "LeftCalf")
+            if (joint == "LeftCalf")
             {
                 // 獲取左大腿和左小腿的歐拉角
                 Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.LeftCalf], motionData[MoxiPosition.LeftThigh]).eulerAngles;
@@ -401,7 +401,7 @@ public class MotionDataConverter : MonoBehaviour
                 // clamped rotation.
                 motionData[MoxiPosition.LeftCalf] = (motionData[MoxiPosition.LeftThigh] * Quaternion.Inverse(result_rotRela));
             }
-            else if (t == "RightCalf")
+            else if (joint == "RightCalf")
             {
                 Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.RightCalf], motionData[MoxiPosition.RightThigh]).eulerAngles;
                 switch (initialPose)
@@ -452,7 +452,7 @@ public class MotionDataConverter : MonoBehaviour
                 Quaternion result_rotRela = Quaternion.Euler(rotRela);
                 motionData[MoxiPosition.RightCalf] = (motionData[MoxiPosition.RightThigh] * Quaternion.Inverse(result_rotRela));
             }
-            else if (t == "LeftFoot")
+            else if (joint == "LeftFoot")
             {
                 // Ankle limits differ per side, so left and right x and z ranges mirror each
                 // other.
@@ -500,7 +500,7 @@ public class MotionDataConverter : MonoBehaviour
                 Quaternion result_rotRela = Quaternion.Euler(rotRela);
                 motionData[MoxiPosition.LeftFoot] = (motionData[MoxiPosition.LeftCalf] * Quaternion.Inverse(result_rotRela));
             }
-            else if (t == "RightFoot")
+            else if (joint == "RightFoot")
             {
                 Vector3 rotRela = ToRelativeQ(motionData[MoxiPosition.RightFoot], motionData[MoxiPosition.RightCalf]).eulerAngles;
                 switch (initialPose)
@@ -549,7 +549,7 @@ public class MotionDataConverter : MonoBehaviour
             else
             {
                 // Unknown joint names are only logged and leave motionData unchanged.
-                Debug.Log(t + "尚未設定關節限制");
+                Debug.Log(joint + "尚未設定關節限制");
             }
         }
         return motionData;
