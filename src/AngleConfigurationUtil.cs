@@ -67,7 +67,7 @@ public class AngleConfigurationUtil
             return;
         }
         
-        List<angle_configuration> ac = new List<angle_configuration>();
+        List<angle_configuration> configs = new List<angle_configuration>();
        
         // Identities outside the four listed cases load no configurations at all.
         MemberIdentity identity = (MemberIdentity)account.member_identity;
@@ -75,11 +75,11 @@ public class AngleConfigurationUtil
         {
             case MemberIdentity.DALNETRO:
             case MemberIdentity.SiteManager:
-                ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetBySiteId(account.site_id));
+                configs.AddRange(DBHelper.Instance.angleConfigurationDao.GetBySiteId(account.site_id));
                 break;
             case MemberIdentity.User:
             case MemberIdentity.TeamManager:
-                ac.AddRange(DBHelper.Instance.angleConfigurationDao.GetByTeamId(account.team_id));
+                configs.AddRange(DBHelper.Instance.angleConfigurationDao.GetByTeamId(account.team_id));
                 break;
             default:
                 break;
@@ -87,7 +87,7 @@ public class AngleConfigurationUtil
         
         // After sorting by angle_name, a later entry with the same group and angle name overwrites
         // an earlier one, so duplicates keep the last row in that order.
-        ac.OrderBy(ac => ac.angle_name).ToList().ForEach(ac =>
+        configs.OrderBy(ac => ac.angle_name).ToList().ForEach(ac =>
         {
             if (!cfg.ContainsKey(ac.angle_group_name))
                 cfg.Add(ac.angle_group_name, new Dictionary<string, angle_configuration>());

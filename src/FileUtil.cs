@@ -48,9 +48,9 @@ public class FileUtil
     private static string GetSelectedUserDir(string selectUserId)
     {
         Debug.Log("GetSelectedUserDir : " + selectUserId);
-        var memberName = DBHelper.Instance.memberInfoDao.Get(selectUserId);
-        Debug.Log("GetSelectedUserDir : " + memberName);
-        var root = Root + "/" + memberName.email;
+        var member = DBHelper.Instance.memberInfoDao.Get(selectUserId);
+        Debug.Log("GetSelectedUserDir : " + member);
+        var root = Root + "/" + member.email;
         if (!Directory.Exists(root))
         {
             Directory.CreateDirectory(root);

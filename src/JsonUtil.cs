@@ -64,11 +64,11 @@ public class JsonUtil
         return dbValue.ToArray();
     }
    
-    static bool FindItem<T>(T data, T[] array)
+    static bool FindItem<T>(T item, T[] items)
     {
-        foreach (T value in array)
+        foreach (T value in items)
         {
-            if (value.Equals(data))
+            if (value.Equals(item))
             {
                 return true;
             }

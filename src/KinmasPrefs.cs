@@ -25,11 +25,11 @@ public class KinmasPrefs
 
     private static string GetString(string key)
     {
-        string s = PlayerPrefs.GetString(key);
+        string encrypted = PlayerPrefs.GetString(key);
         // A missing key reads as "", which is returned as is instead of being decrypted.
-        if (s != "")
+        if (encrypted != "")
         {
-            return CyptoUtil.AESDecrypt(s);
+            return CyptoUtil.AESDecrypt(encrypted);
         }
         else
         {
@@ -73,9 +73,9 @@ public class KinmasPrefs
         return null;
     }
 
-    public static void SetAutoLogin(bool flag)
+    public static void SetAutoLogin(bool autoLogin)
     {
-        SetString(KEY_AUTO_LOGIN, flag.ToString());
+        SetString(KEY_AUTO_LOGIN, autoLogin.ToString());
     }
 
     public static bool GetAutoLogin()

@@ -13,9 +13,9 @@ public class KinmasUtil
 
     public static string GetCurrentTimeZoneDatetime(string utc)
     {
-        DateTime temp = DateTime.Parse(utc);
-        temp = temp.ToLocalTime();
-        return temp.ToString("yyyy-MM-dd HH:mm:ss");
+        DateTime datetime = DateTime.Parse(utc);
+        datetime = datetime.ToLocalTime();
+        return datetime.ToString("yyyy-MM-dd HH:mm:ss");
     }
 
     public static string GetNowDatetime()
@@ -50,7 +50,7 @@ public class KinmasUtil
 
     public static bool CheckNetwork()
     {
-        uint x = 0;
-        return InternetGetConnectedState(ref x, 0);
+        uint flags = 0;
+        return InternetGetConnectedState(ref flags, 0);
     }
 }

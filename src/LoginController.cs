@@ -16,7 +16,7 @@ public class LoginController : MonoBehaviour
 
     public void Login(string groupName, string email, string password, bool autoLogin, Action<bool> onSuccess, Action<HttpResponseException> onError)
     {
-        AccountDO DO = new AccountDO
+        AccountDO account = new AccountDO
         {
             group_name = groupName,
             email = email,
@@ -24,7 +24,7 @@ public class LoginController : MonoBehaviour
         };
 
         ApiManager.Instance.GetApiService<IAuthApiService>()
-            .SignIn(DO)
+            .SignIn(account)
             .SubscribeOn(Scheduler.MainThread)
             .ObserveOn(Scheduler.MainThread)
             .Subscribe(
@@ -88,14 +88,14 @@ public class LoginController : MonoBehaviour
 
     public void ForgotPassword(string groupName, string email, Action onSuccess, Action<HttpResponseException> onError)
     {
-        ForgotPasswordDO DO = new ForgotPasswordDO()
+        ForgotPasswordDO forgotPassword = new ForgotPasswordDO()
         {
             group_name = groupName,
             email = email
         };
 
         ApiManager.Instance.GetApiService<IMemberApiService>()
-            .ForgotPassword(DO)
+            .ForgotPassword(forgotPassword)
             .SubscribeOn(Scheduler.MainThread)
             .ObserveOn(Scheduler.MainThread)
             .Subscribe(
