@@ -1179,7 +1179,7 @@ public class DBHelper
                     initial_pose_id = (short)InitialPose.N_Pose,
                     start_datetime = "",
                     end_datetime = "",
-                    active_flag = 1,
+                    active_flag = FlagConf.ACTIVE_FLAG_USE,
                     action_flag = (short)Database.ActionFlag.NONE,
                 });
             }

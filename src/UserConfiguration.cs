@@ -23,7 +23,7 @@ public class UserDeviceSetting
     public UserDeviceSetting()
     {
         angleType = 1;
-        calibrationType = 4;
+        calibrationType = (int)DeviceSettingCommand.CalibrationOnlyInitialPose;
         sensorDisable = new Dictionary<MoxiDeviceType, byte>() { { MoxiDeviceType.Upper, 0x0F }, { MoxiDeviceType.Lower, 0x0F } };
         reverseFlag = false;
     }
