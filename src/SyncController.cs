@@ -85,24 +85,24 @@ public class SyncController : MonoBehaviour
     };
 
     /// <summary>
-    /// Returns true when step p of the phase enum e should not run for the signed-in identity. p is
+    /// Returns true when step p of phaseEnum should not run for the signed-in identity. p is
     /// the index within that phase, not the global progress value.
     /// </summary>
-    private bool CheckSkipList(Type e, int p)
+    private bool CheckSkipList(Type phaseEnum, int p)
     {
         // The identity is read from KinmasPrefs on every call, so a change to the account info
         // during a sync affects the steps that have not run yet.
         if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.SiteManager)
         {
-            if (e == typeof(SyncModifyItem))
+            if (phaseEnum == typeof(SyncModifyItem))
             {
                 return siteManagerModifySkipList.Contains((SyncModifyItem)p);
             }
-            if (e == typeof(SyncNewItem))
+            if (phaseEnum == typeof(SyncNewItem))
             {
                 return siteManagerNewSkipList.Contains((SyncNewItem)p);
             }
-            if (e == typeof(SyncDownloadItem))
+            if (phaseEnum == typeof(SyncDownloadItem))
             {
                 return siteManagerDownloadSkipList.Contains((SyncDownloadItem)p);
             }
@@ -111,11 +111,11 @@ public class SyncController : MonoBehaviour
         {
             // There is no download skip list for non-site-manager identities, so they run every
             // download step. The role-specific download branches decide what is actually fetched.
-            if (e == typeof(SyncModifyItem))
+            if (phaseEnum == typeof(SyncModifyItem))
             {
                 return teamManagerModifySkipList.Contains((SyncModifyItem)p);
             }
-            if (e == typeof(SyncNewItem))
+            if (phaseEnum == typeof(SyncNewItem))
             {
                 return teamManagerNewSkipList.Contains((SyncNewItem)p);
             }
