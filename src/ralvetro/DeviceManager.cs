@@ -62,19 +62,19 @@ namespace ralvetro
     {
         public int State { get; }
 
-        public LinkStateEventArgs(int data)
+        public LinkStateEventArgs(int state)
         {
-            State = data;
+            State = state;
         }
     }
     public class SettingTypeEventArgs : EventArgs
     {
         public KinMASType Type { get; }
         public bool IsSuccess { get; }
-        public SettingTypeEventArgs(KinMASType type, bool stat)
+        public SettingTypeEventArgs(KinMASType type, bool isSuccess)
         {
             Type = type;
-            IsSuccess = stat;
+            IsSuccess = isSuccess;
         }
     }
     public class ErrorTypeEventArgs : EventArgs
