@@ -8,6 +8,7 @@ using SFB;
 using KinmasMaster.Models;
 using Newtonsoft.Json;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 public class LoginController : MonoBehaviour
 {
@@ -15,7 +16,7 @@ public class LoginController : MonoBehaviour
 
     public void Login(string groupName, string email, string password, bool autoLogin, Action<bool> onSuccess, Action<HttpResponseException> onError)
     {
-        AccountDO DO = new AccountDO
+        AccountDO account = new AccountDO
         {
             group_name = groupName,
             email = email,
@@ -23,7 +24,7 @@ public class LoginController : MonoBehaviour
         };
 
         ApiManager.Instance.GetApiService<IAuthApiService>()
-            .SignIn(DO)
+            .SignIn(account)
             .SubscribeOn(Scheduler.MainThread)
             .ObserveOn(Scheduler.MainThread)
             .Subscribe(
@@ -53,13 +54,13 @@ public class LoginController : MonoBehaviour
                         if (error is HttpResponseException)
                         {
                             HttpResponseException ex = error as HttpResponseException;
-                            UnityEngine.Debug.Log("API : GetMemberInfo , Http Code : " + ex.ResponseCode.ToString());
+                            Debug.Log("API : GetMemberInfo , Http Code : " + ex.ResponseCode.ToString());
                             onError.Invoke(ex);
                         }
                         else
                         {
                             onError.Invoke(new HttpResponseException(500, error));
-                            UnityEngine.Debug.Log("Retrofit Error:" + error);
+                            Debug.Log("Retrofit Error:" + error);
                         }
                     });
                 }
@@ -74,27 +75,27 @@ public class LoginController : MonoBehaviour
                 if (error is HttpResponseException)
                 {
                     HttpResponseException ex = error as HttpResponseException;
-                    UnityEngine.Debug.Log("API : Login , Http Code : " + ex.ResponseCode.ToString() + ", Error Message : " + ex.Message);
+                    Debug.Log("API : Login , Http Code : " + ex.ResponseCode.ToString() + ", Error Message : " + ex.Message);
                     onError.Invoke(ex);
                 }
                 else
                 {
                     onError.Invoke(new HttpResponseException(500, error));
-                    UnityEngine.Debug.Log("Retrofit Error:" + error);
+                    Debug.Log("Retrofit Error:" + error);
                 }
             });
     }
 
     public void ForgotPassword(string groupName, string email, Action onSuccess, Action<HttpResponseException> onError)
     {
-        ForgotPasswordDO DO = new ForgotPasswordDO()
+        ForgotPasswordDO forgotPassword = new ForgotPasswordDO()
         {
             group_name = groupName,
             email = email
         };
 
         ApiManager.Instance.GetApiService<IMemberApiService>()
-            .ForgotPassword(DO)
+            .ForgotPassword(forgotPassword)
             .SubscribeOn(Scheduler.MainThread)
             .ObserveOn(Scheduler.MainThread)
             .Subscribe(
@@ -107,13 +108,13 @@ public class LoginController : MonoBehaviour
                 if (error is HttpResponseException)
                 {
                     HttpResponseException ex = error as HttpResponseException;
-                    UnityEngine.Debug.Log("API : ForgotPassword , Http Code : " + ex.ResponseCode.ToString());
+                    Debug.Log("API : ForgotPassword , Http Code : " + ex.ResponseCode.ToString());
                     onError.Invoke(ex);
                 }
                 else
                 {
                     onError.Invoke(new HttpResponseException(500, error));
-                    UnityEngine.Debug.Log("Retrofit Error:" + error);
+                    Debug.Log("Retrofit Error:" + error);
                 }
             });
     }
@@ -132,7 +133,7 @@ public class LoginController : MonoBehaviour
         downloadEvent = ObservableWWW.GetAndGetBytes(url, null, notifier)
            .CatchIgnore((Exception ex) =>
            {
-               UnityEngine.Debug.Log("Error : " + ex);
+               Debug.Log("Error : " + ex);
                onSyncComplete.Invoke(false);
            })
            .Subscribe(result =>
