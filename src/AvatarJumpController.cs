@@ -9,7 +9,7 @@ public class AvatarJumpController : MonoBehaviour {
     /// <summary>
     /// True only while touching the object named "Plane", so a jump can start only from the ground.
     /// </summary>
-    private bool flag = false;
+    private bool isOnGround = false;
 
     private void Start()
     {
@@ -38,7 +38,7 @@ public class AvatarJumpController : MonoBehaviour {
         float vel = (rootPoint.position.y - preRootY) / deltaTime;
 
         // deltaTime is positive, so this test only checks that the root is rising.
-        if (vel / deltaTime > 0 && flag) {
+        if (vel / deltaTime > 0 && isOnGround) {
             rig.velocity = new Vector3(0, vel, 0);
         }
 
@@ -49,14 +49,14 @@ public class AvatarJumpController : MonoBehaviour {
     private void OnCollisionStay(Collision collision)
     {
         if (collision.gameObject.name == "Plane") {
-            flag = true;
+            isOnGround = true;
         }
     }
 
     private void OnCollisionExit(Collision collision)
     {
         if (collision.gameObject.name == "Plane") {
-            flag = false;
+            isOnGround = false;
         }
     }
 }
