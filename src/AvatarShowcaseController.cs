@@ -136,10 +136,10 @@ public class AvatarShowcaseController : MonoBehaviour
         isPlaying = true;
         // startPoint and endPoint are fractions of the recording in 0..1. For example, a start
         // point of 0.2 on 1000 frames gives 2 seconds.
-        var startPoint =  this.startPoint * max * SamplingRate;
-        if(elapsedTime < startPoint)
+        var startTime =  this.startPoint * max * SamplingRate;
+        if(elapsedTime < startTime)
         {
-            elapsedTime = startPoint;
+            elapsedTime = startTime;
         }
     }
 

@@ -81,9 +81,9 @@ public class DeviceConnectionUI : MonoBehaviour {
                     .Subscribe(_ => {
                 // A device that links but reports an outdated version goes to the update screen.
                 // It never reaches the success view.
-                KinMASDeviceConnectionController.Instance.CheckDeviceVersion((bool check) => {
-                    Debug.Log("CheckDeviceVersion : " + check);
-                    if(check) {
+                KinMASDeviceConnectionController.Instance.CheckDeviceVersion((bool isOutdated) => {
+                    Debug.Log("CheckDeviceVersion : " + isOutdated);
+                    if(isOutdated) {
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.warnning)
                             .SetMessage(R.r_string.msg_device_update)
@@ -111,8 +111,8 @@ public class DeviceConnectionUI : MonoBehaviour {
                             .SetMessage(R.r_string.error_device_broken)
                             .SetPositiveButton(R.r_string.repair, () => {
                                 var go = Instantiate(deviceUpdateMenu);
-                                var component = go.GetComponent<DeviceUpdateUI>();
-                                component.RepairDevice();
+                                var deviceUpdateUI = go.GetComponent<DeviceUpdateUI>();
+                                deviceUpdateUI.RepairDevice();
                                 Close();
                             })
                             .Show();

@@ -129,7 +129,7 @@ public class EvaluationController : MonoBehaviour
         var files = KinMASDeviceConnectionController.Instance.StartRecordEvaluationData(recordName, SelectedUser.member_id);
 
         //紀錄INIT Pose ID
-        var pose = GameObject.Find("Avatar").GetComponent<Avatar>();
+        var avatar = GameObject.Find("Avatar").GetComponent<Avatar>();
 
         currentRecordFile = new KinmasMaster.Models.member_record_file
         {
@@ -137,7 +137,7 @@ public class EvaluationController : MonoBehaviour
             member_id = SelectedUser.member_id,
             record_file_id = KinmasUtil.CreateGUID(),
             record_name = recordName,
-            initial_pose_id = (short)pose.CurrentPose,
+            initial_pose_id = (short)avatar.CurrentPose,
             start_datetime = KinmasUtil.GetNowDatetimeUTC(),
             time_offset = KinmasUtil.GetTimeOffset(),
             action_flag = 1,

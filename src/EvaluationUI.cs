@@ -265,13 +265,13 @@ public class EvaluationUI : MonoBehaviour
             {
                 // On reconnect, a true result from the version check leads to two chained
                 // warnings, and the device is disconnected after the second one is acknowledged.
-                KinMASDeviceConnectionController.Instance.CheckDeviceVersion((check) =>
+                KinMASDeviceConnectionController.Instance.CheckDeviceVersion((isOutdated) =>
                 {
                     Observable.NextFrame()
                    .SubscribeOnMainThread()
                    .Subscribe(_ =>
                 {
-                    if (check)
+                    if (isOutdated)
                         new AlertDialog.Builer()
                         .SetTitle(R.r_string.warnning)
                         .SetMessage(R.r_string.error_device_broken)
@@ -1009,8 +1009,8 @@ public class EvaluationUI : MonoBehaviour
     */
     private void ShowExerciseInfo()
     {
-        var em = mainController.CurrentClassExercise;
-        if (string.IsNullOrEmpty(em.description) && string.IsNullOrEmpty(em.description_media))
+        var exercise = mainController.CurrentClassExercise;
+        if (string.IsNullOrEmpty(exercise.description) && string.IsNullOrEmpty(exercise.description_media))
         {
             new AlertDialog.Builer()
                .SetTitle(R.r_string.message)
@@ -1021,7 +1021,7 @@ public class EvaluationUI : MonoBehaviour
         }
         exerciseInfoContent.SetActive(true);
 
-        if (string.IsNullOrEmpty(em.description_media))
+        if (string.IsNullOrEmpty(exercise.description_media))
         {
             videoContentPanel.SetActive(false);
         }
@@ -1031,14 +1031,14 @@ public class EvaluationUI : MonoBehaviour
             InitVideoPlayer();
         }
 
-        if (string.IsNullOrEmpty(em.description))
+        if (string.IsNullOrEmpty(exercise.description))
         {
             tipsContentPanel.SetActive(false);
         }
         else
         {
             tipsContentPanel.SetActive(true);
-            InitTips(em.exercise_name, em.description);
+            InitTips(exercise.exercise_name, exercise.description);
         }
     }
 
@@ -1078,10 +1078,10 @@ public class EvaluationUI : MonoBehaviour
     {
         videoProgressBar.value = vsc.Progress;
 
-        int s = (int)vsc.CurrentTime;
+        int seconds = (int)vsc.CurrentTime;
         // Formats seconds as hh:mm:ss, for example 3725 becomes 01:02:05. Hours are not wrapped,
         // so the first field can grow past 99.
-        videoTimeText.text = string.Format("{0:00}:{1:00}:{2:00}", s / 60 / 60, s / 60 % 60, s % 60);
+        videoTimeText.text = string.Format("{0:00}:{1:00}:{2:00}", seconds / 60 / 60, seconds / 60 % 60, seconds % 60);
         videoPlayButton.image.sprite = vsc.IsPlaying ? pauseVideoIcon : playVideoIcon;
         // Controls stay visible while paused even if the pointer has left. During playback they
         // follow the pointer enter and exit events.

@@ -96,12 +96,12 @@ public class ExerciseEditorController : MonoBehaviour
                 // and 0.2 skip 100 lines and keep 700 (1000 - 200 - 100).
                 int skipTop = (int) (startPoint * allLines.Length);
                 int skipDown = (int) ((1 - endPoint) * allLines.Length) - skipTop;
-                string[] temp = allLines.ToList().GetRange(skipTop, skipDown).ToArray();
+                string[] trimmedLines = allLines.ToList().GetRange(skipTop, skipDown).ToArray();
                 // Garment files may differ in length, so the exercise time is the longest trimmed
                 // span.
-                totalTime = Mathf.Max(totalTime, GetExerciseTime(temp));
+                totalTime = Mathf.Max(totalTime, GetExerciseTime(trimmedLines));
                 // The trimmed lines overwrite the file in place.
-                File.WriteAllLines(fileName, temp);
+                File.WriteAllLines(fileName, trimmedLines);
             }
             
             SelectedExerciseInfo.exercise_time = totalTime;
@@ -159,9 +159,9 @@ public class ExerciseEditorController : MonoBehaviour
                 newDetail.file_name = Path.GetFileName(fileName);
                 int skipTop = (int) (startPoint * allLines.Length);
                 int skipDown = (int) ((1 - endPoint) * allLines.Length) - skipTop;
-                string[] temp = allLines.ToList().GetRange(skipTop, skipDown).ToArray();
-                totalTime = Mathf.Max(totalTime, GetExerciseTime(temp));
-                File.WriteAllLines(fileName, temp);
+                string[] trimmedLines = allLines.ToList().GetRange(skipTop, skipDown).ToArray();
+                totalTime = Mathf.Max(totalTime, GetExerciseTime(trimmedLines));
+                File.WriteAllLines(fileName, trimmedLines);
                 DBHelper.Instance.siteExerciseInfoDetailDao.Insert(newDetail);
             }
             newInfo.exercise_time = totalTime;
@@ -304,11 +304,11 @@ public class ExerciseEditorController : MonoBehaviour
     /// </summary>
     private int GetExerciseTime(string[] data)
     {
-        int t = data[0].Contains("FE") && data[0].Contains("EF") ? 2 : 0;
-        Debug.Log(int.Parse(data.Last().Split(',')[t]).ToString() + "\n" +
-                  int.Parse(data[0].Split(',')[t]).ToString() + "\n" +
-                  Mathf.CeilToInt((int.Parse(data.Last().Split(',')[t]) - int.Parse(data[0].Split(',')[t])) / 1000f).ToString());
-        return Mathf.CeilToInt((int.Parse(data.Last().Split(',')[t]) - int.Parse(data[0].Split(',')[t])) / 1000f);
+        int timeIndex = data[0].Contains("FE") && data[0].Contains("EF") ? 2 : 0;
+        Debug.Log(int.Parse(data.Last().Split(',')[timeIndex]).ToString() + "\n" +
+                  int.Parse(data[0].Split(',')[timeIndex]).ToString() + "\n" +
+                  Mathf.CeilToInt((int.Parse(data.Last().Split(',')[timeIndex]) - int.Parse(data[0].Split(',')[timeIndex])) / 1000f).ToString());
+        return Mathf.CeilToInt((int.Parse(data.Last().Split(',')[timeIndex]) - int.Parse(data[0].Split(',')[timeIndex])) / 1000f);
     }
     
     #endregion Function

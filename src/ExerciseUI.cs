@@ -124,12 +124,12 @@ public class ExerciseUI : MonoBehaviour
             {
                 // The callback may come from another thread, hence the hop to the main thread
                 // before showing dialogs.
-                KinMASDeviceConnectionController.Instance.CheckDeviceVersion(check =>
+                KinMASDeviceConnectionController.Instance.CheckDeviceVersion(isOutdated =>
                 {
                     Observable.NextFrame().SubscribeOnMainThread().Subscribe(_ =>
                     {
                         // A true result shows both dialogs in sequence and then disconnects.
-                        if (check)
+                        if (isOutdated)
                         {
                             new AlertDialog.Builer().SetTitle(R.r_string.warnning).SetMessage(R.r_string.error_device_broken)
                                 .SetPositiveButton(R.r_string.ok, () =>

@@ -8,9 +8,9 @@ public class HyperlinkText : MonoBehaviour
     public void Init(string text, string url, Color color)
     {
         // Needs a TMP_Text on the same object.
-        TMP_Text t= GetComponent<TMP_Text>();
-        t.text = text;
-        t.color = color;
+        TMP_Text label= GetComponent<TMP_Text>();
+        label.text = text;
+        label.color = color;
         this.url = url;
     }
 

@@ -124,11 +124,11 @@ public class LiveDemoUI : MonoBehaviour
             {
                 // After reconnecting the device version is checked; a true result shows two
                 // warnings in turn and then disconnects.
-                KinMASDeviceConnectionController.Instance.CheckDeviceVersion((check) =>
+                KinMASDeviceConnectionController.Instance.CheckDeviceVersion((isOutdated) =>
                 {
                     Observable.NextFrame().SubscribeOnMainThread().Subscribe(_ =>
                     {
-                        if (check)
+                        if (isOutdated)
                         {
                             new AlertDialog.Builer().SetTitle(R.r_string.warnning).SetMessage(R.r_string.error_device_broken).SetPositiveButton(R.r_string.ok, () =>
                             {

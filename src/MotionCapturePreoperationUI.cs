@@ -214,11 +214,11 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     public MoxiEnum.InitialPose GetSelectedInitialPose()
     {
         MoxiEnum.InitialPose result = MoxiEnum.InitialPose.N_Pose;
-        foreach (Toggle g in initialPoseSelector.ActiveToggles())
+        foreach (Toggle toggle in initialPoseSelector.ActiveToggles())
         {
-            if (g.isOn)
+            if (toggle.isOn)
             {
-                switch (g.name)
+                switch (toggle.name)
                 {
                     case "N-Pose":
                         result = MoxiEnum.InitialPose.N_Pose;

@@ -223,14 +223,14 @@ public class PracticeUI : MonoBehaviour
             }
             else
             {
-                KinMASDeviceConnectionController.Instance.CheckDeviceVersion(check =>
+                KinMASDeviceConnectionController.Instance.CheckDeviceVersion(isOutdated =>
                 {
                     // The version callback may arrive off the main thread. The dialog is deferred
                     // to the next frame on the main thread because Unity UI must not be touched
                     // elsewhere.
                     Observable.NextFrame().SubscribeOnMainThread().Subscribe(_ =>
                     {
-                        if (check)
+                        if (isOutdated)
                         {
                             new AlertDialog.Builer()
                                 .SetTitle(R.r_string.warnning).SetMessage(R.r_string.error_device_broken)
@@ -881,14 +881,14 @@ public class PracticeUI : MonoBehaviour
     {
         // Identity 3 sees every team record for this exercise. Other identities see only their own
         // member's records.
-        var members = KinmasPrefs.GetAccountInfo().member_identity == 3 ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
+        var evaluationRecords = KinmasPrefs.GetAccountInfo().member_identity == 3 ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
         List<member_record_file> result = new List<member_record_file>();
 
-        foreach (var member in members)
+        foreach (var evaluationRecord in evaluationRecords)
         {
             // One lookup per evaluation record, so duplicate record_file_ids show up as duplicate
             // rows.
-            result.Add(DBHelper.Instance.memberRecordFileDao.GetById(member.member_id, member.record_file_id));
+            result.Add(DBHelper.Instance.memberRecordFileDao.GetById(evaluationRecord.member_id, evaluationRecord.record_file_id));
         }
 
         if (searchText == "") return result;

@@ -107,12 +107,12 @@ public class VideoControllPanel : MonoBehaviour
     /// </summary>
     public void OnSpeedChange()
     {
-        foreach(var t in speedSelector.ActiveToggles().ToArray())
+        foreach(var toggle in speedSelector.ActiveToggles().ToArray())
         {
-            if( t.isOn)
+            if( toggle.isOn)
             {
-                vsc.SetSpeed(float.Parse(t.name.Replace("x","")));
-                speedText.text = t.name;
+                vsc.SetSpeed(float.Parse(toggle.name.Replace("x","")));
+                speedText.text = toggle.name;
                 speedSelector.gameObject.SetActive(false);
             }
         }
