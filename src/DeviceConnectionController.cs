@@ -106,12 +106,12 @@ public class DeviceConnectionController : MonoBehaviour
                             var connectionDevice = DBHelper.Instance.deviceInfoDao.Get(new string[] { deviceInfo.member_id, deviceInfo.device_serial_number });
                             if (connectionDevice == null)
                             {
-                                deviceInfo.action_flag = 1;
+                                deviceInfo.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD;
                                 DBHelper.Instance.deviceInfoDao.Insert(deviceInfo);
                             }
                             else if (deviceInfo.device_fw_version != connectionDevice.device_fw_version)
                             {
-                                deviceInfo.action_flag = 2;
+                                deviceInfo.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_EDIT;
                                 DBHelper.Instance.deviceInfoDao.Update(deviceInfo);
                             }
                         });

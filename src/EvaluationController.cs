@@ -140,8 +140,8 @@ public class EvaluationController : MonoBehaviour
             initial_pose_id = (short)avatar.CurrentPose,
             start_datetime = KinmasUtil.GetNowDatetimeUTC(),
             time_offset = KinmasUtil.GetTimeOffset(),
-            action_flag = 1,
-            active_flag = 1
+            action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
+            active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE
         };
         detailList = new List<KinmasMaster.Models.member_record_file_detail>();
         files.Keys.ToList().ForEach(k =>
@@ -158,8 +158,8 @@ public class EvaluationController : MonoBehaviour
                 file_name = filename,
                 file_path = "",
                 file_size = 0,
-                active_flag = 1,
-                action_flag = 1
+                active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
+                action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD
             });
         });
 
@@ -172,8 +172,8 @@ public class EvaluationController : MonoBehaviour
             site_class_id = SelectedClass.site_class_id,
             site_exercise_id = CurrentClassExercise.site_exercise_id,
             eval_datetime = evaluationDatetime,
-            active_flag = 1,
-            action_flag = 1,
+            active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
+            action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
             assist = 0,
             tester_member_id = KinmasPrefs.GetMemberID()
         };
@@ -317,7 +317,7 @@ public class EvaluationController : MonoBehaviour
                             .Subscribe(result =>
                             {
                                 // action_flag 0 marks the row as uploaded in the local database.
-                                rf.action_flag = 0;
+                                rf.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
                                 DBHelper.Instance.memberRecordFileDao.InsertOrUpdate(rf);
 
                                 UploadRecordFile(onSuccess, onFail);
@@ -355,7 +355,7 @@ public class EvaluationController : MonoBehaviour
                             {
                                 // Stores the row returned by the server, not the local one, so
                                 // server-side values such as the path replace the local ones.
-                                result.action_flag = 0;
+                                result.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
                                 DBHelper.Instance.memberRecordFileDetailDao.InsertOrUpdate(result);
 
                                 UploadRecordFileDetail(onSuccess, onFail);
@@ -393,7 +393,7 @@ public class EvaluationController : MonoBehaviour
                             .Add(KinmasPrefs.GetToken().access_token, er)
                             .Subscribe(result =>
                             {
-                                er.action_flag = 0;
+                                er.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
                                 DBHelper.Instance.memberEvaluationRecordDao.InsertOrUpdate(er);
 
                                 // After each evaluation record this goes back through the

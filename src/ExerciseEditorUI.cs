@@ -208,7 +208,7 @@ public class ExerciseEditorUI : MonoBehaviour {
 
         // Ten chart units per data sample, capped at 50000; e.g. 3000 samples give a 30000-wide
         // view, 8000 samples are capped at 50000.
-        chart.DataSource.HorizontalViewSize = Mathf.Min(mainController.DataLength * 10, 50000);
+        chart.DataSource.HorizontalViewSize = Mathf.Min(mainController.DataLength * 10, ExerciseEditorController.MAX_LENGTH);
 
         InitChartController(OnDrawComplete);
     }
@@ -252,7 +252,7 @@ public class ExerciseEditorUI : MonoBehaviour {
         get {
             // Right edge of the visible window: the left edge plus the 50000 cap, but no further
             // than the data end.
-            return Mathf.Min(mainController.ChartUpperBound, (int)chart.HorizontalScrolling + 50000);
+            return Mathf.Min(mainController.ChartUpperBound, (int)chart.HorizontalScrolling + ExerciseEditorController.MAX_LENGTH);
         }
     }
 
@@ -288,10 +288,10 @@ public class ExerciseEditorUI : MonoBehaviour {
             currentLowerBound = ChartLowerBound;
         } else if (sp > ChartUpperBound) {
             currentUpperBound = (int)sp;
-            currentLowerBound = (int)sp - 50000;
+            currentLowerBound = (int)sp - ExerciseEditorController.MAX_LENGTH;
             chart.HorizontalScrolling = currentLowerBound;
         } else if (sp <= ChartLowerBound) {
-            currentUpperBound = (int)sp + 50000;
+            currentUpperBound = (int)sp + ExerciseEditorController.MAX_LENGTH;
             currentLowerBound = (int)sp;
             chart.HorizontalScrolling = currentLowerBound;
         }
@@ -311,7 +311,7 @@ public class ExerciseEditorUI : MonoBehaviour {
 
         float r = 0;
         if (sp > ChartLowerBound && sp <= ChartUpperBound) {
-            r = (sp - ChartLowerBound) / Mathf.Min(mainController.ChartUpperBound, 50000);
+            r = (sp - ChartLowerBound) / Mathf.Min(mainController.ChartUpperBound, ExerciseEditorController.MAX_LENGTH);
         } else if (sp > ChartUpperBound) {
             r = 1f;
         } else if (sp < ChartLowerBound) {

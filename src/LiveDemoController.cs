@@ -77,8 +77,8 @@ public class LiveDemoController : MonoBehaviour
             initial_pose_id = (short)initialPose,
             start_datetime = KinmasUtil.GetNowDatetimeUTC(),
             time_offset = KinmasUtil.GetTimeOffset(),
-            action_flag = 1,
-            active_flag = 1,
+            action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
+            active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
         };
 
         this.detailList = new List<member_record_file_detail>();
@@ -95,8 +95,8 @@ public class LiveDemoController : MonoBehaviour
                 file_name = filePath,
                 file_path = "",
                 file_size = 0,
-                active_flag = 1,
-                action_flag = 1,
+                active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
+                action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
             });
         });
 
@@ -132,7 +132,7 @@ public class LiveDemoController : MonoBehaviour
             {
                 ApiManager.Instance.GetApiService<IMemberRecordFileApiService>().Add(KinmasPrefs.GetToken().access_token, currentInfo).Subscribe(_ =>
                 {
-                    currentInfo.action_flag = 0;
+                    currentInfo.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
                     DBHelper.Instance.memberRecordFileDao.InsertOrUpdate(currentInfo);
                     UploadRecordFileDetail(0, onSuccess, onFail);
                 }, error =>
@@ -164,7 +164,7 @@ public class LiveDemoController : MonoBehaviour
             {
                 ApiManager.Instance.GetApiService<IMemberRecordFileDetailApiService>().Add(KinmasPrefs.GetToken().access_token, detailList[index], ApiManager.CreateMultipartBody(FileUtil.GetFilePath(detailList[index]))).Subscribe(result =>
                 {
-                    result.action_flag = 0;
+                    result.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
                     DBHelper.Instance.memberRecordFileDetailDao.InsertOrUpdate(result);
                     // The next file is uploaded only after the previous one succeeds, one at a
                     // time in list order.

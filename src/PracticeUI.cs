@@ -881,7 +881,7 @@ public class PracticeUI : MonoBehaviour
     {
         // Identity 3 sees every team record for this exercise. Other identities see only their own
         // member's records.
-        var evaluationRecords = KinmasPrefs.GetAccountInfo().member_identity == 3 ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
+        var evaluationRecords = KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
         List<member_record_file> result = new List<member_record_file>();
 
         foreach (var evaluationRecord in evaluationRecords)
