@@ -133,7 +133,7 @@ public class ExerciseController : MonoBehaviour
         KinMASDeviceConnectionController.Instance.StopRecordData();
         // Ticks are 100 ns units, so dividing by 10,000,000 gives seconds, rounded up; 2.3 s of
         // recording is stored as 3.
-        exerciseTime = (long)Mathf.CeilToInt((DateTime.Now.Ticks - exerciseTime) / 10000000f);
+        exerciseTime = Mathf.CeilToInt((DateTime.Now.Ticks - exerciseTime) / 10000000f);
         currentInfo.exercise_time = (int)exerciseTime;
         DBHelper.Instance.siteExerciseInfoDao.Insert(currentInfo);
         // File sizes are only known after recording stops, so detail rows are inserted here rather

@@ -44,7 +44,7 @@ public class VideoController : MonoBehaviour
         if (vp != null && vp.isPlaying)
         {
             // The progress is a 0..1 fraction of frames. For example, frame 150 of 600 gives 0.25.
-            progressBar.value = (float)vp.frame / (float)vp.frameCount;
+            progressBar.value = (float)vp.frame / vp.frameCount;
         }
     }
 
@@ -116,7 +116,7 @@ public class VideoController : MonoBehaviour
     {
         // The total length in seconds is used to map the 0..1 bar value to a time. For example,
         // 600 frames at 30 fps give 20 s.
-        totalTime = (float)vp.frameCount / (float)vp.frameRate;
+        totalTime = (float)vp.frameCount / vp.frameRate;
         progressBar.value = 0;
         progressBar.maxValue = 1;
         playButton.interactable = true;
