@@ -930,9 +930,9 @@ public class PracticeUI : MonoBehaviour
         // Splits the exercise's default seconds into fields, for example 125 gives 2 min 5 sec.
         // Rest time defaults to 10 seconds, and its minute field is left as the scene sets it.
         int practiceSeconds = mainController.SelectedExercise.exercise_time;
-        minInputFiledPracticeTime.text = (practiceSeconds / 60).ToString() ?? "";
-        secInputFiledPracticeTime.text = (practiceSeconds % 60).ToString() ?? "";
-        secInputFiledRestTime.text = (10).ToString() ?? "";
+        minInputFiledPracticeTime.text = (practiceSeconds / 60).ToString();
+        secInputFiledPracticeTime.text = (practiceSeconds % 60).ToString();
+        secInputFiledRestTime.text = (10).ToString();
     }
 
     private void CloseSetTimerPanel()
@@ -975,7 +975,7 @@ public class PracticeUI : MonoBehaviour
         // of zero or less snap back to 1 round.
         if (int.TryParse(text, out int value) && value <= 0)
         {
-            frequncyInputFiled.text = (1).ToString() ?? "";
+            frequncyInputFiled.text = (1).ToString();
         }
     }
 
@@ -985,13 +985,13 @@ public class PracticeUI : MonoBehaviour
         int.TryParse(text, out int value);
         if (value < 0)
         {
-            minInputFiledPracticeTime.text = (0).ToString() ?? "";
+            minInputFiledPracticeTime.text = (0).ToString();
         }
 
         // A value of exactly 60 passes both checks and is kept.
         if (value > 60)
         {
-            minInputFiledPracticeTime.text = (59).ToString() ?? "";
+            minInputFiledPracticeTime.text = (59).ToString();
         }
     }
 
@@ -1001,12 +1001,12 @@ public class PracticeUI : MonoBehaviour
         int.TryParse(text, out int value);
         if (value < 0)
         {
-            secInputFiledPracticeTime.text = (0).ToString() ?? "";
+            secInputFiledPracticeTime.text = (0).ToString();
         }
 
         if (value > 60)
         {
-            secInputFiledPracticeTime.text = (59).ToString() ?? "";
+            secInputFiledPracticeTime.text = (59).ToString();
         }
     }
 
