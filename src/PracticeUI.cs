@@ -81,7 +81,7 @@ public class PracticeUI : MonoBehaviour
 
     #endregion
 
-    #region selecotr
+    #region selector
 
     const int STEP_1_SELECT_EXERCISE = 1;
     const int STEP_2_SELECT_PRACTICE_MODEL = 2;
