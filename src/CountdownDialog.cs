@@ -13,7 +13,7 @@ public class CountdownDialog : MonoBehaviour
 {
     public TMP_Text countdownText;
     AudioSource audioSource;
-    System.Action onCountdownFinishListener;
+    Action onCountdownFinishListener;
     Coroutine coroutine;
     int count;
 

@@ -49,7 +49,7 @@ public class DeviceConnectionController : MonoBehaviour
     /// Handlers are added, not replaced, so repeated calls stack duplicates until ClearCallback
     /// runs.
     /// </summary>
-    public void StartConnectDeviceUsb(System.Action onSuccess, System.Action<MoxiEnum.MoxiConnectionCode, string> onFail)
+    public void StartConnectDeviceUsb(Action onSuccess, Action<MoxiEnum.MoxiConnectionCode, string> onFail)
     {
         check = 0;
         OnSuccess += onSuccess;
@@ -61,7 +61,7 @@ public class DeviceConnectionController : MonoBehaviour
     /// result is expected to contain a ':' and only the part before it is returned. A null result
     /// throws.
     /// </summary>
-    public string StartConnectDeviceWifi(System.Action onSuccess, System.Action<MoxiEnum.MoxiConnectionCode, string> onFail)
+    public string StartConnectDeviceWifi(Action onSuccess, Action<MoxiEnum.MoxiConnectionCode, string> onFail)
     {
         check = 0;
         if (!isInitCallback)
@@ -84,7 +84,7 @@ public class DeviceConnectionController : MonoBehaviour
         Debug.Log(code);
         // Handling is deferred to the next frame, so database work and the UI callbacks run on
         // Unity's main thread.
-        UniRx.Observable.NextFrame().Subscribe(_ =>
+        Observable.NextFrame().Subscribe(_ =>
         {
             switch (code)
             {

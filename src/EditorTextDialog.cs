@@ -107,38 +107,38 @@ public class EditorTextDialog : MonoBehaviour
             return (GameObject)Instantiate(Resources.Load("Prefab/EditorTextDialogCanvas"));
         }
 
-        public EditorTextDialog.Builer SetTitle(string title)
+        public Builer SetTitle(string title)
         {
             etd.SetTitle(title);
             return this;
         }
 
-        public EditorTextDialog.Builer SetPlaceholder(string msg)
+        public Builer SetPlaceholder(string msg)
         {
             etd.SetPlaceholder(msg);
             return this;
         }
 
-        public EditorTextDialog.Builer SetOnTextValueChange(UnityAction<string> onChangeEvent)
+        public Builer SetOnTextValueChange(UnityAction<string> onChangeEvent)
         {
             etd.SetOnTextValueChange(onChangeEvent);
             return this;
         }
 
-        public EditorTextDialog.Builer SetPositiveButton(string text, UnityAction<string> onClickListener)
+        public Builer SetPositiveButton(string text, UnityAction<string> onClickListener)
         {
             etd.SetPositiveButton(text, onClickListener);
             return this;
         }
 
-        public EditorTextDialog.Builer SetNegativeButton(string text, UnityAction onClickListener)
+        public Builer SetNegativeButton(string text, UnityAction onClickListener)
         {
             etd.SetNegativeButton(text, onClickListener);
 
             return this;
         }
 
-        public EditorTextDialog.Builer AddComponent(System.Type type)
+        public Builer AddComponent(System.Type type)
         {
             etd.gameObject.AddComponent(type);
             return this;

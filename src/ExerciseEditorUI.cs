@@ -1,3 +1,4 @@
+using System;
 using ChartAndGraph;
 using KinmasMaster.Models;
 using static R;
@@ -214,7 +215,7 @@ public class ExerciseEditorUI : MonoBehaviour {
     }
 
     /* Init all compeonent of chart */
-    void InitChartController(System.Action OnDrawComplete) {
+    void InitChartController(Action OnDrawComplete) {
         chartController.Init(1, chart, OnDrawComplete);
         chartController.InitChartLabel(positionUI.GetAngleLabels(1));
         chartController.SetDataLength(mainController.DataLength);

@@ -35,13 +35,13 @@ public class KinMASDeviceConnectionController
 
     private MoxiManager kinmasController = MoxiManager.Instance;
     private bool isMelnoTix;
-    private System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, StreamWriter> deviceRecordFile;
-    public System.Action onCommandSuccess = null;
-    public System.Action<string> onDeviceError = null;
+    private Dictionary<MoxiEnum.MoxiDeviceType, StreamWriter> deviceRecordFile;
+    public Action onCommandSuccess = null;
+    public Action<string> onDeviceError = null;
     private string errorMsg = "";
     private int callBackCount = 0;
     private ProgressDialog pd;
-    private System.Action onWaitingCommandFinish;
+    private Action onWaitingCommandFinish;
     /// <summary>
     /// Every read converts a fresh SDK snapshot into Unity rotations. Cache the result within a
     /// frame instead of reading it repeatedly.
@@ -214,7 +214,7 @@ public class KinMASDeviceConnectionController
     /// the SDK command is issued, because a fast callback would otherwise be counted against the
     /// previous command.
     /// </summary>
-    private void StartWaitingCommand(System.Action onWaitingCommandFinish = null)
+    private void StartWaitingCommand(Action onWaitingCommandFinish = null)
     {
         callBackCount = 0;
         errorMsg = "";
@@ -278,7 +278,7 @@ public class KinMASDeviceConnectionController
     /// Opens one file per device type from GetDeviceTypeList and hands each StreamWriter to the
     /// SDK, which then owns it. The returned names are the files' names, without their folder.
     /// </summary>
-    public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordExerciseData(string fileName)
+    public Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordExerciseData(string fileName)
     {
         Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
         foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
@@ -289,7 +289,7 @@ public class KinMASDeviceConnectionController
         }
         return fileNameList;
     }
-    public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordEvaluationData(string fileName, string selectUserId)
+    public Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordEvaluationData(string fileName, string selectUserId)
     {
         Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
         foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
@@ -301,7 +301,7 @@ public class KinMASDeviceConnectionController
         return fileNameList;
     }
 
-    public System.Collections.Generic.Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordData(string fileName)
+    public Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordData(string fileName)
     {
         Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
         foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
@@ -453,9 +453,9 @@ public class KinMASDeviceConnectionController
     /// <summary>
     /// Falls back to the literal "B14" when no firmware row exists for the current app version.
     /// </summary>
-    public void CheckDeviceVersion(System.Action<bool> callback)
+    public void CheckDeviceVersion(Action<bool> callback)
     {
-        KinmasMaster.Models.device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
+        device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
         string version;
         if (deviceVersion == null)
             version = "B14";
@@ -468,7 +468,7 @@ public class KinMASDeviceConnectionController
     /// Returns false without contacting the device when the current app version has no firmware
     /// record.
     /// </summary>
-    public bool StartUpdateDevice(System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartUpdateDevice(Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
         device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
         if (deviceVersion != null)
@@ -478,7 +478,7 @@ public class KinMASDeviceConnectionController
         }
         return false;
     }
-    public bool StartRepairDevice(System.Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, System.Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, System.Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartRepairDevice(Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
     {
         device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
         if (deviceVersion != null)

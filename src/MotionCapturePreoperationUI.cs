@@ -287,7 +287,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
 
         sensorInactivePositions.ForEach(t =>
         {
-            sensorDisableList.Add((MoxiEnum.MoxiPosition)System.Enum.Parse(typeof(MoxiEnum.MoxiPosition), t.name));
+            sensorDisableList.Add((MoxiEnum.MoxiPosition)Enum.Parse(typeof(MoxiEnum.MoxiPosition), t.name));
         });
         KinMASDeviceConnectionController.Instance.SetDeviceSensorDisable(sensorDisableList);
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -15,7 +16,7 @@ public class PositionItemView : MonoBehaviour
     public ChartLabel angleLabel1;
     public ChartLabel angleLabel2;
 
-    private UnityEngine.Events.UnityAction<bool> onValueChanged;
+    private UnityAction<bool> onValueChanged;
 
     private void Start()
     {
@@ -64,7 +65,7 @@ public class PositionItemView : MonoBehaviour
         defaultMaterial = color;
     }
 
-    public void SetOnValueChanged(UnityEngine.Events.UnityAction<bool> onValueChanged)
+    public void SetOnValueChanged(UnityAction<bool> onValueChanged)
     {
         this.onValueChanged = onValueChanged;
     }

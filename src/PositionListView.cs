@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -12,7 +13,7 @@ public class PositionListView : ListView<AngleConfig>
     private Material[] angleColor1;
     private Material[] angleColor2;
 
-    private UnityEngine.Events.UnityAction<int, bool, AngleConfig> onValueChanged;
+    private UnityAction<int, bool, AngleConfig> onValueChanged;
 
     public override void OnRefreshItemView(GameObject itemView, AngleConfig item)
     {
@@ -71,7 +72,7 @@ public class PositionListView : ListView<AngleConfig>
         return list.ToArray();
     }
 
-    public void SetOnValueChanged(UnityEngine.Events.UnityAction<int, bool, AngleConfig> onValueChanged)
+    public void SetOnValueChanged(UnityAction<int, bool, AngleConfig> onValueChanged)
     {
         this.onValueChanged = onValueChanged;
     }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public class PositionSelectorContent : MonoBehaviour
@@ -20,7 +21,7 @@ public class PositionSelectorContent : MonoBehaviour
         lv.SetMaxSelectCount(MaxSelectCount);
     }
 
-    public void SetOnItemSelected(UnityEngine.Events.UnityAction<Toggle> action)
+    public void SetOnItemSelected(UnityAction<Toggle> action)
     {
         lv.SetOnItemSelected(action);
     }

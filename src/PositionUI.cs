@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using MoxiEnum;
 using UnityEngine.UI;
 using System.Linq;
@@ -113,7 +114,7 @@ public class PositionUI : MonoBehaviour
         return lvPosition.GetAngleLabel(index);
     }
 
-    public void SetOnValueChanged(UnityEngine.Events.UnityAction<int, bool, AngleConfig> onValueChanged)
+    public void SetOnValueChanged(UnityAction<int, bool, AngleConfig> onValueChanged)
     {
         lvPosition.SetOnValueChanged(onValueChanged);
     }
@@ -153,7 +154,7 @@ public class PositionUI : MonoBehaviour
         MaxSelectCount = c;
     }
 
-    public UnityEngine.Events.UnityAction onPositionChanged { get; set; } 
+    public UnityAction onPositionChanged { get; set; } 
 
     /// <summary>
     /// The first call builds one selector per angle group, seeded with the current selection. The
@@ -195,7 +196,7 @@ public class PositionUI : MonoBehaviour
         // manual update content size fitter
         positionSelectorPanel.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.Unconstrained;
         positionSelectorItemCollection.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.Unconstrained;
-        UniRx.Observable.NextFrame(UniRx.FrameCountType.Update).Subscribe(_ =>
+        Observable.NextFrame(FrameCountType.Update).Subscribe(_ =>
         {
             positionSelectorItemCollection.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             positionSelectorPanel.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;

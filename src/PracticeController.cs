@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using KinmasMaster.Models;
 using MoxiEnum;
@@ -40,7 +41,7 @@ public class PracticeController : MonoBehaviour
         KinMASDeviceConnectionController.Instance.StopMotionCapture();
     }
 
-    public bool CheckPracticeMotionDataExist(System.Action<bool> onComplete)
+    public bool CheckPracticeMotionDataExist(Action<bool> onComplete)
     {
         if(model== PracticeModel.Standard)
         {
@@ -64,7 +65,7 @@ public class PracticeController : MonoBehaviour
         }
     }
 
-    public void GetDescriptionMedia(System.Action<bool, string> onComplete ){
+    public void GetDescriptionMedia(Action<bool, string> onComplete ){
         FileUtil.CheckDescriptionMediaAndDownload(SelectedExercise, onComplete);
     }
 

@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,7 +14,7 @@ public class ProgressDialog : MonoBehaviour
     public Text messsageText;
     public Button cancelButton;
 
-    private System.Action onClickCancelListener;
+    private Action onClickCancelListener;
 
     Coroutine timer;
 
@@ -32,7 +34,7 @@ public class ProgressDialog : MonoBehaviour
         progressImg.sprite = sprite;
     }
 
-    private void SetOnClickCancelListener(System.Action action)
+    private void SetOnClickCancelListener(Action action)
     {
         this.onClickCancelListener = action;
     }
@@ -40,7 +42,7 @@ public class ProgressDialog : MonoBehaviour
     public void Show()
     {
         gameObject.SetActive(true);
-        cancelButton.GetComponentInChildren<TMPro.TMP_Text>().text = R.r_string.cancel;
+        cancelButton.GetComponentInChildren<TMP_Text>().text = R.r_string.cancel;
         // Cancel starts hidden; Timer shows it later.
         cancelButton.gameObject.SetActive(false);
         timer = StartCoroutine(Timer());
@@ -107,7 +109,7 @@ public class ProgressDialog : MonoBehaviour
             return this;
         }
 
-        public Builder SetOnClickCancelListener(System.Action action)
+        public Builder SetOnClickCancelListener(Action action)
         {
             pd.SetOnClickCancelListener(action);
             return this;

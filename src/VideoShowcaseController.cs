@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -27,8 +28,8 @@ public class VideoShowcaseController : MonoBehaviour
     private bool videoSeekWasPlaying;
     private bool restart;
 
-    public System.Action onPrepareComplete;
-    public System.Action onVideoFinish;
+    public Action onPrepareComplete;
+    public Action onVideoFinish;
 
     public double CurrentTime
     {
