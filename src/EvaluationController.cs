@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UniRx;
 using UnityEngine;
+using KinmasMaster.Models;
+using MoxiEnum;
 
 /// <summary>
 /// Steps through the selected class's exercises one at a time, saving each recording locally and
@@ -22,8 +25,8 @@ public class EvaluationController : MonoBehaviour
     /// </summary>
     string evaluationDatetime = "";
 
-    KinmasMaster.Models.site_class_info selectedClass;
-    public KinmasMaster.Models.site_class_info SelectedClass
+    site_class_info selectedClass;
+    public site_class_info SelectedClass
     {
         get { return selectedClass; }
         // Setting a class reloads its exercises and restarts at the first one with a fresh
@@ -36,31 +39,31 @@ public class EvaluationController : MonoBehaviour
             evaluationDatetime = "";
         }
     }
-    public KinmasMaster.Models.team_member_info SelectedUser { get; set; }
-    KinmasMaster.Models.site_exercise_info[] selectedClassExercise;
+    public team_member_info SelectedUser { get; set; }
+    site_exercise_info[] selectedClassExercise;
 
     /// <summary>
     /// Throws once the index has passed the last exercise, so check IsLastExercise before reading
     /// it.
     /// </summary>
-    public KinmasMaster.Models.site_exercise_info CurrentClassExercise { get { return selectedClassExercise[currentIndex]; } }
+    public site_exercise_info CurrentClassExercise { get { return selectedClassExercise[currentIndex]; } }
     /// <summary>
     /// True only after NextExercise has run for every exercise, when the index equals the length
     /// rather than pointing at the final element.
     /// </summary>
     public bool IsLastExercise { get { return selectedClassExercise == null ? false : currentIndex == selectedClassExercise.Length; } }
 
-    public List<KinmasMaster.Models.member_evaluation_record> CurrentEvaluationRecordList = new List<KinmasMaster.Models.member_evaluation_record>();
+    public List<member_evaluation_record> CurrentEvaluationRecordList = new List<member_evaluation_record>();
 
     int currentIndex;
-    KinmasMaster.Models.member_evaluation_record currentEvaluationRecord;
-    KinmasMaster.Models.member_record_file currentRecordFile;
-    List<KinmasMaster.Models.member_record_file_detail> detailList;
-    public MoxiEnum.KinmasReportForm KinmasReportForm { get; private set; }
+    member_evaluation_record currentEvaluationRecord;
+    member_record_file currentRecordFile;
+    List<member_record_file_detail> detailList;
+    public KinmasReportForm KinmasReportForm { get; private set; }
 
     #region Callback
-    public System.Action<string> onDeviceError;
-    public System.Action onCommandSuccess;
+    public Action<string> onDeviceError;
+    public Action onCommandSuccess;
     #endregion
 
     #region Upload
@@ -68,9 +71,9 @@ public class EvaluationController : MonoBehaviour
     /// Filled by UploadRecord and drained one item per successful request, so each upload chain
     /// starts only after the previous request succeeds.
     /// </summary>
-    private Queue<KinmasMaster.Models.member_evaluation_record> erQ;
-    private Queue<KinmasMaster.Models.member_record_file> rfQ;
-    private Queue<KinmasMaster.Models.member_record_file_detail> rfdQ;
+    private Queue<member_evaluation_record> erQ;
+    private Queue<member_record_file> rfQ;
+    private Queue<member_record_file_detail> rfdQ;
     #endregion
 
     #region Unity event
@@ -78,7 +81,7 @@ public class EvaluationController : MonoBehaviour
     {
         var siteId = KinmasPrefs.GetAccountInfo().site_id;
         var result = DBHelper.Instance.siteInfoDao.Get(siteId);
-        KinmasReportForm = (MoxiEnum.KinmasReportForm)result.site_report_form;
+        KinmasReportForm = (KinmasReportForm)result.site_report_form;
     }
 
     private void Start()
@@ -131,7 +134,7 @@ public class EvaluationController : MonoBehaviour
         //紀錄INIT Pose ID
         var avatar = GameObject.Find("Avatar").GetComponent<Avatar>();
 
-        currentRecordFile = new KinmasMaster.Models.member_record_file
+        currentRecordFile = new member_record_file
         {
             team_id = SelectedUser.team_id,
             member_id = SelectedUser.member_id,
@@ -140,15 +143,15 @@ public class EvaluationController : MonoBehaviour
             initial_pose_id = (short)avatar.CurrentPose,
             start_datetime = KinmasUtil.GetNowDatetimeUTC(),
             time_offset = KinmasUtil.GetTimeOffset(),
-            action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
-            active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE
+            action_flag = FlagConf.ACTION_FLAG_ADD,
+            active_flag = FlagConf.ACTIVE_FLAG_USE
         };
-        detailList = new List<KinmasMaster.Models.member_record_file_detail>();
+        detailList = new List<member_record_file_detail>();
         files.Keys.ToList().ForEach(k =>
         {
             var filename = files[k];
 
-            detailList.Add(new KinmasMaster.Models.member_record_file_detail
+            detailList.Add(new member_record_file_detail
             {
                 team_id = SelectedUser.team_id,
                 member_id = SelectedUser.member_id,
@@ -158,12 +161,12 @@ public class EvaluationController : MonoBehaviour
                 file_name = filename,
                 file_path = "",
                 file_size = 0,
-                active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
-                action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD
+                active_flag = FlagConf.ACTIVE_FLAG_USE,
+                action_flag = FlagConf.ACTION_FLAG_ADD
             });
         });
 
-        currentEvaluationRecord = new KinmasMaster.Models.member_evaluation_record
+        currentEvaluationRecord = new member_evaluation_record
         {
             team_id = SelectedUser.team_id,
             member_id = SelectedUser.member_id,
@@ -172,8 +175,8 @@ public class EvaluationController : MonoBehaviour
             site_class_id = SelectedClass.site_class_id,
             site_exercise_id = CurrentClassExercise.site_exercise_id,
             eval_datetime = evaluationDatetime,
-            active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
-            action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
+            active_flag = FlagConf.ACTIVE_FLAG_USE,
+            action_flag = FlagConf.ACTION_FLAG_ADD,
             assist = 0,
             tester_member_id = KinmasPrefs.GetMemberID()
         };
@@ -236,19 +239,19 @@ public class EvaluationController : MonoBehaviour
     #endregion
 
     #region Practice motion data
-    public bool CheckPracticeMotionDataExist(System.Action<bool> onComplete)
+    public bool CheckPracticeMotionDataExist(Action<bool> onComplete)
     {
         return FileUtil.CheckFileAndDownload(CurrentClassExercise, onComplete);
     }
 
-    public List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> GetPracticeMotionData()
+    public List<Dictionary<MoxiPosition, Quaternion>> GetPracticeMotionData()
     {
         return MotionDataConverter.FromFile(FileUtil.GetFilePath(CurrentClassExercise), motionPerSec);
     }
     #endregion
 
     #region Record motion data
-    public List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> GetRecordMotionData()
+    public List<Dictionary<MoxiPosition, Quaternion>> GetRecordMotionData()
     {
         List<string> fileList = new List<string>();
         detailList.ForEach(d => { fileList.Add(FileUtil.GetFilePath(d)); });
@@ -257,7 +260,7 @@ public class EvaluationController : MonoBehaviour
     #endregion
 
     #region Description
-    public void GetDescriptionMedia(System.Action<bool, string> onComplete)
+    public void GetDescriptionMedia(Action<bool, string> onComplete)
     {
         FileUtil.CheckDescriptionMediaAndDownload(CurrentClassExercise, onComplete);
     }
@@ -268,11 +271,11 @@ public class EvaluationController : MonoBehaviour
     /// Uploads in a fixed order: all record files, then all file details, then all evaluation
     /// records, so that parents reach the server before the rows that refer to them.
     /// </summary>
-    public void UploadRecord(System.Action onSuccess, System.Action<MoxiEnum.ApiErrorCode> onFail)
+    public void UploadRecord(Action onSuccess, Action<ApiErrorCode> onFail)
     {
-        erQ = new Queue<KinmasMaster.Models.member_evaluation_record>();
-        rfQ = new Queue<KinmasMaster.Models.member_record_file>();
-        rfdQ = new Queue<KinmasMaster.Models.member_record_file_detail>();
+        erQ = new Queue<member_evaluation_record>();
+        rfQ = new Queue<member_record_file>();
+        rfdQ = new Queue<member_record_file_detail>();
 
         // Only rows stored under the current evaluationDatetime are sent; an empty datetime
         // selects whatever rows match it.
@@ -294,7 +297,7 @@ public class EvaluationController : MonoBehaviour
         UploadRecordFile(onSuccess, onFail);
     }
 
-    void UploadRecordFile(System.Action onSuccess, System.Action<MoxiEnum.ApiErrorCode> onFail)
+    void UploadRecordFile(Action onSuccess, Action<ApiErrorCode> onFail)
     {
         // The queue is empty, so the next stage starts.
         if (rfQ.Count == 0)
@@ -317,25 +320,25 @@ public class EvaluationController : MonoBehaviour
                             .Subscribe(result =>
                             {
                                 // action_flag 0 marks the row as uploaded in the local database.
-                                rf.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
+                                rf.action_flag = FlagConf.ACTION_FLAG_NOTHING;
                                 DBHelper.Instance.memberRecordFileDao.InsertOrUpdate(rf);
 
                                 UploadRecordFile(onSuccess, onFail);
                             }, error =>
                             {
                                 Debug.Log("Upload MemberRecordFile Fail : " + error);
-                                onFail?.Invoke(MoxiEnum.ApiErrorCode.ApiFail);
+                                onFail?.Invoke(ApiErrorCode.ApiFail);
                             });
                 });
             }
             else
             {
-                onFail?.Invoke(MoxiEnum.ApiErrorCode.NoNetwork);
+                onFail?.Invoke(ApiErrorCode.NoNetwork);
             }
         }
     }
 
-    void UploadRecordFileDetail(System.Action onSuccess, System.Action<MoxiEnum.ApiErrorCode> onFail)
+    void UploadRecordFileDetail(Action onSuccess, Action<ApiErrorCode> onFail)
     {
         if (rfdQ.Count == 0)
         {
@@ -355,25 +358,25 @@ public class EvaluationController : MonoBehaviour
                             {
                                 // Stores the row returned by the server, not the local one, so
                                 // server-side values such as the path replace the local ones.
-                                result.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
+                                result.action_flag = FlagConf.ACTION_FLAG_NOTHING;
                                 DBHelper.Instance.memberRecordFileDetailDao.InsertOrUpdate(result);
 
                                 UploadRecordFileDetail(onSuccess, onFail);
                             }, error =>
                             {
                                 Debug.Log("Upload MemberRecordFileDetail Fail : " + error);
-                                onFail?.Invoke(MoxiEnum.ApiErrorCode.ApiFail);
+                                onFail?.Invoke(ApiErrorCode.ApiFail);
                             });
                 });
             }
             else
             {
-                onFail?.Invoke(MoxiEnum.ApiErrorCode.NoNetwork);
+                onFail?.Invoke(ApiErrorCode.NoNetwork);
             }
         }
     }
 
-    void UploadEvaluationRecord(System.Action onSuccess, System.Action<MoxiEnum.ApiErrorCode> onFail)
+    void UploadEvaluationRecord(Action onSuccess, Action<ApiErrorCode> onFail)
     {
         if (erQ.Count == 0)
         {
@@ -393,7 +396,7 @@ public class EvaluationController : MonoBehaviour
                             .Add(KinmasPrefs.GetToken().access_token, er)
                             .Subscribe(result =>
                             {
-                                er.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
+                                er.action_flag = FlagConf.ACTION_FLAG_NOTHING;
                                 DBHelper.Instance.memberEvaluationRecordDao.InsertOrUpdate(er);
 
                                 // After each evaluation record this goes back through the
@@ -403,13 +406,13 @@ public class EvaluationController : MonoBehaviour
                             }, error =>
                             {
                                 Debug.Log("Upload MemberEvaluationRecord Fail : " + error);
-                                onFail?.Invoke(MoxiEnum.ApiErrorCode.ApiFail);
+                                onFail?.Invoke(ApiErrorCode.ApiFail);
                             });
                 });
             }
             else
             {
-                onFail?.Invoke(MoxiEnum.ApiErrorCode.NoNetwork);
+                onFail?.Invoke(ApiErrorCode.NoNetwork);
             }
         }
     }
