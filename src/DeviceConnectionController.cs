@@ -4,6 +4,8 @@ using MoxiSdk.Model;
 using MoxiSdk;
 using System.Linq;
 using UniRx;
+using MoxiEnum;
+using KinmasMaster.Models;
 
 /// <summary>
 /// Connection front end for a scene. It subscribes to the shared controller while alive and turns
@@ -14,7 +16,7 @@ public class DeviceConnectionController : MonoBehaviour
     private bool isInitCallback;
     private int check;
     public Action OnSuccess { get; set; }
-    public Action<MoxiEnum.MoxiConnectionCode, string> OnFail { get; set; }
+    public Action<MoxiConnectionCode, string> OnFail { get; set; }
   
     void Start()
     {
@@ -49,7 +51,7 @@ public class DeviceConnectionController : MonoBehaviour
     /// Handlers are added, not replaced, so repeated calls stack duplicates until ClearCallback
     /// runs.
     /// </summary>
-    public void StartConnectDeviceUsb(Action onSuccess, Action<MoxiEnum.MoxiConnectionCode, string> onFail)
+    public void StartConnectDeviceUsb(Action onSuccess, Action<MoxiConnectionCode, string> onFail)
     {
         check = 0;
         OnSuccess += onSuccess;
@@ -61,7 +63,7 @@ public class DeviceConnectionController : MonoBehaviour
     /// result is expected to contain a ':' and only the part before it is returned. A null result
     /// throws.
     /// </summary>
-    public string StartConnectDeviceWifi(Action onSuccess, Action<MoxiEnum.MoxiConnectionCode, string> onFail)
+    public string StartConnectDeviceWifi(Action onSuccess, Action<MoxiConnectionCode, string> onFail)
     {
         check = 0;
         if (!isInitCallback)
@@ -79,7 +81,7 @@ public class DeviceConnectionController : MonoBehaviour
     {
         KinMASDeviceConnectionController.Instance.Disconnect();
     }
-    private void OnDeviceConnected(MoxiEnum.MoxiConnectionCode code, MoxiEnum.MoxiPosition[] positions)
+    private void OnDeviceConnected(MoxiConnectionCode code, MoxiPosition[] positions)
     {
         Debug.Log(code);
         // Handling is deferred to the next frame, so database work and the UI callbacks run on
@@ -88,12 +90,12 @@ public class DeviceConnectionController : MonoBehaviour
         {
             switch (code)
             {
-                case MoxiEnum.MoxiConnectionCode.Success:
-                    if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+                case MoxiConnectionCode.Success:
+                    if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.Usb)
                     {
                         KinMASDeviceConnectionController.Instance.GetKinMASInfo().ToList().ForEach(delegate (MoxiInfo info)
                         {
-                            var deviceInfo = new KinmasMaster.Models.device_info()
+                            var deviceInfo = new device_info()
                             {
                                 member_id = KinmasPrefs.GetMemberID(),
                                 device_serial_number = info.SerialNumber,
@@ -106,23 +108,23 @@ public class DeviceConnectionController : MonoBehaviour
                             var connectionDevice = DBHelper.Instance.deviceInfoDao.Get(new string[] { deviceInfo.member_id, deviceInfo.device_serial_number });
                             if (connectionDevice == null)
                             {
-                                deviceInfo.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD;
+                                deviceInfo.action_flag = FlagConf.ACTION_FLAG_ADD;
                                 DBHelper.Instance.deviceInfoDao.Insert(deviceInfo);
                             }
                             else if (deviceInfo.device_fw_version != connectionDevice.device_fw_version)
                             {
-                                deviceInfo.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_EDIT;
+                                deviceInfo.action_flag = FlagConf.ACTION_FLAG_EDIT;
                                 DBHelper.Instance.deviceInfoDao.Update(deviceInfo);
                             }
                         });
                     }
                     OnSuccess?.Invoke();
                     break;
-                case MoxiEnum.MoxiConnectionCode.Error_DeviceSensorCheckFail:
+                case MoxiConnectionCode.Error_DeviceSensorCheckFail:
                     string openload = "";
                     if (positions != null)
                     {
-                        foreach (MoxiEnum.MoxiPosition position in positions)
+                        foreach (MoxiPosition position in positions)
                         {
                             Debug.Log("Fail Position : " + position.ToString());
                             openload += KinMASDeviceConnectionController.Instance.GetMoxiPositionName(position) + " ";
@@ -130,11 +132,11 @@ public class DeviceConnectionController : MonoBehaviour
                     }
                     OnFail?.Invoke(code, string.Format(R.r_string.error_device_sensor_check_fail, openload));
                     break;
-                case MoxiEnum.MoxiConnectionCode.Error_DeviceCrash:
+                case MoxiConnectionCode.Error_DeviceCrash:
                     string crash = "";
                     if (positions != null)
                     {
-                        foreach (MoxiEnum.MoxiPosition position in positions)
+                        foreach (MoxiPosition position in positions)
                         {
                             Debug.Log("Fail Position : " + position.ToString());
                             crash += KinMASDeviceConnectionController.Instance.GetMoxiPositionName(position) + " ";
@@ -144,7 +146,7 @@ public class DeviceConnectionController : MonoBehaviour
                     break;
                 // After a cancel, the failure handlers are dropped. Later failures are then silent
                 // until new handlers are added.
-                case MoxiEnum.MoxiConnectionCode.Error_UserCancel:
+                case MoxiConnectionCode.Error_UserCancel:
                     OnFail?.Invoke(code, "");
                     OnFail = null;
                     break;
@@ -165,10 +167,10 @@ public class DeviceConnectionController : MonoBehaviour
     private void OnDeviceError(string msg)
     {
         Debug.Log("OnDeviceError connection " + msg);
-        OnFail?.Invoke(MoxiEnum.MoxiConnectionCode.Error_DeviceError, msg);
+        OnFail?.Invoke(MoxiConnectionCode.Error_DeviceError, msg);
     }
 
-    public MoxiEnum.DeviceLinkStatus GetDeviceLinkStatue()
+    public DeviceLinkStatus GetDeviceLinkStatue()
     {
         return KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
     }
@@ -181,6 +183,6 @@ public class DeviceConnectionController : MonoBehaviour
     public void Cancel()
     {
         KinMASDeviceConnectionController.Instance.Disconnect();
-        OnFail?.Invoke(MoxiEnum.MoxiConnectionCode.Error_UserCancel, "");
+        OnFail?.Invoke(MoxiConnectionCode.Error_UserCancel, "");
     }
 }

@@ -1,6 +1,7 @@
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
+using MoxiEnum;
 /// <summary>
 /// Screen for choosing USB or Wi-Fi linking of the device. It destroys its own GameObject when it
 /// finishes, whether the link succeeds, fails or is cancelled.
@@ -98,12 +99,12 @@ public class DeviceConnectionUI : MonoBehaviour {
                     }
                 });
             });
-        }, (MoxiEnum.MoxiConnectionCode errorCode, string errorMsg) => {
+        }, (MoxiConnectionCode errorCode, string errorMsg) => {
             Observable.NextFrame(FrameCountType.Update)
                     .SubscribeOnMainThread()
                     .Subscribe(_ => {
                 switch(errorCode) {
-                    case MoxiEnum.MoxiConnectionCode.Error_DeviceBroken:
+                    case MoxiConnectionCode.Error_DeviceBroken:
                         // Error_DeviceBroken leads to repair, not a plain retry. The update screen is
                         // created before this screen is destroyed, so it outlives this object.
                         new AlertDialog.Builer()
@@ -117,7 +118,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                             })
                             .Show();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.Error_NoDevice:
+                    case MoxiConnectionCode.Error_NoDevice:
                         // Each error path except the version and broken-device codes disconnects first.
                         // The link is then released before the screen closes.
                         mainController.Disconnect();
@@ -130,7 +131,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                             })
                             .Show();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.Error_DeviceSensorCheckFail:
+                    case MoxiConnectionCode.Error_DeviceSensorCheckFail:
                         mainController.Disconnect();
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -140,7 +141,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                             })
                             .Show();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.Error_DeviceCrash:
+                    case MoxiConnectionCode.Error_DeviceCrash:
                         mainController.Disconnect();
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -152,7 +153,7 @@ public class DeviceConnectionUI : MonoBehaviour {
                         break;
                     // This case is the same prompt the success path shows when the version check
                     // fails. Both send the user to OnClickUpgradeButton.
-                    case MoxiEnum.MoxiConnectionCode.Error_DeviceVersionNotSupport:
+                    case MoxiConnectionCode.Error_DeviceVersionNotSupport:
                         new AlertDialog.Builer()
                            .SetTitle(R.r_string.warnning)
                            .SetMessage(R.r_string.msg_device_update)
@@ -163,11 +164,11 @@ public class DeviceConnectionUI : MonoBehaviour {
 
                         break;
                     // A cancelled link closes quietly with no dialog.
-                    case MoxiEnum.MoxiConnectionCode.Error_UserCancel:
+                    case MoxiConnectionCode.Error_UserCancel:
                         mainController.Disconnect();
                         Close();
                         break;
-                    case MoxiEnum.MoxiConnectionCode.Error_DeviceError:
+                    case MoxiConnectionCode.Error_DeviceError:
                         mainController.Disconnect();
                         new AlertDialog.Builer()
                             .SetTitle(R.r_string.error)
@@ -206,20 +207,20 @@ public class DeviceConnectionUI : MonoBehaviour {
         obj.GetComponent<DeviceUpdateUI>().UpdateDevice();
         Close();
     }
-    private void ChangeKinMasStatus(MoxiEnum.DeviceLinkStatus status) {
+    private void ChangeKinMasStatus(DeviceLinkStatus status) {
         // The sprite follows which halves are linked: none, upper only, lower only, or both. Any
         // status not listed keeps the current sprite.
         switch (status) {
-            case MoxiEnum.DeviceLinkStatus.NoLink:
+            case DeviceLinkStatus.NoLink:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-notlink");
                 break;
-            case MoxiEnum.DeviceLinkStatus.Upper:
+            case DeviceLinkStatus.Upper:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-upper");
                 break;
-            case MoxiEnum.DeviceLinkStatus.Lower:
+            case DeviceLinkStatus.Lower:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-lower");
                 break;
-            case MoxiEnum.DeviceLinkStatus.All:
+            case DeviceLinkStatus.All:
                 deviceImage.sprite = Resources.Load<Sprite>("Image/kinmas-80-link");
                 break;
         }
@@ -247,13 +248,13 @@ public class DeviceConnectionUI : MonoBehaviour {
         wifiConnectionPanel.SetActive(false);
         Close();
     }
-    private void OnConnectFail(MoxiEnum.MoxiConnectionCode code, string errorMsg) {
+    private void OnConnectFail(MoxiConnectionCode code, string errorMsg) {
         Debug.Log(code + " : " + errorMsg);
         pd?.Dismiss();
         pd = null;
         // On a user cancel only the wait dialog is removed. No retry prompt appears and the
         // closing of the screen is left to the caller.
-        if (code == MoxiEnum.MoxiConnectionCode.Error_UserCancel) {
+        if (code == MoxiConnectionCode.Error_UserCancel) {
             return;
         }
         new AlertDialog.Builer()

@@ -1,6 +1,7 @@
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
+using MoxiEnum;
 /// <summary>
 /// Firmware update or repair screen. Callers create it and then call UpdateDevice or RepairDevice
 /// once.
@@ -29,7 +30,7 @@ public class DeviceUpdateUI : MonoBehaviour {
     private int DeviceCount {
         get {
             if(mode == UpdateMode.Update) {
-                return KinMASDeviceConnectionController.Instance.GetDeviceCountByStatus(MoxiEnum.DeviceStatus.Connected);
+                return KinMASDeviceConnectionController.Instance.GetDeviceCountByStatus(DeviceStatus.Connected);
             }
 
             return repairDeviceCount;
@@ -84,7 +85,7 @@ public class DeviceUpdateUI : MonoBehaviour {
     public void OnClickOkButton() {
         Destroy(gameObject);
     }
-    private void OnDeviceUpdateComplete(MoxiEnum.MoxiDeviceType type) {
+    private void OnDeviceUpdateComplete(MoxiDeviceType type) {
         Debug.Log(string.Format("{0} {1} complete", type, mode));
         // The complete callback can fire once per device. The finish state shows only after the
         // combined progress reaches 1, read on the next frame after the progress posted before it.
@@ -97,7 +98,7 @@ public class DeviceUpdateUI : MonoBehaviour {
             }
         });
     }
-    private void OnDeviceUpdateError(MoxiEnum.MoxiDeviceType type, string errorMsg) {
+    private void OnDeviceUpdateError(MoxiDeviceType type, string errorMsg) {
         Observable.NextFrame(FrameCountType.Update)
                     .SubscribeOnMainThread()
                     .Subscribe(_ => {
@@ -112,18 +113,18 @@ public class DeviceUpdateUI : MonoBehaviour {
                     .Show();
             });
     }
-    private void OnDeviceUpdate(MoxiEnum.MoxiDeviceType type, float progress) {
+    private void OnDeviceUpdate(MoxiDeviceType type, float progress) {
         switch (type) {
-            case MoxiEnum.MoxiDeviceType.Upper:
+            case MoxiDeviceType.Upper:
                 upperProgress = progress;
                 break;
-            case MoxiEnum.MoxiDeviceType.Lower:
+            case MoxiDeviceType.Lower:
                 lowertProgress = progress;
                 break;
             // The total progress is scaled by DeviceCount and stored in upperProgress, so the
             // shared division below turns it back into a fraction. Example with 2 devices and
             // total 0.5: upper = 1.0, and (1.0 + lower) / 2 gives 0.5 if lower is still 0.
-            case MoxiEnum.MoxiDeviceType.None:
+            case MoxiDeviceType.None:
                 upperProgress = progress * DeviceCount;
                 break;
         }

@@ -7,6 +7,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using MoxiEnum;
 
 /// <summary>
 /// Drives the assessment screen: a step machine (select class, select user, connect device, motion
@@ -45,7 +46,7 @@ public class EvaluationUI : MonoBehaviour
     private bool isPracticeMode = false;
     private bool isWatchRecordedMode = false;
     private bool checkStatus = false;
-    private MoxiEnum.DeviceLinkStatus preStatus;
+    private DeviceLinkStatus preStatus;
     private long exerciseTime;
     private bool isCountinue = false;
 
@@ -166,7 +167,7 @@ public class EvaluationUI : MonoBehaviour
         // is disabled whenever a connection exists.
         connectKinmasButton.SetEnable(!mainController.CheckKinMASConnection());
 
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
         // When connected, the capture button shows "start" only if neither capture nor its
         // preparation canvas is active. Otherwise it shows "stop", and a second press tears down
         // whichever one exists.
@@ -202,7 +203,7 @@ public class EvaluationUI : MonoBehaviour
         // 是否顯示組織管理者選項
         GameObject.FindGameObjectsWithTag("TeamManagerUI").ToList().ForEach(obj =>
         {
-            obj.SetActive(KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager);
+            obj.SetActive(KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager);
         });
     }
 
@@ -216,7 +217,7 @@ public class EvaluationUI : MonoBehaviour
         }, (errorCode) =>
         {
             pd.Dismiss();
-            if (MoxiEnum.ApiErrorCode.NoNetwork == errorCode)
+            if (ApiErrorCode.NoNetwork == errorCode)
             {
                 new AlertDialog.Builer()
                    .SetTitle(R.r_string.error)
@@ -241,12 +242,12 @@ public class EvaluationUI : MonoBehaviour
     private void CheckLinkStatus()
     {
         if (!checkStatus) return;
-        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.None)
+        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.None)
             return;
         if (preStatus != KinMASDeviceConnectionController.Instance.DeviceLinkStatus)
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
-            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
+            if (preStatus == DeviceLinkStatus.NoLink)
             {
                 // On disconnect an active recording or a pending countdown is stopped first, then
                 // capture or its preparation canvas, and only then is the user told. Both are
@@ -408,7 +409,7 @@ public class EvaluationUI : MonoBehaviour
 
         // For the MM form, practice shows the tip video when the exercise has description_media,
         // and shows the demo avatar only when it has none. Other forms always use the avatar.
-        if (mainController.KinmasReportForm == MoxiEnum.KinmasReportForm.MM)
+        if (mainController.KinmasReportForm == KinmasReportForm.MM)
         {
             if (isPracticeMode)
             {
@@ -534,16 +535,16 @@ public class EvaluationUI : MonoBehaviour
     {
         switch (mainController.KinmasReportForm)
         {
-            case MoxiEnum.KinmasReportForm.MM:
-            case MoxiEnum.KinmasReportForm.General:
+            case KinmasReportForm.MM:
+            case KinmasReportForm.General:
                 Instantiate(Resources.Load<GameObject>("Prefab/Report")).GetComponent<ReportUI>()
                .PreviewReport(mainController.SelectedUser, mainController.CurrentEvaluationRecordList, mainController.KinmasReportForm);
                 break;
-            case MoxiEnum.KinmasReportForm.MelnoTix:
+            case KinmasReportForm.MelnoTix:
                 Instantiate(Resources.Load<GameObject>("Prefab/ReportMelnoTix")).GetComponent<ReportMelnoTixUI>()
                .PreviewReport(mainController.SelectedUser, mainController.CurrentEvaluationRecordList);
                 break;
-            case MoxiEnum.KinmasReportForm.DALNETRO:
+            case KinmasReportForm.DALNETRO:
                 Instantiate(Resources.Load<GameObject>("Prefab/ReportDALNETRO")).GetComponent<ReportDalnetroUI>()
                .PreviewReport(mainController.SelectedUser, mainController.CurrentEvaluationRecordList);
                 break;
@@ -644,7 +645,7 @@ public class EvaluationUI : MonoBehaviour
                     pd = new ProgressDialog.Builder().SetMessage(R.r_string.loading).Show();
                     break;
                 }
-                displayAvatar.Init(mainController.GetPracticeMotionData(), (MoxiEnum.InitialPose)mainController.CurrentClassExercise.initial_pose_id);
+                displayAvatar.Init(mainController.GetPracticeMotionData(), (InitialPose)mainController.CurrentClassExercise.initial_pose_id);
                 displayAvatar.GetComponentInChildren<Avatar>().ChangeMainColor(practiceDisplayColor);
                 break;
             case "WatchRecorded":
@@ -784,7 +785,7 @@ public class EvaluationUI : MonoBehaviour
         step--;
         // Normal members never see the select-user page, because step 2 advances by itself for
         // them. Going back from step 3 must skip over it, or they would bounce forward again.
-        if (KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.Normal && step == STEP_2_SELECT_USER)
+        if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.Normal && step == STEP_2_SELECT_USER)
         {
             step--; // skip step 2 (select user page)
         }
@@ -830,7 +831,7 @@ public class EvaluationUI : MonoBehaviour
                     CloseSelectClassPanel();
                     exerciseInfoText.gameObject.SetActive(true);
                     exerciseInfoText.text = mainController.CurrentClassExercise.exercise_name;
-                    if (KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager)
+                    if (KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager)
                     {
                         ShowSelectUserPanel();
                         DisconnectDevice();
@@ -984,9 +985,9 @@ public class EvaluationUI : MonoBehaviour
         NextStep();
     }
 
-    private void OnDeviceConnectFail(MoxiEnum.MoxiConnectionCode errorCode, string msg)
+    private void OnDeviceConnectFail(MoxiConnectionCode errorCode, string msg)
     {
-        if (errorCode == MoxiEnum.MoxiConnectionCode.Error_UserCancel)
+        if (errorCode == MoxiConnectionCode.Error_UserCancel)
             PreStep();
         else
             ConnectDevice();

@@ -6,6 +6,7 @@ using KinmasMaster;
 using KinmasMaster.Models;
 using UniRx;
 using UnityEngine;
+using MoxiEnum;
 
 /// <summary>
 /// Records a capture session to local files and the database, then uploads the record and each
@@ -63,10 +64,10 @@ public class LiveDemoController : MonoBehaviour
     }
 
 
-    public void StartRecord(string fileName, MoxiEnum.InitialPose initialPose)
+    public void StartRecord(string fileName, InitialPose initialPose)
     {
         // One file per device type; each gets a detail row that shares the record id.
-        Dictionary<MoxiEnum.MoxiDeviceType, string> files = KinMASDeviceConnectionController.Instance.StartRecordData(fileName);
+        Dictionary<MoxiDeviceType, string> files = KinMASDeviceConnectionController.Instance.StartRecordData(fileName);
         // action_flag 1 marks a row not yet uploaded; it is set to 0 after a successful upload.
         currentInfo = new member_record_file
         {
@@ -77,8 +78,8 @@ public class LiveDemoController : MonoBehaviour
             initial_pose_id = (short)initialPose,
             start_datetime = KinmasUtil.GetNowDatetimeUTC(),
             time_offset = KinmasUtil.GetTimeOffset(),
-            action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
-            active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
+            action_flag = FlagConf.ACTION_FLAG_ADD,
+            active_flag = FlagConf.ACTIVE_FLAG_USE,
         };
 
         this.detailList = new List<member_record_file_detail>();
@@ -95,14 +96,14 @@ public class LiveDemoController : MonoBehaviour
                 file_name = filePath,
                 file_path = "",
                 file_size = 0,
-                active_flag = MoxiEnum.FlagConf.ACTIVE_FLAG_USE,
-                action_flag = MoxiEnum.FlagConf.ACTION_FLAG_ADD,
+                active_flag = FlagConf.ACTIVE_FLAG_USE,
+                action_flag = FlagConf.ACTION_FLAG_ADD,
             });
         });
 
     }
 
-    public void StopRecord(Action onSuccess, Action<MoxiEnum.ApiErrorCode> onFail)
+    public void StopRecord(Action onSuccess, Action<ApiErrorCode> onFail)
     {
         KinMASDeviceConnectionController.Instance.StopRecordData();
         // Rows are saved locally before the upload, so a failed upload still keeps them with
@@ -124,7 +125,7 @@ public class LiveDemoController : MonoBehaviour
     /// The record must be added on the server before its details; any failure stops the chain and
     /// reports once.
     /// </summary>
-    private void UploadRecordFile(Action onSuccess, Action<MoxiEnum.ApiErrorCode> onFail)
+    private void UploadRecordFile(Action onSuccess, Action<ApiErrorCode> onFail)
     {
         if (KinmasUtil.CheckNetwork())
         {
@@ -132,24 +133,24 @@ public class LiveDemoController : MonoBehaviour
             {
                 ApiManager.Instance.GetApiService<IMemberRecordFileApiService>().Add(KinmasPrefs.GetToken().access_token, currentInfo).Subscribe(_ =>
                 {
-                    currentInfo.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
+                    currentInfo.action_flag = FlagConf.ACTION_FLAG_NOTHING;
                     DBHelper.Instance.memberRecordFileDao.InsertOrUpdate(currentInfo);
                     UploadRecordFileDetail(0, onSuccess, onFail);
                 }, error =>
                 {
                     Debug.Log("Upload MemberRecordFile Fail : " + error);
-                    onFail?.Invoke(MoxiEnum.ApiErrorCode.ApiFail);
+                    onFail?.Invoke(ApiErrorCode.ApiFail);
                 });
 
             });
         }
         else
         {
-            onFail?.Invoke(MoxiEnum.ApiErrorCode.NoNetwork);
+            onFail?.Invoke(ApiErrorCode.NoNetwork);
         }
     }
 
-    private void UploadRecordFileDetail(int index, Action onSuccess, Action<MoxiEnum.ApiErrorCode> onFail)
+    private void UploadRecordFileDetail(int index, Action onSuccess, Action<ApiErrorCode> onFail)
     {
         // Recursion ends after the last detail; an empty list succeeds at once.
         if (detailList.Count == index)
@@ -164,7 +165,7 @@ public class LiveDemoController : MonoBehaviour
             {
                 ApiManager.Instance.GetApiService<IMemberRecordFileDetailApiService>().Add(KinmasPrefs.GetToken().access_token, detailList[index], ApiManager.CreateMultipartBody(FileUtil.GetFilePath(detailList[index]))).Subscribe(result =>
                 {
-                    result.action_flag = MoxiEnum.FlagConf.ACTION_FLAG_NOTHING;
+                    result.action_flag = FlagConf.ACTION_FLAG_NOTHING;
                     DBHelper.Instance.memberRecordFileDetailDao.InsertOrUpdate(result);
                     // The next file is uploaded only after the previous one succeeds, one at a
                     // time in list order.
@@ -172,18 +173,18 @@ public class LiveDemoController : MonoBehaviour
                 }, error =>
                 {
                     Debug.Log("Upload MemberRecordFileDetail Fail : " + error);
-                    onFail?.Invoke(MoxiEnum.ApiErrorCode.ApiFail);
+                    onFail?.Invoke(ApiErrorCode.ApiFail);
                 });
 
             });
         }
         else
         {
-            onFail?.Invoke(MoxiEnum.ApiErrorCode.NoNetwork);
+            onFail?.Invoke(ApiErrorCode.NoNetwork);
         }
     }
 
-    private void OnDeviceConnected(MoxiEnum.MoxiConnectionCode code, string message)
+    private void OnDeviceConnected(MoxiConnectionCode code, string message)
     {
         Debug.Log(code.ToString() + "  " + message);
     }

@@ -4,6 +4,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using MoxiEnum;
 
 /// <summary>
 /// Live demo screen: connect, motion capture and record buttons with live avatar and angle views.
@@ -76,7 +77,7 @@ public class LiveDemoUI : MonoBehaviour
         // Button states are refreshed every frame from the device state, not only on clicks.
         avatar.Rotation(KinMASDeviceConnectionController.Instance.MotionData);
         connectKinmasButton.SetEnable(!KinMASDeviceConnectionController.Instance.IsDeviceConnected);
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
         motionCaptureButton.SetEnable(!KinMASDeviceConnectionController.Instance.IsDeviceRunning && !(motionCapturePreoperationCanvasObj != null));
         recordButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.IsDeviceRunning;
 
@@ -87,7 +88,7 @@ public class LiveDemoUI : MonoBehaviour
     /// Only active between a connect click and a disconnect or leaving the scene.
     /// </summary>
     bool checkStatus = false;
-    MoxiEnum.DeviceLinkStatus preStatus;
+    DeviceLinkStatus preStatus;
 
     private void CheckLinkStatus()
     {
@@ -96,7 +97,7 @@ public class LiveDemoUI : MonoBehaviour
             return;
         }
 
-        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.None)
+        if (KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.None)
         {
             return;
         }
@@ -105,7 +106,7 @@ public class LiveDemoUI : MonoBehaviour
         if (preStatus != KinMASDeviceConnectionController.Instance.DeviceLinkStatus)
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
-            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
+            if (preStatus == DeviceLinkStatus.NoLink)
             {
                 // On link loss a recording is stopped and uploaded first, then capture is stopped.
                 if (KinMASDeviceConnectionController.Instance.IsRecording)
@@ -219,10 +220,10 @@ public class LiveDemoUI : MonoBehaviour
                 pd.Dismiss();
                 switch (errorCode)
                 {
-                    case MoxiEnum.ApiErrorCode.NoNetwork:
+                    case ApiErrorCode.NoNetwork:
                         new AlertDialog.Builer().SetTitle(R.r_string.error).SetMessage(R.r_string.error_no_network).SetPositiveButton(R.r_string.ok, null).Show();
                         break;
-                    case MoxiEnum.ApiErrorCode.ApiFail:
+                    case ApiErrorCode.ApiFail:
                     default:
                         new AlertDialog.Builer().SetTitle(R.r_string.error).SetMessage(R.r_string.error_unknow).SetPositiveButton(R.r_string.ok, null).Show();
                         break;

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Collections;
 using UniRx;
+using MoxiEnum;
 
 /// <summary>
 /// Drives the sensor setup wizard: initial pose, then sensor selection, then calibration. Each
@@ -22,7 +23,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     int step = 1;
 
     ProgressDialog pd;
-    private Dictionary<MoxiEnum.MoxiPosition, bool> status;
+    private Dictionary<MoxiPosition, bool> status;
 
     // InitialPosePanel
     public Text selectInitialPoseTitleText;
@@ -99,7 +100,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
                 // Each toggle's GameObject name must match a MoxiPosition member exactly.
                 // Otherwise Enum.Parse throws. A position missing from status throws
                 // KeyNotFoundException.
-                bool isPositionClear = status[(MoxiEnum.MoxiPosition)Enum.Parse(typeof(MoxiEnum.MoxiPosition), position.name)];
+                bool isPositionClear = status[(MoxiPosition)Enum.Parse(typeof(MoxiPosition), position.name)];
                 position.isOn = isPositionClear;
                 isAllClear &= isPositionClear;
                 debugText += string.Format("{0} {1} {2}\n", position.name, isPositionClear, isAllClear);
@@ -211,9 +212,9 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     /// <summary>
     /// Falls back to N_Pose when no toggle is active or a toggle name matches none of the cases.
     /// </summary>
-    public MoxiEnum.InitialPose GetSelectedInitialPose()
+    public InitialPose GetSelectedInitialPose()
     {
-        MoxiEnum.InitialPose result = MoxiEnum.InitialPose.N_Pose;
+        InitialPose result = InitialPose.N_Pose;
         foreach (Toggle toggle in initialPoseSelector.ActiveToggles())
         {
             if (toggle.isOn)
@@ -221,13 +222,13 @@ public class MotionCapturePreoperationUI : MonoBehaviour
                 switch (toggle.name)
                 {
                     case "N-Pose":
-                        result = MoxiEnum.InitialPose.N_Pose;
+                        result = InitialPose.N_Pose;
                         break;
                     case "Sit":
-                        result = MoxiEnum.InitialPose.Sit;
+                        result = InitialPose.Sit;
                         break;
                     case "LieDown":
-                        result = MoxiEnum.InitialPose.Lie_down;
+                        result = InitialPose.Lie_down;
                         break;
                 }
             }
@@ -243,7 +244,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
 
     public void OnInitialPosesNextButtonClick()
     {
-        MoxiEnum.InitialPose initialPose = GetSelectedInitialPose();
+        InitialPose initialPose = GetSelectedInitialPose();
         // Requires a GameObject named "Avatar" with an Avatar component in the scene. Otherwise
         // the lookup throws.
         GameObject.Find("Avatar").GetComponent<Avatar>().ChangePose(initialPose);
@@ -257,11 +258,11 @@ public class MotionCapturePreoperationUI : MonoBehaviour
     public void ShowSelectSensorDisablePanel()
     {
         selectSensorDisablePanel.SetActive(true);
-        List<MoxiEnum.MoxiPosition> defaultSensorDisable = KinMASDeviceConnectionController.Instance.GetDefaultSensorDisable();
+        List<MoxiPosition> defaultSensorDisable = KinMASDeviceConnectionController.Instance.GetDefaultSensorDisable();
         sensorPositionContent.GetComponentsInChildren<Toggle>().ToList().ForEach(t =>
         {
             // Toggle names must parse as MoxiPosition members.
-            MoxiEnum.MoxiPosition pos = (MoxiEnum.MoxiPosition)Enum.Parse(typeof(MoxiEnum.MoxiPosition), t.name);
+            MoxiPosition pos = (MoxiPosition)Enum.Parse(typeof(MoxiPosition), t.name);
             t.isOn = defaultSensorDisable.Contains(pos);
         });
     }
@@ -283,11 +284,11 @@ public class MotionCapturePreoperationUI : MonoBehaviour
         // means the sensor is used.
         List<Toggle> sensorInactivePositions = sensorPositionContent.GetComponentsInChildren<Toggle>().Where(t => t.isOn == false).ToList();
 
-        List<MoxiEnum.MoxiPosition> sensorDisableList = new List<MoxiEnum.MoxiPosition>();
+        List<MoxiPosition> sensorDisableList = new List<MoxiPosition>();
 
         sensorInactivePositions.ForEach(t =>
         {
-            sensorDisableList.Add((MoxiEnum.MoxiPosition)Enum.Parse(typeof(MoxiEnum.MoxiPosition), t.name));
+            sensorDisableList.Add((MoxiPosition)Enum.Parse(typeof(MoxiPosition), t.name));
         });
         KinMASDeviceConnectionController.Instance.SetDeviceSensorDisable(sensorDisableList);
 
@@ -305,7 +306,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
         positions = new List<Toggle>();
         switch (KinMASDeviceConnectionController.Instance.DeviceLinkStatus)
         {
-            case MoxiEnum.DeviceLinkStatus.All:
+            case DeviceLinkStatus.All:
                 upperPosition.SetActive(true);
                 lowerPosition.SetActive(true);
                 // Passing false skips inactive toggles, so the panel must be active before they
@@ -313,12 +314,12 @@ public class MotionCapturePreoperationUI : MonoBehaviour
                 positions.AddRange(upperPosition.GetComponentsInChildren<Toggle>(false));
                 positions.AddRange(lowerPosition.GetComponentsInChildren<Toggle>(false));
                 break;
-            case MoxiEnum.DeviceLinkStatus.Upper:
+            case DeviceLinkStatus.Upper:
                 upperPosition.SetActive(true);
                 lowerPosition.SetActive(false);
                 positions.AddRange(upperPosition.GetComponentsInChildren<Toggle>(false));
                 break;
-            case MoxiEnum.DeviceLinkStatus.Lower:
+            case DeviceLinkStatus.Lower:
                 upperPosition.SetActive(false);
                 lowerPosition.SetActive(true);
                 positions.AddRange(lowerPosition.GetComponentsInChildren<Toggle>(false));
@@ -378,7 +379,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
         }
     }
 
-    void OnInitializationFinish(MoxiEnum.InitializationResult result)
+    void OnInitializationFinish(InitializationResult result)
     {
         // Device callbacks may arrive off the main thread. The UI work is deferred to the next
         // Update frame on the main thread.
@@ -387,13 +388,13 @@ public class MotionCapturePreoperationUI : MonoBehaviour
             calibrationFinishText.text = result.ToString();
             switch (result)
             {
-                case MoxiEnum.InitializationResult.Good:
+                case InitializationResult.Good:
                     calibrationFinishText.color = Color.green;
                     break;
-                case MoxiEnum.InitializationResult.Poor:
+                case InitializationResult.Poor:
                     calibrationFinishText.color = Color.yellow;
                     break;
-                case MoxiEnum.InitializationResult.Bad:
+                case InitializationResult.Bad:
                     calibrationFinishText.color = Color.red;
                     break;
             }
@@ -401,7 +402,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
         });
     }
 
-    void OnCalibrationStep2StatusChange(Dictionary<MoxiEnum.MoxiPosition, bool> status)
+    void OnCalibrationStep2StatusChange(Dictionary<MoxiPosition, bool> status)
     {
         this.status = status;
     }

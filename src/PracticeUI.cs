@@ -11,6 +11,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Slider = UnityEngine.UI.Slider;
 using Toggle = UnityEngine.UI.Toggle;
+using MoxiEnum;
 
 /// <summary>
 /// Screen for one practice session, driven by a step counter: pick exercise, pick standard or
@@ -34,7 +35,7 @@ public class PracticeUI : MonoBehaviour
 
     private int currentFrequency = 1;
     private bool checkStatus = false;
-    MoxiEnum.DeviceLinkStatus preStatus;
+    DeviceLinkStatus preStatus;
 
     private bool isPracticing;
 
@@ -176,7 +177,7 @@ public class PracticeUI : MonoBehaviour
         connectKinmasButton.SetEnable(!mainController.CheckKinMASConnection());
         // Interactable follows the raw link status, while the enable/disable label below follows
         // connected and running state. The two are set on purpose from different sources.
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
         if (KinMASDeviceConnectionController.Instance.IsDeviceConnected)
         {
             // Shows the "start" label only when capture is not running and no calibration canvas
@@ -198,7 +199,7 @@ public class PracticeUI : MonoBehaviour
         // Polling is armed only after a connect attempt (checkStatus) and is skipped when no
         // connection mode is chosen. Without this, the home screen or a deliberate disconnect
         // would raise the disconnect alert.
-        if (!checkStatus || KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.None) return;
+        if (!checkStatus || KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.None) return;
 
         // Reacts only to transitions, so each status change shows its dialog once and not on every
         // frame.
@@ -206,7 +207,7 @@ public class PracticeUI : MonoBehaviour
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
 
-            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
+            if (preStatus == DeviceLinkStatus.NoLink)
             {
                 // When the link drops mid-capture or during calibration, the capture toggle is
                 // reused to tear down the calibration canvas and stop capture and practice before
@@ -435,7 +436,7 @@ public class PracticeUI : MonoBehaviour
             avatarControlBar.SetActive(true);
             // The exercise's integer initial_pose_id is cast straight to the SDK's InitialPose
             // enum, so the ids must match the enum values.
-            displayAvatar.Init(mainController.GetPracticeMotionData(), (MoxiEnum.InitialPose)mainController.SelectedExercise.initial_pose_id);
+            displayAvatar.Init(mainController.GetPracticeMotionData(), (InitialPose)mainController.SelectedExercise.initial_pose_id);
         }
         else
         {
@@ -598,7 +599,7 @@ public class PracticeUI : MonoBehaviour
                 // the video. History records and other report forms always show the avatar.
                 switch (mainController.KinmasReportForm)
                 {
-                    case MoxiEnum.KinmasReportForm.MM:
+                    case KinmasReportForm.MM:
                         switch (mainController.model)
                         {
                             case PracticeController.PracticeModel.Standard:
@@ -881,7 +882,7 @@ public class PracticeUI : MonoBehaviour
     {
         // Identity 3 sees every team record for this exercise. Other identities see only their own
         // member's records.
-        var evaluationRecords = KinmasPrefs.GetAccountInfo().member_identity == (int)MoxiEnum.MemberIdentity.TeamManager ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
+        var evaluationRecords = KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
         List<member_record_file> result = new List<member_record_file>();
 
         foreach (var evaluationRecord in evaluationRecords)
@@ -1032,11 +1033,11 @@ public class PracticeUI : MonoBehaviour
         NextStep();
     }
 
-    private void OnDeviceConnectFail(MoxiEnum.MoxiConnectionCode errorCode, string msg)
+    private void OnDeviceConnectFail(MoxiConnectionCode errorCode, string msg)
     {
         // A firmware version mismatch returns to timer setup. Any other failure opens the
         // connection dialog again, with no limit on retries.
-        if (errorCode == MoxiEnum.MoxiConnectionCode.Error_DeviceVersionNotSupport)
+        if (errorCode == MoxiConnectionCode.Error_DeviceVersionNotSupport)
         {
             PreStep();
         }
