@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using MoxiEnum;
 
 public class Avatar : MonoBehaviour {
 
@@ -39,7 +40,7 @@ public class Avatar : MonoBehaviour {
 
     public Transform abdomen;
 
-    public MoxiEnum.InitialPose CurrentPose { get; private set; }
+    public InitialPose CurrentPose { get; private set; }
 
     private AvatarIkController ikController;
 
@@ -66,22 +67,22 @@ public class Avatar : MonoBehaviour {
     /// Maps one frame of sensor rotations onto the bones. The dictionary must hold every position
     /// read here and in RotationExtra, or the indexer throws.
     /// </summary>
-    public void Rotation(Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionDataOrigin)
+    public void Rotation(Dictionary<MoxiPosition, Quaternion> motionDataOrigin)
     {
         // Order matters: the initial-pose correction runs on the raw data before it is remapped to
         // avatar axes.
-        Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionData = MotionDataConverter.ChangeInitialPose(motionDataOrigin, CurrentPose, true);
+        Dictionary<MoxiPosition, Quaternion> motionData = MotionDataConverter.ChangeInitialPose(motionDataOrigin, CurrentPose, true);
 
         motionData = MotionDataConverter.MappingToAvatar(motionData);
 
-        chest.localRotation = motionData[MoxiEnum.MoxiPosition.Chest];
+        chest.localRotation = motionData[MoxiPosition.Chest];
 
         // In Baseball_R the left arm is driven by IK toward the held bat, so its sensor rotation
         // is dropped and the bones reset to identity.
         if (ikController == null || ikController.demoMode != AvatarIkController.DemoMode.Baseball_R)
         {
-            leftArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.LeftArm]);
-            leftForearm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftArm], motionData[MoxiEnum.MoxiPosition.LeftForearm]);
+            leftArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.LeftArm]);
+            leftForearm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.LeftArm], motionData[MoxiPosition.LeftForearm]);
         }
         else {
             leftArm.localRotation = Quaternion.identity;
@@ -91,21 +92,21 @@ public class Avatar : MonoBehaviour {
         // Mirror of the rule above: Baseball_L hands the right arm to IK.
         if (ikController == null || ikController.demoMode != AvatarIkController.DemoMode.Baseball_L)
         {
-            rightArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.RightArm]);
-            rightForearm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightArm], motionData[MoxiEnum.MoxiPosition.RightForearm]);
+            rightArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.RightArm]);
+            rightForearm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.RightArm], motionData[MoxiPosition.RightForearm]);
         }
         else {
             rightArm.localRotation = Quaternion.identity;
             rightForearm.localRotation = Quaternion.identity;
         }
 
-        hip.localRotation = motionData[MoxiEnum.MoxiPosition.Hip];
+        hip.localRotation = motionData[MoxiPosition.Hip];
 
-        leftThigh.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Hip], motionData[MoxiEnum.MoxiPosition.LeftThigh]);
-        leftCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftThigh], motionData[MoxiEnum.MoxiPosition.LeftCalf]);
+        leftThigh.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Hip], motionData[MoxiPosition.LeftThigh]);
+        leftCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.LeftThigh], motionData[MoxiPosition.LeftCalf]);
 
-        rightThigh.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Hip], motionData[MoxiEnum.MoxiPosition.RightThigh]);
-        rightCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightThigh], motionData[MoxiEnum.MoxiPosition.RightCalf]);
+        rightThigh.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Hip], motionData[MoxiPosition.RightThigh]);
+        rightCalf.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.RightThigh], motionData[MoxiPosition.RightCalf]);
 
         // Chest still holds its absolute rotation here. The abdomen takes the halfway point
         // between chest and hip, so the twist spreads over both joints.
@@ -115,7 +116,7 @@ public class Avatar : MonoBehaviour {
 
         // Chest is a child of the abdomen, so it is re-expressed relative to it. Without this the
         // abdomen's share of the twist would be applied twice.
-        chest.localRotation = MotionDataConverter.ToRelativeQ(abdomen.localRotation, motionData[MoxiEnum.MoxiPosition.Chest]);
+        chest.localRotation = MotionDataConverter.ToRelativeQ(abdomen.localRotation, motionData[MoxiPosition.Chest]);
 
         // Runs after the main arm pass so that, when shoulder data exists, arm rotations are
         // recomputed relative to the shoulder rather than the chest.
@@ -128,51 +129,51 @@ public class Avatar : MonoBehaviour {
     /// Optional sensors: an identity rotation is treated as "no data" and the bone is reset rather
     /// than driven.
     /// </summary>
-    private void RotationExtra(Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionData)
+    private void RotationExtra(Dictionary<MoxiPosition, Quaternion> motionData)
     {
 
-        if (motionData[MoxiEnum.MoxiPosition.Head] != Quaternion.identity) {
-            head.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.Head]);
+        if (motionData[MoxiPosition.Head] != Quaternion.identity) {
+            head.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.Head]);
         } else {
             head.localRotation = Quaternion.identity;
         }
 
         // With a shoulder sensor, the arm is measured from the shoulder instead of the chest. This
         // also overrides the identity that baseball mode set on a held arm.
-        if (motionData[MoxiEnum.MoxiPosition.LeftShoulder] != Quaternion.identity) {
-            leftShoulder.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.LeftShoulder]);
-            leftArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftShoulder], motionData[MoxiEnum.MoxiPosition.LeftArm]);
+        if (motionData[MoxiPosition.LeftShoulder] != Quaternion.identity) {
+            leftShoulder.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.LeftShoulder]);
+            leftArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.LeftShoulder], motionData[MoxiPosition.LeftArm]);
         } else {
             leftShoulder.localRotation = Quaternion.identity;
         }
 
-        if (motionData[MoxiEnum.MoxiPosition.RightShoulder] != Quaternion.identity) {
-            rightShoulder.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.RightShoulder]);
-            rightArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightShoulder], motionData[MoxiEnum.MoxiPosition.RightArm]);
+        if (motionData[MoxiPosition.RightShoulder] != Quaternion.identity) {
+            rightShoulder.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.RightShoulder]);
+            rightArm.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.RightShoulder], motionData[MoxiPosition.RightArm]);
         } else {
             rightShoulder.localRotation = Quaternion.identity;
         }
 
-        if (motionData[MoxiEnum.MoxiPosition.LeftWrist] != Quaternion.identity) {
-            leftWrist.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftForearm], motionData[MoxiEnum.MoxiPosition.LeftWrist]);
+        if (motionData[MoxiPosition.LeftWrist] != Quaternion.identity) {
+            leftWrist.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.LeftForearm], motionData[MoxiPosition.LeftWrist]);
         } else {
             leftWrist.localRotation = Quaternion.identity;
         }
 
-        if (motionData[MoxiEnum.MoxiPosition.RightWrist] != Quaternion.identity) {
-            rightWrist.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightForearm], motionData[MoxiEnum.MoxiPosition.RightWrist]);
+        if (motionData[MoxiPosition.RightWrist] != Quaternion.identity) {
+            rightWrist.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.RightForearm], motionData[MoxiPosition.RightWrist]);
         } else {
             rightWrist.localRotation = Quaternion.identity;
         }
 
-        if (motionData[MoxiEnum.MoxiPosition.LeftFoot] != Quaternion.identity) {
-            leftFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.LeftCalf], motionData[MoxiEnum.MoxiPosition.LeftFoot]);
+        if (motionData[MoxiPosition.LeftFoot] != Quaternion.identity) {
+            leftFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.LeftCalf], motionData[MoxiPosition.LeftFoot]);
         } else {
             leftFoot.localRotation = Quaternion.identity;
         }
 
-        if (motionData[MoxiEnum.MoxiPosition.RightFoot] != Quaternion.identity) {
-            rightFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.RightCalf], motionData[MoxiEnum.MoxiPosition.RightFoot]);
+        if (motionData[MoxiPosition.RightFoot] != Quaternion.identity) {
+            rightFoot.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.RightCalf], motionData[MoxiPosition.RightFoot]);
         } else {
             rightFoot.localRotation = Quaternion.identity;
         }
@@ -182,7 +183,7 @@ public class Avatar : MonoBehaviour {
     /// <summary>
     /// Takes effect on the next Rotation call, where it selects the initial-pose correction.
     /// </summary>
-    public void ChangePose(MoxiEnum.InitialPose InitialPose)
+    public void ChangePose(InitialPose InitialPose)
     {
         CurrentPose = InitialPose;
     }

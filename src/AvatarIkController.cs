@@ -1,6 +1,7 @@
 using DitzelGames.FastIK;
 using System.Collections.Generic;
 using UnityEngine;
+using MoxiEnum;
 
 public class AvatarIkController : MonoBehaviour {
 
@@ -40,10 +41,10 @@ public class AvatarIkController : MonoBehaviour {
     /// Poles follow each upper-arm rotation relative to the chest so the IK elbows bend the way the
     /// sensor arm does.
     /// </summary>
-    public void RotateIkPoleArm(Dictionary<MoxiEnum.MoxiPosition, Quaternion> motionData)
+    public void RotateIkPoleArm(Dictionary<MoxiPosition, Quaternion> motionData)
     {
-        leftArmPole.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.LeftArm]);
-        rightArmPole.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiEnum.MoxiPosition.Chest], motionData[MoxiEnum.MoxiPosition.RightArm]);
+        leftArmPole.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.LeftArm]);
+        rightArmPole.localRotation = MotionDataConverter.ToRelativeQ(motionData[MoxiPosition.Chest], motionData[MoxiPosition.RightArm]);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using MoxiEnum;
 
 /// <summary>
 /// Replays recorded motion frames on an avatar. The frame index is derived from the elapsed time,
@@ -51,7 +52,7 @@ public class AvatarShowcaseController : MonoBehaviour
     private Camera mCamera;
     private Quaternion[][] upperQ;
     private Quaternion[][] lowerQ;
-    private List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> motionDataList;
+    private List<Dictionary<MoxiPosition, Quaternion>> motionDataList;
 
     private bool isPlaying;
     private int current;
@@ -119,7 +120,7 @@ public class AvatarShowcaseController : MonoBehaviour
 
         }
     }
-    public void Init(List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> dataList, MoxiEnum.InitialPose pose)
+    public void Init(List<Dictionary<MoxiPosition, Quaternion>> dataList, InitialPose pose)
     {
         Stop();
         motionDataList = dataList;
@@ -226,16 +227,16 @@ public class AvatarShowcaseController : MonoBehaviour
         }
     }
 
-    private void MoveCamera(MoxiEnum.InitialPose pose)
+    private void MoveCamera(InitialPose pose)
     {
         switch (pose)
         {
-            case MoxiEnum.InitialPose.N_Pose:
-            case MoxiEnum.InitialPose.Lie_down:
+            case InitialPose.N_Pose:
+            case InitialPose.Lie_down:
                 this.mCamera.transform.position = Vector3.zero;
                 this.mCamera.transform.localEulerAngles = Vector3.zero;
                 break;
-            case MoxiEnum.InitialPose.Sit:
+            case InitialPose.Sit:
                 this.mCamera.transform.position = new Vector3(0, 0, 1);
                 this.mCamera.transform.localEulerAngles = new Vector3(-90, 0, 0);
                 break;

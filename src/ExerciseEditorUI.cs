@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using MoxiEnum;
 
 /// <summary>
 /// Drives the exercise editor screen: angle chart, position picks, clip sliders and save dialogs.
@@ -116,7 +117,7 @@ public class ExerciseEditorUI : MonoBehaviour {
                 // Only ApiFail raises an alert; any other error code just closes the progress
                 // dialog.
                 switch (errorCode) {
-                    case MoxiEnum.ApiErrorCode.ApiFail:
+                    case ApiErrorCode.ApiFail:
                         new AlertDialog.Builer().SetTitle(r_string.error).SetMessage(r_string.error_unknow).SetPositiveButton(r_string.ok, null).Show();
                         break;
                 }
@@ -135,7 +136,7 @@ public class ExerciseEditorUI : MonoBehaviour {
                 }, errorCode => {
                     pd.Dismiss();
                     switch (errorCode) {
-                        case MoxiEnum.ApiErrorCode.ApiFail:
+                        case ApiErrorCode.ApiFail:
                             new AlertDialog.Builer().SetTitle(r_string.error).SetMessage(r_string.error_unknow).SetPositiveButton(r_string.ok, null).Show();
                             break;
                     }

@@ -7,6 +7,7 @@ using System.Linq;
 using Google.Apis.Sheets.v4;
 using Google.Apis.Sheets.v4.Data;
 using KinmasMaster.Models;
+using MoxiEnum;
 
 public class ShowcaseUI : MonoBehaviour {
 
@@ -94,7 +95,7 @@ public class ShowcaseUI : MonoBehaviour {
         ChangeMode (mode);
     }
 
-    public void Init (CombineRecord cr, List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> dataList) {
+    public void Init (CombineRecord cr, List<Dictionary<MoxiPosition, Quaternion>> dataList) {
         if (cr.ExerciseRecord == null) {
             Init (cr.MemberRecord, dataList);
         } else {
@@ -102,7 +103,7 @@ public class ShowcaseUI : MonoBehaviour {
         }
     }
 
-    public void Init (member_record_file info, List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> dataList) {
+    public void Init (member_record_file info, List<Dictionary<MoxiPosition, Quaternion>> dataList) {
         string name = "";
         string videoFilePath = "";
 
@@ -126,10 +127,10 @@ public class ShowcaseUI : MonoBehaviour {
             }
         });
 
-        Init (name, dataList, (MoxiEnum.InitialPose) info.initial_pose_id, videoFilePath);
+        Init (name, dataList, (InitialPose) info.initial_pose_id, videoFilePath);
     }
 
-    public void Init (site_exercise_info info, List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> dataList) {
+    public void Init (site_exercise_info info, List<Dictionary<MoxiPosition, Quaternion>> dataList) {
         string path = "";
         site_exercise_info_detail info_detail =
             DBHelper.Instance.siteExerciseInfoDetailDao.GetByExerciseId (info.site_id, info.site_exercise_id).Where (seid => seid.data_type == 3).FirstOrDefault ();
@@ -137,13 +138,13 @@ public class ShowcaseUI : MonoBehaviour {
         if (info_detail != null) {
             path = FileUtil.GetFilePath (info_detail);
         }
-        Init (info.exercise_name, dataList, (MoxiEnum.InitialPose) info.initial_pose_id, path);
+        Init (info.exercise_name, dataList, (InitialPose) info.initial_pose_id, path);
     }
 
     /// <summary>
     /// InitViw runs again here because Init can be called before Start.
     /// </summary>
-    private void Init (string name, List<Dictionary<MoxiEnum.MoxiPosition, Quaternion>> dataList, MoxiEnum.InitialPose initialPose, string videoPath) {
+    private void Init (string name, List<Dictionary<MoxiPosition, Quaternion>> dataList, InitialPose initialPose, string videoPath) {
         InitViw ();
 
         nameText.text = name;
