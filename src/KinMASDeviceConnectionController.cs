@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using KinmasMaster.Models;
+using MoxiEnum;
 using MoxiSdk;
 using MoxiSdk.Model;
 using Newtonsoft.Json.Linq;
@@ -35,7 +36,7 @@ public class KinMASDeviceConnectionController
 
     private MoxiManager kinmasController = MoxiManager.Instance;
     private bool isMelnoTix;
-    private Dictionary<MoxiEnum.MoxiDeviceType, StreamWriter> deviceRecordFile;
+    private Dictionary<MoxiDeviceType, StreamWriter> deviceRecordFile;
     public Action onCommandSuccess = null;
     public Action<string> onDeviceError = null;
     private string errorMsg = "";
@@ -46,7 +47,7 @@ public class KinMASDeviceConnectionController
     /// Every read converts a fresh SDK snapshot into Unity rotations. Cache the result within a
     /// frame instead of reading it repeatedly.
     /// </summary>
-    public Dictionary<MoxiEnum.MoxiPosition, Quaternion> MotionData
+    public Dictionary<MoxiPosition, Quaternion> MotionData
     {
         get
         {
@@ -54,7 +55,7 @@ public class KinMASDeviceConnectionController
         }
     }
 
-    public MoxiEnum.DeviceConnectionMode DeviceConnectionMode
+    public DeviceConnectionMode DeviceConnectionMode
     {
         get
         {
@@ -62,12 +63,12 @@ public class KinMASDeviceConnectionController
         }
     }
 
-    public MoxiEnum.DeviceLinkStatus DeviceLinkStatus
+    public DeviceLinkStatus DeviceLinkStatus
     {
         get
         {
             if (kinmasController == null)
-                return MoxiEnum.DeviceLinkStatus.NoLink;
+                return DeviceLinkStatus.NoLink;
 
             return kinmasController.DeviceLinkStatus;
         }
@@ -86,10 +87,10 @@ public class KinMASDeviceConnectionController
 
             switch (kinmasController.DeviceLinkStatus)
             {
-                case MoxiEnum.DeviceLinkStatus.Upper:
-                case MoxiEnum.DeviceLinkStatus.Lower:
+                case DeviceLinkStatus.Upper:
+                case DeviceLinkStatus.Lower:
                     return 1;
-                case MoxiEnum.DeviceLinkStatus.All:
+                case DeviceLinkStatus.All:
                     return 2;
             }
 
@@ -97,7 +98,7 @@ public class KinMASDeviceConnectionController
         }
     }
 
-    public MoxiEnum.RecordFileDataType CurrentDataType
+    public RecordFileDataType CurrentDataType
     {
         get
         {
@@ -236,9 +237,9 @@ public class KinMASDeviceConnectionController
     /// <summary>
     /// Returns 0 in any connection mode other than Usb, rather than asking the SDK.
     /// </summary>
-    public int GetDeviceCountByStatus(MoxiEnum.DeviceStatus status)
+    public int GetDeviceCountByStatus(DeviceStatus status)
     {
-        if (kinmasController.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+        if (kinmasController.DeviceConnectionMode == DeviceConnectionMode.Usb)
         {
             return kinmasController.GetDeviceCountByStatus(status);
         }
@@ -267,7 +268,7 @@ public class KinMASDeviceConnectionController
     /// </summary>
     public void StopMotionCapture()
     {
-        if (DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink)
+        if (DeviceLinkStatus != DeviceLinkStatus.NoLink)
         {
             StartWaitingCommand();
             kinmasController.StopMotionCapture();
@@ -278,10 +279,10 @@ public class KinMASDeviceConnectionController
     /// Opens one file per device type from GetDeviceTypeList and hands each StreamWriter to the
     /// SDK, which then owns it. The returned names are the files' names, without their folder.
     /// </summary>
-    public Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordExerciseData(string fileName)
+    public Dictionary<MoxiDeviceType, string> StartRecordExerciseData(string fileName)
     {
-        Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
-        foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
+        Dictionary<MoxiDeviceType, string> fileNameList = new Dictionary<MoxiDeviceType, string>();
+        foreach (MoxiDeviceType type in GetDeviceTypeList())
         {
             FileStream fileStream = FileUtil.Factory.CreateExerciseFile(type, fileName);
             fileNameList.Add(type, Path.GetFileName(fileStream.Name));
@@ -289,10 +290,10 @@ public class KinMASDeviceConnectionController
         }
         return fileNameList;
     }
-    public Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordEvaluationData(string fileName, string selectUserId)
+    public Dictionary<MoxiDeviceType, string> StartRecordEvaluationData(string fileName, string selectUserId)
     {
-        Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
-        foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
+        Dictionary<MoxiDeviceType, string> fileNameList = new Dictionary<MoxiDeviceType, string>();
+        foreach (MoxiDeviceType type in GetDeviceTypeList())
         {
             FileStream fileStream = FileUtil.Factory.CreateEvaluationFile(type, fileName, selectUserId);
             fileNameList.Add(type, Path.GetFileName(fileStream.Name));
@@ -301,10 +302,10 @@ public class KinMASDeviceConnectionController
         return fileNameList;
     }
 
-    public Dictionary<MoxiEnum.MoxiDeviceType, string> StartRecordData(string fileName)
+    public Dictionary<MoxiDeviceType, string> StartRecordData(string fileName)
     {
-        Dictionary<MoxiEnum.MoxiDeviceType, string> fileNameList = new Dictionary<MoxiEnum.MoxiDeviceType, string>();
-        foreach (MoxiEnum.MoxiDeviceType type in GetDeviceTypeList())
+        Dictionary<MoxiDeviceType, string> fileNameList = new Dictionary<MoxiDeviceType, string>();
+        foreach (MoxiDeviceType type in GetDeviceTypeList())
         {
             FileStream fileStream = FileUtil.Factory.CreateFile(type, fileName);
             fileNameList.Add(type, Path.GetFileName(fileStream.Name));
@@ -313,7 +314,7 @@ public class KinMASDeviceConnectionController
         return fileNameList;
     }
 
-    private void StartRecordData(MoxiEnum.MoxiDeviceType type, StreamWriter sw)
+    private void StartRecordData(MoxiDeviceType type, StreamWriter sw)
     {
         kinmasController.StartRecordData(type, sw);
     }
@@ -327,34 +328,34 @@ public class KinMASDeviceConnectionController
     /// Ordering is Upper, then Lower, then Wearable. If no device is linked and there is no
     /// wearable, the list is empty and no files are created.
     /// </summary>
-    private List<MoxiEnum.MoxiDeviceType> GetDeviceTypeList()
+    private List<MoxiDeviceType> GetDeviceTypeList()
     {
-        List<MoxiEnum.MoxiDeviceType> typeList = new List<MoxiEnum.MoxiDeviceType>();
+        List<MoxiDeviceType> typeList = new List<MoxiDeviceType>();
         switch (DeviceLinkStatus)
         {
-            case MoxiEnum.DeviceLinkStatus.All:
-                typeList.Add(MoxiEnum.MoxiDeviceType.Upper);
-                typeList.Add(MoxiEnum.MoxiDeviceType.Lower);
+            case DeviceLinkStatus.All:
+                typeList.Add(MoxiDeviceType.Upper);
+                typeList.Add(MoxiDeviceType.Lower);
                 break;
-            case MoxiEnum.DeviceLinkStatus.Upper:
-                typeList.Add(MoxiEnum.MoxiDeviceType.Upper);
+            case DeviceLinkStatus.Upper:
+                typeList.Add(MoxiDeviceType.Upper);
                 break;
-            case MoxiEnum.DeviceLinkStatus.Lower:
-                typeList.Add(MoxiEnum.MoxiDeviceType.Lower);
+            case DeviceLinkStatus.Lower:
+                typeList.Add(MoxiDeviceType.Lower);
                 break;
         }
         if (HasWearableDevice)
         {
-            typeList.Add(MoxiEnum.MoxiDeviceType.Wearable);
+            typeList.Add(MoxiDeviceType.Wearable);
         }
         return typeList;
     }
 
-    public void SetDeviceInitialPose(MoxiEnum.InitialPose pose)
+    public void SetDeviceInitialPose(InitialPose pose)
     {
         kinmasController.SetDeviceInitialPose(pose);
     }
-    public void SetDeviceSensorDisable(List<MoxiEnum.MoxiPosition> position)
+    public void SetDeviceSensorDisable(List<MoxiPosition> position)
     {
         kinmasController.SetDeviceSensorDisable(position);
     }
@@ -364,51 +365,51 @@ public class KinMASDeviceConnectionController
     /// right calf on Lower. For example, upper = 0x5 disables LeftArm and RightArm. Both dictionary
     /// keys must be present, or the indexer throws.
     /// </summary>
-    public List<MoxiEnum.MoxiPosition> GetDefaultSensorDisable()
+    public List<MoxiPosition> GetDefaultSensorDisable()
     {
         var defaultDisable = KinmasPrefs.GetDeviceSetting().sensorDisable;
-        Debug.Log("GetDefaultSensorDisable Upper : " + defaultDisable[MoxiEnum.MoxiDeviceType.Upper].ToString("X") + " ,Lower : " + defaultDisable[MoxiEnum.MoxiDeviceType.Lower].ToString("X"));
-        List<MoxiEnum.MoxiPosition> sensorDisableList = new List<MoxiEnum.MoxiPosition>();
+        Debug.Log("GetDefaultSensorDisable Upper : " + defaultDisable[MoxiDeviceType.Upper].ToString("X") + " ,Lower : " + defaultDisable[MoxiDeviceType.Lower].ToString("X"));
+        List<MoxiPosition> sensorDisableList = new List<MoxiPosition>();
 
-        var upper = defaultDisable[MoxiEnum.MoxiDeviceType.Upper];
-        var lower = defaultDisable[MoxiEnum.MoxiDeviceType.Lower];
+        var upper = defaultDisable[MoxiDeviceType.Upper];
+        var lower = defaultDisable[MoxiDeviceType.Lower];
 
-        var values = Enum.GetValues(typeof(MoxiEnum.MoxiPosition));
+        var values = Enum.GetValues(typeof(MoxiPosition));
         for (int i = 0; i < values.Length; i++)
         {
-            MoxiEnum.MoxiPosition position = (MoxiEnum.MoxiPosition)values.GetValue(i);
+            MoxiPosition position = (MoxiPosition)values.GetValue(i);
 
             switch (position)
             {
-                case MoxiEnum.MoxiPosition.LeftArm:
+                case MoxiPosition.LeftArm:
                     if ((upper & 1) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.LeftForearm:
+                case MoxiPosition.LeftForearm:
                     if ((upper & 2) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.RightArm:
+                case MoxiPosition.RightArm:
                     if ((upper & 4) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.RightForearm:
+                case MoxiPosition.RightForearm:
                     if ((upper & 8) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.LeftThigh:
+                case MoxiPosition.LeftThigh:
                     if ((lower & 1) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.LeftCalf:
+                case MoxiPosition.LeftCalf:
                     if ((lower & 2) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.RightThigh:
+                case MoxiPosition.RightThigh:
                     if ((lower & 4) != 0)
                         sensorDisableList.Add(position);
                     break;
-                case MoxiEnum.MoxiPosition.RightCalf:
+                case MoxiPosition.RightCalf:
                     if ((lower & 8) != 0)
                         sensorDisableList.Add(position);
                     break;
@@ -468,7 +469,7 @@ public class KinMASDeviceConnectionController
     /// Returns false without contacting the device when the current app version has no firmware
     /// record.
     /// </summary>
-    public bool StartUpdateDevice(Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartUpdateDevice(Action<MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiDeviceType, float> onDeviceUpdate)
     {
         device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
         if (deviceVersion != null)
@@ -478,7 +479,7 @@ public class KinMASDeviceConnectionController
         }
         return false;
     }
-    public bool StartRepairDevice(Action<MoxiEnum.MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiEnum.MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiEnum.MoxiDeviceType, float> onDeviceUpdate)
+    public bool StartRepairDevice(Action<MoxiDeviceType> onDeviceUpdateComplete, Action<MoxiDeviceType, string> onDeviceUpdateError, Action<MoxiDeviceType, float> onDeviceUpdate)
     {
         device_version deviceVersion = DBHelper.Instance.deviceVersionDao.GetByVersion(GameManager.AppVersion);
         if (deviceVersion != null)
@@ -491,14 +492,14 @@ public class KinMASDeviceConnectionController
 
     public bool FactoryReset()
     {
-        if (DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+        if (DeviceConnectionMode == DeviceConnectionMode.Usb)
             StartWaitingCommand();
         return kinmasController.FactoryReset();
     }
 
     public bool Reinitialize()
     {
-        if (DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.Usb)
+        if (DeviceConnectionMode == DeviceConnectionMode.Usb)
             StartWaitingCommand();
         return kinmasController.Reinitialize();
     }
@@ -535,10 +536,10 @@ public class KinMASDeviceConnectionController
             });
         }
     }
-    private void OnDeviceError(MoxiEnum.MoxiDeviceType type, MoxiEnum.MoxiErrorCode errorType, MoxiEnum.MoxiPosition[] errorPosition)
+    private void OnDeviceError(MoxiDeviceType type, MoxiErrorCode errorType, MoxiPosition[] errorPosition)
     {
         // I2CError is ignored entirely and does not count toward the command's callbacks.
-        if(errorType == MoxiEnum.MoxiErrorCode.I2CError)
+        if(errorType == MoxiErrorCode.I2CError)
         {
             return;
         }
@@ -548,27 +549,27 @@ public class KinMASDeviceConnectionController
         Debug.Log("OnDeviceError " + type.ToString() + " : " + errorType.ToString());
         switch (errorType)
         {
-            case MoxiEnum.MoxiErrorCode.CommandFail:
+            case MoxiErrorCode.CommandFail:
                 errorMsg += R.r_string.error_command_fail + "\n";
                 break;
             // A flash write failure aborts immediately. It disconnects, closes the dialog and
             // reports on its own, without waiting for the other unit.
-            case MoxiEnum.MoxiErrorCode.FlashWriteFail:
+            case MoxiErrorCode.FlashWriteFail:
                 onDeviceError?.Invoke(R.r_string.error_flash_write_fail);
                 kinmasController.Disconnect();
                 pd?.Dismiss();
                 pd = null;
                 callBackCount = 0;
                 return;
-            case MoxiEnum.MoxiErrorCode.HubNoDefaultCalibrationValue:
-                foreach (MoxiEnum.MoxiPosition position in errorPosition)
+            case MoxiErrorCode.HubNoDefaultCalibrationValue:
+                foreach (MoxiPosition position in errorPosition)
                 {
                     errorMsg += string.Format(R.r_string.error_device_no_default_value, GetMoxiPositionName(position));
                 }
                 break;
-            case MoxiEnum.MoxiErrorCode.SensorDisconnect:
+            case MoxiErrorCode.SensorDisconnect:
                 string openload = "";
-                foreach (MoxiEnum.MoxiPosition position in errorPosition)
+                foreach (MoxiPosition position in errorPosition)
                 {
                     openload += GetMoxiPositionName(position) + " ";
                 }
@@ -599,7 +600,7 @@ public class KinMASDeviceConnectionController
         }
     }
 
-    private void RecordData(MoxiEnum.MoxiDeviceType type, string text)
+    private void RecordData(MoxiDeviceType type, string text)
     {
         try
         {
@@ -616,29 +617,29 @@ public class KinMASDeviceConnectionController
     /// <summary>
     /// Unknown positions yield an empty string, so the error text simply omits them.
     /// </summary>
-    public string GetMoxiPositionName(MoxiEnum.MoxiPosition position)
+    public string GetMoxiPositionName(MoxiPosition position)
     {
         switch (position)
         {
-            case MoxiEnum.MoxiPosition.Chest:
+            case MoxiPosition.Chest:
                 return R.r_string.position_chest;
-            case MoxiEnum.MoxiPosition.LeftArm:
+            case MoxiPosition.LeftArm:
                 return R.r_string.position_left_arm;
-            case MoxiEnum.MoxiPosition.LeftForearm:
+            case MoxiPosition.LeftForearm:
                 return R.r_string.position_left_forearm;
-            case MoxiEnum.MoxiPosition.RightArm:
+            case MoxiPosition.RightArm:
                 return R.r_string.position_right_arm;
-            case MoxiEnum.MoxiPosition.RightForearm:
+            case MoxiPosition.RightForearm:
                 return R.r_string.position_right_forearm;
-            case MoxiEnum.MoxiPosition.Hip:
+            case MoxiPosition.Hip:
                 return R.r_string.position_hip;
-            case MoxiEnum.MoxiPosition.LeftThigh:
+            case MoxiPosition.LeftThigh:
                 return R.r_string.position_left_thigh;
-            case MoxiEnum.MoxiPosition.LeftCalf:
+            case MoxiPosition.LeftCalf:
                 return R.r_string.position_left_calf;
-            case MoxiEnum.MoxiPosition.RightThigh:
+            case MoxiPosition.RightThigh:
                 return R.r_string.position_right_thigh;
-            case MoxiEnum.MoxiPosition.RightCalf:
+            case MoxiPosition.RightCalf:
                 return R.r_string.position_right_calf;
         }
         return "";
@@ -647,7 +648,7 @@ public class KinMASDeviceConnectionController
 
 public class KinMASInfo
 {
-    public MoxiEnum.MoxiDeviceType DeviceType { get; set; }
+    public MoxiDeviceType DeviceType { get; set; }
     public string SerialNumber { get; set; }
     public string Version { get; set; }
 
