@@ -900,9 +900,9 @@ public class EvaluationUI : MonoBehaviour
         return list;
     }
 
-    public void OnSearchClassTextChange(string s)
+    public void OnSearchClassTextChange(string searchText)
     {
-        evaluationSelectorListView.SetValue(GetEvaluationValue(s));
+        evaluationSelectorListView.SetValue(GetEvaluationValue(searchText));
     }
 
     public void OnClickCancelButtonSelectClass()
@@ -951,9 +951,9 @@ public class EvaluationUI : MonoBehaviour
         return list;
     }
 
-    public void OnSearchUserTextChange(string s)
+    public void OnSearchUserTextChange(string searchText)
     {
-        userSelectorListView.SetValue(GetUserValue(s));
+        userSelectorListView.SetValue(GetUserValue(searchText));
     }
 
     public void OnClickPreviousButtonSelectUser()

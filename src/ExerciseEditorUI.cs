@@ -86,8 +86,8 @@ public class ExerciseEditorUI : MonoBehaviour {
     }
 
     /* On Click Event */
-    public void OnClickShowcaseOption(int i) {
-        ChangeShowcaseMode((ShowcaseUI.Mode)i);
+    public void OnClickShowcaseOption(int mode) {
+        ChangeShowcaseMode((ShowcaseUI.Mode)mode);
     }
 
     public void OnClickPlayButton() {

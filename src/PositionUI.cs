@@ -149,9 +149,9 @@ public class PositionUI : MonoBehaviour
         return lvPosition.GetSelectedItem();
     }
 
-    public void SetMaxSelectCount(int c)
+    public void SetMaxSelectCount(int count)
     {
-        MaxSelectCount = c;
+        MaxSelectCount = count;
     }
 
     public UnityAction onPositionChanged { get; set; } 
@@ -208,9 +208,9 @@ public class PositionUI : MonoBehaviour
     /// Tracks the running count from toggle changes. If a toggle goes past MaxSelectCount, it is
     /// switched back off and an alert names the limit.
     /// </summary>
-    public void OnItemSelected(Toggle t)
+    public void OnItemSelected(Toggle toggle)
     {
-        if (t.isOn)
+        if (toggle.isOn)
         {
             selectCount ++;
         }
@@ -223,7 +223,7 @@ public class PositionUI : MonoBehaviour
         {
             // Setting isOn back to false can raise the toggle's change event again. When that
             // happens, this method runs with isOn false and brings the count back down.
-            t.isOn = false;
+            toggle.isOn = false;
             
             new AlertDialog.Builer()
                            .SetTitle(R.r_string.message)

@@ -716,9 +716,9 @@ public class PracticeUI : MonoBehaviour
         return result;
     }
 
-    public void OnSearchExerciseTextChange(string s)
+    public void OnSearchExerciseTextChange(string searchText)
     {
-        exerciseSelectorListView.SetValue(GetExerciseValue(s));
+        exerciseSelectorListView.SetValue(GetExerciseValue(searchText));
     }
 
     public void OnClickNextButtonSelectExecise()
@@ -906,9 +906,9 @@ public class PracticeUI : MonoBehaviour
         return list;
     }
 
-    public void OnSearchHistoryRecordTextChange(string s)
+    public void OnSearchHistoryRecordTextChange(string searchText)
     {
-        historyRecordListView.SetValue(GetHistoryRecordValue(s));
+        historyRecordListView.SetValue(GetHistoryRecordValue(searchText));
     }
 
     public void OnClickStandardModeButton()
