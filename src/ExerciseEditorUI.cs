@@ -1,3 +1,4 @@
+using System;
 using ChartAndGraph;
 using KinmasMaster.Models;
 using static R;
@@ -5,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using MoxiEnum;
 
 /// <summary>
 /// Drives the exercise editor screen: angle chart, position picks, clip sliders and save dialogs.
@@ -84,8 +86,8 @@ public class ExerciseEditorUI : MonoBehaviour {
     }
 
     /* On Click Event */
-    public void OnClickShowcaseOption(int i) {
-        ChangeShowcaseMode((ShowcaseUI.Mode)i);
+    public void OnClickShowcaseOption(int mode) {
+        ChangeShowcaseMode((ShowcaseUI.Mode)mode);
     }
 
     public void OnClickPlayButton() {
@@ -115,7 +117,7 @@ public class ExerciseEditorUI : MonoBehaviour {
                 // Only ApiFail raises an alert; any other error code just closes the progress
                 // dialog.
                 switch (errorCode) {
-                    case MoxiEnum.ApiErrorCode.ApiFail:
+                    case ApiErrorCode.ApiFail:
                         new AlertDialog.Builer().SetTitle(r_string.error).SetMessage(r_string.error_unknow).SetPositiveButton(r_string.ok, null).Show();
                         break;
                 }
@@ -134,7 +136,7 @@ public class ExerciseEditorUI : MonoBehaviour {
                 }, errorCode => {
                     pd.Dismiss();
                     switch (errorCode) {
-                        case MoxiEnum.ApiErrorCode.ApiFail:
+                        case ApiErrorCode.ApiFail:
                             new AlertDialog.Builer().SetTitle(r_string.error).SetMessage(r_string.error_unknow).SetPositiveButton(r_string.ok, null).Show();
                             break;
                     }
@@ -208,13 +210,13 @@ public class ExerciseEditorUI : MonoBehaviour {
 
         // Ten chart units per data sample, capped at 50000; e.g. 3000 samples give a 30000-wide
         // view, 8000 samples are capped at 50000.
-        chart.DataSource.HorizontalViewSize = Mathf.Min(mainController.DataLength * 10, 50000);
+        chart.DataSource.HorizontalViewSize = Mathf.Min(mainController.DataLength * 10, ExerciseEditorController.MAX_LENGTH);
 
         InitChartController(OnDrawComplete);
     }
 
     /* Init all compeonent of chart */
-    void InitChartController(System.Action OnDrawComplete) {
+    void InitChartController(Action OnDrawComplete) {
         chartController.Init(1, chart, OnDrawComplete);
         chartController.InitChartLabel(positionUI.GetAngleLabels(1));
         chartController.SetDataLength(mainController.DataLength);
@@ -252,7 +254,7 @@ public class ExerciseEditorUI : MonoBehaviour {
         get {
             // Right edge of the visible window: the left edge plus the 50000 cap, but no further
             // than the data end.
-            return Mathf.Min(mainController.ChartUpperBound, (int)chart.HorizontalScrolling + 50000);
+            return Mathf.Min(mainController.ChartUpperBound, (int)chart.HorizontalScrolling + ExerciseEditorController.MAX_LENGTH);
         }
     }
 
@@ -288,10 +290,10 @@ public class ExerciseEditorUI : MonoBehaviour {
             currentLowerBound = ChartLowerBound;
         } else if (sp > ChartUpperBound) {
             currentUpperBound = (int)sp;
-            currentLowerBound = (int)sp - 50000;
+            currentLowerBound = (int)sp - ExerciseEditorController.MAX_LENGTH;
             chart.HorizontalScrolling = currentLowerBound;
         } else if (sp <= ChartLowerBound) {
-            currentUpperBound = (int)sp + 50000;
+            currentUpperBound = (int)sp + ExerciseEditorController.MAX_LENGTH;
             currentLowerBound = (int)sp;
             chart.HorizontalScrolling = currentLowerBound;
         }
@@ -311,7 +313,7 @@ public class ExerciseEditorUI : MonoBehaviour {
 
         float r = 0;
         if (sp > ChartLowerBound && sp <= ChartUpperBound) {
-            r = (sp - ChartLowerBound) / Mathf.Min(mainController.ChartUpperBound, 50000);
+            r = (sp - ChartLowerBound) / Mathf.Min(mainController.ChartUpperBound, ExerciseEditorController.MAX_LENGTH);
         } else if (sp > ChartUpperBound) {
             r = 1f;
         } else if (sp < ChartLowerBound) {

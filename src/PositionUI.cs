@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using MoxiEnum;
 using UnityEngine.UI;
 using System.Linq;
@@ -113,7 +114,7 @@ public class PositionUI : MonoBehaviour
         return lvPosition.GetAngleLabel(index);
     }
 
-    public void SetOnValueChanged(UnityEngine.Events.UnityAction<int, bool, AngleConfig> onValueChanged)
+    public void SetOnValueChanged(UnityAction<int, bool, AngleConfig> onValueChanged)
     {
         lvPosition.SetOnValueChanged(onValueChanged);
     }
@@ -148,12 +149,12 @@ public class PositionUI : MonoBehaviour
         return lvPosition.GetSelectedItem();
     }
 
-    public void SetMaxSelectCount(int c)
+    public void SetMaxSelectCount(int count)
     {
-        MaxSelectCount = c;
+        MaxSelectCount = count;
     }
 
-    public UnityEngine.Events.UnityAction onPositionChanged { get; set; } 
+    public UnityAction onPositionChanged { get; set; } 
 
     /// <summary>
     /// The first call builds one selector per angle group, seeded with the current selection. The
@@ -195,7 +196,7 @@ public class PositionUI : MonoBehaviour
         // manual update content size fitter
         positionSelectorPanel.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.Unconstrained;
         positionSelectorItemCollection.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.Unconstrained;
-        UniRx.Observable.NextFrame(UniRx.FrameCountType.Update).Subscribe(_ =>
+        Observable.NextFrame(FrameCountType.Update).Subscribe(_ =>
         {
             positionSelectorItemCollection.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             positionSelectorPanel.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
@@ -207,9 +208,9 @@ public class PositionUI : MonoBehaviour
     /// Tracks the running count from toggle changes. If a toggle goes past MaxSelectCount, it is
     /// switched back off and an alert names the limit.
     /// </summary>
-    public void OnItemSelected(Toggle t)
+    public void OnItemSelected(Toggle toggle)
     {
-        if (t.isOn)
+        if (toggle.isOn)
         {
             selectCount ++;
         }
@@ -222,7 +223,7 @@ public class PositionUI : MonoBehaviour
         {
             // Setting isOn back to false can raise the toggle's change event again. When that
             // happens, this method runs with isOn false and brings the count back down.
-            t.isOn = false;
+            toggle.isOn = false;
             
             new AlertDialog.Builer()
                            .SetTitle(R.r_string.message)

@@ -11,6 +11,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Slider = UnityEngine.UI.Slider;
 using Toggle = UnityEngine.UI.Toggle;
+using MoxiEnum;
 
 /// <summary>
 /// Screen for one practice session, driven by a step counter: pick exercise, pick standard or
@@ -34,7 +35,7 @@ public class PracticeUI : MonoBehaviour
 
     private int currentFrequency = 1;
     private bool checkStatus = false;
-    MoxiEnum.DeviceLinkStatus preStatus;
+    DeviceLinkStatus preStatus;
 
     private bool isPracticing;
 
@@ -81,7 +82,7 @@ public class PracticeUI : MonoBehaviour
 
     #endregion
 
-    #region selecotr
+    #region selector
 
     const int STEP_1_SELECT_EXERCISE = 1;
     const int STEP_2_SELECT_PRACTICE_MODEL = 2;
@@ -176,7 +177,7 @@ public class PracticeUI : MonoBehaviour
         connectKinmasButton.SetEnable(!mainController.CheckKinMASConnection());
         // Interactable follows the raw link status, while the enable/disable label below follows
         // connected and running state. The two are set on purpose from different sources.
-        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != MoxiEnum.DeviceLinkStatus.NoLink;
+        motionCaptureButton.GetComponent<Button>().interactable = KinMASDeviceConnectionController.Instance.DeviceLinkStatus != DeviceLinkStatus.NoLink;
         if (KinMASDeviceConnectionController.Instance.IsDeviceConnected)
         {
             // Shows the "start" label only when capture is not running and no calibration canvas
@@ -198,7 +199,7 @@ public class PracticeUI : MonoBehaviour
         // Polling is armed only after a connect attempt (checkStatus) and is skipped when no
         // connection mode is chosen. Without this, the home screen or a deliberate disconnect
         // would raise the disconnect alert.
-        if (!checkStatus || KinMASDeviceConnectionController.Instance.DeviceConnectionMode == MoxiEnum.DeviceConnectionMode.None) return;
+        if (!checkStatus || KinMASDeviceConnectionController.Instance.DeviceConnectionMode == DeviceConnectionMode.None) return;
 
         // Reacts only to transitions, so each status change shows its dialog once and not on every
         // frame.
@@ -206,7 +207,7 @@ public class PracticeUI : MonoBehaviour
         {
             preStatus = KinMASDeviceConnectionController.Instance.DeviceLinkStatus;
 
-            if (preStatus == MoxiEnum.DeviceLinkStatus.NoLink)
+            if (preStatus == DeviceLinkStatus.NoLink)
             {
                 // When the link drops mid-capture or during calibration, the capture toggle is
                 // reused to tear down the calibration canvas and stop capture and practice before
@@ -223,14 +224,14 @@ public class PracticeUI : MonoBehaviour
             }
             else
             {
-                KinMASDeviceConnectionController.Instance.CheckDeviceVersion(check =>
+                KinMASDeviceConnectionController.Instance.CheckDeviceVersion(isOutdated =>
                 {
                     // The version callback may arrive off the main thread. The dialog is deferred
                     // to the next frame on the main thread because Unity UI must not be touched
                     // elsewhere.
                     Observable.NextFrame().SubscribeOnMainThread().Subscribe(_ =>
                     {
-                        if (check)
+                        if (isOutdated)
                         {
                             new AlertDialog.Builer()
                                 .SetTitle(R.r_string.warnning).SetMessage(R.r_string.error_device_broken)
@@ -435,7 +436,7 @@ public class PracticeUI : MonoBehaviour
             avatarControlBar.SetActive(true);
             // The exercise's integer initial_pose_id is cast straight to the SDK's InitialPose
             // enum, so the ids must match the enum values.
-            displayAvatar.Init(mainController.GetPracticeMotionData(), (MoxiEnum.InitialPose)mainController.SelectedExercise.initial_pose_id);
+            displayAvatar.Init(mainController.GetPracticeMotionData(), (InitialPose)mainController.SelectedExercise.initial_pose_id);
         }
         else
         {
@@ -598,7 +599,7 @@ public class PracticeUI : MonoBehaviour
                 // the video. History records and other report forms always show the avatar.
                 switch (mainController.KinmasReportForm)
                 {
-                    case MoxiEnum.KinmasReportForm.MM:
+                    case KinmasReportForm.MM:
                         switch (mainController.model)
                         {
                             case PracticeController.PracticeModel.Standard:
@@ -715,9 +716,9 @@ public class PracticeUI : MonoBehaviour
         return result;
     }
 
-    public void OnSearchExerciseTextChange(string s)
+    public void OnSearchExerciseTextChange(string searchText)
     {
-        exerciseSelectorListView.SetValue(GetExerciseValue(s));
+        exerciseSelectorListView.SetValue(GetExerciseValue(searchText));
     }
 
     public void OnClickNextButtonSelectExecise()
@@ -881,14 +882,14 @@ public class PracticeUI : MonoBehaviour
     {
         // Identity 3 sees every team record for this exercise. Other identities see only their own
         // member's records.
-        var members = KinmasPrefs.GetAccountInfo().member_identity == 3 ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
+        var evaluationRecords = KinmasPrefs.GetAccountInfo().member_identity == (int)MemberIdentity.TeamManager ? DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id) : DBHelper.Instance.memberEvaluationRecordDao.GetByExerciseId(KinmasPrefs.GetAccountInfo().team_id, mainController.SelectedExercise.site_exercise_id, KinmasPrefs.GetMemberID());
         List<member_record_file> result = new List<member_record_file>();
 
-        foreach (var member in members)
+        foreach (var evaluationRecord in evaluationRecords)
         {
             // One lookup per evaluation record, so duplicate record_file_ids show up as duplicate
             // rows.
-            result.Add(DBHelper.Instance.memberRecordFileDao.GetById(member.member_id, member.record_file_id));
+            result.Add(DBHelper.Instance.memberRecordFileDao.GetById(evaluationRecord.member_id, evaluationRecord.record_file_id));
         }
 
         if (searchText == "") return result;
@@ -905,9 +906,9 @@ public class PracticeUI : MonoBehaviour
         return list;
     }
 
-    public void OnSearchHistoryRecordTextChange(string s)
+    public void OnSearchHistoryRecordTextChange(string searchText)
     {
-        historyRecordListView.SetValue(GetHistoryRecordValue(s));
+        historyRecordListView.SetValue(GetHistoryRecordValue(searchText));
     }
 
     public void OnClickStandardModeButton()
@@ -930,9 +931,9 @@ public class PracticeUI : MonoBehaviour
         // Splits the exercise's default seconds into fields, for example 125 gives 2 min 5 sec.
         // Rest time defaults to 10 seconds, and its minute field is left as the scene sets it.
         int practiceSeconds = mainController.SelectedExercise.exercise_time;
-        minInputFiledPracticeTime.text = (practiceSeconds / 60).ToString() ?? "";
-        secInputFiledPracticeTime.text = (practiceSeconds % 60).ToString() ?? "";
-        secInputFiledRestTime.text = (10).ToString() ?? "";
+        minInputFiledPracticeTime.text = (practiceSeconds / 60).ToString();
+        secInputFiledPracticeTime.text = (practiceSeconds % 60).ToString();
+        secInputFiledRestTime.text = (10).ToString();
     }
 
     private void CloseSetTimerPanel()
@@ -975,7 +976,7 @@ public class PracticeUI : MonoBehaviour
         // of zero or less snap back to 1 round.
         if (int.TryParse(text, out int value) && value <= 0)
         {
-            frequncyInputFiled.text = (1).ToString() ?? "";
+            frequncyInputFiled.text = (1).ToString();
         }
     }
 
@@ -985,13 +986,13 @@ public class PracticeUI : MonoBehaviour
         int.TryParse(text, out int value);
         if (value < 0)
         {
-            minInputFiledPracticeTime.text = (0).ToString() ?? "";
+            minInputFiledPracticeTime.text = (0).ToString();
         }
 
         // A value of exactly 60 passes both checks and is kept.
         if (value > 60)
         {
-            minInputFiledPracticeTime.text = (59).ToString() ?? "";
+            minInputFiledPracticeTime.text = (59).ToString();
         }
     }
 
@@ -1001,12 +1002,12 @@ public class PracticeUI : MonoBehaviour
         int.TryParse(text, out int value);
         if (value < 0)
         {
-            secInputFiledPracticeTime.text = (0).ToString() ?? "";
+            secInputFiledPracticeTime.text = (0).ToString();
         }
 
         if (value > 60)
         {
-            secInputFiledPracticeTime.text = (59).ToString() ?? "";
+            secInputFiledPracticeTime.text = (59).ToString();
         }
     }
 
@@ -1032,11 +1033,11 @@ public class PracticeUI : MonoBehaviour
         NextStep();
     }
 
-    private void OnDeviceConnectFail(MoxiEnum.MoxiConnectionCode errorCode, string msg)
+    private void OnDeviceConnectFail(MoxiConnectionCode errorCode, string msg)
     {
         // A firmware version mismatch returns to timer setup. Any other failure opens the
         // connection dialog again, with no limit on retries.
-        if (errorCode == MoxiEnum.MoxiConnectionCode.Error_DeviceVersionNotSupport)
+        if (errorCode == MoxiConnectionCode.Error_DeviceVersionNotSupport)
         {
             PreStep();
         }
