@@ -342,7 +342,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
         switch (step)
         {
             case 0:
-                if (KinmasPrefs.GetDeviceSetting().calibrationType == 3)
+                if (KinmasPrefs.GetDeviceSetting().calibrationType == (int)DeviceSettingCommand.CalibrationSensorStatusCheck)
                 {
                     ShowStep(step1Description);
                     yield return new WaitForSeconds(2);
@@ -364,7 +364,7 @@ public class MotionCapturePreoperationUI : MonoBehaviour
                 ShowStep(step2Description);
                 yield return new WaitForSeconds(1);
                 ShowStep(step2);
-                if (KinmasPrefs.GetDeviceSetting().calibrationType == 3) {
+                if (KinmasPrefs.GetDeviceSetting().calibrationType == (int)DeviceSettingCommand.CalibrationSensorStatusCheck) {
                      KinMASDeviceConnectionController.Instance.StartMotionCapture();
                 }
                 break;
